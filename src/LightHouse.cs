@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class LightHouse : Prop
+{
+    public static LightHouse Instance;
+
+    public GameObject WorkingEffectGameObject;
+
+    void Awake()
+    {
+        Instance = this;
+    }
+    void Destroy()
+    {
+        Instance = null;
+    }
+    public void Working(bool working)
+    {
+        WorkingEffectGameObject.SetActive(working);
+    }
+}

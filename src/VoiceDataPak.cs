@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class VoiceDataPak : ScriptableObject
+{
+	[SerializeField]
+	public AudioClip[] voices;	
+}
