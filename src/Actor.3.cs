@@ -1,10 +1,7 @@
-using PathologicalGames;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Selnelin.Utilities;
-using RootMotion.FinalIK;
 
 public partial class Actor : MonoBehaviour
 {

@@ -1,10 +1,7 @@
-using Animations;
 using Outcast;
-using RootMotion.Dynamics;
 using RootMotion.FinalIK;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions;
 using HumanBodyBones = UnityEngine.HumanBodyBones;
 
 public partial class Actor : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ArabicSupport;
 using UnityEngine;
 using UnityEngine.Video;
 using Object = UnityEngine.Object;
@@ -182,7 +181,7 @@ public partial class Actor : MonoBehaviour
 			}
 		}
 
-		public void PlayState(Actor actor, string stateName, float transition, float speed)
+		public void PlayState(Actor actor, string stateName, float transition, float speed = 1f)
 		{
 			isPlaying = true;
 			isPlayingCustomState = true;
@@ -261,7 +260,7 @@ public partial class Actor : MonoBehaviour
 			layerTransitionSpeed = ((transition != 0f) ? (1f / transition) : 60f);
 		}
 
-		public void Stop(Actor actor, float transition)
+		public void Stop(Actor actor, float transition = 0.25f)
 		{
 			if (isPlaying)
 			{
@@ -381,7 +380,8 @@ public partial class Actor : MonoBehaviour
 		Ignore,
 		PrimaryPluginPrimaryUnity,
 		PrimaryPluginSecondaryUnity,
-		Secondary
+		Secondary,
+		EndCurrentAction
 	}
 
 	static Actor()
@@ -700,7 +700,16 @@ public partial class Actor : MonoBehaviour
 				Type = Actor.ActionTypes.PrimaryPluginPrimaryUnity,
 				TriggerId = Animator.StringToHash("Blow"),
 				Flags = Actor.ActionFlags.FrontInteraction
-			}
+			},
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
+			new Actor.ActionDescriptor(),
 		};
 		mActorsWithHigerNavigtionPriority = new bool[29] { false, false, false, false, true, true, false, true, true, false, false, false, false, false, true, false, false, false, true, false, false, false, false, true, false, false, false, false, false };
 		LegacyAnims = new AnimationClip[1];

@@ -8,9 +8,8 @@ using I2.Loc;
 
 using RootMotion.FinalIK;
 
-using Boomlagoon.JSON;
 
-using OutcastBridge;
+using static OutcastBridge;
 
 public partial class Actor : MonoBehaviour
 {
@@ -356,6 +355,8 @@ public partial class Actor : MonoBehaviour
 
 	Actor mDialogInterlocutor;
 
+	static readonly ActionDescriptor[] ActionDescriptors;	// set by the static constructor (Actor.8.cs); the older table follows
+#if OLD_ACTION_DESCRIPTORS
 	static readonly ActionDescriptor[] ActionDescriptors = new ActionDescriptor[]{ new ActionDescriptor{Identifier="Move",Type=HumanActionTypes.Move},
 	                                                                               new ActionDescriptor{Identifier="Stop",Type=HumanActionTypes.Move},
 	                                                                               new ActionDescriptor{Identifier="Jump",Type=HumanActionTypes.Jump},
@@ -389,6 +390,7 @@ public partial class Actor : MonoBehaviour
 	                                                                               new ActionDescriptor { Identifier = "UnRide", Type = HumanActionTypes.UnRide },
 	                                                                               new ActionDescriptor { Identifier = "TalkForDialog", Type = HumanActionTypes.TalkForDialog }
 	};
+#endif
 
 	
 

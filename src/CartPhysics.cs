@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Behaviour;
-using Input;
 
 public class CartPhysics : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Outcast;
 using System;
-using UnityEngine.Assertions;
 using UnityEngine;
 
 public class DialogAnimManager : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]

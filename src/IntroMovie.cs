@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Video;
 using System.IO;
 using UnityEngine.UI;
-using I2.Loc;
 
 public class IntroMovie : MonoBehaviour
 {

@@ -1,10 +1,8 @@
 using Facepunch.Steamworks;
-using I2.Loc;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

@@ -3,6 +3,7 @@ using System;
 using UnityEngine;
 using System.Diagnostics;
 using UnityEngine.AI;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// This class is used to pathfind the different characters in the game, and to let the animator know

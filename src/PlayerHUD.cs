@@ -1,7 +1,5 @@
 using UnityEngine;
-using UnityEngine.CrossPlatformInput;
 using UnityEngine.UI;
-using I2.Loc;
 
 
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using I2.Loc;
 using UnityEngine.UI;
 
 public class PropHUD : MonoBehaviour 

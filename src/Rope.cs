@@ -1,5 +1,5 @@
 using UnityEngine;
-using OutcastBridge;
+using static OutcastBridge;
 
 public class Rope : Prop
 {

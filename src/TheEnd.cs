@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using UnityEngine.Analytics;
 using System.Linq;
 
 public class TheEnd : MonoBehaviour 

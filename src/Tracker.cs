@@ -1,4 +1,4 @@
-using OutcastBridge;
+using static OutcastBridge;
 using UnityEngine;
 
 public class Tracker : Prop

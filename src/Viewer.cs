@@ -1,5 +1,3 @@
-using FYFY.WorldManager;
-using HedgehogTeam.EasyTouch;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.ScriptableObject (Unity engine): see README.md.
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+    }
+}
