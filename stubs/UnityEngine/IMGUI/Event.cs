@@ -7,6 +7,11 @@ namespace UnityEngine
     {
         private static readonly Queue<KeyCode> s_Keys = new Queue<KeyCode>();
 
+        static Event()
+        {
+            PlayerLoop.EngineReset += () => { s_Keys.Clear(); current = null; };
+        }
+
         // Set only during the OnGUI pass: the next queued key event (KeyDown), else a Repaint event.
         public static Event current { get; private set; }
 

@@ -8,6 +8,11 @@ namespace UnityEngine
         private static GUISkin s_Skin;
         private static string s_TypedText;
 
+        static GUI()
+        {
+            PlayerLoop.EngineReset += () => { s_Skin = null; s_TypedText = null; backgroundColor = Color.white; };
+        }
+
         public static Color backgroundColor { get; set; } = Color.white;
 
         public static GUISkin skin

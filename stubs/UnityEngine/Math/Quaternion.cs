@@ -80,6 +80,14 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
+        public void ToAngleAxis(out float angle, out Vector3 axis)
+        {
+            Quaternion q = Normalize(this);
+            float s = (float)Math.Sqrt(Math.Max(0.0, 1.0 - q.w * q.w));
+            angle = 2.0f * (float)Math.Acos(Mathf.Clamp(q.w, -1.0f, 1.0f)) * Mathf.Rad2Deg;
+            axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
+        }
+
         public static Quaternion Euler(float x, float y, float z)
         {
             return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);

@@ -1,0 +1,30 @@
+// Stand-in for PRISM's PrismEffects and Prism.Utils.PrismPreset (PRISM post-processing): see README.md.
+using UnityEngine;
+
+namespace Prism.Utils
+{
+    public class PrismPreset : ScriptableObject
+    {
+    }
+}
+
+// A camera image effect: nothing is drawn headless.
+public class PrismEffects : MonoBehaviour
+{
+    public bool useSecondLut;
+    public float dofRadius;
+    public float dofFocusPoint;
+    public float dofFocusDistance;
+
+    public void SetPrismPreset(Prism.Utils.PrismPreset preset)
+    {
+    }
+
+    public void SetDofTransform(Transform transform)
+    {
+    }
+
+    public void SetSecondaryLutStrength(float strength)
+    {
+    }
+}

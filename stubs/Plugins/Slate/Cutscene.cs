@@ -1,0 +1,35 @@
+// Stand-in for Slate.Cutscene (Slate cinematic sequencer): see README.md.
+using UnityEngine;
+
+namespace Slate
+{
+    // The sequence itself is an asset that is not here: it is active from Play until Stop
+    // (paused or not), and nothing plays.
+    public class Cutscene : MonoBehaviour
+    {
+        bool mPlaying;
+
+        public bool isActive
+        {
+            get { return mPlaying; }
+        }
+
+        public void Play()
+        {
+            mPlaying = true;
+        }
+
+        public void Stop()
+        {
+            mPlaying = false;
+        }
+
+        public void Pause()
+        {
+        }
+
+        public void Resume()
+        {
+        }
+    }
+}
