@@ -98,7 +98,7 @@ public partial class Actor : MonoBehaviour
         Cameraman.Instance.Cut(referenceTransform.TransformPoint(cameraOnTheRight ? -1.5f : 1.5f, 1.0f, distanceFromInteractor), referenceTransform.position, 2.0f, 1.0f);
     }
 
-    public void PlaySound(AudioClip clip, float volume, bool loop = false)
+    public void PlaySound(AudioClip clip, float volume = 1f, bool loop = false)
     {
         LinkedAudioSource.clip = clip;
         LinkedAudioSource.volume = volume;

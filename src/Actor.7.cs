@@ -300,7 +300,7 @@ public partial class Actor : MonoBehaviour
         }
     }
 
-    public void AttachPropToHand(Prop prop, bool rightHand, bool keepWorldPosition = false, bool notifyPlugin = false)
+    public void AttachPropToHand(Prop prop, bool rightHand = true, bool keepWorldPosition = false, bool notifyPlugin = false)
     {
         if (LeftHandTransform == null)
         {
@@ -341,7 +341,7 @@ public partial class Actor : MonoBehaviour
         prop.OnAttachToActorHand(this, rightHand, notifyPlugin);
     }
 
-    public void DetachPropFromHand(Prop prop, bool notifyPlugin)
+    public void DetachPropFromHand(Prop prop, bool notifyPlugin = false)
     {
         if (prop)
         {

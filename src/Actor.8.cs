@@ -192,7 +192,7 @@ public partial class Actor : MonoBehaviour
 			transitionDuration = transition;
 		}
 
-		public void Play(Actor actor, AnimationClip clip, float transition, float speed, int pluginAnimID = 0)
+		public void Play(Actor actor, AnimationClip clip, float transition = 0.25f, float speed = 1f, int pluginAnimID = 0)
 		{
 			if (OutcastBridge.Instance.worldId == OutcastBridge.WorldId.Okaar && clip.name == "ventilop_decolage_ventilop")
 			{

@@ -39,7 +39,15 @@ public class Cameraman : UnityEngine.MonoBehaviour
 		DrivenByPlugin,
 		EnterModal3DDialog,
 		InModal3DDialog,
-		LeaveModal3DDialog
+		LeaveModal3DDialog,
+		Idle = DrivenByPlugin,
+		ExitModal3DDialog = LeaveModal3DDialog
+	}
+
+	// Older name of the plugin camera states: from Man1 (a scripted camera) up, the player does not drive the camera.
+	public static class CameraStates
+	{
+		public const OutcastBridge.CameraState Man1 = OutcastBridge.CameraState.Scripted;
 	}
 
 	[System.Serializable]

@@ -218,7 +218,8 @@ public class InputControler : MonoBehaviour
 		Weapon4 = 31,
 		Weapon5 = 32,
 		Weapon6 = 33,
-		None = 34
+		Torvora = 34,
+		None = 35
 	}
 
 	private class Button
@@ -450,7 +451,7 @@ public class InputControler : MonoBehaviour
 		}
 	};
 
-	private Button[] mButtons = new Button[34]
+	private Button[] mButtons = new Button[35]
 	{
 		new Button
 		{
@@ -640,6 +641,11 @@ public class InputControler : MonoBehaviour
 		new Button
 		{
 			Key = KeyCode.Alpha6,
+			DisableInPause = true
+		},
+		new Button
+		{
+			Key = KeyCode.T,
 			DisableInPause = true
 		}
 	};

@@ -124,7 +124,7 @@ public class MainMenu : MonoBehaviour
 		MenuInOutAnimation.MustBeVisible = false;
 		Loader.Instance.LoadingEffectRoot.SetActive(value: true);
 		yield return ScreenFader.Instance.FadeOut(0.5f);
-		GUIManager.Instance.Show(v: false);
+		GUIManager.Instance.Show(false);
 		yield return ScreenFader.Instance.FadeIn(0.5f);
 		base.gameObject.SetActive(value: false);
 	}

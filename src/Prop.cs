@@ -338,7 +338,7 @@ public class Prop : MonoBehaviour
         }
     }
 
-    public void OnAttachToActorHand(Actor owner, bool rightHand, bool notifyPlugin)
+    public void OnAttachToActorHand(Actor owner, bool rightHand, bool notifyPlugin = false)
     {
         Owner = owner;
 

@@ -6,6 +6,7 @@ public class PropHandles : MonoBehaviour
     {
         Cutter,
         Talan,
+        Monster,
     }
 
     public Transform TalanRightHandle;

@@ -277,6 +277,24 @@ public class StateMoveBase : StateBase
         return false;
     }
 
+    // Looks for a ledge a hand can hold: a wall ahead of position (along direction, lateralOffset to the right) whose flat top
+    // lies between ledgeY - ledgeYTolerance and ledgeY + ledgeYTolerance above position. edge is that top, at the wall.
+    protected bool DetectHandHold(Vector3 position, Vector3 direction, float ledgeY, float ledgeYTolerance, float lateralOffset, out Vector3 edge)
+    {
+        edge = Vector3.zero;
+        direction.y = 0f;
+        direction.Normalize();
+        Vector3 origin = position + Vector3.Cross(Vector3.up, direction) * lateralOffset - direction * ObstacleRayBackupDistance;
+        RaycastHit hit;
+        if (!Physics.Raycast(origin + Vector3.up * (ledgeY - ledgeYTolerance), direction, out hit, ObstacleDetectionDistance + ObstacleRayBackupDistance, Actor.StaticObstaclesLayerMask))
+            return false;
+        Vector3 above = hit.point + direction * 0.05f + Vector3.up * (2f * ledgeYTolerance);
+        if (!Physics.Raycast(above, Vector3.down, out hit, 2f * ledgeYTolerance, Actor.StaticObstaclesLayerMask) || hit.normal.y < 0.7f)
+            return false;
+        edge = hit.point;
+        return true;
+    }
+
     public float GetNearestGroundAltitude(Vector3 position)
     {
         RaycastHit hitInfo;

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Shows a flags enum field as a mask in the inspector (the drawer is editor code).
+public class EnumFlagsFieldAttribute : PropertyAttribute
+{
+}

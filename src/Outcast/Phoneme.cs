@@ -1,0 +1,48 @@
+namespace Outcast
+{
+    // SAPI phonemes, in the order of LipSync.PhonemeToViseme; serialized in the lip-sync data.
+    public enum Phoneme
+    {
+        None = 0,
+        AE,
+        AX,
+        AA,
+        AO,
+        AW,
+        AY,
+        B,
+        CH,
+        D,
+        DH,
+        EH,
+        ER,
+        EY,
+        F,
+        G,
+        H,
+        IH,
+        IY,
+        JH,
+        K,
+        L,
+        M,
+        N,
+        NG,
+        OW,
+        OY,
+        P,
+        R,
+        S,
+        SH,
+        T,
+        TH,
+        UH,
+        UW,
+        V,
+        W,
+        Y,
+        Z,
+        ZH,
+        AH
+    }
+}
