@@ -1486,7 +1486,6 @@ public class OutcastBridge : MonoBehaviour
     {
         mInstancesById.Remove(instance.id);
         mInstancesByHandle.Remove(instance.handle);
-        if (instance.actor && instance.actor == Actor.Cutter) Actor.Cutter = null;
         if (!instance.transform) return;
 
         instance.transform.gameObject.SendMessage("OnImminentDestruction", SendMessageOptions.DontRequireReceiver);
@@ -1575,6 +1574,7 @@ public class OutcastBridge : MonoBehaviour
         yield return Fade(true);
         OutcastPlugin.QuitGame();
         UnloadWorld();
+        if (Cameraman.Instance) Cameraman.Instance.Enable(false);
         mGamePaused = mSystemPaused = false;
         UpdatePaused();
         GoingToMainMenu = false;
@@ -1615,6 +1615,10 @@ public class OutcastBridge : MonoBehaviour
         OutcastPlugin.WorldLoaded((int)worldId);
         if (WarmUp.Instance) WarmUp.Instance.OnWorldLoaded();
         if (AfterLoadingWorldEvent != null) AfterLoadingWorldEvent(worldId);
+        // The play view comes back: MainMenu left the loading effect up and the GUI hidden, and Cameraman starts disabled.
+        if (Loader.Instance) Loader.Instance.LoadingEffectRoot.SetActive(false);
+        if (GUIManager.Instance) GUIManager.Instance.Show(true);
+        if (Cameraman.Instance) Cameraman.Instance.Enable(true);
 
         IsChangingWorld = false;
         WorldFileOperationInProgress = false;

@@ -19,6 +19,7 @@ namespace Outcast.Tests
             Directory.CreateDirectory(DataRoot);
             Environment.SetEnvironmentVariable("OUTCAST_DATA", DataRoot);
             PlayerLoop.Reset();
+            OutcastPlugin.Reset();
         }
 
         protected static void RunFrames(int count)

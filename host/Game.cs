@@ -1,0 +1,156 @@
+// The player's part, for Program and the tests: the scenes, the boot, frames, keys, typed text and clicks.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace OutcastHost
+{
+    public static class Game
+    {
+        public const int BootFrameCap = 1200;
+
+        const string MainMenuStage = "main menu shown";
+
+        // The stages reported since the main menu last showed.
+        static readonly HashSet<string> sReported = new HashSet<string>();
+
+        // The scene builders, under the names the scripts load.
+        public static void RegisterScenes()
+        {
+            SceneManager.RegisterScene(BootScene.Name, BootScene.Create);
+            SceneManager.RegisterScene(GuiScene.Name, GuiScene.Create);
+            SceneManager.RegisterScene(GameManagerScene.Name, GameManagerScene.Create);
+            SceneManager.RegisterScene("Transition", () => { });
+            foreach (string world in BootScene.WorldScenes)
+            {
+                SceneManager.RegisterScene(world, () => WorldScene.Create(world));
+            }
+        }
+
+        // Registers the scenes, loads the boot scene and runs frames until the main menu shows; false if it did not within the cap.
+        public static bool Start(int frameCap = BootFrameCap)
+        {
+            sReported.Clear();
+            // A fresh start: the fade a previous game (a previous test) left running does not hold the menu's fade-in.
+            ScreenFader.fadingInProgress = ScreenFader.stopAllRequest = false;
+            InstallBlankData();
+            RegisterScenes();
+            SceneManager.LoadScene(BootScene.Name);
+            return RunUntil(() => MainMenuShown, frameCap);
+        }
+
+        // The game ships its sound effects as a bundle that SoundManager cannot do without; the stand-in loads an empty file as an empty bundle.
+        static void InstallBlankData()
+        {
+            string bundles = Path.Combine(Application.streamingAssetsPath, "AssetBundles");
+            Directory.CreateDirectory(bundles);
+            if (!File.Exists(Path.Combine(bundles, "sfx")))
+            {
+                File.WriteAllBytes(Path.Combine(bundles, "sfx"), new byte[0]);
+            }
+        }
+
+        // The main menu waits for a choice with a button selected, and the GameManager scene is loaded.
+        public static bool MainMenuShown
+        {
+            get
+            {
+                return MainMenu.Instance && MainMenu.Instance.isActiveAndEnabled && MainMenu.Instance.State == MainMenu.States.MainInterface
+                    && EventSystem.current && EventSystem.current.currentSelectedGameObject && OutcastBridge.Instance;
+            }
+        }
+
+        // A world is loaded and warmed up, and the fade-in is done.
+        public static bool InWorld
+        {
+            get
+            {
+                OutcastBridge bridge = OutcastBridge.Instance;
+                return bridge && bridge.worldId != OutcastBridge.WorldId.None && !bridge.IsChangingWorld
+                    && WarmUp.Instance && !WarmUp.Instance.WarmingUp && !ScreenFader.fadingInProgress;
+            }
+        }
+
+        public static bool HudShown
+        {
+            get { return HUD.Instance && HUD.Instance.StatusGameObject.activeInHierarchy; }
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count && !PlayerLoop.QuitRequested; i++)
+            {
+                PlayerLoop.RunFrame();
+                Report();
+            }
+        }
+
+        // Runs frames until the condition holds (true) or the cap is reached (false).
+        public static bool RunUntil(Func<bool> condition, int frameCap)
+        {
+            for (int i = 0; i < frameCap && !PlayerLoop.QuitRequested; i++)
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                Frames(1);
+            }
+            return condition();
+        }
+
+        // Presses the key for one frame (also as an IMGUI key event) and releases it the next.
+        public static void Key(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Event.QueueKey(key);
+            Frames(1);
+            Input.SetKey(key, false);
+            Frames(1);
+        }
+
+        // Text for the next frame's IMGUI text field.
+        public static void Type(string text)
+        {
+            GUI.QueueText(text);
+            Frames(1);
+        }
+
+        // Clicks the active, interactable button of that name; false if there is none.
+        public static bool Click(string name)
+        {
+            GameObject go = GameObject.Find(name);
+            Button button = go ? go.GetComponent<Button>() : null;
+            if (!button || !button.isActiveAndEnabled || !button.IsInteractable())
+            {
+                return false;
+            }
+            button.onClick.Invoke();
+            Frames(1);
+            return true;
+        }
+
+        // A line on standard output when the game first reaches a stage.
+        static void Report()
+        {
+            string stage = MainMenuShown ? MainMenuStage
+                : HudShown ? "HUD shown"
+                : InWorld ? "world " + OutcastBridge.Instance.worldId + " loaded, warm-up done"
+                : null;
+            if (stage == null || sReported.Contains(stage))
+            {
+                return;
+            }
+            if (stage == MainMenuStage)
+            {
+                sReported.Clear();
+            }
+            sReported.Add(stage);
+            Console.WriteLine("[host] " + stage);
+        }
+    }
+}

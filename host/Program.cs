@@ -1,0 +1,78 @@
+// The start: boots the game headless, then plays what standard input says, one line at a time.
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace OutcastHost
+{
+    static class Program
+    {
+        const string Usage = "commands: key NAME | type TEXT | click NAME | frames N | quit";
+
+        static int Main()
+        {
+            // The data folders (Application.dataPath and friends) default to the program's own folder.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("OUTCAST_DATA")))
+            {
+                Environment.SetEnvironmentVariable("OUTCAST_DATA", Path.Combine(AppContext.BaseDirectory, "OutcastData"));
+            }
+
+            if (!Game.Start())
+            {
+                Console.WriteLine("[host] the main menu did not show within " + Game.BootFrameCap + " frames");
+            }
+
+            string line;
+            while (!PlayerLoop.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                int space = line.IndexOf(' ');
+                string command = space < 0 ? line : line.Substring(0, space);
+                string argument = space < 0 ? "" : line.Substring(space + 1).Trim();
+                KeyCode key;
+                int count;
+                switch (command)
+                {
+                    case "":
+                        break;
+                    case "key":
+                        if (Enum.TryParse(argument, true, out key))
+                        {
+                            Game.Key(key);
+                        }
+                        else
+                        {
+                            Console.WriteLine("[host] no key " + argument);
+                        }
+                        break;
+                    case "type":
+                        Game.Type(argument);
+                        break;
+                    case "click":
+                        if (!Game.Click(argument))
+                        {
+                            Console.WriteLine("[host] no active button " + argument);
+                        }
+                        break;
+                    case "frames":
+                        if (int.TryParse(argument, out count))
+                        {
+                            Game.Frames(count);
+                        }
+                        else
+                        {
+                            Console.WriteLine("[host] " + Usage);
+                        }
+                        break;
+                    case "quit":
+                        Application.Quit();
+                        return 0;
+                    default:
+                        Console.WriteLine("[host] " + Usage);
+                        break;
+                }
+            }
+            return 0;
+        }
+    }
+}
