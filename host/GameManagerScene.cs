@@ -10,12 +10,14 @@ using static OutcastHost.Build;
 
 namespace OutcastHost
 {
-    static class GameManagerScene
+    public static class GameManagerScene
     {
         public const string Name = "GameManager";
 
         // The template the plugin names when it creates the player.
         public const string HeroTemplate = "Cutter";
+        // A talking NPC's template.
+        public const string NpcTemplate = "Talan";
 
         public static void Create()
         {
@@ -30,6 +32,7 @@ namespace OutcastHost
             bridge.NavigatorPrefab = Node("Navigator", prefabs, typeof(NavMeshAgent), typeof(NavMeshObstacle), typeof(Navigator));
             bridge.CharactersToRegister = Node("CharactersToRegister", r);
             CreateHero(bridge.CharactersToRegister.transform);
+            CreateDialogCast(bridge.CharactersToRegister.transform);
             bridge.PropsToRegister = Node("PropsToRegister", r);
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
@@ -56,6 +59,7 @@ namespace OutcastHost
             weapons.AimingLazerDotGameObject = Hidden(Node("AimingLazerDot", weapons.transform));
 
             CreateCameraman(r);
+            CreateDirectorCamera(r);
 
             Node("DialogAnimManager", r, typeof(DialogAnimManager));
             Node("PropsManager", r, typeof(PropsManager));
@@ -100,6 +104,50 @@ namespace OutcastHost
             actor.RootForBubblesEffect = head;
             actor.Flies = Hidden(Node("Flies", head, typeof(ParticleSystem))).transform;
             actor.StandardResolutionBody = Node("Body", go.transform, typeof(SkinnedMeshRenderer));
+        }
+
+        // Dialogs and cutscenes: the characters' face layers and eyes, a talking NPC copied from the hero ("Talan"), then the
+        // hero's own equipment (the props first person hides) and close-up body.
+        static void CreateDialogCast(Transform templates)
+        {
+            GameObject hero = templates.Find(HeroTemplate).gameObject;
+            Animator animator = hero.GetComponent<Animator>();
+            foreach (string layer in new[] { "Saying", "Lipsync", "Eyebrows", "EyeBlink" })
+            {
+                animator.AddLayer(layer);
+            }
+            int saying = animator.GetLayerIndex("Saying");
+            foreach (string state in new[] { "Idle", "Say1", "Say2" })
+            {
+                animator.AddState(state, null, saying);
+            }
+            animator.AddBehaviour("", new StateSay(), saying);
+            Transform head = hero.transform.Find("BIPED/BACK/NECK/HEAD");
+            Outcast.EyeController eyes = hero.AddComponent<Outcast.EyeController>();
+            eyes.head = head;
+            eyes.leftEye = Node("L_Eye", head).transform;
+            eyes.rightEye = Node("R_Eye", head).transform;
+            eyes.blinkingEnabled = eyes.randomLookingEnabled = true;
+
+            UnityEngine.Object.Instantiate(hero).transform.SetParent(templates, false);
+            templates.GetChild(templates.childCount - 1).name = NpcTemplate;
+
+            foreach (string equipment in new[] { "HMD", "bag", "bag_hook" })
+            {
+                Node(equipment, head, typeof(MeshRenderer), typeof(Prop));
+            }
+            hero.GetComponent<Actor>().HighResolutionBody = Hidden(Node("HighResolutionBody", hero.transform, typeof(SkinnedMeshRenderer)));
+        }
+
+        // The cutscenes' director camera (Slate), whose render camera carries CinematicCamera and its sky camera; off until a cutscene plays.
+        static void CreateDirectorCamera(Transform r)
+        {
+            GameObject director = Node("DirectorCamera", r, typeof(Camera), typeof(Slate.DirectorCamera), typeof(CinematicCamera));
+            Add<Camera>("SkyCamera", director.transform);
+            foreach (UnityEngine.Behaviour behaviour in director.GetComponentsInChildren<UnityEngine.Behaviour>())
+            {
+                behaviour.enabled = false;
+            }
         }
 
         static void CreateEffects(Transform r, Transform prefabs)

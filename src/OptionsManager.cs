@@ -158,6 +158,8 @@ public class OptionsManager : MonoBehaviour
 			InputControler.Instance.ApplyOptions();
 		if (SoundManager.Instance)
 			SoundManager.Instance.ApplyOptions();
+		if (OutcastBridge.Instance)
+			OutcastBridge.Instance.ApplyVoiceLanguage();
 		if (ResolutionManager.Instance)
 		{
 			if (!startup && ResolutionManager.Instance.Initialized)

@@ -526,6 +526,46 @@ public class OutcastBridge : MonoBehaviour
         public float scaleFactor;
     }
 
+    // Say for the target actor: the voice is the sound soundId (made by SoundCreate from a voice sample), the dialog anim a clip
+    // of the dlganims bundles, the lip-sync data the sentence's; stop: StopSay.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorSay
+    {
+        public string sentenceKey;
+        public int soundId;
+        public string dialogAnim;
+        public bool stop;
+    }
+
+    // The target actor starts (stop: ends) a dialog with the actor interlocutorId.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorDialog
+    {
+        public int interlocutorId;
+        public bool stop;
+    }
+
+    // The target actor enters (stop: leaves) a cinematic.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorCinematic
+    {
+        public bool stop;
+    }
+
+    // The camera goes under (or above) the water surface.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdCameraUnderwater
+    {
+        public bool underwater;
+    }
+
+    // The fly camera takes (or gives back) the view.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdFlyCamera
+    {
+        public bool enable;
+    }
+
     [StructLayout(LayoutKind.Sequential)]
     public struct cmdHUDStatusUpdate
     {
@@ -1093,6 +1133,7 @@ public class OutcastBridge : MonoBehaviour
     {
         if (PieMenu.Instance) PieMenu.Instance.InitializeMenus();
         if (SoundManager.Instance) SoundManager.Instance.StartCoroutine(SoundManager.Instance.PreloadAndRegisterSamples());
+        ApplyVoiceLanguage();
         yield return Actor.StaticInitialization();
         yield return ActOnMainMenuCommand();
     }
@@ -1192,6 +1233,34 @@ public class OutcastBridge : MonoBehaviour
                 break;
 
             case cmdCameraStateUpdate c: if (Cameraman.Instance) Cameraman.Instance.SetStateFromGamePlugin(ref c, TransformOf(c.focusedId)); break;
+            case cmdActorSay c:
+                if (actor && c.stop) actor.StopSay();
+                else if (actor)
+                {
+                    DialogAnimManager dialogs = DialogAnimManager.Instance;
+                    actor.Say(c.sentenceKey, SoundManager.Instance ? SoundManager.Instance.SoundGetAudioSource(c.soundId) : null,
+                        dialogs && c.dialogAnim != null ? dialogs.GetAnimationClip(c.dialogAnim) : null, dialogs ? dialogs.GetLipSyncData(c.sentenceKey) : null);
+                }
+                break;
+            case cmdActorDialog c:
+                if (actor && c.stop) actor.OnStopDialog(ActorOf(c.interlocutorId));
+                else if (actor) actor.OnStartDialog(ActorOf(c.interlocutorId));
+                break;
+            case cmdActorCinematic c:
+                if (actor && c.stop) actor.OnStopCinematic();
+                else if (actor) actor.OnStartCinematic();
+                break;
+            case cmdCameraUnderwater c:
+                if (Cameraman.Instance && c.underwater) Cameraman.Instance.OnGoingUnderwater();
+                else if (Cameraman.Instance) Cameraman.Instance.OnGoingAboveWater();
+                break;
+            case cmdFlyCamera c:
+                if (Cameraman.Instance && FlyCameraController.Instance)
+                {
+                    Cameraman.Instance.IsInFlyMode = c.enable;
+                    FlyCameraController.Instance.enabled = c.enable;
+                }
+                break;
 
             case cmdHUDStatusUpdate c:
                 if (HUD.Instance)
@@ -1682,6 +1751,14 @@ public class OutcastBridge : MonoBehaviour
         FrameNumberSinceLastPause = 0;
         if (pause) pausedTime = Time.time;
         if (OnPauseEvent != null) OnPauseEvent(pause);
+    }
+
+    // The voices are in the language of the Voices option (OptionsManager.Langages order; LanguageId counts None first).
+    public void ApplyVoiceLanguage()
+    {
+        LanguageId language = (LanguageId)(OptionsManager.Instance ? OptionsManager.Instance.GetInt("Voices") + 1 : (int)LanguageId.English);
+        if (SoundManager.Instance) SoundManager.Instance.SetVoiceLanguage(language);
+        if (DialogAnimManager.Instance) DialogAnimManager.Instance.SetVoiceLanguage(language);
     }
 
     public void ExitFromGUI()

@@ -16,8 +16,12 @@ public class PrismEffects : MonoBehaviour
     public float dofFocusPoint;
     public float dofFocusDistance;
 
+    // Stand-in only: the preset last applied, so that a test can see it.
+    public Prism.Utils.PrismPreset preset { get; private set; }
+
     public void SetPrismPreset(Prism.Utils.PrismPreset preset)
     {
+        this.preset = preset;
     }
 
     public void SetDofTransform(Transform transform)

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Slate
 {
     // The sequence itself is an asset that is not here: it is active from Play until Stop
-    // (paused or not), and nothing plays.
+    // (paused or not), and nothing plays; its camera track hands the view to the director camera meanwhile.
     public class Cutscene : MonoBehaviour
     {
         bool mPlaying;
@@ -17,11 +17,13 @@ namespace Slate
         public void Play()
         {
             mPlaying = true;
+            DirectorCamera.current.Activate(true);
         }
 
         public void Stop()
         {
             mPlaying = false;
+            DirectorCamera.current.Activate(false);
         }
 
         public void Pause()

@@ -7,11 +7,15 @@ namespace Slate
     {
         static DirectorCamera sCurrent;
 
-        // Made on first use, as Slate does.
+        // The scene's, else made on first use, as Slate does.
         public static DirectorCamera current
         {
             get
             {
+                if (sCurrent == null)
+                {
+                    sCurrent = FindObjectOfType<DirectorCamera>();
+                }
                 if (sCurrent == null)
                 {
                     GameObject go = new GameObject("DirectorCamera");
@@ -19,6 +23,15 @@ namespace Slate
                     sCurrent = go.AddComponent<DirectorCamera>();
                 }
                 return sCurrent;
+            }
+        }
+
+        // As Slate's Enable and Disable: the behaviours under the director camera (the render camera and what it carries).
+        internal void Activate(bool active)
+        {
+            foreach (Behaviour behaviour in GetComponentsInChildren<Behaviour>())
+            {
+                behaviour.enabled = active;
             }
         }
 
