@@ -42,12 +42,12 @@ namespace Outcast.Tests
         }
 
         // The game's data that is not here: the common voices and lip-sync paks of a language, a dialog anim bundle.
-        void InstallVoices(string language, string suffix, params string[] sentences)
+        static void InstallVoices(string language, string suffix, WorldId world, params string[] sentences)
         {
-            Resources.Register("Voices/" + language + "/Voices0-" + suffix,
+            Resources.Register("Voices/" + language + "/Voices" + (int)world + "-" + suffix,
                 new VoiceDataPak { voices = sentences.Select(s => new AudioClip(s, 2f, AudioClipLoadType.Streaming)).ToArray() });
             PhonemeMarker[] phonemes = { new PhonemeMarker(Phoneme.AE, 0.2f), new PhonemeMarker(Phoneme.B, 0.5f), new PhonemeMarker(Phoneme.None, 0.9f) };
-            Resources.Register("Voices/" + language + "/LipSync0-" + suffix,
+            Resources.Register("Voices/" + language + "/LipSync" + (int)world + "-" + suffix,
                 new LipSyncDataPak { lipsyncData = sentences.Select(s => new LipSyncData(s, phonemes)).ToArray() });
         }
 
@@ -64,6 +64,17 @@ namespace Outcast.Tests
             return animator.GetLayerWeight(animator.GetLayerIndex(layer));
         }
 
+        // The plugin sends the camera state every frame.
+        static void CameraFrames(int count, cmdCameraStateUpdate state)
+        {
+            state.scaleFactor = 1f;
+            for (int i = 0; i < count; i++)
+            {
+                OutcastPlugin.Push(state);
+                Game.Frames(1);
+            }
+        }
+
         static bool Called(string name, params object[] args)
         {
             return OutcastPlugin.Calls.Any(c => c.Name == name && c.Args.SequenceEqual(args));
@@ -72,7 +83,7 @@ namespace Outcast.Tests
         [Fact]
         public void SayTalksWithTheVoiceLipSyncAndBlinksUntilPauseAndStopSay()
         {
-            InstallVoices("English", "en", "farmer_hello");
+            InstallVoices("English", "en", WorldId.None, "farmer_hello");
             InstallBundle("dlganims0", new AnimationClip { name = "talk_hands" });
             StartNewGame();
             Actor npc = CreateNpc();
@@ -156,6 +167,180 @@ namespace Outcast.Tests
             OutcastPlugin.Push(new cmdSoundAmbient { sampleId = -1 });
             Game.Frames(2);
             Assert.True(shot == null && ambient == null && sound.SoundGetAudioSource(3) == null);
+        }
+    
+        [Fact]
+        public void StoryCameraAndCinematicCallsRunTheCutsceneWithItsSnapshotAndBehaviours()
+        {
+            StartNewGame();
+            Actor npc = CreateNpc();
+            Actor hero = Actor.Cutter;
+            GameObject level = new GameObject("cs_arrival");
+            Slate.Cutscene slate = level.AddComponent<Slate.Cutscene>();
+            LegacyCutScene cutScene = level.AddComponent<LegacyCutScene>();
+
+            cmdCameraStateUpdate story = new cmdCameraStateUpdate { cameraState = CameraState.Story, position = new Vector3(5f, 3f, 5f), rotation = Quaternion.identity };
+            OutcastPlugin.Push(hero.pOActor, new cmdActorCinematic());
+            OutcastPlugin.Push(npc.pOActor, new cmdActorCinematic());
+            OutcastPlugin.Push(new cmdCutScene { name = "cs_arrival", evt = cmdCutScene.Events.Started });
+            CameraFrames(10, story);
+            Assert.True(Cameraman.Instance.IsInCinematic);
+            Assert.Same(SoundManager.Instance.cutsceneSnapshot, AudioMixerSnapshot.current);
+            Assert.True(slate.isActive);
+            Assert.Same(cutScene, OutcastBridge.Instance.CurrentCutScene);
+            Assert.Equal(0.05f, Slate.DirectorCamera.current.cam.nearClipPlane);
+            Assert.True(Called("EnableBehavior", npc.pOActor, 0));
+            Assert.True(npc.IsInCinematic && hero.IsInCinematic && hero.LinkedRigidbody.isKinematic);
+            Assert.Equal(story.position, Cameraman.Instance.transform.position);
+
+            OutcastPlugin.Push(new cmdCutScene { name = "cs_arrival", evt = cmdCutScene.Events.Stopped });
+            OutcastPlugin.Push(hero.pOActor, new cmdActorCinematic { stop = true });
+            OutcastPlugin.Push(npc.pOActor, new cmdActorCinematic { stop = true });
+            CameraFrames(10, new cmdCameraStateUpdate { cameraState = CameraState.ThirdPerson });
+            Assert.False(slate.isActive || Cameraman.Instance.IsInCinematic || npc.IsInCinematic || hero.LinkedRigidbody.isKinematic);
+            Assert.Null(OutcastBridge.Instance.CurrentCutScene);
+            Assert.Same(SoundManager.Instance.defaultSnapshot, AudioMixerSnapshot.current);
+            Assert.True(Called("EnableBehavior", npc.pOActor, 1));
+        }
+    
+        [Fact]
+        public void CameraStatesFromThePluginPlaceTheCameraWithProbesShakeFlashAndWaterEffects()
+        {
+            StartNewGame();
+            Actor npc = CreateNpc();
+            Cameraman cameraman = Cameraman.Instance;
+            PrismEffects prism = cameraman.Camera.GetComponent<PrismEffects>();
+            SaveGameManager.DirectoryEntry autosave = SaveGameManager.Instance.DirectoryEntries[SaveGameManager.AutoSaveSlot];
+            Assert.NotEqual(new Texture2D(SaveGameManager.ScreenshotWidth, SaveGameManager.ScreenshotHeight).EncodeToPNG(), autosave.Screenshot.EncodeToPNG());
+
+            // Third person: behind the hero from the best probe, shaking after an explosion, flashing.
+            cmdCameraStateUpdate thirdPerson = new cmdCameraStateUpdate { cameraState = CameraState.ThirdPerson, cameraPositionRelativeToTarget = new Vector3(0f, 1f, -4f) };
+            CameraFrames(150, thirdPerson);
+            Vector3 behind = cameraman.Camera.transform.position - Actor.Cutter.transform.position;
+            Assert.True(behind.z < -2f && behind.y > 1f);
+            OutcastPlugin.Push(new cmdEffectSpawn { effectType = EffectTypes.Explosion, rotation = Quaternion.identity });
+            OutcastPlugin.Push(new cmdEffectSpawn { effectType = EffectTypes.Flash });
+            CameraFrames(2, thirdPerson);
+            Assert.True(cameraman.ShakingNumber > 0 && cameraman.FlashScreenOverlay.enabled && cameraman.FlashScreenOverlay.intensity > 0f);
+            CameraFrames(60, thirdPerson);
+            Assert.False(cameraman.ShakingNumber > 0 || cameraman.FlashScreenOverlay.enabled);
+
+            // First person: at the hero's eyes, the hero's own props hidden.
+            CameraFrames(5, new cmdCameraStateUpdate { cameraState = CameraState.FirstPerson, freeMode = true });
+            Assert.Equal(Actor.Cutter.transform.position + Vector3.up * Cameraman.CameraHeightInFirstPerson, cameraman.transform.position);
+            Assert.False(Prop.CutterHelmet.GetComponentInChildren<Renderer>().enabled);
+            CameraFrames(5, thirdPerson);
+            Assert.True(Prop.CutterHelmet.GetComponentInChildren<Renderer>().enabled);
+
+            // Dialog: where the plugin puts it, facing the speaker's head (1.8 m up for one whose head bone is lower), with the dialog snapshot.
+            Vector3 shot = new Vector3(1f, 1.8f, -1f);
+            CameraFrames(5, new cmdCameraStateUpdate { cameraState = CameraState.Dialogue, position = shot, rotation = Quaternion.identity, focusedId = NpcId });
+            Assert.Equal(shot, cameraman.transform.position);
+            Assert.True(Vector3.Angle(cameraman.transform.forward, npc.transform.position + Vector3.up * 1.8f - shot) < 1f);
+            Assert.Same(SoundManager.Instance.dialogSnapshot, AudioMixerSnapshot.current);
+            CameraFrames(5, thirdPerson);
+            Assert.Same(SoundManager.Instance.defaultSnapshot, AudioMixerSnapshot.current);
+
+            OutcastPlugin.Push(new cmdCameraUnderwater { underwater = true });
+            Game.Frames(1);
+            Assert.Same(cameraman.UnderwaterPrismPreset, prism.preset);
+            OutcastPlugin.Push(new cmdCameraUnderwater { underwater = false });
+            Game.Frames(1);
+            Assert.Same(cameraman.WorldPrismPresets[(int)OutcastBridge.Instance.worldId], prism.preset);
+        }
+    
+        [Fact]
+        public void FlyCameraFliesReportsAndShootsAndCinematicRecordingHidesTheHeroAtTheCamera()
+        {
+            StartNewGame();
+            Camera view = Cameraman.Instance.Camera;
+            OutcastPlugin.Push(new cmdFlyCamera { enable = true });
+            Game.Frames(1);
+            Vector3 start = view.transform.position;
+            Input.SetAxis("1.2", -1f);
+            Game.Frames(30);
+            Input.SetAxis("1.2", 0f);
+            Assert.Equal(2.5f, Vector3.Distance(start, view.transform.position), 2);
+            FlyCameraInfo reported = (FlyCameraInfo)OutcastPlugin.Calls.Last(c => c.Name == "UpdateFlyCamera").Args[0];
+            Assert.True(reported.enable == 1 && reported.position == view.transform.position);
+            Game.Key(KeyCode.Joystick1Button0);
+            Assert.True(File.Exists(Path.Combine(DataRoot, "screenshot_0.png")));
+            OutcastPlugin.Push(new cmdFlyCamera { enable = false });
+            Game.Frames(1);
+            Assert.Equal(0, ((FlyCameraInfo)OutcastPlugin.Calls.Last(c => c.Name == "UpdateFlyCamera").Args[0]).enable);
+
+            // Recording a cutscene: the hero, invisible, follows the director camera for the sound.
+            DebugSettings.Instance.CinematicRecording = true;
+            GameObject level = new GameObject("cs_recorded");
+            level.AddComponent<Slate.Cutscene>();
+            level.AddComponent<LegacyCutScene>();
+            Vector3 heroStart = Actor.Cutter.transform.position;
+            Slate.DirectorCamera.current.transform.position = new Vector3(10f, 4f, 10f);
+            OutcastPlugin.Push(new cmdCutScene { name = "cs_recorded", evt = cmdCutScene.Events.Started });
+            Game.Frames(2);
+            Assert.True(Called("CallCommand", "cutter_invisible"));
+            Assert.False(Cameraman.Instance.GetComponentInChildren<AudioListener>().enabled);
+            Assert.Equal(new Vector3(10f, 24f, 10f), Actor.Cutter.transform.position);
+            OutcastPlugin.Push(new cmdCutScene { name = "cs_recorded", evt = cmdCutScene.Events.Stopped });
+            Game.Frames(2);
+            Assert.Equal(2, OutcastPlugin.Calls.Count(c => c.Name == "CallCommand" && (string)c.Args[0] == "cutter_invisible"));
+            Assert.True(Cameraman.Instance.GetComponentInChildren<AudioListener>().enabled);
+            Assert.Equal(heroStart, Actor.Cutter.transform.position);
+        }
+    
+        [Fact]
+        public void VoicesAndLipSyncFollowTheVoicesOptionAtStartAndWhenChanged()
+        {
+            File.WriteAllLines(OptionsManager.FilePath, new[] { "Voices=" + (int)OptionsManager.Langages.French });
+            foreach (WorldId world in new[] { WorldId.None, WorldId.Ranzaar })
+            {
+                InstallVoices("French", "fr", world, "bonjour" + (int)world);
+                InstallVoices("German", "de", world, "guten_tag" + (int)world);
+            }
+            StartNewGame();
+            Assert.True(Called("RegisterSample", "bonjour0", 0, 2f) && Called("RegisterSample", "bonjour" + (int)WorldId.Ranzaar, 1, 2f));
+            Assert.NotNull(DialogAnimManager.Instance.GetLipSyncData("bonjour0"));
+
+            // The options menu applies a new choice.
+            OptionsManager.Instance.GetOption("Voices").Value = (int)OptionsManager.Langages.German;
+            OptionsManager.Instance.Apply(false);
+            Game.Frames(5);
+            Assert.True(Called("UnregisterSample", "bonjour0") && Called("RegisterSample", "guten_tag0", 0, 2f));
+            Assert.True(Called("RegisterSample", "guten_tag" + (int)WorldId.Ranzaar, 1, 2f));
+            Assert.Null(DialogAnimManager.Instance.GetLipSyncData("bonjour0"));
+            Assert.NotNull(DialogAnimManager.Instance.GetLipSyncData("guten_tag" + (int)WorldId.Ranzaar));
+        }
+
+        // The dialog anim waits for the plugin's own talk to end, except in a story scene.
+        [Theory]
+        [InlineData(CameraState.Story, 1f)]
+        [InlineData(CameraState.ThirdPerson, 0f)]
+        public void DialogAnimPlaysDuringThePluginsTalkOnlyInStoryScenes(CameraState camera, float sayingLayer)
+        {
+            InstallBundle("dlganims0", new AnimationClip { name = "talk_hands" });
+            StartNewGame();
+            Actor npc = CreateNpc();
+            CameraFrames(6, new cmdCameraStateUpdate { cameraState = camera });
+            OutcastPlugin.Push(npc.pOActor, new cmdActorUpdate { isInDialog = true, saying = true, talkPluginRunnung = true, animationSpeed = 1f });
+            OutcastPlugin.Push(npc.pOActor, new cmdActorSay { sentenceKey = "unknown", dialogAnim = "talk_hands" });
+            CameraFrames(20, new cmdCameraStateUpdate { cameraState = camera });
+            Assert.Equal(sayingLayer, Layer(npc.LinkedAnimator, "Saying"));
+        }
+
+        [Fact]
+        public void SoundCommandsForUnknownSamplesAndSoundsPlayNothing()
+        {
+            StartNewGame();
+            OutcastPlugin.Push(new cmdSoundCreateDesc { soundId = 4, sampleId = 99 });
+            OutcastPlugin.Push(new cmdSoundUpdateDesc { soundId = 4, play = 1, volume = 1f, pitch = 1f });
+            OutcastPlugin.Push(new cmdSoundCreateDesc { soundId = 5000, sampleId = 0 });
+            OutcastPlugin.Push(new cmdSoundStop { soundId = 6, destroy = true });
+            Game.Frames(2);
+            Assert.Contains("Error: Audio clip not found.  SampleId = 99  SoundId = 4", Debug.Logged);
+            Assert.DoesNotContain(Debug.Logged, l => l.StartsWith("Error: OutcastBridge"));
+            Assert.Null(SoundManager.Instance.SoundGetAudioSource(4));
+            Assert.Empty(SoundManager.Instance.activeSounds);
+            Assert.False(OutcastPlugin.Calls.Any(c => c.Name == "SetSoundStatus"));
         }
     }
 }
