@@ -30,6 +30,7 @@ namespace UnityEngine
         // Called by the player loop around the frame's OnGUI pass.
         internal static void EngineBeginGUI()
         {
+            GUI.Drawn.Clear();
             current = new Event();
             if (s_Keys.Count > 0)
             {

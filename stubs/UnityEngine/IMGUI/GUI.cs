@@ -1,4 +1,6 @@
 // Stand-in for UnityEngine.GUI (Unity engine, IMGUI): see README.md.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class GUI
@@ -10,8 +12,11 @@ namespace UnityEngine
 
         static GUI()
         {
-            PlayerLoop.EngineReset += () => { s_Skin = null; s_TypedText = null; backgroundColor = Color.white; };
+            PlayerLoop.EngineReset += () => { s_Skin = null; s_TypedText = null; backgroundColor = Color.white; Drawn.Clear(); };
         }
+
+        // Stand-in only: the texts the last OnGUI pass drew (labels, boxes, buttons), what the player reads on screen.
+        public static readonly List<string> Drawn = new List<string>();
 
         public static Color backgroundColor { get; set; } = Color.white;
 
@@ -43,14 +48,17 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text)
         {
+            Drawn.Add(text);
         }
 
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            Drawn.Add(text);
         }
 
         public static void Box(Rect position, string text, GUIStyle style)
         {
+            Drawn.Add(text);
         }
 
         public static void SetNextControlName(string name)

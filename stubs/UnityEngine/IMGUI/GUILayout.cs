@@ -32,11 +32,13 @@ namespace UnityEngine
 
         public static void Label(string text, params GUILayoutOption[] options)
         {
+            GUI.Drawn.Add(text);
         }
 
         // No pointer clicks reach IMGUI headless.
         public static bool Button(string text, params GUILayoutOption[] options)
         {
+            GUI.Drawn.Add(text);
             return false;
         }
 
