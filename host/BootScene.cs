@@ -16,6 +16,10 @@ namespace OutcastHost
         // The worlds' scenes, one per OutcastBridge.WorldId but None, as WorldSettings lists them for the bridge and the viewer.
         public static readonly string[] WorldScenes = Array.FindAll(Enum.GetNames(typeof(OutcastBridge.WorldId)), n => n != "None");
 
+        // DebugSettings.EnvironmentViewer and LinkedProfileConfig as the boot scene is built (Game.Start sets them).
+        public static bool EnvironmentViewer;
+        public static ProfileConfig LinkedProfileConfig;
+
         public static void Create()
         {
             Transform root = new GameObject("Loader").transform;
@@ -23,6 +27,8 @@ namespace OutcastHost
             DebugSettings debug = Add<DebugSettings>("DebugSettings", root);
             debug.CheatKeys = new DebugSettings.CheatKey[0];
             debug.CheatCommandAtLaunch = new DebugSettings.Command[0];
+            debug.EnvironmentViewer = EnvironmentViewer;
+            debug.LinkedProfileConfig = LinkedProfileConfig;
 
             WorldSettings world = Add<WorldSettings>("WorldSettings", root);
             world.SceneInfos = new WorldSettings.SceneInfo[WorldScenes.Length + 1];
@@ -38,6 +44,7 @@ namespace OutcastHost
             resolution.FullscreenResolutions = new List<Vector2>();
 
             Add<InputControler>("InputControler", root);
+            Add<OptionsManager>("OptionsManager", root);
 
             Transform canvas = Ui("BootCanvas", root, typeof(Canvas), typeof(CanvasScaler)).transform;
             Image bumper = AddUi<Image>("Bumper", canvas);

@@ -32,15 +32,19 @@ namespace OutcastHost
         }
 
         // Registers the scenes, loads the boot scene and runs frames until the main menu shows; false if it did not within the cap.
-        public static bool Start(int frameCap = BootFrameCap)
+        // With environmentViewer the boot scene's DebugSettings.EnvironmentViewer is set, and the wait is for the viewer's world;
+        // a profileConfig is linked to DebugSettings as the Inspector would.
+        public static bool Start(int frameCap = BootFrameCap, bool environmentViewer = false, ProfileConfig profileConfig = null)
         {
+            BootScene.EnvironmentViewer = environmentViewer;
+            BootScene.LinkedProfileConfig = profileConfig;
             sReported.Clear();
             // A fresh start: the fade a previous game (a previous test) left running does not hold the menu's fade-in.
             ScreenFader.fadingInProgress = ScreenFader.stopAllRequest = false;
             InstallBlankData();
             RegisterScenes();
             SceneManager.LoadScene(BootScene.Name);
-            return RunUntil(() => MainMenuShown, frameCap);
+            return RunUntil(() => environmentViewer ? ViewerShown : MainMenuShown, frameCap);
         }
 
         // The game ships its sound effects as a bundle that SoundManager cannot do without; the stand-in loads an empty file as an empty bundle.
@@ -73,6 +77,12 @@ namespace OutcastHost
                 return bridge && bridge.worldId != OutcastBridge.WorldId.None && !bridge.IsChangingWorld
                     && WarmUp.Instance && !WarmUp.Instance.WarmingUp && !ScreenFader.fadingInProgress;
             }
+        }
+
+        // The environment viewer has loaded its world and handed the view to the fly camera.
+        public static bool ViewerShown
+        {
+            get { return Viewer.Instance && Cameraman.Instance && Cameraman.Instance.IsInFlyMode; }
         }
 
         public static bool HudShown
@@ -140,6 +150,7 @@ namespace OutcastHost
             string stage = MainMenuShown ? MainMenuStage
                 : HudShown ? "HUD shown"
                 : InWorld ? "world " + OutcastBridge.Instance.worldId + " loaded, warm-up done"
+                : ViewerShown ? "viewer shows " + Viewer.Instance.worldId
                 : null;
             if (stage == null || sReported.Contains(stage))
             {

@@ -125,12 +125,13 @@ namespace OutcastHost
             effects.HoloCharactersMaterial = BlankMaterial("HoloCharacters");
         }
 
-        static void CreateCameraman(Transform r)
+        public static Cameraman CreateCameraman(Transform r)
         {
             GameObject go = Node("Cameraman", r);
             Cameraman cameraman = go.AddComponent<Cameraman>();
+            go.AddComponent<RuntimeQualitySettings>().enabled = false;
             GameObject main = Node("MainCamera", go.transform, typeof(Camera), typeof(AudioListener), typeof(PrismEffects), typeof(SunShafts),
-                typeof(ScreenOverlay), typeof(EnvironmentScanningPostEffect), typeof(FlyCameraController));
+                typeof(ScreenOverlay), typeof(EnvironmentScanningPostEffect), typeof(FlyCameraController), typeof(SSAOPro));
             main.tag = "MainCamera";
             cameraman.Camera = main.GetComponent<Camera>();
             cameraman.FlashScreenOverlay = main.GetComponent<ScreenOverlay>();
@@ -171,6 +172,7 @@ namespace OutcastHost
             }
             cameraman.UnderwaterPrismPreset = new Prism.Utils.PrismPreset { name = "Underwater" };
             cameraman.XRayPrismPreset = new Prism.Utils.PrismPreset { name = "XRay" };
+            return cameraman;
         }
 
         static Cameraman.DistanceSetting Distance(float meters)

@@ -9,7 +9,8 @@ namespace OutcastHost
     {
         const string Usage = "commands: key NAME | type TEXT | click NAME | frames N | quit";
 
-        static int Main()
+        // Arguments: "viewer" starts the environment viewer, "profile" links a ProfileConfig; the game itself reads "cheat" (the console) and "exclusive".
+        static int Main(string[] args)
         {
             // The data folders (Application.dataPath and friends) default to the program's own folder.
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("OUTCAST_DATA")))
@@ -17,9 +18,10 @@ namespace OutcastHost
                 Environment.SetEnvironmentVariable("OUTCAST_DATA", Path.Combine(AppContext.BaseDirectory, "OutcastData"));
             }
 
-            if (!Game.Start())
+            bool viewer = Array.IndexOf(args, "viewer") >= 0;
+            if (!Game.Start(Game.BootFrameCap, viewer, Array.IndexOf(args, "profile") >= 0 ? new ProfileConfig() : null))
             {
-                Console.WriteLine("[host] the main menu did not show within " + Game.BootFrameCap + " frames");
+                Console.WriteLine("[host] " + (viewer ? "the viewer's world" : "the main menu") + " did not show within " + Game.BootFrameCap + " frames");
             }
 
             string line;

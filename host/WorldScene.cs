@@ -14,6 +14,11 @@ namespace OutcastHost
             Transform sun = Node("Sun", world.transform, typeof(Light)).transform;
             sun.rotation = Quaternion.Euler(50f, -30f, 0f);
             world.GetComponent<FogAndLightSetup>().MainLight = sun;
+            // Without the GameManager scene (the environment viewer), the world brings its own camera rig.
+            if (!Cameraman.Instance)
+            {
+                GameManagerScene.CreateCameraman(world.transform).Camera.gameObject.AddComponent<FogAndLightSetup>().MainLight = sun;
+            }
 
             // What the plugin's level data would start with: the hero at the world's origin.
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,

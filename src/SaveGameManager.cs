@@ -64,7 +64,7 @@ public class SaveGameManager : MonoBehaviour
 		}
 	}
 
-	// The options live with the saves: both managers sit on one object that outlives the scenes.
+	// The saves' manager, on an object that outlives the scenes (OptionsManager is in the boot scene: the viewer reads the options too).
 	public static void Create()
 	{
 		if (Instance)
@@ -72,7 +72,6 @@ public class SaveGameManager : MonoBehaviour
 		GameObject go = new GameObject("SaveGameManager");
 		DontDestroyOnLoad(go);
 		go.AddComponent<SaveGameManager>();
-		go.AddComponent<OptionsManager>();
 	}
 
 	public static string SlotPath(int slot, string extension)
