@@ -54,6 +54,8 @@ public class Loader : MonoBehaviour
         SkipMainMenu = false;
         SkipIntro = false;
         DebugSettings.Instance.DemoMode = false;
+        if (DebugSettings.Instance.LinkedProfileConfig != null)
+            StartCoroutine(DebugSettings.Instance.LinkedProfileConfig.StartProfiling());
 
 
 

@@ -1071,6 +1071,8 @@ public class OutcastBridge : MonoBehaviour
         deltaTime = 0f;
         OnPauseEvent = null;
         OnSystemPauseEvent = null;
+        // The "cheat" command-line argument (DebugSettings.Command.ExecuteEvenWithNoCheatCommandLineArg), as ResolutionManager reads "exclusive".
+        cheatMode = Array.IndexOf(Environment.GetCommandLineArgs(), "cheat") >= 0;
 
         if (ActorsInstancesRoot == null) ActorsInstancesRoot = NewRoot("ActorsInstances");
         if (ObjectInstancesRoot == null) ObjectInstancesRoot = NewRoot("ObjectInstances");
@@ -1110,6 +1112,9 @@ public class OutcastBridge : MonoBehaviour
 
     void Update()
     {
+        // Unity keeps a pad that was unplugged in the list with an empty name: while the player was on it, the game waits for it.
+        string[] pads = Input.GetJoystickNames();
+        if (InputControler.Instance) InputControler.Instance.ShowPadDisconnected(InputControler.Instance.IsUsingJoypad && pads.Length > 0 && Array.TrueForAll(pads, string.IsNullOrEmpty));
         deltaTime = paused ? 0f : Time.deltaTime;
         OutcastPlugin.Update(InputControler.Instance ? (object)InputControler.Instance.BufferForPlugin : null, deltaTime);
         if (!paused)
