@@ -1,0 +1,337 @@
+using System;
+using System.IO;
+using System.Linq;
+using OutcastHost;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Outcast.Tests
+{
+    // Step 12: the environment viewer (J3), input (J5), the console (J45), the debug settings (J46), profiling (J47).
+    public class DebugJobsTests : EngineTest
+    {
+        static void StartInWorld()
+        {
+            Assert.True(Game.Start());
+            Assert.True(Game.Click("NewGameButton"));
+            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
+        }
+
+        static int Sent(string command)
+        {
+            return OutcastPlugin.Calls.Count(c => c.Name == "CallCommand" && (string)c.Args[0] == command);
+        }
+
+        // What the bridge handed the plugin last, after the keys were held for two frames.
+        static InputsForPlugin Hold(params KeyCode[] keys)
+        {
+            foreach (KeyCode key in keys) Input.SetKey(key, true);
+            Game.Frames(2);
+            InputsForPlugin inputs = (InputsForPlugin)OutcastPlugin.Inputs;
+            foreach (KeyCode key in keys) Input.SetKey(key, false);
+            Game.Frames(1);
+            return inputs;
+        }
+
+        static void Enter(string line)
+        {
+            Game.Type(line);
+            Game.Key(KeyCode.Return);
+        }
+
+        static bool Drawn(string start)
+        {
+            return GUI.Drawn.Any(t => t.StartsWith(start));
+        }
+
+        [Fact]
+        public void EnvironmentViewerLoadsItsWorldAndTogglesItsToolsOnTheirKeys()
+        {
+            Assert.True(Game.Start(Game.BootFrameCap, environmentViewer: true));
+            Assert.NotNull(GameObject.Find("Shamazaar"));
+            Assert.False(SaveGameManager.Instance || OutcastBridge.Instance);
+            Assert.True(OptionsManager.Instance && OptionsManager.Instance.Loaded);
+            Assert.True(Cameraman.Instance.IsPausedInFlyMode);
+            Assert.True(FlyCameraController.Instance.enabled);
+            Assert.False(ScreenFader.Instance.gameObject.activeSelf);
+            Assert.Matches(@"^\d+\.\d\d ms \d+\.\d\d fps GC=", GUI.Drawn.Single());
+
+            int vSync = QualitySettings.vSyncCount;
+            Game.Key(KeyCode.V);
+            Assert.NotEqual(vSync, QualitySettings.vSyncCount);
+            Game.Key(KeyCode.F12);
+            Assert.Empty(GUI.Drawn);
+
+            RuntimeQualitySettings quality = Cameraman.Instance.GetComponent<RuntimeQualitySettings>();
+            Game.Key(KeyCode.Joystick1Button3);
+            Assert.True(quality.enabled);
+            Assert.False(FlyCameraController.Instance.enabled);
+            Assert.Contains("Vsync " + QualitySettings.vSyncCount, GUI.Drawn);
+            Assert.Contains("SSAO ON", GUI.Drawn);
+            Game.Key(KeyCode.Joystick1Button3);
+            Assert.False(quality.enabled);
+
+            // The world menu: the pad's d-pad moves down one world, button 0 loads it.
+            Game.Key(KeyCode.Joystick1Button1);
+            Assert.Equal(Enum.GetNames(typeof(OutcastBridge.WorldId)).Skip(1), GUI.Drawn);
+            Input.SetAxis("0.7", -1f);
+            Game.Frames(1);
+            Input.SetAxis("0.7", 0f);
+            Game.Key(KeyCode.Joystick1Button0);
+            Assert.True(Drawn("Loading "));
+            Assert.True(Game.RunUntil(() => GameObject.Find("Okasankaar") && Game.ViewerShown, 300));
+            Assert.Null(GameObject.Find("Shamazaar"));
+            Assert.Equal(OutcastBridge.WorldId.Okasankaar, Viewer.Instance.worldId);
+            Assert.DoesNotContain(Debug.Logged, line => line.StartsWith("Exception"));
+        }
+
+        [Fact]
+        public void HeldKeysReachThePluginAndFunctionKeysBecomeCommands()
+        {
+            StartInWorld();
+            InputsForPlugin inputs = Hold(KeyCode.W, KeyCode.D, KeyCode.Space, KeyCode.LeftShift);
+            Assert.Equal(-1f, inputs.moveY);
+            Assert.Equal(1f, inputs.moveX);
+            Assert.True(inputs.jump && inputs.sprint);
+            Assert.False(inputs.crouch || inputs.isUsingJoypad);
+            Assert.Equal(1f, inputs.mouseSensitivity);
+            Assert.False(Hold().jump);
+
+            Game.Key(KeyCode.F5);
+            Game.Key(KeyCode.F10);
+            Assert.Equal(1, Sent("KEY_F5"));
+            Assert.Equal(1, Sent("KEY_F10"));
+        }
+
+        [Fact]
+        public void BoundKeysMouseSensitivityAndCameraInversionComeFromTheOptions()
+        {
+            StartInWorld();
+            OptionsManager options = OptionsManager.Instance;
+            options.GetOption("Jump").Value = (int)KeyCode.J;
+            options.GetOption("MoveForward").Value = (int)KeyCode.UpArrow;
+            options.GetOption("MouseSensitivity").Value = 4;
+            options.GetOption("InvertCameraYAxist").Value = 1;
+            options.Apply(false);
+
+            Assert.False(Hold(KeyCode.Space, KeyCode.W).jump);
+            InputsForPlugin inputs = Hold(KeyCode.J, KeyCode.UpArrow);
+            Assert.True(inputs.jump);
+            Assert.Equal(-1f, inputs.moveY);
+            Assert.Equal(2f, inputs.mouseSensitivity);
+            Input.SetAxis("0.5", 0.5f);
+            Assert.Equal(-0.5f, Hold().cameraY);
+        }
+
+        [Theory]
+        [InlineData("Controller (Xbox One For Windows)", KeyCode.JoystickButton0, KeyCode.JoystickButton6)]
+        [InlineData("Wireless Controller", KeyCode.JoystickButton1, KeyCode.JoystickButton13)]
+        public void PadButtonsAndSticksFollowThePadsLayout(string pad, KeyCode jump, KeyCode select)
+        {
+            StartInWorld();
+            Input.SetJoystickNames(pad);
+            Input.SetAxis("0.2", 1f);
+            InputsForPlugin inputs = Hold(jump, select);
+            Assert.True(inputs.jump && inputs.select && inputs.isUsingJoypad);
+            Assert.Equal(1f, inputs.moveY);
+        }
+
+        [Fact]
+        public void FunctionKeysWaitUntilThePlayerIsFree()
+        {
+            StartInWorld();
+            OutcastPlugin.Push(new OutcastBridge.cmdPauseMenuShow());
+            Game.Frames(1);
+            Game.Key(KeyCode.F1);
+            Assert.Equal(0, Sent("KEY_F1"));
+
+            PieMenu.Instance.Show(PieMenu.Instance.CurrentId, false);
+            OutcastBridge.Instance.Pause(false);
+            OutcastBridge.Instance.StartCoroutine(ScreenFader.Instance.FadeOut(1f));
+            Game.Key(KeyCode.F1);
+            Assert.Equal(0, Sent("KEY_F1"));
+            Assert.True(Game.RunUntil(() => !ScreenFader.fadingInProgress, 120));
+            Game.Key(KeyCode.F1);
+            Assert.Equal(1, Sent("KEY_F1"));
+        }
+
+        [Fact]
+        public void AnUnpluggedPadPausesTheGameOnABlinkingMessageUntilItIsBack()
+        {
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.csv"), "Key,English\nMenuContinue,Press a button to continue\n");
+            StartInWorld();
+            Input.SetJoystickNames("Controller");
+            Input.SetAxis("0.1", 1f);
+            Game.Frames(2);
+            Input.SetAxis("0.1", 0f);
+            Input.SetJoystickNames("");
+            Game.Frames(2);
+
+            GameObject message = GUIManager.Instance.SystemText;
+            Text text = message.GetComponent<Text>();
+            Assert.True(message.activeSelf && OutcastBridge.paused);
+            Assert.Equal("Press a button to continue", text.text);
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "SystemPause" && (int)c.Args[0] == 1);
+            float alpha = text.color.a;
+            Game.Frames(10);
+            Assert.NotEqual(alpha, text.color.a);
+
+            Input.SetJoystickNames("Controller");
+            Game.Frames(1);
+            Assert.False(message.activeSelf || OutcastBridge.paused);
+        }
+
+        [Fact]
+        public void WithCheatModeF3OpensTheConsoleThatRunsWhatIsTyped()
+        {
+            StartInWorld();
+            OutcastBridge.Instance.cheatMode = true;
+            Game.Key(KeyCode.F3);
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "CaptureConsoleLog" && (int)c.Args[0] == 1);
+
+            Enter("give_all");
+            Enter("invincibility");
+            Assert.Equal(1, Sent("give_all"));
+            Assert.Contains("<color=#FFFF40FF>give_all</color>\n<color=#FFFF40FF>invincibility</color>\n", GUI.Drawn);
+
+            // Up twice walks back to the first line, Down to the second; an empty line does nothing.
+            Game.Key(KeyCode.UpArrow);
+            Game.Key(KeyCode.UpArrow);
+            Game.Key(KeyCode.DownArrow);
+            Game.Key(KeyCode.Return);
+            Assert.Equal(2, Sent("invincibility"));
+            int calls = OutcastPlugin.Calls.Count;
+            Enter("");
+            Assert.Equal(calls, OutcastPlugin.Calls.Count);
+
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(DataRoot);
+            try
+            {
+                Enter("dump");
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
+            Assert.Contains("give_all", File.ReadAllText(Path.Combine(DataRoot, "Outcast Console Dump.txt")));
+            Enter("clear");
+            Assert.Contains("", GUI.Drawn);
+            Assert.DoesNotContain(GUI.Drawn, t => t.Contains("give_all"));
+
+            Game.Key(KeyCode.Escape);
+            Assert.False(ConsoleGUI.Instance.enabled);
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "CaptureConsoleLog" && (int)c.Args[0] == 0);
+        }
+
+        [Fact]
+        public void ConsoleScriptCommandsDoTheirWork()
+        {
+            StartInWorld();
+            Game.Key(KeyCode.F3);
+            Game.Frames(1);
+            Assert.False(ConsoleGUI.Instance);
+            OutcastBridge.Instance.cheatMode = true;
+            Game.Key(KeyCode.F3);
+
+            Enter("disableActorsCommand");
+            Enter("disableProps");
+            Assert.False(OutcastBridge.Instance.ActorsInstancesRoot.activeSelf || OutcastBridge.Instance.ObjectInstancesRoot.activeSelf);
+            Enter("disableActorsCommand");
+            Assert.True(OutcastBridge.Instance.ActorsInstancesRoot.activeSelf);
+
+            // Each world in turn: the plugin loads it on "game <world>", then the console saves it in the world's slot.
+            Enter("createSaveGames");
+            Assert.Equal(1, Sent("game temples"));
+            OutcastPlugin.Push(new OutcastBridge.cmdWorldChange { worldId = OutcastBridge.WorldId.Shamazaar });
+            Assert.True(Game.RunUntil(() => SaveGameManager.Instance.DirectoryEntries[1].Exist, 600));
+            Assert.True(Game.RunUntil(() => Sent("game marches") == 1, 120));
+            Assert.False(SaveGameManager.Instance.DirectoryEntries[2].Exist);
+
+            Enter("messageBox");
+            Game.Frames(30);
+            Assert.Equal("Do you really want to call the MainMenu ?", PieMenu.Instance.TitleText.text);
+            PieMenuButton yes = PieMenu.Instance.PieMenuButtons.Single(b => b.gameObject.activeInHierarchy && b.NormalText.text == "Yes");
+            Assert.True(Game.Click(yes.name));
+            Assert.True(Game.RunUntil(() => Game.MainMenuShown, 600));
+        }
+
+        [Fact]
+        public void DebugSettingsFlagsChangeWhatTheScriptsDo()
+        {
+            StartInWorld();
+            DebugSettings debug = DebugSettings.Instance;
+
+            // DemoMode: the pad's Select reaches the plugin only with Left Control held.
+            debug.DemoMode = true;
+            Assert.False(Hold(KeyCode.JoystickButton6).select);
+            Assert.True(Hold(KeyCode.JoystickButton6, KeyCode.LeftControl).select);
+
+            // RemoveCutterHelmet: the eye shield stays open when the plugin closes it.
+            Transform shield = Actor.Cutter.EyeShieldTransform;
+            var closed = new OutcastBridge.cmdActorUpdate { flags = OutcastBridge.cmdActorUpdate.ActorUpdateFlags.eyeShieldClosed, animationSpeed = 1f };
+            for (int i = 0; i < 30; i++)
+            {
+                OutcastPlugin.Push(Actor.Cutter.pOActor, closed);
+                Game.Frames(1);
+            }
+            Assert.True(Quaternion.Angle(Quaternion.Euler(-15f, 0f, 0f), shield.localRotation) < 1f);
+            debug.RemoveCutterHelmet = true;
+            for (int i = 0; i < 30; i++)
+            {
+                OutcastPlugin.Push(Actor.Cutter.pOActor, closed);
+                Game.Frames(1);
+            }
+            Assert.True(Quaternion.Angle(Quaternion.Euler(-160f, 0f, 0f), shield.localRotation) < 1f);
+
+            // CinematicRecording: a cinematic camera hides the hero (the plugin's "cutter_invisible") and carries it along.
+            GameObject camera = new GameObject("CinematicCamera");
+            camera.AddComponent<Camera>();
+            new GameObject("Sky").AddComponent<Camera>().transform.SetParent(camera.transform, false);
+            camera.SetActive(false);
+            camera.AddComponent<CinematicCamera>();
+            camera.SetActive(true);
+            Game.Frames(1);
+            Assert.Equal(0, Sent("cutter_invisible"));
+            camera.SetActive(false);
+            debug.CinematicRecording = true;
+            camera.transform.position = new Vector3(10f, 0f, 0f);
+            Vector3 before = Actor.Cutter.transform.position;
+            camera.SetActive(true);
+            Game.Frames(1);
+            Assert.Equal(1, Sent("cutter_invisible"));
+            Assert.Equal(new Vector3(10f, 20f, 0f), Actor.Cutter.transform.position);
+            camera.SetActive(false);
+            Assert.Equal(2, Sent("cutter_invisible"));
+            Assert.Equal(before, Actor.Cutter.transform.position);
+        }
+
+        [Fact]
+        public void ProfilingPlaysEachWorldsMoviesOneAfterTheOther()
+        {
+            ProfileConfig profile = new ProfileConfig();
+            Assert.True(Game.Start(Game.BootFrameCap, profileConfig: profile));
+            Assert.True(Game.RunUntil(() => Sent("invincibility") == 1, 700));
+            Assert.Equal(1, Sent("game temples"));
+            Game.Frames(600);
+            Assert.Equal(0, Sent("play vent_camp"));
+
+            OutcastPlugin.Push(new OutcastBridge.cmdWorldChange { worldId = OutcastBridge.WorldId.Shamazaar });
+            Assert.True(Game.RunUntil(() => Sent("play vent_camp") == 1, 900));
+            Assert.Equal(0, Sent("play stairs_up"));
+            Assert.True(Game.RunUntil(() => Sent("play stairs_up") == 1, 200));
+            string[] commands = OutcastPlugin.Calls.Where(c => c.Name == "CallCommand").Select(c => (string)c.Args[0]).ToArray();
+            Assert.Equal(new[] { "invincibility", "game temples", "play vent_camp", "play stairs_up" }, commands);
+        }
+
+        [Fact]
+        public void DisplayStatsShowsTheFrameTimeAndMemory()
+        {
+            StartInWorld();
+            new GameObject("Stats").AddComponent<DisplayStats>();
+            Game.Frames(120);
+            Assert.Contains(GUI.Drawn, t => t.StartsWith("16.6") && t.Contains(" ms 6") && t.Contains(" fps GC=") && t.EndsWith("MB"));
+        }
+    }
+}
