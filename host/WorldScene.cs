@@ -7,8 +7,6 @@ namespace OutcastHost
     public static class WorldScene
     {
         public const int HeroId = 1;
-        // Off the origin: an actor at exactly (0, 0, 0) is one the plugin has not placed yet, and Actor.Update disables it.
-        public static readonly Vector3 HeroStart = new Vector3(0f, 0f, -1f);
 
         public static void Create(string name)
         {
@@ -24,7 +22,7 @@ namespace OutcastHost
 
             // What the plugin's level data would start with: the hero at the world's origin.
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,
-                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, position = HeroStart, rotation = Quaternion.identity });
+                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, rotation = Quaternion.identity });
             world.AddComponent<LevelStart>();
         }
     }

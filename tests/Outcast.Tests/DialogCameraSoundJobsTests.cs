@@ -14,6 +14,7 @@ namespace Outcast.Tests
     public class DialogCameraSoundJobsTests : EngineTest
     {
         const int NpcId = 2;
+        static readonly Vector3 HeroStart = new Vector3(0f, 0f, -1f);
 
         static void StartNewGame()
         {
@@ -21,10 +22,15 @@ namespace Outcast.Tests
             NewGame();
         }
 
+        // The plugin then places the hero off the origin (an actor at exactly zero is one not placed yet, which Actor.Update disables).
         static void NewGame()
         {
             Assert.True(Game.Click("NewGameButton"));
             Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
+            OutcastPlugin.Push(Handle(WorldScene.HeroId), new cmdObjectUpdatePosition { position = HeroStart, rotation = Quaternion.identity });
+            OutcastPlugin.Push(Handle(WorldScene.HeroId), new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f });
+            Game.Frames(1);
+            Assert.True(Actor.Cutter.isActiveAndEnabled);
         }
 
         static IntPtr Handle(int id)
@@ -41,7 +47,7 @@ namespace Outcast.Tests
             return OutcastBridge.Instance.GetObjectInstance(NpcId).actor;
         }
 
-        // The game's data that is not here: the common voices and lip-sync paks of a language, a dialog anim bundle.
+        // The game's data that is not here: a language's voices and lip-sync paks for a world (None: the common ones), a bundle.
         static void InstallVoices(string language, string suffix, WorldId world, params string[] sentences)
         {
             Resources.Register("Voices/" + language + "/Voices" + (int)world + "-" + suffix,
@@ -152,12 +158,16 @@ namespace Outcast.Tests
             AudioSource ambient = sound.ambientSounds.Single();
             Assert.True(ambient.isPlaying && ambient.loop && ambient.maxDistance == 50f);
 
-            // A system pause holds every sound.
-            OutcastBridge.Instance.SystemPause(true);
+            // The system pause of an unplugged pad holds every sound.
+            Input.SetJoystickNames("Controller");
+            Input.SetAxis("0.1", 1f);
+            Game.Frames(1);
+            Input.SetAxis("0.1", 0f);
+            Input.SetJoystickNames("");
             Game.Frames(60);
             Assert.False(shot.isPlaying || lava.isPlaying || ambient.isPlaying);
             Assert.False(Called("SetSoundStatus", 3, 0, 0));
-            OutcastBridge.Instance.SystemPause(false);
+            Input.SetJoystickNames("Controller");
             Game.Frames(1);
             Assert.True(shot.isPlaying && lava.isPlaying && ambient.isPlaying);
 
