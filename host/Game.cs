@@ -52,6 +52,12 @@ namespace OutcastHost
             {
                 File.WriteAllBytes(Path.Combine(bundles, "sfx"), new byte[0]);
             }
+            // The game's terms, for I2's LocalizationManager.
+            string terms = Path.Combine(Application.streamingAssetsPath, "I2Languages.csv");
+            if (!File.Exists(terms))
+            {
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "I2Languages.csv"), terms);
+            }
         }
 
         // The main menu waits for a choice with a button selected, and the GameManager scene is loaded.

@@ -60,7 +60,12 @@ namespace OutcastHost
             CreateOnboardComputer(canvas, prefabs);
 
             ImageViewer viewer = AddUi<ImageViewer>("ImageViewer", canvas);
-            viewer.ImageNames = new string[0];
+            // The documents' art is not here: a blank placeholder under each name the viewer lists.
+            viewer.ImageNames = new[] { "Document" };
+            foreach (string image in viewer.ImageNames)
+            {
+                Resources.Register("Images/" + image, BlankSprite(image));
+            }
             viewer.ImageView = AddUi<Image>("ImageView", viewer.transform);
             viewer.WaitImage = AddUi<Image>("Wait", viewer.transform).transform;
             Hidden(viewer.ImageView.gameObject);
@@ -349,6 +354,11 @@ namespace OutcastHost
             {
                 map.SizePerWorld[i] = new Vector2(4096f, 4096f);
             }
+            // The worlds' map materials are not here: a blank placeholder under each name Map loads.
+            foreach (string world in BootScene.WorldScenes)
+            {
+                Resources.Register("Maps/" + world + "Map", BlankMaterial(world + "Map"));
+            }
             map.MiniMapCameraYOffset = 100f;
             map.FullScreenMapCameraYOffset = 300f;
             map.FullScreenMapCameraXAngle = 60f;
@@ -451,7 +461,7 @@ namespace OutcastHost
             soldierHud.SoldierDeadIcon = BlankSprite("SoldierDead");
             gui.SoldierHUDPrefab = soldierHud.gameObject;
 
-            PropHUD propHud = AddUi<PropHUD>("PropHUD", prefabs);
+            PropHUD propHud = Ui("PropHUD", prefabs, typeof(GEAnim), typeof(InOutAnimation), typeof(PropHUD)).GetComponent<PropHUD>();
             propHud.TitleRoot = Ui("TitleRoot", propHud.transform);
             propHud.TitleText = Label("Title", propHud.TitleRoot.transform);
             gui.PropHUDPrefab = propHud.gameObject;

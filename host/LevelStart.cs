@@ -12,7 +12,7 @@ namespace OutcastHost
             if (!OutcastBridge.Instance || OutcastBridge.Instance.IsChangingWorld || WarmUp.Instance.WarmingUp)
                 return;
             OutcastPlugin.Push((IntPtr)WorldScene.HeroId, new OutcastBridge.cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f });
-            OutcastPlugin.Push(new OutcastBridge.cmdHUDStatusUpdate { life = 1f, airLevel = 1f, isVisible = true });
+            OutcastPlugin.Push(new OutcastBridge.cmdHUDStatusUpdate { life = 100f, airLevel = 100f, isVisible = true });
             enabled = false;
         }
     }

@@ -850,6 +850,30 @@ public class OutcastBridge : MonoBehaviour
         public Board.Flags flags;
     }
 
+    // The in-game document viewer (ImageViewer.Show); an empty name closes it.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdImageViewerShow
+    {
+        public string name;
+    }
+
+    // The pickup icons: an icon (PickupHUD.AddItem), or O2 used (OnO2Used), or clear (RemoveAllItems).
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdPickupHUD
+    {
+        public string representationName;
+        public bool o2Used;
+        public bool clear;
+    }
+
+    // Target: the prop; its label (Prop.ShowHUD).
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdPropShowHUD
+    {
+        public bool visible;
+        public string text;
+    }
+
     [StructLayout(LayoutKind.Sequential)]
     public struct cmdCutScene
     {
@@ -1240,6 +1264,14 @@ public class OutcastBridge : MonoBehaviour
                 }
                 break;
             case cmdBoardMessage c: if (Board.Instance) Board.Instance.AddMessage(c.message, c.duration, c.flags); break;
+            case cmdImageViewerShow c: if (ImageViewer.Instance) ImageViewer.Instance.Show(c.name); break;
+            case cmdPickupHUD c:
+                if (!PickupHUD.Instance) break;
+                if (c.clear) PickupHUD.Instance.RemoveAllItems();
+                else if (c.o2Used) PickupHUD.Instance.OnO2Used();
+                else PickupHUD.Instance.AddItem(c.representationName);
+                break;
+            case cmdPropShowHUD c: if (target != null && target.prop) target.prop.ShowHUD(c.visible, c.text); break;
 
             case cmdBulletSpawn c: if (WeaponManager.Instance) WeaponManager.Instance.SpawnBullet(c.id, ref c, handle); break;
             case cmdBulletUpdate c: if (WeaponManager.Instance) WeaponManager.Instance.UpdateBullet(c.id, ref c); break;
