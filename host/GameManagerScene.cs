@@ -16,6 +16,8 @@ namespace OutcastHost
 
         // The template the plugin names when it creates the player.
         public const string HeroTemplate = "Cutter";
+        public const string HumanTemplate = "Talan";
+        public const string PropTemplate = "Crate";
 
         public static void Create()
         {
@@ -30,7 +32,13 @@ namespace OutcastHost
             bridge.NavigatorPrefab = Node("Navigator", prefabs, typeof(NavMeshAgent), typeof(NavMeshObstacle), typeof(Navigator));
             bridge.CharactersToRegister = Node("CharactersToRegister", r);
             CreateHero(bridge.CharactersToRegister.transform);
+            // The other humans the plugin creates (Talans, soldiers): the same humanoid under its own template name.
+            GameObject human = UnityEngine.Object.Instantiate(bridge.CharactersToRegister.transform.Find(HeroTemplate).gameObject);
+            human.name = HumanTemplate;
+            human.transform.SetParent(bridge.CharactersToRegister.transform, false);
             bridge.PropsToRegister = Node("PropsToRegister", r);
+            // A plain prop: a mesh the plugin places, labels and hands around.
+            Hidden(Node(PropTemplate, bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Prop)));
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };

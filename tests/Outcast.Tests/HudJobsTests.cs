@@ -287,5 +287,192 @@ namespace Outcast.Tests
             Assert.Equal("The army is short of money\n\nNo food convoy runs to Okasankaar\n\nNo food convoy runs to Talanzaar\n\n"
                 + "A money convoy is on its way\n\nNo iridium convoy runs\n\n", analytics.Events.text);
         }
+
+        // The plugin's third-person camera, a few frames: behind the hero, looking ahead.
+        static void CameraBehindHero(int frames = 30)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                OutcastPlugin.Push(new OutcastBridge.cmdCameraStateUpdate { cameraState = OutcastBridge.CameraState.ThirdPerson, target = new Vector3(0f, 1.5f, 0f),
+                    cameraPositionRelativeToTarget = new Vector3(0f, 1f, -4f), rotation = Quaternion.identity });
+                Game.Frames(1);
+            }
+        }
+
+        static Actor CreateHuman(int id, OutcastBridge.ActorTypes type, OutcastBridge.ActorDramaFlags flags, Vector3 position)
+        {
+            OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = id, templateName = "Talan", name = "Talan" + id, type = type, dramaFlags = flags, position = position, rotation = Quaternion.identity });
+            OutcastPlugin.Push((IntPtr)id, new OutcastBridge.cmdActorUpdate { relationship = 0.5f, animationSpeed = 1f });
+            Game.Frames(2);
+            return OutcastBridge.Instance.GetObjectInstance(id).actor;
+        }
+
+        [Fact]
+        public void J19MapShowsTheWorldMapScanningAndTheMarkers()
+        {
+            NewGame();
+            CreateHuman(2, OutcastBridge.ActorTypes.Farmer, OutcastBridge.ActorDramaFlags.Important | OutcastBridge.ActorDramaFlags.FireEssence, new Vector3(10f, 0f, 20f));
+            CreateHuman(3, OutcastBridge.ActorTypes.Soldier, 0, new Vector3(-5f, 0f, 5f));
+            OutcastPlugin.Push(new OutcastBridge.cmdMapShow { visible = true, scanning = true });
+            Game.Frames(60);
+            Map map = Map.Instance;
+            Assert.True(map.IsVisible);
+            Assert.Equal("RanzaarMap", map.GetComponent<MeshRenderer>().material.name);
+            Assert.True(map.MiniMapInOutAnimation.gameObject.activeInHierarchy);
+            Assert.Same(map.MiniMapRenderTexture, map.MiniMapRawImage.texture);
+            Assert.Same(map.MiniMapRenderTexture, Cameraman.Instance.MapCamera.targetTexture);
+            Assert.True(Cameraman.Instance.MapCamera.gameObject.activeSelf);
+            Assert.True(map.ScanningText.gameObject.activeSelf);
+            Assert.True(Cameraman.Instance.EnvironmentScanningEffect.enabled);
+            var markers = GUIManager.Instance.GetComponentsInChildren<MapMarker>().ToDictionary(m => m.Type);
+            Assert.Equal(new Vector3(0f, 3f, 0f), markers[MapMarker.Types.Player].transform.position);
+            Assert.Equal(new Vector3(10f, 3f, 20f), markers[MapMarker.Types.FireEssence].transform.position);
+            Assert.Equal("RedMarker", markers[MapMarker.Types.FireEssence].GetComponent<Renderer>().material.name);
+            Assert.True(markers.ContainsKey(MapMarker.Types.Grey));
+
+            OutcastPlugin.Push(new OutcastBridge.cmdMapShow { fullscreen = true });
+            Game.Frames(30);
+            Assert.True(map.FullScreenMapVisible);
+            Assert.True(map.FullScreenMapInOutAnimation.gameObject.activeInHierarchy);
+            Assert.Same(map.FullMapRenderTexture, Cameraman.Instance.MapCamera.targetTexture);
+            Assert.False(map.ScanningText.gameObject.activeSelf);
+            OutcastPlugin.Push(new OutcastBridge.cmdMapShow { visible = false });
+            Game.Frames(40);
+            Assert.False(Cameraman.Instance.MapCamera.gameObject.activeSelf);
+            Assert.False(map.FullScreenMapInOutAnimation.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void J20HudStatusShowsBarsWeaponAndContextualAction()
+        {
+            NewGame();
+            HUD hud = HUD.Instance;
+            Status(new OutcastBridge.cmdHUDStatusUpdate { life = 20f, airLevel = 10f, o2Number = 2, weaponType = OutcastBridge.ObjectTypes.TracerGun, ammoNumber = 30, weaponLevelNumber = 2,
+                contextualAction = OutcastBridge.ContextualActions.SwimUnderWater, contextualActionIconeId = OutcastBridge.ContextualActionIconeIDs.Dive });
+            Assert.True(hud.RightPanelInOutAnimation.gameObject.activeInHierarchy);
+            Assert.Equal(0.2f, hud.LifeBarImage.fillAmount);
+            Assert.True(hud.LifeBarBlinkImagesColor.enabled);
+            Assert.True(hud.O2Bar.activeSelf);
+            Assert.Equal(0.1f, hud.O2BarImage.fillAmount);
+            Assert.True(hud.O2BarBlinkImagesColor.enabled);
+            Assert.Equal("2", hud.O2BottleText.text);
+            Assert.Equal("HudWeapon2", hud.WeaponImage.sprite.name);
+            Assert.Equal(" Lv 2", hud.WeaponLevelText.text);
+            Assert.Equal("30", hud.AmmoText.text);
+            Assert.True(hud.ContextualActionBackground.gameObject.activeInHierarchy);
+            Assert.Equal("ContextualAction1", hud.ContextualActionImage.sprite.name);
+            Assert.True(hud.ContextualActionJumpButton.activeSelf);
+            Assert.False(hud.ContextualActionMainButton.activeSelf);
+
+            // Healthy, dry and bare-handed: no blinking, no O2, no weapon; the "under" icon shows the swim-down hint.
+            Status(new OutcastBridge.cmdHUDStatusUpdate { life = 90f, airLevel = 100f, contextualActionIconeId = OutcastBridge.ContextualActionIconeIDs.Under });
+            Assert.False(hud.LifeBarBlinkImagesColor.enabled);
+            Assert.False(hud.O2Bar.activeSelf);
+            Assert.False(hud.WeaponImage.gameObject.activeSelf);
+            Assert.True(hud.ContextualActionSwimDownButton.activeSelf);
+            Assert.False(hud.ContextualActionJumpButton.activeSelf);
+            OutcastPlugin.Push(new OutcastBridge.cmdHUDStatusUpdate { life = 90f });
+            Game.Frames(1);
+            Assert.False(hud.StatusGameObject.activeSelf);
+        }
+
+        [Fact]
+        public void J23WorldSpaceHudsShowNpcCardSoldierBarPropLabelAndPickups()
+        {
+            NewGame();
+            CameraBehindHero(2);
+            Actor talan = CreateHuman(2, OutcastBridge.ActorTypes.Farmer, OutcastBridge.ActorDramaFlags.Important | OutcastBridge.ActorDramaFlags.WateEssence, new Vector3(0f, 0f, 6f));
+            Actor soldier = CreateHuman(3, OutcastBridge.ActorTypes.Soldier, 0, new Vector3(3f, 0f, 8f));
+            OutcastPlugin.Push((IntPtr)2, new OutcastBridge.cmdActorUpdate { relationship = 0.8f, animationSpeed = 1f });
+            OutcastPlugin.Push((IntPtr)3, new OutcastBridge.cmdActorUpdate { isFighting = true, inOrangeAlert = true, animationSpeed = 1f });
+            CameraBehindHero();
+            ActorHUD card = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<ActorHUD>());
+            Assert.Same(talan, card.LinkedActor);
+            Assert.Equal("Farmer", card.TitleText.text);
+            Assert.Equal("Water essence", card.DescriptionText.text);
+            Assert.Equal(0.9f, card.RelationShipBar.fillAmount, 4);
+            Assert.Equal("SmileyHappy", card.SmileyImage.sprite.name);
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "ActorIsDiscoveredByHero" && (IntPtr)c.Args[0] == (IntPtr)2);
+            SoldierHUD bar = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<SoldierHUD>());
+            Assert.Same(soldier, bar.LinkedActor);
+            Assert.Equal("SoldierInterogative", bar.IconImage.sprite.name);
+            Assert.True(bar.IconImage.enabled);
+            OptionsManager.Instance.GetOption("SoldierHUD").Value = 0;
+            Game.Frames(1);
+            Assert.False(bar.IconImage.enabled);
+
+            OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 4, templateName = "Crate", position = new Vector3(0f, 0f, 3f), rotation = Quaternion.identity });
+            OutcastPlugin.Push((IntPtr)4, new OutcastBridge.cmdPropShowHUD { visible = true, text = "Crate" });
+            Game.Frames(30);
+            PropHUD label = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<PropHUD>());
+            Assert.Equal("Crate", label.TitleText.text);
+
+            OutcastPlugin.Push(new OutcastBridge.cmdPickupHUD { representationName = "0tracer1" });
+            OutcastPlugin.Push(new OutcastBridge.cmdPickupHUD { o2Used = true });
+            Game.Frames(2);
+            Assert.Equal(new[] { "0tracer1", "0O2" }, PickupHUD.Instance.GetComponentsInChildren<PickupHUDItem>().Select(i => i.IconeImage.sprite.name));
+            Assert.Equal("O2 bottle used ", Board.Instance.Text.text);
+            OutcastPlugin.Push(new OutcastBridge.cmdPickupHUD { clear = true });
+            Game.Frames(2);
+            Assert.Empty(PickupHUD.Instance.GetComponentsInChildren<PickupHUDItem>());
+        }
+
+        [Fact]
+        public void J24BoardGlossesLexiconWordsAndClearsAfterItsDuration()
+        {
+            NewGame();
+            OutcastPlugin.Push(new OutcastBridge.cmdBoardMessage { message = "Ask Zokrym about the zorkin.  ", duration = 4f });
+            Game.Frames(2);
+            Assert.True(Board.Instance.gameObject.activeInHierarchy);
+            Assert.Equal("Ask Zokrym <color=#5CFFFFff><i><size=26>(shamaz)</size></i></color> about the zorkin. <color=#5CFFFFff><i><size=26>(lx_zorkin_def)</size></i></color> ",
+                Board.Instance.Text.text);
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "Localize" && (string)c.Args[0] == "lx_zorkin_def");
+            float shown = Time.time;
+            Assert.True(Game.RunUntil(() => Board.Instance.Text.text == "", 400));
+            Assert.InRange(Time.time - shown, 3.9f, 4.1f);
+
+            // A word glossed once is not glossed again within a minute; the full-screen map hides the board.
+            OutcastPlugin.Push(new OutcastBridge.cmdBoardMessage { message = "More zorkin", duration = 1f });
+            Game.Frames(2);
+            Assert.Equal("More zorkin ", Board.Instance.Text.text);
+            OutcastPlugin.Push(new OutcastBridge.cmdMapShow { visible = true });
+            OutcastPlugin.Push(new OutcastBridge.cmdMapShow { fullscreen = true });
+            Game.Frames(40);
+            Assert.Equal("", Board.Instance.Text.text);
+            OutcastPlugin.Push(new OutcastBridge.cmdBoardMessage { message = "Hidden", duration = 5f });
+            Game.Frames(2);
+            Assert.Equal("", Board.Instance.Text.text);
+        }
+
+        [Fact]
+        public void J25ImageViewerLoadsTheImageWithTheWaitIconAndCancelCloses()
+        {
+            NewGame();
+            ImageViewer viewer = ImageViewer.Instance;
+            OutcastPlugin.Push(new OutcastBridge.cmdImageViewerShow { name = "Document" });
+            Game.Frames(1);
+            Assert.True(viewer.WaitImage.gameObject.activeSelf);
+            Assert.False(viewer.ImageView.gameObject.activeSelf);
+            Game.Frames(3);
+            Assert.False(viewer.WaitImage.gameObject.activeSelf);
+            Assert.True(viewer.ImageView.gameObject.activeSelf);
+            Assert.Equal("Document", viewer.ImageView.sprite.name);
+
+            // Cancel reaches the plugin as the onboard-computer input, and the plugin closes the viewer.
+            Input.SetKey(KeyCode.Escape, true);
+            Game.Frames(1);
+            Assert.True(((InputsForPlugin)OutcastPlugin.Inputs).onboardComputer);
+            Input.SetKey(KeyCode.Escape, false);
+            OutcastPlugin.Push(new OutcastBridge.cmdImageViewerShow { name = "" });
+            Game.Frames(1);
+            Assert.False(viewer.ImageView.gameObject.activeSelf);
+            Assert.Null(viewer.ImageView.sprite);
+
+            // A document whose art is missing shows an empty view.
+            OutcastPlugin.Push(new OutcastBridge.cmdImageViewerShow { name = "Missing" });
+            Game.Frames(4);
+            Assert.True(viewer.ImageView.gameObject.activeSelf);
+            Assert.Null(viewer.ImageView.sprite);
+        }
     }
 }
