@@ -39,6 +39,9 @@ namespace OutcastHost
             bridge.PropsToRegister = Node("PropsToRegister", r);
             // A plain prop: a mesh the plugin places, labels and hands around.
             Hidden(Node(PropTemplate, bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Prop)));
+            // The hero's guns, one template each, named by their object type.
+            Hidden(Node(OutcastBridge.ObjectTypes.DartGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(DartGun)));
+            Hidden(Node(OutcastBridge.ObjectTypes.TracerGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(TracerGun)));
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
@@ -108,6 +111,7 @@ namespace OutcastHost
             actor.RootForBubblesEffect = head;
             actor.Flies = Hidden(Node("Flies", head, typeof(ParticleSystem))).transform;
             actor.StandardResolutionBody = Node("Body", go.transform, typeof(SkinnedMeshRenderer));
+            actor.HighResolutionBody = Hidden(Node("HighResolutionBody", go.transform, typeof(SkinnedMeshRenderer)));
         }
 
         static void CreateEffects(Transform r, Transform prefabs)

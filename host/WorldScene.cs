@@ -7,6 +7,7 @@ namespace OutcastHost
     public static class WorldScene
     {
         public const int HeroId = 1;
+        public static readonly Vector3 StartPoint = new Vector3(0f, 0f, 1f);
 
         public static void Create(string name)
         {
@@ -15,9 +16,16 @@ namespace OutcastHost
             sun.rotation = Quaternion.Euler(50f, -30f, 0f);
             world.GetComponent<FogAndLightSetup>().MainLight = sun;
 
-            // What the plugin's level data would start with: the hero at the world's origin.
+            // What the plugin's level data would start with: the hero at its start point (Actor takes the origin for "not placed yet" and disables it).
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,
-                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, rotation = Quaternion.identity });
+                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, position = StartPoint, rotation = Quaternion.identity });
+            // The hero's helmet, bag and bag hook: props that Prop knows by these names.
+            string[] equipment = { "HMD", "bag", "bag_hook" };
+            for (int i = 0; i < equipment.Length; i++)
+            {
+                OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId + 1000 + i, templateName = GameManagerScene.PropTemplate, name = equipment[i],
+                    position = StartPoint, rotation = Quaternion.identity });
+            }
             world.AddComponent<LevelStart>();
         }
     }

@@ -325,7 +325,7 @@ namespace Outcast.Tests
             Assert.True(map.ScanningText.gameObject.activeSelf);
             Assert.True(Cameraman.Instance.EnvironmentScanningEffect.enabled);
             var markers = GUIManager.Instance.GetComponentsInChildren<MapMarker>().ToDictionary(m => m.Type);
-            Assert.Equal(new Vector3(0f, 3f, 0f), markers[MapMarker.Types.Player].transform.position);
+            Assert.Equal(WorldScene.StartPoint + new Vector3(0f, 3f, 0f), markers[MapMarker.Types.Player].transform.position);
             Assert.Equal(new Vector3(10f, 3f, 20f), markers[MapMarker.Types.FireEssence].transform.position);
             Assert.Equal("RedMarker", markers[MapMarker.Types.FireEssence].GetComponent<Renderer>().material.name);
             Assert.True(markers.ContainsKey(MapMarker.Types.Grey));
@@ -473,6 +473,59 @@ namespace Outcast.Tests
             Game.Frames(4);
             Assert.True(viewer.ImageView.gameObject.activeSelf);
             Assert.Null(viewer.ImageView.sprite);
+        }
+
+        static void Camera(bool scope)
+        {
+            OutcastPlugin.Push(new OutcastBridge.cmdCameraStateUpdate { cameraState = OutcastBridge.CameraState.ThirdPerson, freeMode = scope, rotation = Quaternion.identity });
+        }
+
+        static void HeroAction(OutcastBridge.HumanActions action)
+        {
+            OutcastPlugin.Push(Hero, new OutcastBridge.cmdActorStartAction { action = action, level = OutcastBridge.ActionPriority.High });
+        }
+
+        [Fact]
+        public void J21BinocularsWithXRayAndTheDartGunScope()
+        {
+            NewGame();
+            HUD hud = HUD.Instance;
+            HeroAction(OutcastBridge.HumanActions.UseBinocular);
+            Status(new OutcastBridge.cmdHUDStatusUpdate { life = 100f });
+            OutcastPlugin.Push(new OutcastBridge.cmdBinocularesUpdate { xRay = true, lockedId = -1, totalGuards = 5 });
+            Game.Frames(2);
+            Assert.True(hud.ScopeInOutAnimation.gameObject.activeInHierarchy);
+            Assert.Equal("Binoculars", hud.ScopeImage.sprite.name);
+            Assert.True(hud.BinocularsInfo.activeSelf);
+            Assert.Equal("5", hud.TotalCount.text);
+            Assert.False(hud.LockActivated.activeSelf);
+            Assert.True(Cameraman.Instance.XRayCamera.gameObject.activeSelf);
+            Assert.True(Cameraman.Instance.IsInXRay);
+            Assert.Equal(LightShadows.None, FogAndLightSetup.Instance.MainLight.GetComponent<Light>().shadows);
+            OutcastPlugin.Push(new OutcastBridge.cmdBinocularesUpdate { xRay = false, lockedId = 3, totalGuards = 5 });
+            Game.Frames(2);
+            Assert.False(Cameraman.Instance.XRayCamera.gameObject.activeSelf);
+            Assert.False(Cameraman.Instance.IsInXRay);
+            Assert.True(hud.LockActivated.activeSelf);
+            HeroAction(OutcastBridge.HumanActions.Stop);
+            Status(new OutcastBridge.cmdHUDStatusUpdate { life = 100f });
+            Game.Frames(40);
+            Assert.False(hud.ScopeInOutAnimation.gameObject.activeInHierarchy);
+
+            // The dart gun in hand, aiming, sniping and the camera in scope mode: the scope shows, and goes with the scope mode.
+            OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 5, templateName = "DartGun", rotation = Quaternion.identity });
+            OutcastPlugin.Push(Hero, new OutcastBridge.cmdHumanGetOrRemoveObjectInOrFromHand { objectType = OutcastBridge.ObjectTypes.DartGun, rightHand = 1, propId = 5 });
+            OutcastPlugin.Push(Hero, new OutcastBridge.cmdActorUpdate { aiming = true, animationSpeed = 1f, userControlEnabled = true });
+            HeroAction(OutcastBridge.HumanActions.BeSniper);
+            Camera(true);
+            Game.Frames(2);
+            Assert.True(hud.ScopeInOutAnimation.gameObject.activeInHierarchy);
+            Assert.Equal("Scope", hud.ScopeImage.sprite.name);
+            Assert.True(hud.ZoomGameObject.activeSelf);
+            Assert.False(hud.BinocularsInfo.activeSelf);
+            Camera(false);
+            Game.Frames(40);
+            Assert.False(hud.ScopeInOutAnimation.gameObject.activeInHierarchy);
         }
     }
 }
