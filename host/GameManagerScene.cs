@@ -41,7 +41,7 @@ namespace OutcastHost
             Hidden(Node(PropTemplate, bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Prop)));
             // The hero's guns, one template each, named by their object type.
             Hidden(Node(OutcastBridge.ObjectTypes.DartGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(DartGun)));
-            Hidden(Node(OutcastBridge.ObjectTypes.TracerGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(TracerGun)));
+            Hidden(Node(OutcastBridge.ObjectTypes.FirstPlayerWeapon.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Gun)));
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
@@ -112,6 +112,11 @@ namespace OutcastHost
             actor.Flies = Hidden(Node("Flies", head, typeof(ParticleSystem))).transform;
             actor.StandardResolutionBody = Node("Body", go.transform, typeof(SkinnedMeshRenderer));
             actor.HighResolutionBody = Hidden(Node("HighResolutionBody", go.transform, typeof(SkinnedMeshRenderer)));
+            // Aiming: the aim and look-at IK, and the aiming layer's state with its behaviour (the controller asset is not here).
+            go.AddComponent<AimIK>().solver.bones = Array.ConvertAll(new[] { biped, back, rightShoulder, rightShoulder.Find("RT_ELBOW"), head }, b => new IKSolver.Bone(b));
+            go.AddComponent<LookAtIK>();
+            actor.LinkedAnimator.AddLayer("Aiming");
+            actor.LinkedAnimator.AddBehaviour("Aim", new StateAim(), 1);
         }
 
         static void CreateEffects(Transform r, Transform prefabs)

@@ -866,6 +866,13 @@ public class OutcastBridge : MonoBehaviour
         public bool clear;
     }
 
+    // Target: the aiming actor; the object the plugin found on its aiming line (StateAim.TargettedObjectIdFromPlugin), -1 for none.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdAimingTarget
+    {
+        public int targetId;
+    }
+
     // Target: the prop; its label (Prop.ShowHUD).
     [StructLayout(LayoutKind.Sequential)]
     public struct cmdPropShowHUD
@@ -1271,6 +1278,7 @@ public class OutcastBridge : MonoBehaviour
                 else if (c.o2Used) PickupHUD.Instance.OnO2Used();
                 else PickupHUD.Instance.AddItem(c.representationName);
                 break;
+            case cmdAimingTarget c: if (actor && actor.CurrentStateAim) actor.CurrentStateAim.TargettedObjectIdFromPlugin = c.targetId; break;
             case cmdPropShowHUD c: if (target != null && target.prop) target.prop.ShowHUD(c.visible, c.text); break;
 
             case cmdBulletSpawn c: if (WeaponManager.Instance) WeaponManager.Instance.SpawnBullet(c.id, ref c, handle); break;

@@ -294,7 +294,7 @@ namespace Outcast.Tests
             for (int i = 0; i < frames; i++)
             {
                 OutcastPlugin.Push(new OutcastBridge.cmdCameraStateUpdate { cameraState = OutcastBridge.CameraState.ThirdPerson, target = new Vector3(0f, 1.5f, 0f),
-                    cameraPositionRelativeToTarget = new Vector3(0f, 1f, -4f), rotation = Quaternion.identity });
+                    cameraPositionRelativeToTarget = new Vector3(0f, 1f, -4f), rotation = Quaternion.identity, scaleFactor = 1f });
                 Game.Frames(1);
             }
         }
@@ -526,6 +526,62 @@ namespace Outcast.Tests
             Camera(false);
             Game.Frames(40);
             Assert.False(hud.ScopeInOutAnimation.gameObject.activeInHierarchy);
+        }
+
+        static void Aim(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                OutcastPlugin.Push(Hero, new OutcastBridge.cmdActorUpdate { aiming = true, animationSpeed = 1f, userControlEnabled = true });
+                Game.Frames(1);
+            }
+        }
+
+        [Fact]
+        public void J22ReticleFollowsTheAimStateTheFrameTheLockedTargetAndTheCompassTheYaw()
+        {
+            NewGame();
+            CameraBehindHero();
+            Image reticle = HUD.Instance.GetComponentInChildren<Reticle>().GetComponent<Image>();
+            Assert.False(reticle.enabled);
+            string gun = OutcastBridge.ObjectTypes.FirstPlayerWeapon.ToString();
+            OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 5, templateName = gun, rotation = Quaternion.identity });
+            OutcastPlugin.Push(Hero, new OutcastBridge.cmdHumanGetOrRemoveObjectInOrFromHand { objectType = OutcastBridge.ObjectTypes.FirstPlayerWeapon, rightHand = 1, propId = 5 });
+            Aim(2);
+            Assert.True(reticle.enabled);
+            Assert.Equal("ReticleDot", reticle.sprite.name);
+
+            // The aim trigger takes the animator into the aiming layer's Aim state (a Mecanim transition: the stand-in's EnterState).
+            OptionsManager.Instance.GetOption("CrosshairPosition").Value = 1;
+            Actor.Cutter.LinkedAnimator.EnterState("Aim", 1);
+            Aim(3);
+            Assert.Equal("ReticleBase", reticle.sprite.name);
+            Assert.Equal(GUIManager.Instance.ReferenceResolution.y * 0.58f + 10f, ((RectTransform)reticle.transform).anchoredPosition.y, 3);
+
+            Transform camera = Cameraman.Instance.Camera.transform;
+            OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 6, templateName = "Crate", position = camera.position + camera.forward * 10f, rotation = Quaternion.identity });
+            OutcastPlugin.Push(Hero, new OutcastBridge.cmdAimingTarget { targetId = 6 });
+            Aim(3);
+            Assert.Equal("ReticleLocked", reticle.sprite.name);
+            AimingTarget frame = HUD.Instance.LinkedAimingTarget;
+            Assert.True(frame.LinkedInOutAnimation.MustBeVisible);
+            Vector2 centre = Vector2.Scale(new Vector2(0.5f, 0.5f), GUIManager.Instance.ReferenceResolution);
+            Assert.Equal(centre.x, ((RectTransform)frame.transform).anchoredPosition.x, 1);
+            Assert.Equal(centre.y, ((RectTransform)frame.transform).anchoredPosition.y, 1);
+            OutcastPlugin.Push(Hero, new OutcastBridge.cmdAimingTarget { targetId = -1 });
+            Aim(2);
+            Assert.Equal("ReticleBase", reticle.sprite.name);
+            Assert.False(frame.LinkedInOutAnimation.MustBeVisible);
+
+            // The camera to the hero's left looks east: a quarter turn along the 320-pixel strip.
+            for (int i = 0; i < 30; i++)
+            {
+                OutcastPlugin.Push(new OutcastBridge.cmdCameraStateUpdate { cameraState = OutcastBridge.CameraState.ThirdPerson, target = new Vector3(0f, 1.5f, 0f),
+                    cameraPositionRelativeToTarget = new Vector3(-4f, 1f, 0f), rotation = Quaternion.identity, scaleFactor = 1f });
+                Game.Frames(1);
+            }
+            Assert.Equal(90f, camera.eulerAngles.y, 2);
+            Assert.Equal(-92f, HUD.Instance.GetComponentInChildren<Compas>().Content.anchoredPosition.x, 2);
         }
     }
 }
