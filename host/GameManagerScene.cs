@@ -18,6 +18,7 @@ namespace OutcastHost
         public const string HeroTemplate = "Cutter";
         // A talking NPC's template.
         public const string NpcTemplate = "Talan";
+        public const string PropTemplate = "Crate";
 
         public static void Create()
         {
@@ -34,6 +35,11 @@ namespace OutcastHost
             CreateHero(bridge.CharactersToRegister.transform);
             CreateDialogCast(bridge.CharactersToRegister.transform);
             bridge.PropsToRegister = Node("PropsToRegister", r);
+            // A plain prop: a mesh the plugin places, labels and hands around.
+            Hidden(Node(PropTemplate, bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Prop)));
+            // The hero's guns, one template each, named by their object type.
+            Hidden(Node(OutcastBridge.ObjectTypes.DartGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(DartGun)));
+            Hidden(Node(OutcastBridge.ObjectTypes.FirstPlayerWeapon.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Gun)));
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
@@ -104,10 +110,16 @@ namespace OutcastHost
             actor.RootForBubblesEffect = head;
             actor.Flies = Hidden(Node("Flies", head, typeof(ParticleSystem))).transform;
             actor.StandardResolutionBody = Node("Body", go.transform, typeof(SkinnedMeshRenderer));
+            actor.HighResolutionBody = Hidden(Node("HighResolutionBody", go.transform, typeof(SkinnedMeshRenderer)));
+            // Aiming: the aim and look-at IK, and the aiming layer's state with its behaviour (the controller asset is not here).
+            go.AddComponent<AimIK>().solver.bones = Array.ConvertAll(new[] { biped, back, rightShoulder, rightShoulder.Find("RT_ELBOW"), head }, b => new IKSolver.Bone(b));
+            go.AddComponent<LookAtIK>();
+            actor.LinkedAnimator.AddLayer("Aiming");
+            actor.LinkedAnimator.AddBehaviour("Aim", new StateAim(), 1);
         }
 
         // Dialogs and cutscenes: the characters' face layers and eyes, a talking NPC copied from the hero ("Talan"), then the
-        // hero's own equipment (the props first person hides) and close-up body.
+        // hero's own equipment (the props first person hides).
         static void CreateDialogCast(Transform templates)
         {
             GameObject hero = templates.Find(HeroTemplate).gameObject;
@@ -136,7 +148,6 @@ namespace OutcastHost
             {
                 Node(equipment, head, typeof(MeshRenderer), typeof(Prop));
             }
-            hero.GetComponent<Actor>().HighResolutionBody = Hidden(Node("HighResolutionBody", hero.transform, typeof(SkinnedMeshRenderer)));
         }
 
         // The cutscenes' director camera (Slate), whose render camera carries CinematicCamera and its sky camera; off until a cutscene plays.

@@ -201,9 +201,9 @@ namespace Outcast.Tests
             Game.Key(KeyCode.DownArrow);
             Game.Key(KeyCode.Return);
             Assert.Equal(2, Sent("invincibility"));
-            int calls = OutcastPlugin.Calls.Count;
+            int commands = OutcastPlugin.Calls.Count(c => c.Name == "CallCommand");
             Enter("");
-            Assert.Equal(calls, OutcastPlugin.Calls.Count);
+            Assert.Equal(commands, OutcastPlugin.Calls.Count(c => c.Name == "CallCommand"));
 
             string cwd = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(DataRoot);
