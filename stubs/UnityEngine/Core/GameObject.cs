@@ -117,12 +117,9 @@ namespace UnityEngine
             return GetComponentInChildren<T>(false);
         }
 
+        // The object itself is searched whatever its state; its children only when active, unless includeInactive.
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return default(T);
-            }
             T found = GetComponent<T>();
             if (found != null)
             {
@@ -130,6 +127,10 @@ namespace UnityEngine
             }
             foreach (Transform child in m_Transform.m_Children)
             {
+                if (!includeInactive && !child.m_GameObject.activeInHierarchy)
+                {
+                    continue;
+                }
                 found = child.m_GameObject.GetComponentInChildren<T>(includeInactive);
                 if (found != null)
                 {

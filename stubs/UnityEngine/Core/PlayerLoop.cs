@@ -108,6 +108,7 @@ namespace UnityEngine
             Application.Clear();
             SceneManager.Clear();
             Resources.Clear();
+            Video.VideoPlayer.Clear();
             if (EngineReset != null)
             {
                 EngineReset();

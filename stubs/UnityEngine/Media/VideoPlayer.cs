@@ -25,7 +25,8 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
 
-        const float PlayDuration = 1f;
+        // Stand-in only: how long an existing file plays (the file's own length is not read).
+        public static float PlayDuration { get; set; } = 1f;
 
         bool mPreparing;
         float mPrepareTime;
@@ -41,6 +42,11 @@ namespace UnityEngine.Video
         public bool isPlaying { get; private set; }
 
         public event EventHandler prepareCompleted;
+
+        internal static void Clear()
+        {
+            PlayDuration = 1f;
+        }
 
         public void Prepare()
         {
