@@ -46,6 +46,14 @@ namespace OutcastHost
         // The game ships its sound effects as a bundle that SoundManager cannot do without; the stand-in loads an empty file as an empty bundle.
         static void InstallBlankData()
         {
+            // The game's own data shipped beside the program (Data/...: the localisation terms), copied into Application.dataPath.
+            string shipped = Path.Combine(AppContext.BaseDirectory, "Data");
+            foreach (string file in Directory.Exists(shipped) ? Directory.GetFiles(shipped, "*", SearchOption.AllDirectories) : new string[0])
+            {
+                string target = Path.Combine(Application.dataPath, Path.GetRelativePath(shipped, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
             string bundles = Path.Combine(Application.streamingAssetsPath, "AssetBundles");
             Directory.CreateDirectory(bundles);
             if (!File.Exists(Path.Combine(bundles, "sfx")))

@@ -16,6 +16,7 @@ namespace OutcastHost
 
         // The template the plugin names when it creates the player.
         public const string HeroTemplate = "Cutter";
+        public const string SaveGameTemplate = "SaveGame";
 
         public static void Create()
         {
@@ -31,6 +32,7 @@ namespace OutcastHost
             bridge.CharactersToRegister = Node("CharactersToRegister", r);
             CreateHero(bridge.CharactersToRegister.transform);
             bridge.PropsToRegister = Node("PropsToRegister", r);
+            CreateProps(bridge.PropsToRegister.transform);
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
@@ -86,6 +88,8 @@ namespace OutcastHost
             actor.UseMecanim = true;
             actor.DrivenByPlugin = true;
             actor.LinkedAnimator = go.GetComponent<Animator>();
+            // The controller's states that the jobs reach, with their behaviours (Mecanim enters them on the action's trigger).
+            actor.LinkedAnimator.AddBehaviour("SaveGame", new StateSaveGame());
             actor.LinkedRigidbody = go.GetComponent<Rigidbody>();
             actor.LinkedAudioSource = go.GetComponent<AudioSource>();
             actor.TransformForGroundInterpenetrations = Node("GroundInterpenetration", go.transform).transform;
@@ -100,6 +104,15 @@ namespace OutcastHost
             actor.RootForBubblesEffect = head;
             actor.Flies = Hidden(Node("Flies", head, typeof(ParticleSystem))).transform;
             actor.StandardResolutionBody = Node("Body", go.transform, typeof(SkinnedMeshRenderer));
+        }
+
+        // The props' templates, kept inactive: the plugin names them when it creates a prop.
+        static void CreateProps(Transform templates)
+        {
+            // The saver the plugin puts in the hero's left hand for the save action, with its light.
+            SaveGameProp saver = Hidden(Node(SaveGameTemplate, templates)).AddComponent<SaveGameProp>();
+            saver.LightEffect = Add<Light>("Light", saver.transform);
+            saver.LightEffect.enabled = false;
         }
 
         static void CreateEffects(Transform r, Transform prefabs)
@@ -120,6 +133,7 @@ namespace OutcastHost
             effects.ShieldPrefab.AddComponent<Shield>();
             effects.GeyserPrefabs.AddComponent<Geyser>();
             effects.DeathGhostPrefab.AddComponent<DeathGhost>();
+            Add<Light>("Light", effects.DeathGhostPrefab.transform);
             effects.BurnsDecal = BlankMaterial("BurnsDecal");
             effects.InvisibilityMaterial = BlankMaterial("Invisibility");
             effects.HoloCharactersMaterial = BlankMaterial("HoloCharacters");

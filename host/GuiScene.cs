@@ -10,6 +10,7 @@ namespace OutcastHost
     static class GuiScene
     {
         public const string Name = "GUI";
+        public const float IntroLength = 485f;
 
         // The icons the scripts ask GUIManager for by name (the plugin's representation names are more).
         static readonly string[] IconNames = { "0O2", "0simple_g", "0tracer1", "0phot_gun1", "0perfo1", "0g_launcher", "0seeker_gun" };
@@ -30,6 +31,8 @@ namespace OutcastHost
             gui.SelectAudioSource = Add<AudioSource>("SelectSound", r);
             gui.ClickAudioSource = Add<AudioSource>("ClickSound", r);
             gui.SelectAudioSource.playOnAwake = gui.ClickAudioSource.playOnAwake = false;
+            gui.SelectAudioSource.clip = new AudioClip("Select", 0.2f);
+            gui.ClickAudioSource.clip = new AudioClip("Click", 0.2f);
             gui.IconesSprites = Array.ConvertAll(IconNames, BlankSprite);
             gui.SmileyHappy = BlankSprite("SmileyHappy");
             gui.SmileyNeutral = BlankSprite("SmileyNeutral");
@@ -79,9 +82,10 @@ namespace OutcastHost
 
             IntroMovie intro = Node("IntroMovie", r, typeof(AudioSource), typeof(IntroMovie)).GetComponent<IntroMovie>();
             intro.LinkedAudioSource = intro.GetComponent<AudioSource>();
-            intro.EnglishAudioClip = new AudioClip("IntroEnglish", 1f);
-            intro.FrenchAudioClip = new AudioClip("IntroFrench", 1f);
-            intro.GermanAudioClip = new AudioClip("IntroGerman", 1f);
+            // The intro's soundtracks run past its last subtitle (IntroSubtitles: 478 s).
+            intro.EnglishAudioClip = new AudioClip("IntroEnglish", IntroLength);
+            intro.FrenchAudioClip = new AudioClip("IntroFrench", IntroLength);
+            intro.GermanAudioClip = new AudioClip("IntroGerman", IntroLength);
             intro.VideoMaterialXB1 = BlankMaterial("VideoXB1");
             intro.VideoMaterialPS4 = BlankMaterial("VideoPS4");
             intro.QuadRenderer = Add<MeshRenderer>("Quad", intro.transform);
@@ -140,7 +144,7 @@ namespace OutcastHost
             extras.onClick.AddListener(menu.OnExtrasButtonClick);
             menu.QuitButton.onClick.AddListener(menu.OnExitButtonClick);
             menu.SwitchPlayersButton.onClick.AddListener(menu.OnSwitchPlayers);
-            foreach (Button button in buttons.GetComponentsInChildren<Button>())
+            foreach (Button button in new[] { menu.ContinueButton, menu.NewGameButton, menu.LoadButton, menu.OptionButton, extras, menu.QuitButton, menu.SwitchPlayersButton })
             {
                 button.gameObject.AddComponent<GUISound>();
             }

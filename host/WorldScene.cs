@@ -7,6 +7,7 @@ namespace OutcastHost
     public static class WorldScene
     {
         public const int HeroId = 1;
+        public static readonly Vector3 HeroStart = new Vector3(10f, 0f, 10f);
 
         public static void Create(string name)
         {
@@ -15,10 +16,12 @@ namespace OutcastHost
             sun.rotation = Quaternion.Euler(50f, -30f, 0f);
             world.GetComponent<FogAndLightSetup>().MainLight = sun;
 
-            // What the plugin's level data would start with: the hero at the world's origin.
+            // What the plugin's level data would start with: the hero near the world's origin (Actor.Update disables an actor
+            // that stands exactly on it, as one not placed yet).
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,
-                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, rotation = Quaternion.identity });
+                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, position = HeroStart, rotation = Quaternion.identity });
             world.AddComponent<LevelStart>();
+            world.AddComponent<PluginPauseMenu>();
         }
     }
 }
