@@ -1103,9 +1103,23 @@ public class OutcastBridge : MonoBehaviour
         if (menu == null) yield break;
 
         while (menu.CommandForGameManager == MainMenu.Command.None) yield return null;
+        // The menu fades out, hides the GUI and fades the loading screen in before it goes: the world's fades come after.
+        while (menu.gameObject.activeSelf) yield return null;
+        // What the main menu's options screen changed (key bindings...) applies in game, as it does when closed in game.
+        if (OptionsManager.Instance) OptionsManager.Instance.Apply(false);
+        if (menu.CommandForGameManager == MainMenu.Command.NewGame) yield return PlayIntro();
 
         if (menu.CommandForGameManager == MainMenu.Command.LoadGame) yield return GameLoad(menu.GameSlotForGameManager);
         else yield return GameNew(WorldId.Ranzaar);
+    }
+
+    // The intro movie before a new game, unless Loader.SkipIntro; Cancel skips it (IntroMovie.Update).
+    IEnumerator PlayIntro()
+    {
+        IntroMovie intro = GUIManager.Instance ? GUIManager.Instance.IntroMovie : null;
+        if (intro == null || (Loader.Instance && Loader.Instance.SkipIntro)) yield break;
+        intro.Play();
+        while (intro.IsPlaying) yield return null;
     }
 
     void Update()
