@@ -31,6 +31,10 @@ namespace Outcast.Tests
             Assert.True(Loader.Instance.GUIInitialized);
             Assert.True(SaveGameManager.Instance.Ready && OptionsManager.Instance.Loaded);
             Assert.Contains("Error: Couldn't init Steam", Debug.Logged);
+            Assert.True(GUIManager.Instance.MainMenuGameObject.activeSelf && OutcastBridge.Instance);
+            Assert.False(Loader.Instance.Bumper);
+            Assert.False(Loader.Instance.PreOrderBonus);
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Application.dataPath, "gold.gold")));
 
             Assert.True(Game.Click("NewGameButton"));
             Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
