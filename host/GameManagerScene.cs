@@ -19,6 +19,7 @@ namespace OutcastHost
         // A talking NPC's template.
         public const string NpcTemplate = "Talan";
         public const string PropTemplate = "Crate";
+        public const string SaveGameTemplate = "SaveGame";
 
         public static void Create()
         {
@@ -40,6 +41,7 @@ namespace OutcastHost
             // The hero's guns, one template each, named by their object type.
             Hidden(Node(OutcastBridge.ObjectTypes.DartGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(DartGun)));
             Hidden(Node(OutcastBridge.ObjectTypes.FirstPlayerWeapon.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Gun)));
+            CreateProps(bridge.PropsToRegister.transform);
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
@@ -96,6 +98,8 @@ namespace OutcastHost
             actor.UseMecanim = true;
             actor.DrivenByPlugin = true;
             actor.LinkedAnimator = go.GetComponent<Animator>();
+            // The controller's states that the jobs reach, with their behaviours (Mecanim enters them on the action's trigger).
+            actor.LinkedAnimator.AddBehaviour("SaveGame", new StateSaveGame());
             actor.LinkedRigidbody = go.GetComponent<Rigidbody>();
             actor.LinkedAudioSource = go.GetComponent<AudioSource>();
             actor.TransformForGroundInterpenetrations = Node("GroundInterpenetration", go.transform).transform;
@@ -161,6 +165,15 @@ namespace OutcastHost
             }
         }
 
+        // The props' templates, kept inactive: the plugin names them when it creates a prop.
+        static void CreateProps(Transform templates)
+        {
+            // The saver the plugin puts in the hero's left hand for the save action, with its light.
+            SaveGameProp saver = Hidden(Node(SaveGameTemplate, templates)).AddComponent<SaveGameProp>();
+            saver.LightEffect = Add<Light>("Light", saver.transform);
+            saver.LightEffect.enabled = false;
+        }
+
         static void CreateEffects(Transform r, Transform prefabs)
         {
             EffectManager effects = Node("EffectManager", r, typeof(DecalInGameManager), typeof(EffectManager)).GetComponent<EffectManager>();
@@ -179,6 +192,7 @@ namespace OutcastHost
             effects.ShieldPrefab.AddComponent<Shield>();
             effects.GeyserPrefabs.AddComponent<Geyser>();
             effects.DeathGhostPrefab.AddComponent<DeathGhost>();
+            Add<Light>("Light", effects.DeathGhostPrefab.transform);
             effects.BurnsDecal = BlankMaterial("BurnsDecal");
             effects.InvisibilityMaterial = BlankMaterial("Invisibility");
             effects.HoloCharactersMaterial = BlankMaterial("HoloCharacters");

@@ -32,6 +32,7 @@ namespace OutcastHost
                     position = StartPoint, rotation = Quaternion.identity });
             }
             world.AddComponent<LevelStart>();
+            world.AddComponent<PluginPauseMenu>();
         }
     }
 }

@@ -159,7 +159,6 @@ namespace Outcast.Tests
         [Fact]
         public void AnUnpluggedPadPausesTheGameOnABlinkingMessageUntilItIsBack()
         {
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.csv"), "Key,English\nMenuContinue,Press a button to continue\n");
             StartInWorld();
             Input.SetJoystickNames("Controller");
             Input.SetAxis("0.1", 1f);

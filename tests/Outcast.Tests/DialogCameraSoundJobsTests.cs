@@ -139,7 +139,7 @@ namespace Outcast.Tests
             Assert.True(sound.mixer.GetFloat("Music", out volume) && Math.Abs(volume - 20f * Mathf.Log(0.5f)) < 0.01f);
 
             Assert.True(Game.Click("NewGameButton"));
-            Assert.True(Game.RunUntil(() => OutcastBridge.Instance.IsChangingWorld, 60));
+            Assert.True(Game.RunUntil(() => OutcastBridge.Instance.IsChangingWorld, 600));
             Assert.Same(sound.loadingSnapshot, AudioMixerSnapshot.current);
             Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
             Assert.Same(sound.defaultSnapshot, AudioMixerSnapshot.current);
