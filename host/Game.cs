@@ -52,6 +52,11 @@ namespace OutcastHost
             {
                 File.WriteAllBytes(Path.Combine(bundles, "sfx"), new byte[0]);
             }
+            // The Talans' anims, which Actor.StaticInitialization registers with the plugin for PlayAnim: blank clips, listed by name.
+            if (!File.Exists(Path.Combine(bundles, "talananims")))
+            {
+                File.WriteAllLines(Path.Combine(bundles, "talananims"), new[] { "talan_greet", "talan_point" });
+            }
         }
 
         // The main menu waits for a choice with a button selected, and the GameManager scene is loaded.
@@ -110,6 +115,17 @@ namespace OutcastHost
             Event.QueueKey(key);
             Frames(1);
             Input.SetKey(key, false);
+            Frames(1);
+        }
+
+        // Holds the keys down for that many frames, then releases them.
+        public static void Hold(int frames, params KeyCode[] keys)
+        {
+            foreach (KeyCode key in keys)
+                Input.SetKey(key, true);
+            Frames(frames);
+            foreach (KeyCode key in keys)
+                Input.SetKey(key, false);
             Frames(1);
         }
 

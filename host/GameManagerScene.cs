@@ -31,6 +31,7 @@ namespace OutcastHost
             bridge.CharactersToRegister = Node("CharactersToRegister", r);
             CreateHero(bridge.CharactersToRegister.transform);
             bridge.PropsToRegister = Node("PropsToRegister", r);
+            ActorTemplates.Create(bridge.CharactersToRegister.transform, bridge.PropsToRegister.transform);
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
@@ -44,8 +45,8 @@ namespace OutcastHost
             sound.loadingSnapshot = new AudioMixerSnapshot { name = "Loading" };
             sound.GrassFootStepSounds = sound.GravelFootStepSounds = sound.StoneStairsFootStepSounds = sound.WoordStairsFootStepSounds =
                 sound.SandFootStepSounds = sound.SnowFootStepSounds = sound.StoneFootStepSounds = sound.WaterFootStepSounds =
-                sound.WoodFootStepSounds = sound.TwonHaFootStepSounds = new AudioClip[0];
-            sound.LightPunchImpact = sound.MediumPunchImpact = sound.LoudPunchImpact = sound.HammerHit = new AudioClip[0];
+                sound.WoodFootStepSounds = sound.TwonHaFootStepSounds = new[] { new AudioClip("FootStep", 0.3f) };
+            sound.LightPunchImpact = sound.MediumPunchImpact = sound.LoudPunchImpact = sound.HammerHit = new[] { new AudioClip("PunchImpact", 0.3f) };
 
             CreateEffects(r, prefabs);
 
@@ -63,6 +64,7 @@ namespace OutcastHost
             Node("ConsoleManager", r, typeof(ConsoleManager));
             InteractionManager interactions = Add<InteractionManager>("InteractionManager", r);
             interactions.PickupInteractionPrefab = Add<InteractionObject>("PickupInteraction", prefabs);
+            interactions.PickupInteractionPrefab.events = new[] { new InteractionObject.InteractionEvent { time = 0.5f, pickUp = true } };
             interactions.DropInteractionPrefab = Add<InteractionObject>("DropInteraction", prefabs);
             interactions.Pickup2HandsInteractionPrefab = Add<InteractionObject>("Pickup2HandsInteraction", prefabs);
             interactions.GiveInteractionPrefab = Add<InteractionObject>("GiveInteraction", prefabs);

@@ -7,6 +7,7 @@ namespace OutcastHost
     public static class WorldScene
     {
         public const int HeroId = 1;
+        public static readonly Vector3 HeroPosition = new Vector3(20f, 0f, 20f);
 
         public static void Create(string name)
         {
@@ -15,9 +16,15 @@ namespace OutcastHost
             sun.rotation = Quaternion.Euler(50f, -30f, 0f);
             world.GetComponent<FogAndLightSetup>().MainLight = sun;
 
-            // What the plugin's level data would start with: the hero at the world's origin.
+            // The ground, flat at altitude 0.
+            BoxCollider ground = Add<BoxCollider>("Ground", world.transform);
+            ground.gameObject.layer = LayerMask.NameToLayer("Static Environment - close clipping");
+            ground.center = Vector3.down * 0.5f;
+            ground.size = new Vector3(1000f, 1f, 1000f);
+
+            // What the plugin's level data would start with: the hero on the ground, off the axes (actors take a zero coordinate for "not placed yet").
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,
-                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, rotation = Quaternion.identity });
+                name = "Cutter", type = OutcastBridge.ActorTypes.Hero, position = HeroPosition, rotation = Quaternion.identity });
             world.AddComponent<LevelStart>();
         }
     }

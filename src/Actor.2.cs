@@ -619,7 +619,7 @@ public partial class Actor : MonoBehaviour
 
             OutcastBridge.OnPauseEvent += OnPause;
 
-            if (Type < ActorTypes.Hero + 1)
+            if (IsHuman) // the hero and the Talans, whose navigation priorities follow (was Type < Hero + 1, from an older numbering)
             {
                 // Navigator
                 var spawnedObject = Instantiate(OutcastBridge.Instance.NavigatorPrefab);

@@ -418,7 +418,7 @@ public class ActorInteractionSystem : InteractionSystem
 			{
 				curPropToPickup.OnDetachFromActorHand (curPropToPickup.Owner,true);
 			}
-			curPropToPickup.OnAttachToActorHand (actor, effectorType == FullBodyBipedEffector.RightHand);
+			curPropToPickup.OnAttachToActorHand (actor, effectorType == FullBodyBipedEffector.RightHand, true);
 
 		}
 		curPropToPickup = null;

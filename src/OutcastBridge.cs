@@ -60,16 +60,19 @@ public class OutcastBridge : MonoBehaviour
         Move = 4,
         Jump = 6,
         Dead = 12,
+        Dive = 23,
         Swim = 24,
         Ride = 25,
         RideOut = 26,
         RideEject = 27,
         Riding = 28,
+        PropFromToBackPack = 29,
         ReloadWeapon = 30,
         PlayAnim = 34,
         Take = 38,
         Insert = 41,
         PushDoor = 42,
+        LeftPropFromToBackPack = 43,
         PushButton = 45,
         UseBinocular = 52,
         BeSniper = 53,
@@ -404,6 +407,7 @@ public class OutcastBridge : MonoBehaviour
         public bool talkPluginRunnung;
         public bool userControlEnabled;
         public bool weaponOverHeating;
+        public int aimingTargetId;        // the object the aim assist locks, 0 for none
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -411,6 +415,8 @@ public class OutcastBridge : MonoBehaviour
     {
         public HumanActions action;
         public ActionPriority level;
+        public int targetId;              // the prop interacted with, or the Twon-Ha ridden
+        public Actor.HumanAnimID anim;    // for PlayAnim
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -489,6 +495,15 @@ public class OutcastBridge : MonoBehaviour
         public ObjectTypes objectType;
         public int rightHand;
         public int propId;
+    }
+
+    // Target: the giver; the receiver takes the prop in its left hand.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorGiveObject
+    {
+        public int propId;
+        public int receiverId;
+        public int rightHand;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -1161,10 +1176,19 @@ public class OutcastBridge : MonoBehaviour
                     target.lastUpdateTime = Time.time;
                     if (!actor.IsEnabled) actor.Enable(true);
                     actor.PluginState = c;
+                    if (actor.CurrentStateAim) actor.CurrentStateAim.TargettedObjectIdFromPlugin = c.aimingTargetId;
                     actor.UpdateFromPlugin();
                 }
                 break;
-            case cmdActorStartAction c: if (actor) actor.StartAction(ref c); break;
+            case cmdActorStartAction c:
+                if (actor)
+                {
+                    if (PropOf(c.targetId)) actor.FrontInteractor = PropOf(c.targetId);
+                    if (c.action == HumanActions.Ride) actor.RidedTwonHa = ActorOf(c.targetId);
+                    actor.PlayedAnim = c.anim;
+                    actor.StartAction(ref c);
+                }
+                break;
             case cmdActorPlayAnim c: if (actor) actor.PlayAnim(ref c); break;
             case cmdActorStopAnim c: if (actor) actor.StopAnim(ref c); break;
             case cmdActorSetAnimSpeed c: if (actor) actor.SetAnimSpeed(ref c); break;
@@ -1180,6 +1204,10 @@ public class OutcastBridge : MonoBehaviour
             case cmdActorAddOrientationRequest c: if (actor) actor.AddOrientationRequest(ref c); break;
             case cmdCutterUpdateSwim c: if (actor) actor.UpdateSwiming(ref c); break;
             case cmdHumanGetOrRemoveObjectInOrFromHand c: if (actor) actor.SetObjectInHand(PropOf(c.propId), ref c); break;
+            case cmdActorGiveObject c:
+                if (actor && actor.LinkedInteractionSystem && ActorOf(c.receiverId) && PropOf(c.propId))
+                    actor.LinkedInteractionSystem.GiveObject(PropOf(c.propId), ActorOf(c.receiverId).LinkedInteractionSystem, c.rightHand);
+                break;
             case cmdChangeWeaponRepresentation c: if (actor) actor.ChangeWeaponRepresentation(PropOf(c.propId), ref c); break;
 
             case cmdAnimalUpdate c:

@@ -1,11 +1,15 @@
 // Stand-in for UnityEngine.AssetBundle (Unity engine): see README.md.
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
-    // The bundles' contents cannot be read: a bundle file that is there loads as an empty bundle, one that is not loads null.
+    // The bundles' contents cannot be read: a bundle file that is there loads as a bundle of blank assets, one per name
+    // the file lists (one a line; an empty file is an empty bundle); one that is not there loads null.
     public class AssetBundle : Object
     {
+        string mPath;
+
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
         {
             AssetBundle bundle = null;
@@ -13,13 +17,24 @@ namespace UnityEngine
             {
                 bundle = new AssetBundle();
                 bundle.name = Path.GetFileName(path);
+                bundle.mPath = path;
             }
             return new AssetBundleCreateRequest(bundle);
         }
 
         public AssetBundleRequest LoadAllAssetsAsync<T>()
         {
-            return new AssetBundleRequest(new Object[0]);
+            List<Object> assets = new List<Object>();
+            foreach (string line in File.ReadAllLines(mPath))
+            {
+                if (line.Trim().Length > 0)
+                {
+                    Object asset = (Object)System.Activator.CreateInstance(typeof(T), true);
+                    asset.name = line.Trim();
+                    assets.Add(asset);
+                }
+            }
+            return new AssetBundleRequest(assets.ToArray());
         }
 
         public void Unload(bool unloadAllLoadedObjects)
