@@ -113,5 +113,165 @@ namespace Outcast.Tests
             Run(1, 10);
             Assert.True(talan.gameObject.activeSelf);
         }
+
+        // ==== J31 Movement states ==========================================================
+
+        [Fact]
+        public void MoveInputRelativeToTheCameraDrivesTheHeroAndAFallHurts()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Vector3 cameraForward = Vector3.Scale(Cameraman.Instance.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+            // The hero faces the camera's right; forward on the stick means the camera's forward.
+            Place(WorldScene.HeroId, WorldScene.HeroPosition, Quaternion.LookRotation(Cameraman.Instance.transform.right).eulerAngles.y);
+            Run(2);
+            Assert.True(InState<StateMoveOnGround>(hero) && InState<StateIdle>(hero));
+            Input.SetKey(KeyCode.W, true);
+            Run(30);
+            Assert.True(Vector3.Dot(hero.transform.forward, cameraForward) > 0.9f);
+            Assert.True(Param(hero, "Forward") > 0.5f);
+            Assert.True(InState<StateMoveCycle>(hero));
+            Input.SetKey(KeyCode.LeftShift, true);
+            Run(30);
+            Assert.True(Param(hero, "Fast") > 0.5f);
+            Input.SetKey(KeyCode.W, false);
+            Input.SetKey(KeyCode.LeftShift, false);
+            Run(30);
+            Assert.True(Param(hero, "Forward") < 0.1f);
+            Assert.True(Called("GetGroundAttributes"));
+
+            // The plugin carries the hero up, then it falls back to the ground.
+            foreach (float y in new[] { 5f, 3f, 1f, 0f })
+            {
+                Place(WorldScene.HeroId, WorldScene.HeroPosition + Vector3.up * y);
+                Run(3);
+            }
+            Assert.True(InState<StateLand>(hero));
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "AddPlayerDamagesAfterFall" && (float)c.Args[0] == 4f);
+        }
+
+        [Theory]
+        [InlineData(2f, false)]
+        [InlineData(4f, true)]
+        public void OnlyAFallFromAboveThreeMetresHurts(float height, bool hurts)
+        {
+            NewGame();
+            foreach (float y in new[] { height, 0.5f, 0f })
+            {
+                Place(WorldScene.HeroId, WorldScene.HeroPosition + Vector3.up * y);
+                Run(3);
+            }
+            Assert.True(Actor.Cutter.CurrentStateGroundChecker.IsGrounded);
+            Assert.Equal(hurts, Called("AddPlayerDamagesAfterFall"));
+        }
+
+        [Fact]
+        public void StairsFromTheGroundAttributesAndASideStepWhileSprintingSlowlyRolls()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Run(2);
+            Assert.False(hero.CurrentStateMoveOnGround.IsOnStairs);
+            GroundAttributes stairs = new GameObject("Stairs").AddComponent<GroundAttributes>();
+            stairs.transform.position = WorldScene.HeroPosition;
+            stairs.Size = new Vector3(4f, 4f, 4f);
+            stairs.AttributesToSet = GroundAtributes.Stair;
+            Run(2);
+            Assert.True(hero.CurrentStateMoveOnGround.IsOnStairs);
+
+            // Sprinting sideways from a stand is a dodge roll (the rule ignores stairs).
+            Input.SetKey(KeyCode.LeftShift, true);
+            Input.SetKey(KeyCode.D, true);
+            Run(10);
+            Input.SetKey(KeyCode.LeftShift, false);
+            Input.SetKey(KeyCode.D, false);
+            Assert.True(InState<StateRoll>(hero));
+            Assert.True(hero.CurrentStateRoll.RollingRight);
+        }
+
+        // ==== J32 Traversal ================================================================
+
+        [Fact]
+        public void JumpLedgeClimbSwimAndDiveRunTheirStates()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Act(HumanActions.Jump);
+            Run(2);
+            Assert.True(InState<StateJump>(hero) && InState<StateFly>(hero));
+            Assert.Equal(5f, hero.LinkedRigidbody.velocity.y);
+            Run(150);
+            Assert.True(InState<StateIdle>(hero));
+
+            // In the air in front of a wall whose top is within reach, the hero grabs the ledge and climbs.
+            BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.gameObject.layer = LayerMask.NameToLayer("Static Environment - close clipping");
+            wall.size = new Vector3(4f, 2.5f, 1f);
+            wall.transform.position = WorldScene.HeroPosition + new Vector3(0f, 1.25f, 1.2f);
+            Place(WorldScene.HeroId, WorldScene.HeroPosition + Vector3.up);
+            Run(3);
+            Assert.True(InState<StateClimbLedge>(hero));
+            Assert.Equal(2.5f, hero.LedgePosition.y, 3);
+            Run(70);
+            Assert.True(InState<StateIdle>(hero));
+            UnityEngine.Object.Destroy(wall.gameObject);
+            Place(WorldScene.HeroId, WorldScene.HeroPosition);
+
+            // In water: the plugin's swim drives the hero; a dive ends the action and swims on.
+            sSwimming = true;
+            Act(HumanActions.Swim);
+            OutcastPlugin.Push(Hero, new cmdCutterUpdateSwim { position = WorldScene.HeroPosition + Vector3.down, mode = SwimMode.Swim });
+            Run(30);
+            Assert.True(InState<StateSwim>(hero));
+            Assert.True(Called("SetMecanimFlags", Hero, 5));
+            Assert.Equal(WorldScene.HeroPosition.y, hero.transform.position.y, 3);
+            int ends = OutcastPlugin.Calls.Count(c => c.Name == "EndCurrentAction");
+            Act(HumanActions.Dive);
+            Run(3);
+            Assert.True(InState<StateDive>(hero));
+            Run(70);
+            Assert.True(InState<StateSwim>(hero));
+            Assert.True(OutcastPlugin.Calls.Count(c => c.Name == "EndCurrentAction") > ends);
+            sSwimming = false;
+            Run(2);
+            Assert.True(InState<StateIdle>(hero));
+        }
+
+        [Fact]
+        public void PlatformingAndGroundAttributesAreasSetTheHerosFlagsAndCamera()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            GameObject areas = new GameObject("Areas");
+            areas.transform.position = WorldScene.HeroPosition;
+            PlatformingArea platforming = areas.AddComponent<PlatformingArea>();
+            platforming.Size = new Vector3(6f, 6f, 6f);
+            platforming.DistantCamera = platforming.JumpHigher = true;
+            GroundAttributes ground = areas.AddComponent<GroundAttributes>();
+            ground.Size = platforming.Size;
+            ground.GroundType = GroundTypes.Swamp;
+            Run(2);
+            Assert.Same(platforming, hero.LinkedPlatformingArea);
+            Assert.Equal(GroundTypes.Swamp, hero.GroundType);
+            Assert.True(Called("SetCameraConfig", CameraVector3.CameraType_PlatformingDistantCamera));
+            Act(HumanActions.Jump);
+            Run(2);
+            Assert.Equal(6.5f, hero.LinkedRigidbody.velocity.y, 3);
+            Run(150);
+
+            // On a slope not suitable for jumping, the jump is cancelled.
+            ground.AttributesToSet = GroundAtributes.NotSuitable | GroundAtributes.Slope;
+            int ends = OutcastPlugin.Calls.Count(c => c.Name == "EndCurrentAction");
+            Act(HumanActions.Jump);
+            Run(3);
+            Assert.False(InState<StateJump>(hero));
+            Assert.True(OutcastPlugin.Calls.Count(c => c.Name == "EndCurrentAction") > ends);
+
+            Place(WorldScene.HeroId, WorldScene.HeroPosition + new Vector3(10f, 0f, 0f));
+            Run(2);
+            Assert.Null(hero.LinkedPlatformingArea);
+            Assert.Equal(GroundTypes.Default, hero.GroundType);
+            Assert.Equal(CameraVector3.CameraType_MarioBase, (int)OutcastPlugin.Calls.Last(c => c.Name == "SetCameraConfig").Args[0]);
+        }
     }
 }
