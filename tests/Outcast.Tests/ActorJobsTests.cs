@@ -12,6 +12,8 @@ namespace Outcast.Tests
     {
         static readonly IntPtr Hero = (IntPtr)WorldScene.HeroId;
         static bool sSwimming;
+        static bool sAiming;
+        static int sAimTarget;
 
         static void NewGame()
         {
@@ -32,7 +34,7 @@ namespace Outcast.Tests
         {
             for (int i = 0; i < frames; i++)
             {
-                OutcastPlugin.Push(Hero, new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f, swiming = sSwimming });
+                OutcastPlugin.Push(Hero, new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f, swiming = sSwimming, aiming = sAiming, aimingTargetId = sAimTarget });
                 foreach (int id in actors)
                     OutcastPlugin.Push((IntPtr)id, new cmdActorUpdate { animationSpeed = 1f });
                 Game.Frames(1);
@@ -272,6 +274,82 @@ namespace Outcast.Tests
             Assert.Null(hero.LinkedPlatformingArea);
             Assert.Equal(GroundTypes.Default, hero.GroundType);
             Assert.Equal(CameraVector3.CameraType_MarioBase, (int)OutcastPlugin.Calls.Last(c => c.Name == "SetCameraConfig").Args[0]);
+        }
+
+        // ==== J33 Combat states ============================================================
+
+        [Fact]
+        public void AimingLocksItsTargetAPunchHitsAnEnemyAndAGorgorGrabsTheHero()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Create(20, ActorTemplates.Gun, WorldScene.HeroPosition);
+            OutcastPlugin.Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { objectType = ObjectTypes.GunClassic, rightHand = 1, propId = 20 });
+            sAiming = true;
+            Run(5);
+            Assert.True(hero.IsEffectivelyAiming);
+            // A Gorgor in the middle of the view, which the plugin's aim assist targets.
+            Actor gorgor = Create(12, ActorTemplates.Gorgor, WorldScene.HeroPosition + Vector3.right * 3f, ActorTypes.Gorgor).actor;
+            Transform view = Cameraman.Instance.Camera.transform;
+            Place(12, view.position + view.forward * 10f - Vector3.up);
+            sAimTarget = 12;
+            Run(5, 12);
+            sAiming = false;
+            sAimTarget = 0;
+            Assert.Same(gorgor.transform, hero.CurrentStateAim.LockedTargetTransform);
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "SetAiming" && ((AimingInfo)c.Args[0]).aquiredTargetOActor == (IntPtr)12);
+
+            Create(11, ActorTemplates.Talan, WorldScene.HeroPosition + Vector3.forward, ActorTypes.Soldier);
+            Place(11, WorldScene.HeroPosition + Vector3.forward, 180f);
+            Act(HumanActions.Punch);
+            Run(70, 11, 12);
+            Assert.True(Called("CollidePunchWithActor", (IntPtr)11));
+
+            Act(HumanActions.Grabbed);
+            Run(3, 12);
+            Assert.True(hero.IsGrabbed && InState<StateGrabbed>(hero));
+            Assert.Same(gorgor.TransformForGroundInterpenetrations, hero.transform.parent);
+            Assert.True(Called("SetCameraConfig", 3));
+            Act(HumanActions.Released);
+            Run(3, 12);
+            Assert.False(hero.IsGrabbed);
+            Assert.Equal(1, (int)OutcastPlugin.Calls.Last(c => c.Name == "SetCameraConfig").Args[0]);
+        }
+
+        [Theory]
+        [InlineData(Actor.ReactionTypes.Impact)]
+        [InlineData(Actor.ReactionTypes.Burn)]
+        public void ATalanPlaysAnImpactAndEndsItsSecondaryActionButABurnKillsItsRagdoll(Actor.ReactionTypes reaction)
+        {
+            NewGame();
+            Actor talan = Create(11, ActorTemplates.Talan, new Vector3(25f, 0f, 25f), ActorTypes.Soldier).actor;
+            Run(2, 11);
+            OutcastPlugin.Push((IntPtr)11, new cmdActorImpact { reaction = reaction, veloc = Vector3.forward });
+            Run(3, 11);
+            bool deadly = reaction == Actor.ReactionTypes.Burn;
+            Assert.Equal(!deadly, InState<StateImpact1>(talan));
+            Run(70, 11);
+            Assert.Equal(deadly, talan.IsDead);
+            Assert.Equal(deadly, talan.GetComponent<Ragdoll>().puppet.state == RootMotion.Dynamics.PuppetMaster.State.Dead);
+            Assert.Equal(!deadly, Called("EndCurrentAction", (IntPtr)11, true));
+        }
+
+        [Fact]
+        public void TheHeroReactsToOneImpactInTwoSeconds()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Run(2);
+            OutcastPlugin.Push(Hero, new cmdActorImpact { reaction = Actor.ReactionTypes.Impact, veloc = hero.transform.forward });
+            Run(1);
+            Assert.True(hero.LinkedAnimator.GetBool(Actor.HitBackId));
+            OutcastPlugin.Push(Hero, new cmdActorImpact { reaction = Actor.ReactionTypes.Impact, veloc = hero.transform.right });
+            Run(60);
+            Assert.False(hero.LinkedAnimator.GetBool(Actor.HitLeftId));
+            Run(70);
+            OutcastPlugin.Push(Hero, new cmdActorImpact { reaction = Actor.ReactionTypes.Impact, veloc = hero.transform.right });
+            Run(1);
+            Assert.True(hero.LinkedAnimator.GetBool(Actor.HitLeftId));
         }
     }
 }
