@@ -25,6 +25,7 @@ namespace OutcastHost
         public const string Sankaar = "Sankaar";
         public const string Sannegta = "Sannegta";
         public const string Box = "Box";
+        public const string Crate = "Crate";
         public const string Gun = "HKP12";
         public const string Cart = "WaterCart";
         public const string CartPhysics = "WaterCartPhysics";
@@ -352,6 +353,19 @@ namespace OutcastHost
         static void CreateProps(Transform parent)
         {
             GameObject box = Hidden(Node(Box, parent, typeof(MeshRenderer), typeof(BoxCollider), typeof(Prop)));
+            // A prop carried in both hands, with the hand handles PropHandles.Initialize finds.
+            GameObject crate = Hidden(Node(Crate, parent, typeof(MeshRenderer), typeof(BoxCollider), typeof(Prop)));
+            foreach (string actor in new[] { "Talan", "Cutter" })
+            {
+                Transform inHand = Node("InHand", Node(actor, crate.transform).transform).transform;
+                Node("LeftHand", inHand);
+                Node("RightHand", inHand);
+            }
+            PropHandles handles = crate.AddComponent<PropHandles>();
+            handles.Initialize();
+            handles.TwoHands = true;
+            crate.GetComponent<Prop>().Handles = handles;
+
             GameObject gun = Hidden(Node(Gun, parent, typeof(MeshRenderer), typeof(Gun)));
             gun.GetComponent<Gun>().HotSpot = Node("HotSpot", gun.transform).transform;
 

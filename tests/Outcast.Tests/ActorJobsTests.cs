@@ -351,5 +351,61 @@ namespace Outcast.Tests
             Run(1);
             Assert.True(hero.LinkedAnimator.GetBool(Actor.HitLeftId));
         }
+
+        // ==== J34 Interaction states =======================================================
+
+        [Fact]
+        public void GivingDroppingAndTheBackpackRunThroughTheInteractionSystemToThePlugin()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Actor trader = Create(10, ActorTemplates.Talan, WorldScene.HeroPosition + Vector3.forward * 1.5f, ActorTypes.Trader).actor;
+            Prop box = Create(30, ActorTemplates.Box, WorldScene.HeroPosition + Vector3.forward).prop;
+            Prop key = Create(31, ActorTemplates.Box, WorldScene.HeroPosition + Vector3.right, name: "Key").prop;
+            Create(32, ActorTemplates.Box, WorldScene.HeroPosition + Vector3.forward * 3f, name: "Door");
+            OutcastPlugin.Push((IntPtr)10, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 1, propId = 30 });
+            Run(2, 10);
+            Assert.Same(box, trader.RightHandProp);
+
+            // The trader gives the box: it lets it go, the hero takes it in the left hand.
+            OutcastPlugin.Push((IntPtr)10, new cmdActorGiveObject { propId = 30, receiverId = WorldScene.HeroId, rightHand = 1 });
+            Run(150, 10);
+            Assert.Same(hero, box.Owner);
+            Assert.Null(trader.RightHandProp);
+            Assert.True(Called("DropObjectFromUnity", (IntPtr)10, (IntPtr)30, 1));
+            Assert.True(Called("SetObjectInHandFromUnity", Hero, (IntPtr)30, 0));
+            Assert.True(Called("EndCurrentAction", (IntPtr)10) && Called("EndCurrentAction", Hero));
+
+            // The hero inserts a key held in the left hand into a door.
+            OutcastPlugin.Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 0, propId = 31 });
+            Run(1);
+            Act(HumanActions.Insert, 32);
+            Run(3);
+            Assert.True(InState<StateFrontInteraction>(hero));
+            Run(120);
+            Assert.Null(hero.LeftHandProp);
+            Assert.Null(key.Owner);
+            Assert.True(Called("DropObjectFromUnity", Hero, (IntPtr)31, 0));
+            Assert.True(Called("SetCurrentActionStep", Hero, false, 5));
+
+            // A prop goes to the backpack: the plugin hears both steps.
+            Act(HumanActions.PropFromToBackPack);
+            Run(70);
+            Assert.True(Called("SetCurrentActionStep", Hero, true, 2));
+            Assert.True(Called("SetCurrentActionStep", Hero, true, 3));
+        }
+
+        [Fact]
+        public void ATwoHandedPropThePluginPutsInHandIsPickedUpAtOnce()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Prop crate = Create(30, ActorTemplates.Crate, WorldScene.HeroPosition + Vector3.forward * 5f).prop;
+            OutcastPlugin.Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 1, propId = 30 });
+            Run(2);
+            Assert.Same(hero, crate.Owner);
+            Assert.Same(hero.transform, crate.transform.parent);
+            Assert.True(Called("EndCurrentAction", Hero));
+        }
     }
 }
