@@ -407,5 +407,37 @@ namespace Outcast.Tests
             Assert.Same(hero.transform, crate.transform.parent);
             Assert.True(Called("EndCurrentAction", Hero));
         }
+
+        // ==== J35 NPC movement =============================================================
+
+        [Fact]
+        public void AGotoMovesATalansNavigatorAndReportsProgressThenArrival()
+        {
+            NewGame();
+            Actor talan = Create(10, ActorTemplates.Talan, new Vector3(26f, 0f, 25f), ActorTypes.Farmer).actor;
+            Assert.NotNull(talan.LinkedNavigator);
+            Run(2, 10);
+            Vector3 destination = new Vector3(30f, 0f, 25f);
+            OutcastPlugin.Push((IntPtr)10, new cmdActorGoto { origin = talan.transform.position, destination = destination, speed = 2f, minDist = 0.2f });
+            Run(30, 10);
+            OutcastPlugin.Call running = OutcastPlugin.Calls.Last(c => c.Name == "UpdateGoto");
+            Assert.Equal(1, running.Args[5]);
+            Assert.True((float)running.Args[3] > 1.9f && (float)running.Args[4] < 3.5f);
+            Run(90, 10);
+            OutcastPlugin.Call arrived = OutcastPlugin.Calls.Last(c => c.Name == "UpdateGoto");
+            Assert.Equal(2, arrived.Args[5]);
+            Assert.True(Vector3.Distance(destination, (Vector3)arrived.Args[1]) <= 0.2f);
+        }
+
+        [Fact]
+        public void AGotoFromAnUnplacedOriginFails()
+        {
+            NewGame();
+            Create(10, ActorTemplates.Talan, new Vector3(26f, 0f, 25f), ActorTypes.Soldier);
+            Run(2, 10);
+            OutcastPlugin.Push((IntPtr)10, new cmdActorGoto { origin = Vector3.zero, destination = new Vector3(30f, 0f, 25f), speed = 2f });
+            Run(2, 10);
+            Assert.Equal(3, OutcastPlugin.Calls.Last(c => c.Name == "UpdateGoto").Args[5]);
+        }
     }
 }
