@@ -439,5 +439,48 @@ namespace Outcast.Tests
             Run(2, 10);
             Assert.Equal(3, OutcastPlugin.Calls.Last(c => c.Name == "UpdateGoto").Args[5]);
         }
+
+        // ==== J36 Riding and carts =========================================================
+
+        [Fact]
+        public void TheHeroRidesATwonHaAndGetsOffAndACartReportsItsPhysics()
+        {
+            NewGame();
+            Actor hero = Actor.Cutter;
+            Actor twonHa = Create(13, ActorTemplates.TwonHa, WorldScene.HeroPosition + Vector3.right, ActorTypes.Bipod).actor;
+            Run(2, 13);
+            Act(HumanActions.Ride, 13);
+            Run(30, 13);
+            Assert.Same(twonHa, hero.RidedTwonHa);
+            Assert.True(InState<StateRide>(hero) && InState<StateTwonHaControledMove>(twonHa));
+            Assert.Same(twonHa.RepresentationGameObject.transform, hero.transform.parent);
+            Assert.Same(twonHa.RightStirrupTransform, hero.LinkedFullBodyBipedIk.solver.rightFootEffector.target);
+            Assert.True(Called("SetMecanimFlags", (IntPtr)13, 1));
+            Assert.True(Called("SetCurrentActionStep", Hero, false, 2));
+
+            // The rider's stick drives the mount's animator too.
+            Input.SetKey(KeyCode.W, true);
+            Run(20, 13);
+            Input.SetKey(KeyCode.W, false);
+            Assert.True(Param(twonHa, "Forward") > 0.5f && Param(hero, "Forward") > 0.5f);
+
+            int steps = OutcastPlugin.Calls.Count(c => c.Name == "SetCurrentActionStep");
+            Act(HumanActions.RideOut);
+            Run(70, 13);
+            Assert.False(hero.IsRiding);
+            Assert.Same(hero.ObjectInstance.rootContainer, hero.transform.parent);
+            Assert.True(Called("SetMecanimFlags", (IntPtr)13, 4));
+            Assert.True(OutcastPlugin.Calls.Count(c => c.Name == "SetCurrentActionStep") > steps);
+
+            // A water cart: its mesh prop, then the plugin builds its physics, which reports where it is.
+            Create(40, ActorTemplates.Cart, new Vector3(30f, 0f, 30f));
+            OutcastPlugin.Push((IntPtr)40, new cmdCartCreate { type = CartType.Water, position = new Vector3(30f, 0f, 30f), rotation = Quaternion.identity, physicsTemplateName = ActorTemplates.CartPhysics });
+            Run(2, 13);
+            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "UpdateCart" && (IntPtr)c.Args[0] == (IntPtr)40 && (Vector3)c.Args[1] == new Vector3(30f, CartPhysics.InitialisationYOffset, 30f));
+            OutcastPlugin.Push((IntPtr)40, new cmdCartAttach { bipodId = 13 });
+            Run(2, 13);
+            Assert.NotNull(twonHa.AttachedCart);
+            Assert.True(Vector3.Distance(twonHa.transform.position, (Vector3)OutcastPlugin.Calls.Last(c => c.Name == "UpdateCart").Args[1]) < 4f);
+        }
     }
 }
