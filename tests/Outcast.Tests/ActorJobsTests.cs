@@ -482,5 +482,60 @@ namespace Outcast.Tests
             Assert.NotNull(twonHa.AttachedCart);
             Assert.True(Vector3.Distance(twonHa.transform.position, (Vector3)OutcastPlugin.Calls.Last(c => c.Name == "UpdateCart").Args[1]) < 4f);
         }
+
+        // ==== J37 Animals ==================================================================
+
+        static void UpdateAnimals(int frames, int state = 0, int trigger = 0)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                foreach (int id in new[] { 50, 51, 52, 53, 54 })
+                {
+                    OutcastPlugin.Push((IntPtr)id, new cmdAnimalUpdate { pos = new Vector3(28f, 0f, 28f), rot = Quaternion.identity, state = state, speed = 2f,
+                        animTrigger = trigger, attackType = 1, spiting = true, targetPos = WorldScene.HeroPosition, health = 1 });
+                }
+                Run(1);
+            }
+        }
+
+        static bool InAnimatorState(Animator animator, string state)
+        {
+            return animator.GetCurrentAnimatorStateInfo(0).fullPathHash == Animator.StringToHash("Base Layer." + state);
+        }
+
+        [Fact]
+        public void TheAnimalsFollowThePluginAndAZeedogWakesSpitsAndBitesByThePlayersDistance()
+        {
+            NewGame();
+            Transform zeedog = Create(50, ActorTemplates.Zeedog, WorldScene.HeroPosition + new Vector3(0f, 0f, 12f)).transform;
+            Animator crow = Create(51, ActorTemplates.Crow, WorldScene.HeroPosition + new Vector3(5f, 2f, 5f)).transform.GetComponent<Animator>();
+            Create(52, ActorTemplates.Achondar, new Vector3(40f, 0f, 40f));
+            Transform sankaar = Create(53, ActorTemplates.Sankaar, new Vector3(26f, 0f, 26f)).transform;
+            Animator sannegta = Create(54, ActorTemplates.Sannegta, new Vector3(27f, 0f, 27f)).transform.GetComponent<Animator>();
+            UpdateAnimals(2, 0, 1);
+            Assert.True(crow.GetBool(Crow.AttackId) && sannegta.GetBool(Animator.StringToHash("Attack")));
+            Assert.True(Called("SetDragonFeedback"));
+            Assert.Equal(new Vector3(28f, 0f, 28f), sankaar.position);
+            UpdateAnimals(2, 3);
+            Assert.True(crow.GetBool(Crow.AffraidId));
+            Assert.Equal(3, sankaar.GetComponent<Animator>().GetInteger(Animator.StringToHash("state")));
+
+            // 12 m away, the Zeedog wakes, and spits once it has waited between spits.
+            Animator zeedogAnimator = zeedog.GetComponent<Animator>();
+            UpdateAnimals(2);
+            Assert.True(InAnimatorState(zeedogAnimator, "Awake"));
+            UpdateAnimals(520);
+            Assert.True(Called("TentacleSpit"));
+            // Within 9 m it attacks, and its bite hurts the hero.
+            Place(WorldScene.HeroId, zeedog.position - new Vector3(0f, 0f, 5f));
+            for (int i = 0; i < 400 && !InAnimatorState(zeedogAnimator, "Attack"); i++)
+                UpdateAnimals(1);
+            zeedog.gameObject.SendMessage("OnCollisionEnter", new Collision(Actor.Cutter.gameObject), SendMessageOptions.RequireReceiver);
+            Assert.True(Called("AddDamages", Hero, 15));
+            // Beyond 20 m it goes back to sleep.
+            Place(WorldScene.HeroId, zeedog.position - new Vector3(0f, 0f, 25f));
+            UpdateAnimals(420);
+            Assert.True(InAnimatorState(zeedogAnimator, "Sleep"));
+        }
     }
 }
