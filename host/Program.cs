@@ -7,7 +7,7 @@ namespace OutcastHost
 {
     static class Program
     {
-        const string Usage = "commands: key NAME | type TEXT | click NAME | frames N | quit";
+        const string Usage = "commands: key NAME | hold NAME N | type TEXT | click NAME | frames N | quit";
 
         static int Main()
         {
@@ -43,6 +43,17 @@ namespace OutcastHost
                         else
                         {
                             Console.WriteLine("[host] no key " + argument);
+                        }
+                        break;
+                    case "hold":
+                        string[] hold = argument.Split(' ');
+                        if (hold.Length == 2 && Enum.TryParse(hold[0], true, out key) && int.TryParse(hold[1], out count))
+                        {
+                            Game.Hold(count, key);
+                        }
+                        else
+                        {
+                            Console.WriteLine("[host] " + Usage);
                         }
                         break;
                     case "type":
