@@ -17,6 +17,8 @@ namespace Outcast.Tests
 
         static void NewGame()
         {
+            sSwimming = sAiming = false;
+            sAimTarget = 0;
             Assert.True(Game.Start());
             Assert.True(Game.Click("NewGameButton"));
             Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
