@@ -3,11 +3,9 @@
 // states, transitions and clip events (AnimatorControllerData). Templates other than the hero's are kept inactive: a copy
 // comes alive when the bridge creates it.
 using System;
-using ADAOPS;
 using RootMotion.Dynamics;
 using RootMotion.FinalIK;
 using UnityEngine;
-using UnityEngine.AI;
 using static OutcastHost.Build;
 using Transition = OutcastHost.AnimatorControllerData.Transition;
 using ClipEvent = OutcastHost.AnimatorControllerData.ClipEvent;
