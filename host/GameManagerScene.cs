@@ -17,8 +17,8 @@ namespace OutcastHost
         // The template the plugin names when it creates the player.
         public const string HeroTemplate = "Cutter";
         // A talking NPC's template.
-        public const string NpcTemplate = "Talan";
-        public const string PropTemplate = "Crate";
+        public const string NpcTemplate = "Farmer";
+        public const string PropTemplate = ActorTemplates.Box;
         public const string SaveGameTemplate = "SaveGame";
 
         public static void Create()
@@ -36,12 +36,11 @@ namespace OutcastHost
             CreateHero(bridge.CharactersToRegister.transform);
             CreateDialogCast(bridge.CharactersToRegister.transform);
             bridge.PropsToRegister = Node("PropsToRegister", r);
-            // A plain prop: a mesh the plugin places, labels and hands around.
-            Hidden(Node(PropTemplate, bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Prop)));
             // The hero's guns, one template each, named by their object type.
             Hidden(Node(OutcastBridge.ObjectTypes.DartGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(DartGun)));
             Hidden(Node(OutcastBridge.ObjectTypes.FirstPlayerWeapon.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Gun)));
             CreateProps(bridge.PropsToRegister.transform);
+            ActorTemplates.Create(bridge.CharactersToRegister.transform, bridge.PropsToRegister.transform);
 
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
@@ -55,8 +54,8 @@ namespace OutcastHost
             sound.loadingSnapshot = new AudioMixerSnapshot { name = "Loading" };
             sound.GrassFootStepSounds = sound.GravelFootStepSounds = sound.StoneStairsFootStepSounds = sound.WoordStairsFootStepSounds =
                 sound.SandFootStepSounds = sound.SnowFootStepSounds = sound.StoneFootStepSounds = sound.WaterFootStepSounds =
-                sound.WoodFootStepSounds = sound.TwonHaFootStepSounds = new AudioClip[0];
-            sound.LightPunchImpact = sound.MediumPunchImpact = sound.LoudPunchImpact = sound.HammerHit = new AudioClip[0];
+                sound.WoodFootStepSounds = sound.TwonHaFootStepSounds = new[] { new AudioClip("FootStep", 0.3f) };
+            sound.LightPunchImpact = sound.MediumPunchImpact = sound.LoudPunchImpact = sound.HammerHit = new[] { new AudioClip("PunchImpact", 0.3f) };
 
             CreateEffects(r, prefabs);
 
@@ -75,6 +74,7 @@ namespace OutcastHost
             Node("ConsoleManager", r, typeof(ConsoleManager));
             InteractionManager interactions = Add<InteractionManager>("InteractionManager", r);
             interactions.PickupInteractionPrefab = Add<InteractionObject>("PickupInteraction", prefabs);
+            interactions.PickupInteractionPrefab.events = new[] { new InteractionObject.InteractionEvent { time = 0.5f, pickUp = true } };
             interactions.DropInteractionPrefab = Add<InteractionObject>("DropInteraction", prefabs);
             interactions.Pickup2HandsInteractionPrefab = Add<InteractionObject>("Pickup2HandsInteraction", prefabs);
             interactions.GiveInteractionPrefab = Add<InteractionObject>("GiveInteraction", prefabs);
@@ -122,7 +122,7 @@ namespace OutcastHost
             actor.LinkedAnimator.AddBehaviour("Aim", new StateAim(), 1);
         }
 
-        // Dialogs and cutscenes: the characters' face layers and eyes, a talking NPC copied from the hero ("Talan"), then the
+        // Dialogs and cutscenes: the characters' face layers and eyes, a talking NPC copied from the hero ("Farmer"), then the
         // hero's own equipment (the props first person hides).
         static void CreateDialogCast(Transform templates)
         {

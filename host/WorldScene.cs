@@ -7,7 +7,7 @@ namespace OutcastHost
     public static class WorldScene
     {
         public const int HeroId = 1;
-        public static readonly Vector3 StartPoint = new Vector3(0f, 0f, 1f);
+        public static readonly Vector3 StartPoint = new Vector3(20f, 0f, 20f);
 
         public static void Create(string name)
         {
@@ -21,7 +21,13 @@ namespace OutcastHost
                 GameManagerScene.CreateCameraman(world.transform).Camera.gameObject.AddComponent<FogAndLightSetup>().MainLight = sun;
             }
 
-            // What the plugin's level data would start with: the hero at its start point (Actor takes the origin for "not placed yet" and disables it).
+            // The ground, flat at altitude 0.
+            BoxCollider ground = Add<BoxCollider>("Ground", world.transform);
+            ground.gameObject.layer = LayerMask.NameToLayer("Static Environment - close clipping");
+            ground.center = Vector3.down * 0.5f;
+            ground.size = new Vector3(1000f, 1f, 1000f);
+
+            // What the plugin's level data would start with: the hero on the ground, off the axes (actors take a zero coordinate for "not placed yet").
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,
                 name = "Cutter", type = OutcastBridge.ActorTypes.Hero, position = StartPoint, rotation = Quaternion.identity });
             // The hero's helmet, bag and bag hook: props that Prop knows by these names.
