@@ -27,6 +27,8 @@ namespace OutcastHost
         public const string Gun = "HKP12";
         public const string Cart = "WaterCart";
         public const string CartPhysics = "WaterCartPhysics";
+        // The hero's controller's layers, which its template declares (GameManagerScene.CreateHero): the face layers last.
+        public static readonly string[] HeroLayers = { "Base Layer", "Aiming", "Actions", "Primary Anim", "Secondary Anim", "Saying", "Lipsync", "Eyebrows", "EyeBlink" };
 
         public static void Create(Transform characters, Transform props)
         {
@@ -44,7 +46,8 @@ namespace OutcastHost
         {
             Animator animator = go.GetComponent<Animator>();
             for (int i = 1; i < layers.Length; i++)
-                animator.AddLayer(layers[i]);
+                if (animator.GetLayerIndex(layers[i]) < 0)
+                    animator.AddLayer(layers[i]);
             AnimatorControllerData data = go.AddComponent<AnimatorControllerData>();
             data.Layers.AddRange(layers);
             foreach (string layer in layers)
@@ -97,20 +100,17 @@ namespace OutcastHost
             capsule.center = new Vector3(0f, 0.9f, 0f);
             capsule.height = 1.8f;
             capsule.radius = 0.35f;
-            Transform biped = go.transform.Find("BIPED");
+            Transform biped = go.transform.Find("BIPED"), back = biped.Find("BACK"), shoulder = back.Find("RT_SHOULDER");
             FullBodyBipedIK ik = go.AddComponent<FullBodyBipedIK>();
             ik.references.leftHand = Node("LeftHand", biped).transform;
             ik.references.rightHand = Node("RightHand", biped).transform;
-            ik.references.spine = new[] { biped.Find("BACK") };
+            ik.references.spine = new[] { back };
             ik.solver.SetToReferences(ik.references, biped);
-            // Spine, chest, shoulder, arm and forearm, as UpdateSkinMeshReferences gives them.
-            AimIK aim = go.AddComponent<AimIK>();
-            aim.solver.bones = new IKSolver.Bone[5];
-            for (int i = 0; i < aim.solver.bones.Length; i++)
-                aim.solver.bones[i] = new IKSolver.Bone(biped.Find("BACK"));
+            // The aim IK along the back and the right arm (the head last), and the look-at IK.
+            go.AddComponent<AimIK>().solver.bones = Array.ConvertAll(new[] { biped, back, shoulder, shoulder.Find("RT_ELBOW"), back.Find("NECK/HEAD") }, b => new IKSolver.Bone(b));
             go.AddComponent<LookAtIK>();
 
-            AnimatorControllerData data = Controller(go, "Base Layer", "Aiming", "Actions", "Primary Anim", "Secondary Anim", "Saying");
+            AnimatorControllerData data = Controller(go, HeroLayers);
             State<StateGroundChecker>(go, "");
             State<StateMoveOnGround>(go, "Move");
             State<StateIdle>(go, "Move.Idle");
@@ -210,7 +210,7 @@ namespace OutcastHost
 
             AnimLayer(go, data, "Primary Anim", "PrimaryAnim", 4);
             AnimLayer(go, data, "Secondary Anim", "SecondaryAnim", 2);
-            AnimLayer(go, data, "Saying", "Say", 2);
+            data.Defaults[data.Layers.IndexOf("Saying")] = "Idle"; // its states: GameManagerScene.CreateDialogCast
         }
 
         // ==== Other actors ==================================================================

@@ -18,7 +18,6 @@ namespace OutcastHost
         public const string HeroTemplate = "Cutter";
         // A talking NPC's template.
         public const string NpcTemplate = "Farmer";
-        public const string PropTemplate = ActorTemplates.Box;
         public const string SaveGameTemplate = "SaveGame";
 
         public static void Create()
@@ -115,23 +114,17 @@ namespace OutcastHost
             actor.Flies = Hidden(Node("Flies", head, typeof(ParticleSystem))).transform;
             actor.StandardResolutionBody = Node("Body", go.transform, typeof(SkinnedMeshRenderer));
             actor.HighResolutionBody = Hidden(Node("HighResolutionBody", go.transform, typeof(SkinnedMeshRenderer)));
-            // Aiming: the aim and look-at IK, and the aiming layer's state with its behaviour (the controller asset is not here).
-            go.AddComponent<AimIK>().solver.bones = Array.ConvertAll(new[] { biped, back, rightShoulder, rightShoulder.Find("RT_ELBOW"), head }, b => new IKSolver.Bone(b));
-            go.AddComponent<LookAtIK>();
-            actor.LinkedAnimator.AddLayer("Aiming");
-            actor.LinkedAnimator.AddBehaviour("Aim", new StateAim(), 1);
+            // The controller's layers (its states: ActorTemplates.DressHero, and the face's below).
+            for (int i = 1; i < ActorTemplates.HeroLayers.Length; i++)
+                actor.LinkedAnimator.AddLayer(ActorTemplates.HeroLayers[i]);
         }
 
-        // Dialogs and cutscenes: the characters' face layers and eyes, a talking NPC copied from the hero ("Farmer"), then the
+        // Dialogs and cutscenes: the characters' Saying states and eyes, a talking NPC copied from the hero ("Farmer"), then the
         // hero's own equipment (the props first person hides).
         static void CreateDialogCast(Transform templates)
         {
             GameObject hero = templates.Find(HeroTemplate).gameObject;
             Animator animator = hero.GetComponent<Animator>();
-            foreach (string layer in new[] { "Saying", "Lipsync", "Eyebrows", "EyeBlink" })
-            {
-                animator.AddLayer(layer);
-            }
             int saying = animator.GetLayerIndex("Saying");
             foreach (string state in new[] { "Idle", "Say1", "Say2" })
             {

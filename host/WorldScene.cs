@@ -30,13 +30,6 @@ namespace OutcastHost
             // What the plugin's level data would start with: the hero on the ground, off the axes (actors take a zero coordinate for "not placed yet").
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,
                 name = "Cutter", type = OutcastBridge.ActorTypes.Hero, position = StartPoint, rotation = Quaternion.identity });
-            // The hero's helmet, bag and bag hook: props that Prop knows by these names.
-            string[] equipment = { "HMD", "bag", "bag_hook" };
-            for (int i = 0; i < equipment.Length; i++)
-            {
-                OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId + 1000 + i, templateName = GameManagerScene.PropTemplate, name = equipment[i],
-                    position = StartPoint, rotation = Quaternion.identity });
-            }
             world.AddComponent<LevelStart>();
             world.AddComponent<PluginPauseMenu>();
         }

@@ -407,7 +407,6 @@ public class OutcastBridge : MonoBehaviour
         public bool talkPluginRunnung;
         public bool userControlEnabled;
         public bool weaponOverHeating;
-        public int aimingTargetId;        // the object the aim assist locks, 0 for none
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -1267,7 +1266,6 @@ public class OutcastBridge : MonoBehaviour
                     target.lastUpdateTime = Time.time;
                     if (!actor.IsEnabled) actor.Enable(true);
                     actor.PluginState = c;
-                    if (actor.CurrentStateAim) actor.CurrentStateAim.TargettedObjectIdFromPlugin = c.aimingTargetId;
                     actor.UpdateFromPlugin();
                 }
                 break;

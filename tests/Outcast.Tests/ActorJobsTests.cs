@@ -13,12 +13,10 @@ namespace Outcast.Tests
         static readonly IntPtr Hero = (IntPtr)WorldScene.HeroId;
         static bool sSwimming;
         static bool sAiming;
-        static int sAimTarget;
 
         static void NewGame()
         {
             sSwimming = sAiming = false;
-            sAimTarget = 0;
             Assert.True(Game.Start());
             Assert.True(Game.Click("NewGameButton"));
             Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
@@ -36,7 +34,7 @@ namespace Outcast.Tests
         {
             for (int i = 0; i < frames; i++)
             {
-                OutcastPlugin.Push(Hero, new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f, swiming = sSwimming, aiming = sAiming, aimingTargetId = sAimTarget });
+                OutcastPlugin.Push(Hero, new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f, swiming = sSwimming, aiming = sAiming });
                 foreach (int id in actors)
                     OutcastPlugin.Push((IntPtr)id, new cmdActorUpdate { animationSpeed = 1f });
                 Game.Frames(1);
@@ -294,10 +292,10 @@ namespace Outcast.Tests
             Actor gorgor = Create(12, ActorTemplates.Gorgor, WorldScene.StartPoint + Vector3.right * 3f, ActorTypes.Gorgor).actor;
             Transform view = Cameraman.Instance.Camera.transform;
             Place(12, view.position + view.forward * 10f - Vector3.up);
-            sAimTarget = 12;
+            OutcastPlugin.Push(Hero, new cmdAimingTarget { targetId = 12 });
             Run(5, 12);
             sAiming = false;
-            sAimTarget = 0;
+            OutcastPlugin.Push(Hero, new cmdAimingTarget { targetId = -1 });
             Assert.Same(gorgor.transform, hero.CurrentStateAim.LockedTargetTransform);
             Assert.Contains(OutcastPlugin.Calls, c => c.Name == "SetAiming" && ((AimingInfo)c.Args[0]).aquiredTargetOActor == (IntPtr)12);
 

@@ -98,6 +98,8 @@ namespace Outcast.Tests
             Assert.Equal(1f, inputs.mouseSensitivity);
             Assert.False(Hold().jump);
 
+            // Sprinting sideways made the hero dodge-roll: the function keys wait until the roll is over.
+            Assert.True(Game.RunUntil(() => !Actor.Cutter.CurrentStateRoll, 60));
             Game.Key(KeyCode.F5);
             Game.Key(KeyCode.F10);
             Assert.Equal(1, Sent("KEY_F5"));

@@ -293,7 +293,7 @@ namespace Outcast.Tests
         {
             for (int i = 0; i < frames; i++)
             {
-                OutcastPlugin.Push(new OutcastBridge.cmdCameraStateUpdate { cameraState = OutcastBridge.CameraState.ThirdPerson, target = new Vector3(0f, 1.5f, 0f),
+                OutcastPlugin.Push(new OutcastBridge.cmdCameraStateUpdate { cameraState = OutcastBridge.CameraState.ThirdPerson, target = WorldScene.StartPoint + new Vector3(0f, 1.5f, 0f),
                     cameraPositionRelativeToTarget = new Vector3(0f, 1f, -4f), rotation = Quaternion.identity, scaleFactor = 1f });
                 Game.Frames(1);
             }
@@ -381,8 +381,8 @@ namespace Outcast.Tests
         {
             NewGame();
             CameraBehindHero(2);
-            Actor talan = CreateHuman(2, OutcastBridge.ActorTypes.Farmer, OutcastBridge.ActorDramaFlags.Important | OutcastBridge.ActorDramaFlags.WateEssence, new Vector3(0f, 0f, 6f));
-            Actor soldier = CreateHuman(3, OutcastBridge.ActorTypes.Soldier, 0, new Vector3(3f, 0f, 8f));
+            Actor talan = CreateHuman(2, OutcastBridge.ActorTypes.Farmer, OutcastBridge.ActorDramaFlags.Important | OutcastBridge.ActorDramaFlags.WateEssence, WorldScene.StartPoint + new Vector3(0f, 0f, 6f));
+            Actor soldier = CreateHuman(3, OutcastBridge.ActorTypes.Soldier, 0, WorldScene.StartPoint + new Vector3(3f, 0f, 8f));
             OutcastPlugin.Push((IntPtr)2, new OutcastBridge.cmdActorUpdate { relationship = 0.8f, animationSpeed = 1f });
             OutcastPlugin.Push((IntPtr)3, new OutcastBridge.cmdActorUpdate { isFighting = true, inOrangeAlert = true, animationSpeed = 1f });
             CameraBehindHero();
@@ -401,7 +401,7 @@ namespace Outcast.Tests
             Game.Frames(1);
             Assert.False(bar.IconImage.enabled);
 
-            OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 4, templateName = "Crate", position = new Vector3(0f, 0f, 3f), rotation = Quaternion.identity });
+            OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 4, templateName = "Crate", position = WorldScene.StartPoint + new Vector3(0f, 0f, 3f), rotation = Quaternion.identity });
             OutcastPlugin.Push((IntPtr)4, new OutcastBridge.cmdPropShowHUD { visible = true, text = "Crate" });
             Game.Frames(30);
             PropHUD label = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<PropHUD>());
@@ -547,13 +547,15 @@ namespace Outcast.Tests
             string gun = OutcastBridge.ObjectTypes.FirstPlayerWeapon.ToString();
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 5, templateName = gun, rotation = Quaternion.identity });
             OutcastPlugin.Push(Hero, new OutcastBridge.cmdHumanGetOrRemoveObjectInOrFromHand { objectType = OutcastBridge.ObjectTypes.FirstPlayerWeapon, rightHand = 1, propId = 5 });
-            Aim(2);
+            // Crouched with the gun, not aiming: the dot (the aiming layer rests in its Aim state, the controller's default).
+            HeroAction(OutcastBridge.HumanActions.Crouch);
+            Game.Frames(2);
             Assert.True(reticle.enabled);
             Assert.Equal("ReticleDot", reticle.sprite.name);
+            HeroAction(OutcastBridge.HumanActions.Stop);
+            CameraBehindHero();
 
-            // The aim trigger takes the animator into the aiming layer's Aim state (a Mecanim transition: the stand-in's EnterState).
             OptionsManager.Instance.GetOption("CrosshairPosition").Value = 1;
-            Actor.Cutter.LinkedAnimator.EnterState("Aim", 1);
             Aim(3);
             Assert.Equal("ReticleBase", reticle.sprite.name);
             Assert.Equal(GUIManager.Instance.ReferenceResolution.y * 0.58f + 10f, ((RectTransform)reticle.transform).anchoredPosition.y, 3);
