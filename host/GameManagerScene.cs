@@ -66,6 +66,7 @@ namespace OutcastHost
             interactions.DropInteractionPrefab = Add<InteractionObject>("DropInteraction", prefabs);
             interactions.Pickup2HandsInteractionPrefab = Add<InteractionObject>("Pickup2HandsInteraction", prefabs);
             interactions.GiveInteractionPrefab = Add<InteractionObject>("GiveInteraction", prefabs);
+            ArmouryScene.Create(r, prefabs);
         }
 
         // The player's template: a humanoid with the bones the scripts look up by path; its Actor stays disabled until the plugin initialises a copy.

@@ -452,6 +452,8 @@ namespace OutcastHost
             gui.SoldierHUDPrefab = soldierHud.gameObject;
 
             PropHUD propHud = AddUi<PropHUD>("PropHUD", prefabs);
+            propHud.gameObject.AddComponent<GEAnim>();
+            propHud.gameObject.AddComponent<InOutAnimation>();
             propHud.TitleRoot = Ui("TitleRoot", propHud.transform);
             propHud.TitleText = Label("Title", propHud.TitleRoot.transform);
             gui.PropHUDPrefab = propHud.gameObject;

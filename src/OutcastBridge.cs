@@ -489,6 +489,7 @@ public class OutcastBridge : MonoBehaviour
         public ObjectTypes objectType;
         public int rightHand;
         public int propId;
+        public bool remove;  // the prop leaves the hand (Actor.DetachPropFromHand) and falls where it is
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -795,6 +796,59 @@ public class OutcastBridge : MonoBehaviour
     {
         public Vector3 origin;
         public Vector3 end;
+    }
+
+    // The props' plugin-facing calls (Prop.cs:621-674); target: the prop's handle.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdObjectShowHUD
+    {
+        public bool visible;
+        public string text;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdObjectActivate
+    {
+        public bool active;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdObjectPickup
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdObjectStopMoving
+    {
+    }
+
+    // Prop.Parent: the prop rides on another (parentId 0: on none), unless its instance's parenting is off.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdObjectSetParent
+    {
+        public int parentId;
+    }
+
+    // Actor.ChargeGun: the held gun's charge (BoomerGun), shown at localPosition on its hot spot.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorChargeGun
+    {
+        public float charge;
+        public Color color;
+        public Vector3 localPosition;
+    }
+
+    // LightHouse.Working (LightHouse.Instance) and EffectManager.ElectricBarrierActive.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdLightHouseWorking
+    {
+        public bool working;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdElectricBarriers
+    {
+        public bool active;
     }
 
     // Creates an actor (template under CharactersToRegister) or a prop or animal (under PropsToRegister); target: its handle (0: the id).
@@ -1179,6 +1233,7 @@ public class OutcastBridge : MonoBehaviour
             case cmdActorImpact c: if (actor) actor.ReactionToImpact(ref c); break;
             case cmdActorAddOrientationRequest c: if (actor) actor.AddOrientationRequest(ref c); break;
             case cmdCutterUpdateSwim c: if (actor) actor.UpdateSwiming(ref c); break;
+            case cmdHumanGetOrRemoveObjectInOrFromHand c when c.remove: if (actor) actor.DetachPropFromHand(PropOf(c.propId)); break;
             case cmdHumanGetOrRemoveObjectInOrFromHand c: if (actor) actor.SetObjectInHand(PropOf(c.propId), ref c); break;
             case cmdChangeWeaponRepresentation c: if (actor) actor.ChangeWeaponRepresentation(PropOf(c.propId), ref c); break;
 
@@ -1296,6 +1351,15 @@ public class OutcastBridge : MonoBehaviour
                     if (rope) rope.UpdateFromPlugin(ref c);
                 }
                 break;
+
+            case cmdObjectShowHUD c: if (target != null && target.prop) target.prop.ShowHUD(c.visible, c.text); break;
+            case cmdObjectActivate c: if (target != null && target.prop) target.prop.Activate(c.active); break;
+            case cmdObjectPickup _: if (target != null && target.prop) target.prop.OnPickup(); break;
+            case cmdObjectStopMoving _: if (target != null && target.prop) target.prop.OnStopMoving(); break;
+            case cmdObjectSetParent c: if (target != null && target.prop && target.showHideAndParentingEnabled) target.prop.Parent = PropOf(c.parentId); break;
+            case cmdActorChargeGun c: if (actor && actor.CurrentGun) actor.ChargeGun(c.charge, actor.CurrentGun.HotSpot, c.color, c.localPosition); break;
+            case cmdLightHouseWorking c: if (LightHouse.Instance) LightHouse.Instance.Working(c.working); break;
+            case cmdElectricBarriers c: if (EffectManager.Instance) EffectManager.Instance.ElectricBarrierActive = c.active; break;
 
             case cmdCutScene c: DeliverCutScene(ref c); break;
             case cmdWorldChange c: StartCoroutine(ChangeWorldAndAutoSave(c.worldId)); break;

@@ -10,6 +10,16 @@ public class VegetationCollider : MonoBehaviour
 
     Vector3 data;
 
+    void OnEnable()
+    {
+        VegetationCollisionStatic.Register(this);
+    }
+
+    void OnDisable()
+    {
+        VegetationCollisionStatic.Unregister(this);
+    }
+
     void Update ()
     {
         data.x = radius;

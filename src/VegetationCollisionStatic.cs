@@ -22,7 +22,7 @@ public class VegetationCollisionStatic {
     #region public static methods
 
     static void CheckForInstance() {
-        if (m_instance == null) {
+        if (m_instance == null || m_instance.m_monoBehaviour == null) {
             m_instance = new VegetationCollisionStatic();
         }
     }
