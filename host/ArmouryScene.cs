@@ -126,9 +126,13 @@ namespace OutcastHost
             PropTemplate("Tripwire", templates, typeof(Tripwire)).GetComponent<Tripwire>().Flare = Hidden(Node("Flare", templates.Find("Tripwire")));
             PropTemplate("RemoteControl", templates, typeof(Remote));
             PropTemplate("Telepod", templates, typeof(Telepod));
-            PropTemplate("SaveGameProp", templates, typeof(SaveGameProp)).GetComponent<SaveGameProp>().LightEffect = Part<Light>("Light", templates.Find("SaveGameProp"));
+            SaveGameProp saver = PropTemplate("SaveGameProp", templates, typeof(SaveGameProp)).GetComponent<SaveGameProp>();
+            saver.LightEffect = Part<Light>("Light", saver.transform);
+            saver.LightEffect.enabled = false;
             PropTemplate("LightHouse", templates, typeof(LightHouse)).GetComponent<LightHouse>().WorkingEffectGameObject = Hidden(Node("Working", templates.Find("LightHouse"), typeof(ParticleSystem)));
-            PropTemplate("Boulder", templates, typeof(Boulder)).GetComponent<Boulder>().DustTransform = Node("Dust", templates.Find("Boulder"), typeof(ParticleSystem)).transform;
+            Boulder boulder = PropTemplate("Boulder", templates, typeof(Boulder)).GetComponent<Boulder>();
+            boulder.DustTransform = Node("Dust", boulder.transform, typeof(ParticleSystem)).transform;
+            boulder.PositionFilteringTime = 0.2f;
             PropTemplate("Crumb", templates, typeof(Crumb));
             LavaBlockPlatform lava = PropTemplate("LavaBlockPlatform", templates, typeof(LavaBlockPlatform)).GetComponent<LavaBlockPlatform>();
             lava.FireTransform = Node("Fire", lava.transform, typeof(ParticleSystem)).transform;

@@ -141,6 +141,222 @@ namespace Outcast.Tests
             Assert.Equal(shield.Radius, (bullet.transform.position - shield.transform.position).magnitude, 3);
         }
 
+        // ---- J40 props
+
+        [Fact]
+        public void APropGetsItsCollidersFollowsThePluginShowsItsHudAndFallsAfterADrop()
+        {
+            NewGame();
+            Scenery(HeroPlace + new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Prop crate = Create<Prop>(40, "Caisfrui", HeroPlace + new Vector3(2f, 0f, 0f));
+            BoxCollider box = crate.GetComponent<BoxCollider>();
+            Assert.Equal(new Vector3(0f, 0.5f, 0f), box.center);
+            Assert.Equal(Vector3.one, box.size);
+            Assert.True(crate.GetComponent<UnityEngine.AI.NavMeshObstacle>().carving);
+            Assert.True(crate.GetComponent<Rigidbody>().isKinematic);
+            Assert.Equal(LayerMask.NameToLayer("Props"), crate.gameObject.layer);
+
+            Push(40, new cmdObjectUpdatePosition { position = HeroPlace + new Vector3(3f, 0f, 0f), rotation = Quaternion.identity });
+            Push(40, new cmdObjectShowHUD { visible = true, text = "Fruit crate" });
+            Game.Frames(1);
+            Assert.Equal(HeroPlace + new Vector3(3f, 0f, 0f), crate.transform.position);
+            PropHUD hud = GUIManager.Instance.ActorHUDRoot.GetComponentInChildren<PropHUD>();
+            Assert.Same(crate, hud.LinkedProp);
+            Assert.Equal("Fruit crate", hud.TitleText.text);
+            Assert.True(hud.GetComponent<InOutAnimation>().MustBeVisible);
+
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 1, propId = 40 });
+            Game.Frames(2);
+            Assert.Same(crate, Actor.Cutter.RightHandProp);
+            Assert.False(hud.gameObject.activeSelf);
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 1, propId = 40, remove = true });
+            Game.Frames(1);
+            Assert.Null(Actor.Cutter.RightHandProp);
+            Assert.Equal(new[] { false, true }, Calls("EnableMeshFrameUpdate", 40).Select(c => (bool)c.Args[1]));
+            Assert.True(Game.RunUntil(() => !crate.GetComponent<Rigidbody>().isKinematic, 200));
+            Assert.Equal(0f, crate.transform.position.y, 3);
+            Assert.True(Game.RunUntil(() => crate.GetComponent<Rigidbody>().isKinematic, 200));
+        }
+
+        [Fact]
+        public void ACrossbowDroppedInACutSceneGoesBackToThePlugin()
+        {
+            NewGame();
+            Gun crossbow = TakeGun(41, "CrossbowGun", ObjectTypes.CrossbowGun);
+            Assert.Equal(ObjectTypes.CrossbowGun, crossbow.ObjectType);
+            Actor.Cutter.OnStartCinematic();  // what the cut-scene's start (J27) does to the hero
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { propId = 41, remove = true });
+            Game.Frames(1);
+            OutcastPlugin.Call placed = Assert.Single(Calls("SetObjectPosition", 41));
+            Assert.Equal(crossbow.transform.position, (Vector3)placed.Args[1]);
+            Assert.True((bool)Calls("EnableMeshFrameUpdate", 41).Last().Args[1]);
+            Assert.True(OutcastBridge.Instance.GetObjectInstance(41).updateTransformEnabled);
+            Assert.Null(Actor.Cutter.CurrentGun);
+        }
+
+        [Fact]
+        public void PluginMovesAreSmoothedAStopSettlesAndAPickupEndsTheLootEffect()
+        {
+            NewGame();
+            Scenery(HeroPlace + new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Prop boulder = Create<Prop>(42, "Boulder", HeroPlace);
+            Push(42, new cmdObjectUpdatePosition { position = HeroPlace + new Vector3(1f, 0f, 0f), rotation = Quaternion.identity });
+            Game.Frames(1);
+            Assert.InRange(boulder.transform.position.x, HeroPlace.x + 0.01f, HeroPlace.x + 0.9f);
+            Push(42, new cmdObjectStopMoving());
+            Game.Frames(1);
+            Assert.Equal(HeroPlace + new Vector3(1f, 0f, 0f), boulder.transform.position);
+            Push(42, new cmdObjectUpdatePosition { position = HeroPlace + new Vector3(15f, 0f, 0f), rotation = Quaternion.identity });
+            Game.Frames(1);
+            Assert.Equal(HeroPlace + new Vector3(15f, 0f, 0f), boulder.transform.position);
+
+            Prop crate = Create<Prop>(43, "Caisfrui", HeroPlace + new Vector3(0f, 1.5f, 2f));
+            Push(43, new cmdObjectStopMoving());
+            Assert.True(Game.RunUntil(() => Mathf.Abs(crate.transform.position.y) < 0.001f, 100));
+            Push(0, new cmdEffectSpawn { effectType = EffectTypes.LootAppear, effectSubType = 1, position = crate.transform.position, parentId = 43 });
+            Game.Frames(1);
+            GameObject loot = crate.LootEffect;
+            Assert.True(loot.GetComponent<ParticleSystem>().main.loop);
+            Push(43, new cmdObjectPickup());
+            Game.Frames(1);
+            Assert.True(loot == null && crate.LootEffect == null);
+            Assert.NotNull(GameObject.Find("PropDesintegrationEffectPrefab(Clone)"));
+        }
+
+        // ---- J41 gadgets
+
+        [Fact]
+        public void TheGadgetsAnswerThePlugin()
+        {
+            NewGame();
+            Dynamite dynamite = Create<Dynamite>(50, "Dynamite", HeroPlace);
+            Push(50, new cmdObjectActivate { active = true });
+            LightHouse lightHouse = Create<LightHouse>(51, "LightHouse", HeroPlace + new Vector3(0f, 0f, 20f));
+            Push(0, new cmdLightHouseWorking { working = true });
+            ElectricBarrier near = Create<ElectricBarrier>(52, "ElectricBarrier", HeroPlace + new Vector3(0f, 0f, 5f));
+            ElectricBarrier far = Create<ElectricBarrier>(53, "ElectricBarrier", HeroPlace + new Vector3(0f, 0f, 200f));
+            Assert.False(near.EnablingGameObject.activeSelf);
+            Push(0, new cmdElectricBarriers { active = true });
+            Tracker tracker = Create<Tracker>(54, "Tracker", HeroPlace);
+            Rope rope = Create<Rope>(55, "Rope", Vector3.zero);
+            Push(54, new cmdTrackerUpdate { rotation = 90f, color1R = 255, color1G = 128 });
+            Push(55, new cmdRopeUpdate { origin = HeroPlace + Vector3.up, end = HeroPlace + new Vector3(0f, 1f, 4f) });
+            Game.Frames(2);
+            Assert.True(dynamite.Flare.activeSelf);
+            Assert.True(lightHouse.WorkingEffectGameObject.activeSelf);
+            Assert.True(near.EnablingGameObject.activeSelf);
+            Assert.False(far.EnablingGameObject.activeSelf);
+            Assert.Equal(Actor.Cutter.transform.position + Vector3.up * 0.5f, tracker.transform.position);
+            Assert.InRange(tracker.transform.eulerAngles.y, 0.01f, 90f);
+            Color tint = tracker.GetComponent<Renderer>().sharedMaterials[1].GetColor("_TintColor");
+            Assert.True(tint.r > tint.g && tint.g > 0f && tint.a == 0.75f);
+            Assert.Equal(HeroPlace + Vector3.up, rope.transform.position);
+            Assert.Equal(new Vector3(1f, 1f, 4f), rope.transform.localScale);
+
+            Push(50, new cmdObjectActivate { active = false });
+            Push(0, new cmdLightHouseWorking { working = false });
+            Push(0, new cmdElectricBarriers { active = false });
+            Game.Frames(1);
+            Assert.False(dynamite.Flare.activeSelf || lightHouse.WorkingEffectGameObject.activeSelf || near.EnablingGameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheTripwireAndTheRemoteShowTheyAreDropped()
+        {
+            NewGame();
+            Tripwire tripwire = Create<Tripwire>(56, "Tripwire", HeroPlace);
+            Create(57, "RemoteControl", HeroPlace);
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 1, propId = 56 });
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 0, propId = 57 });
+            Game.Frames(1);
+            Assert.False(tripwire.Flare.activeSelf);
+            Assert.Null(GameObject.Find("PropDesintegrationEffectPrefab(Clone)"));
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { propId = 56, remove = true });
+            Game.Frames(1);
+            Assert.True(tripwire.Flare.activeSelf);
+            Assert.Null(GameObject.Find("PropDesintegrationEffectPrefab(Clone)"));
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { propId = 57, remove = true });
+            Game.Frames(1);
+            Assert.NotNull(GameObject.Find("PropDesintegrationEffectPrefab(Clone)"));
+        }
+
+        [Fact]
+        public void TheMovingGadgetsFollowTheirPlaces()
+        {
+            NewGame();
+            Prop pad = Create<Prop>(60, "Caisfrui", HeroPlace);
+            Telepod telepod = Create<Telepod>(61, "Telepod", HeroPlace + Vector3.right);
+            telepod.transform.rotation = Quaternion.Euler(0f, 40f, 0f);
+            Game.Frames(1);
+            Assert.True(telepod.transform.rotation == Quaternion.identity);
+            Push(61, new cmdObjectSetParent { parentId = 60 });
+            Game.Frames(1);
+            Assert.Same(pad, telepod.Parent);
+            Assert.Equal(new Vector3(0f, 0.25f, 0f), telepod.transform.localPosition);
+            Assert.Equal(90f, telepod.transform.localEulerAngles.x, 3);
+
+            Boulder boulder = Create<Boulder>(62, "Boulder", HeroPlace);
+            Crumb crumb = Create<Crumb>(63, "Crumb", HeroPlace);
+            LavaBlockPlatform lava = Create<LavaBlockPlatform>(64, "LavaBlockPlatform", HeroPlace + new Vector3(0f, 2f, 5f));
+            Push(62, new cmdObjectUpdatePosition { position = HeroPlace + new Vector3(-12f, 3f, 0f), rotation = Quaternion.Euler(30f, 0f, 0f) });
+            Game.Frames(1);
+            Assert.Equal(HeroPlace + new Vector3(-12f, 2f, 0f), boulder.DustTransform.position);
+            Assert.True(boulder.DustTransform.rotation == Quaternion.identity);
+            Assert.Equal(1f, boulder.DirectionOnX);
+            Assert.Equal(new Vector3(HeroPlace.x, -1f, HeroPlace.z + 5f), lava.FireTransform.position);
+            Game.Frames(10);
+            Assert.True(crumb.transform.localScale.x < 1f);
+        }
+
+        static float Fade(Material material)
+        {
+            var floats = (System.Collections.Generic.Dictionary<int, float>)typeof(Material).GetField("mFloats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(material);
+            return floats[Shader.PropertyToID("_Fade")];
+        }
+
+        [Fact]
+        public void TheHologramFadesInWalksAndFadesOutBeforeItGoes()
+        {
+            NewGame();
+            Push(65, new cmdObjectCreate { id = 65, templateName = "Holo", type = ActorTypes.HeroHolo, position = HeroPlace + Vector3.right, rotation = Quaternion.identity });
+            Game.Frames(1);
+            CutterHologram holo = CutterHologram.Instance;
+            Material material = holo.GetComponent<Renderer>().sharedMaterial;
+            // The plugin updates a live actor every frame.
+            Func<bool> updated = () => { Push(65, new cmdActorUpdate()); return false; };
+            Game.RunUntil(updated, 20);
+            Assert.Equal(0f, Fade(material));
+            Assert.True(Game.RunUntil(() => updated() || Fade(material) == 1f, 60));
+            Assert.False(holo.GetComponent<Animator>().GetBool(Animator.StringToHash("Walking")));
+            Push(65, new cmdObjectUpdatePosition { position = HeroPlace + new Vector3(2f, 0f, 0f), rotation = Quaternion.identity });
+            Game.Frames(1);
+            Assert.True(holo.GetComponent<Animator>().GetBool(Animator.StringToHash("Walking")));
+
+            Push(65, new cmdObjectDestroy());
+            Game.Frames(30);
+            Assert.InRange(Fade(material), 0f, 0.99f);
+            Assert.True(holo != null);
+            Assert.True(Game.RunUntil(() => holo == null, 60));
+        }
+
+        [Fact]
+        public void TheSaverLightsUpWhileTheHeroSaves()
+        {
+            NewGame();
+            SaveGameProp saver = Create<SaveGameProp>(66, "SaveGameProp", HeroPlace);
+            Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { objectType = ObjectTypes.Saver, rightHand = 0, propId = 66 });
+            Game.Frames(1);
+            // The hero's controller asset is not here: its save state, as the plugin's save action enters it.
+            Animator animator = Actor.Cutter.LinkedAnimator;
+            animator.AddBehaviour("SaveGame", new StateSaveGame());
+            animator.EnterState("SaveGame");
+            Game.Frames(10);
+            Assert.NotNull(Actor.Cutter.CurrentStateSaveGame);
+            Assert.False(saver.LightEffect.enabled);
+            Game.Frames(30);
+            Assert.True(saver.LightEffect.enabled);
+        }
+
         // ---- J39 weapons
 
         [Fact]
