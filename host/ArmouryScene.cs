@@ -191,7 +191,7 @@ namespace OutcastHost
         // The Cutter's hologram: a walking actor whose renderer fades in and out.
         static void CreateHologram(Transform templates)
         {
-            GameObject holo = Template("Holo", templates, typeof(Animator), typeof(MeshRenderer), typeof(CapsuleCollider), typeof(Rigidbody));
+            GameObject holo = Template("Holo", templates, typeof(Animator), typeof(MeshRenderer), typeof(CapsuleCollider), typeof(Rigidbody), typeof(AudioSource));
             holo.GetComponent<MeshRenderer>().sharedMaterial = BlankMaterial("Holo");
             Actor actor = holo.AddComponent<Actor>();
             actor.enabled = false;
@@ -199,6 +199,7 @@ namespace OutcastHost
             actor.DrivenByPlugin = true;
             actor.LinkedAnimator = holo.GetComponent<Animator>();
             actor.LinkedRigidbody = holo.GetComponent<Rigidbody>();
+            actor.LinkedAudioSource = holo.GetComponent<AudioSource>();
             actor.Equipment = new GameObject[0];
             holo.AddComponent<CutterHologram>();
         }

@@ -357,6 +357,203 @@ namespace Outcast.Tests
             Assert.True(saver.LightEffect.enabled);
         }
 
+        // ---- J42 effects
+
+        // EffectManager's prefab each EffectTypes value spawns at its place, in the enum's order; null: placed otherwise (own tests).
+        static readonly string[] EffectPrefabs = { "SimpleImpactPrefab", "TracerGunImpactPrefab", null, "ExplosionPrefab",
+            "BoomerGunImpactPrefabs0", "BigCrumbsPrefab", "LavaPrefabs", "CactusWarningPrefab", "CactusExplodePrefab", "CactusExplodePrefab",
+            "DartExplodePrefab", "DartExplodePrefab", "ObjectExplosionPrefabs", "RockEsplodePrefab", "BrokenMachinePrefab", "WhellSplashPrefab",
+            "GazPrefabs0", "FishBitBloodPrefab", null, "TalanBulletImpactPrefab", "TalanBulletImpactPrefab", "TalanBulletImpactPrefab",
+            "GrenadeGunImpactPrefabt", "LazerBulletImpactPrefab", null, "DustSmallPrefab", "DustBigLongPrefab", "LootAppearPrefab",
+            "KarkitPoisonPrefab", "SharkBloodPrefab", "ZeedogSpitImpactPrefab", "MushroomExplosionPrefab", "PropDesintegrationEffectPrefab",
+            "XueBulletPrefab", null, null, "PalaceBlatsPrefab", "PalaceFinalBlatsPrefab", null, null, "CinematicGeyzerPrefab" };
+
+        static void Spawn(EffectTypes type, Vector3 place, int parentId = -1, EffectSupportEnvironmentTypes support = 0, int subType = 0, float yaw = 0f)
+        {
+            // The impacts on the landscape look for it along their rotation's axis.
+            Push(0, new cmdEffectSpawn { effectType = type, position = place, rotation = Quaternion.Euler(0f, yaw, 0f), parentId = parentId, supportEnvironmentType = support, effectSubType = subType });
+            Game.Frames(1);
+        }
+
+        [Fact]
+        public void EachEffectTypeSpawnsItsEffectAtItsPlace()
+        {
+            NewGame();
+            EffectTypes[] types = (EffectTypes[])Enum.GetValues(typeof(EffectTypes));
+            Assert.Equal(types.Length, EffectPrefabs.Length);
+            for (int i = 0; i < types.Length; i++)
+            {
+                if (EffectPrefabs[i] != null)
+                {
+                    Spawn(types[i], new Vector3(i, 0f, 40f), Hero, EffectSupportEnvironmentTypes.OnProp);
+                    GameObject effect = GameObject.Find(EffectPrefabs[i] + "(Clone)");
+                    Assert.True(effect != null, types[i] + " spawned no " + EffectPrefabs[i]);
+                    Assert.Equal(new Vector3(i, 0f, 40f), effect.transform.position);
+                    effect.name = "seen";
+                }
+            }
+        }
+
+        [Fact]
+        public void ImpactsFollowWhatTheyHit()
+        {
+            NewGame();
+            Scenery(new Vector3(0f, -0.5f, 30f), new Vector3(4f, 1f, 4f));
+            Spawn(EffectTypes.SimpleGunBulletImpact, new Vector3(0f, 0.3f, 30f), -1, 0, 0, 90f);
+            Assert.Equal(new Vector3(0f, 0.02f, 30f), GameObject.Find("SimpleImpactWithHolePrefab(Clone)").transform.position);
+            Spawn(EffectTypes.TracerGunBulletImpact, new Vector3(0f, 0.3f, 30f), -1, EffectSupportEnvironmentTypes.OnProp);
+            Assert.NotNull(GameObject.Find("TracerGunImpactPrefab(Clone)"));
+
+            Push(0, new cmdHUDStatusUpdate { life = 1f, isVisible = true, weaponLevelNumber = 1 });
+            Spawn(EffectTypes.PerforatorGunBulletImpact, new Vector3(0f, 0.3f, 30f), -1, 0, 0, 90f);
+            GameObject drill = GameObject.Find("PerforatorBulletImpactPrefabs1(Clone)");
+            Assert.Equal(new Vector3(0f, 0.3f, 30f) - Cameraman.Instance.Camera.transform.forward, drill.transform.position);
+            Assert.NotNull(GameObject.Find("SmoketPrefab(Clone)"));
+            Assert.NotNull(GameObject.Find("SmallCrumbsPrefab(Clone)"));
+
+            Spawn(EffectTypes.SimpleGunBulletImpact, HeroPlace + new Vector3(0f, 1.5f, 0f), Hero, EffectSupportEnvironmentTypes.OnActor, (int)ActorDramaFlags.WindEssence);
+            GameObject hit = GameObject.Find("ActorHitPrefab(Clone)");
+            Assert.Same(Actor.Cutter, hit.GetComponentInParent<Actor>());
+            Assert.Equal(Vector3.zero, hit.transform.localPosition);
+            Assert.Equal(EffectManager.Instance.AirEssenceColor, hit.GetComponent<ParticleSystem>().startColor);
+
+            Spawn(EffectTypes.ClawGunBulletImpact, HeroPlace + new Vector3(0f, 1f, 5f), Hero, EffectSupportEnvironmentTypes.OnActor);
+            Shield shield = Actor.Cutter.LinkedShield;
+            Assert.True(shield.gameObject.activeSelf);
+            Assert.Equal(shield.Radius, (GameObject.Find("TalanBulletImpactPrefab(Clone)").transform.position - shield.transform.position).magnitude, 3);
+        }
+
+        [Fact]
+        public void AVipsDeathGhostFliesToTheHeroAndKillsHim()
+        {
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.csv"), "Key,English\nYouKilledVIP,You killed a VIP\n");
+            NewGame();
+            Push(67, new cmdObjectCreate { id = 67, templateName = "Holo", type = ActorTypes.HeroHolo, position = HeroPlace + new Vector3(0f, 0f, 6f), rotation = Quaternion.identity });
+            Spawn(EffectTypes.DyingEssence, HeroPlace + new Vector3(0f, 1f, 6f), 67, 0, (int)ActorDramaFlags.FireEssence | 1);
+            GameObject essence = GameObject.Find("ActorDeathPrefab(Clone)");
+            Assert.Equal(EffectManager.Instance.FireEssenceColor, essence.GetComponent<ParticleSystem>().startColor);
+            DeathGhost ghost = UnityEngine.Object.FindObjectOfType<DeathGhost>();
+            Assert.Equal(EffectManager.Instance.FireEssenceColor, ghost.GetComponentInChildren<Light>().color);
+            Assert.True(DeathGhost.IsActive);
+
+            Assert.True(Game.RunUntil(() => Actor.Cutter.IsDead, 600));
+            Assert.Same(Actor.Cutter.transform, ghost.transform.parent);
+            Assert.Equal("You killed a VIP", Board.Instance.Text.text.TrimEnd());
+            Assert.True(Game.RunUntil(() => ghost == null, 600));
+            Assert.False(DeathGhost.IsActive);
+        }
+
+        [Fact]
+        public void GeysersAndTorchesComeAndGo()
+        {
+            NewGame();
+            Push(0, new cmdGeysersCreate { id = 1, pos = new Vector3(0f, 0f, 20f) });
+            Game.Frames(1);
+            ParticleSystem geyser = GameObject.Find("GeyserPrefabs(Clone)").GetComponent<ParticleSystem>();
+            Assert.False(geyser.enableEmission);
+            Push(0, new cmdGeysersUpdate { id = 1 });
+            Game.Frames(1);
+            Assert.True(geyser.enableEmission);
+            Game.Frames(30);
+            Assert.False(geyser.enableEmission);
+
+            float[] sizes = { 1f, 1.5f, 3f, 4.5f };
+            for (int i = 0; i < sizes.Length; i++)
+            {
+                Push(0, new cmdTorshCreate { id = i, size = sizes[i], pos = new Vector3(i, 0f, 20f) });
+            }
+            Push(0, new cmdTorshActivate { id = 2, active = false });
+            Push(0, new cmdGeysersDestroy { id = 1 });
+            Game.Frames(1);
+            Assert.True(geyser == null);
+            GameObject torch = GameObject.Find("TorshPrefabs2(Clone)");
+            Assert.Equal(new Vector3(2f, 0f, 20f), torch.transform.position);
+            Assert.False(torch.GetComponent<ParticleSystem>().emission.enabled || torch.GetComponentInChildren<Light>().enabled);
+            Assert.False(torch.GetComponentInChildren<AudioSource>().enabled);
+            Assert.Equal(new Vector3(3f, 0f, 20f), GameObject.Find("TorshPrefabs3(Clone)").transform.position);
+            Push(0, new cmdTorshDestroy { id = 2 });
+            Game.Frames(1);
+            Assert.True(torch == null);
+        }
+
+        [Fact]
+        public void TheXuePalaceTheProbeAndTheFlashPlayTheirParts()
+        {
+            NewGame();
+            Animator palace = Create<Animator>(68, "XuePalace", Vector3.zero);
+            Animator probe = Create<Animator>(69, "FirstContactProbe", Vector3.zero);
+            foreach (EffectTypes type in new[] { EffectTypes.XuePalaceSink, EffectTypes.XuePalaceColapse, EffectTypes.ProbeWarning, EffectTypes.ProbeLaunch, EffectTypes.Flash })
+            {
+                Spawn(type, Vector3.zero);
+            }
+            Assert.True(palace.GetBool(Animator.StringToHash("Sink")) && palace.GetBool(Animator.StringToHash("Colapse")));
+            Assert.True(PalaceSinking.IsCollapsing);
+            Assert.True(probe.GetBool(Animator.StringToHash("WarnUp")) && probe.GetBool(Animator.StringToHash("Launch")));
+            Assert.True(Cameraman.Instance.FlashScreenOverlay.enabled);
+        }
+
+        [Fact]
+        public void ActorEffectsStartAndStop()
+        {
+            NewGame();
+            Push(Hero, new cmdActorStartEffect { effect = ActorEffect.Burning });
+            Game.Frames(2);
+            Assert.True(Actor.Cutter.IsBurning);
+            Assert.True(Actor.Cutter.LinkedShield.gameObject.activeSelf);
+            ParticleSystem flame = GameObject.Find("FlamePrefab(Clone)").GetComponent<ParticleSystem>();
+            Push(Hero, new cmdActorStartEffect { effect = ActorEffect.None });
+            Game.Frames(1);
+            Assert.False(Actor.Cutter.IsBurning || flame.enableEmission);
+            Assert.True(Game.RunUntil(() => flame == null, 200));
+
+            Push(67, new cmdObjectCreate { id = 67, templateName = "Holo", type = ActorTypes.HeroHolo, position = HeroPlace + new Vector3(0f, 0f, 5f), rotation = Quaternion.identity });
+            Push(67, new cmdActorStartEffect { effect = ActorEffect.PrepareHealing });
+            Game.Frames(1);
+            Transform healing = GameObject.Find("HealingEffectPrefabs(Clone)").transform;
+            Assert.Equal("RightHand", healing.parent.name);
+            Push(67, new cmdActorStartEffect { effect = ActorEffect.LaunchHealing, partnerId = Hero });
+            Push(67, new cmdActorUpdate());
+            Game.Frames(2);
+            Assert.Null(healing.parent);
+            Assert.True(healing.position.z < HeroPlace.z + 5f);
+
+            Push(Hero, new cmdActorStartEffect { effect = ActorEffect.Disolve });
+            Game.Frames(1);
+            Assert.Same(Actor.Cutter.transform, GameObject.Find("DisolveEffectPrefabs(Clone)").transform.parent);
+            Push(Hero, new cmdActorStartEffect { effect = ActorEffect.EnterPortal });
+            Game.Frames(1);
+            EnterPortalEffect portal = Actor.Cutter.GetComponentInChildren<EnterPortalEffect>();
+            Assert.True(portal.IsTeleportingCutter);
+            Assert.True(Game.RunUntil(() => !Actor.Cutter.RepresentationGameObject.activeSelf, 60));
+        }
+
+        // ---- J44 vegetation and eyes
+
+        static object ShaderGlobal(string name)
+        {
+            var globals = (System.Collections.Generic.Dictionary<int, object>)typeof(Shader).GetField("globals", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            object value;
+            return globals.TryGetValue(Shader.PropertyToID(name), out value) ? value : null;
+        }
+
+        [Fact]
+        public void TheHerosVegetationColliderAndEyesReachTheShaders()
+        {
+            NewGame();
+            Game.Frames(1);
+            VegetationCollider collider = Actor.Cutter.GetComponent<VegetationCollider>();
+            Assert.Equal((Vector4)HeroPlace, ShaderGlobal("cutterCollisionPosition"));
+            Assert.Equal(new Vector4(collider.radius, collider.strength, collider.safeDistance, 0f), ShaderGlobal("cutterCollisionData"));
+            Transform head = Actor.Cutter.GetComponentInChildren<EyesProjection>().transform;
+            Assert.Equal(head.worldToLocalMatrix, ShaderGlobal("_Head_Matrix"));
+
+            ComputeBuffer buffer = (ComputeBuffer)ShaderGlobal("vegetationCollisionDataBuffer");
+            var data = (VegetationCollisionStaticMonoBehaviour.CollisionData[])typeof(ComputeBuffer).GetField("data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(buffer);
+            Assert.Equal(new Vector2(HeroPlace.x, HeroPlace.z), Assert.Single(data).position);
+            Assert.Equal(collider.radius, data[0].radius);
+        }
+
         // ---- J39 weapons
 
         [Fact]
