@@ -55,13 +55,12 @@ namespace Outcast.Tests
             return OutcastPlugin.Calls.Where(c => c.Name == name && (IntPtr)c.Args[0] == (IntPtr)handle).ToArray();
         }
 
-        // Static scenery the bullets and dropped props meet: the plugin's worlds are not here, so a box of the given layer.
-        static Transform Scenery(Vector3 position, Vector3 size, string layer = "Static Environment - close clipping")
+        // Static scenery the bullets and dropped props meet: the plugin's worlds are not here, so a box.
+        static void Scenery(Vector3 position, Vector3 size)
         {
-            GameObject go = new GameObject("Scenery") { layer = LayerMask.NameToLayer(layer) };
+            GameObject go = new GameObject("Scenery") { layer = LayerMask.NameToLayer("Static Environment - close clipping") };
             go.transform.position = position;
             go.AddComponent<BoxCollider>().size = size;
-            return go.transform;
         }
 
         static void Shoot(int handle, int id, BulletTypes type, Vector3 from, Vector3 to)
@@ -245,6 +244,8 @@ namespace Outcast.Tests
             Assert.True(dynamite.Flare.activeSelf);
             Assert.True(lightHouse.WorkingEffectGameObject.activeSelf);
             Assert.True(near.EnablingGameObject.activeSelf);
+            float distance = (near.transform.position - Cameraman.Instance.Camera.transform.position).magnitude;
+            Assert.Equal(Mathf.Pow(1f - distance / 80f, 0.7f) * 5f, Float(near.Renderer.sharedMaterial, "_ColorStrength"), 4);
             Assert.False(far.EnablingGameObject.activeSelf);
             Assert.Equal(Actor.Cutter.transform.position + Vector3.up * 0.5f, tracker.transform.position);
             Assert.InRange(tracker.transform.eulerAngles.y, 0.01f, 90f);
@@ -308,10 +309,11 @@ namespace Outcast.Tests
             Assert.True(crumb.transform.localScale.x < 1f);
         }
 
-        static float Fade(Material material)
+        // A material's float, which the stand-in keeps and Unity's GetFloat would read.
+        static float Float(Material material, string name = "_Fade")
         {
             var floats = (System.Collections.Generic.Dictionary<int, float>)typeof(Material).GetField("mFloats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(material);
-            return floats[Shader.PropertyToID("_Fade")];
+            return floats[Shader.PropertyToID(name)];
         }
 
         [Fact]
@@ -325,8 +327,8 @@ namespace Outcast.Tests
             // The plugin updates a live actor every frame.
             Func<bool> updated = () => { Push(65, new cmdActorUpdate()); return false; };
             Game.RunUntil(updated, 20);
-            Assert.Equal(0f, Fade(material));
-            Assert.True(Game.RunUntil(() => updated() || Fade(material) == 1f, 60));
+            Assert.Equal(0f, Float(material));
+            Assert.True(Game.RunUntil(() => updated() || Float(material) == 1f, 60));
             Assert.False(holo.GetComponent<Animator>().GetBool(Animator.StringToHash("Walking")));
             Push(65, new cmdObjectUpdatePosition { position = HeroPlace + new Vector3(2f, 0f, 0f), rotation = Quaternion.identity });
             Game.Frames(1);
@@ -334,7 +336,7 @@ namespace Outcast.Tests
 
             Push(65, new cmdObjectDestroy());
             Game.Frames(30);
-            Assert.InRange(Fade(material), 0f, 0.99f);
+            Assert.InRange(Float(material), 0f, 0.99f);
             Assert.True(holo != null);
             Assert.True(Game.RunUntil(() => holo == null, 60));
         }
