@@ -24,7 +24,7 @@ namespace OutcastHost
         public const string Sannegta = "Sannegta";
         public const string Box = "Box";
         public const string Crate = "Crate";
-        public const string Gun = "HKP12";
+        public const string Gun = "GunClassic"; // the first of ArmouryScene.Guns
         public const string Cart = "WaterCart";
         public const string CartPhysics = "WaterCartPhysics";
         // The hero's controller's layers, which its template declares (GameManagerScene.CreateHero): the face layers last.
@@ -363,9 +363,6 @@ namespace OutcastHost
             handles.Initialize();
             handles.TwoHands = true;
             crate.GetComponent<Prop>().Handles = handles;
-
-            GameObject gun = Hidden(Node(Gun, parent, typeof(MeshRenderer), typeof(Gun)));
-            gun.GetComponent<Gun>().HotSpot = Node("HotSpot", gun.transform).transform;
 
             Hidden(Node(Cart, parent, typeof(Prop), typeof(CartMesh)));
             Hidden(Node(CartPhysics, parent, typeof(Rigidbody), typeof(AudioSource), typeof(CartPhysics)));

@@ -126,9 +126,6 @@ namespace OutcastHost
             PropTemplate("Tripwire", templates, typeof(Tripwire)).GetComponent<Tripwire>().Flare = Hidden(Node("Flare", templates.Find("Tripwire")));
             PropTemplate("RemoteControl", templates, typeof(Remote));
             PropTemplate("Telepod", templates, typeof(Telepod));
-            SaveGameProp saver = PropTemplate("SaveGameProp", templates, typeof(SaveGameProp)).GetComponent<SaveGameProp>();
-            saver.LightEffect = Part<Light>("Light", saver.transform);
-            saver.LightEffect.enabled = false;
             PropTemplate("LightHouse", templates, typeof(LightHouse)).GetComponent<LightHouse>().WorkingEffectGameObject = Hidden(Node("Working", templates.Find("LightHouse"), typeof(ParticleSystem)));
             Boulder boulder = PropTemplate("Boulder", templates, typeof(Boulder)).GetComponent<Boulder>();
             boulder.DustTransform = Node("Dust", boulder.transform, typeof(ParticleSystem)).transform;
@@ -166,7 +163,6 @@ namespace OutcastHost
                 Part<AudioSource>("Sound", torsh.transform);
             }
             Part<ParticleSystem>("Flame blend", effects.FlamePrefab.transform);
-            Part<Light>("Light", effects.DeathGhostPrefab.transform);
             effects.EnterPortalEffectPrefabs.AddComponent<PSMeshRendererUpdater>();
             effects.EnterPortalEffectPrefabs.AddComponent<EnterPortalEffect>();
             Part<WFX_MeshMaterialEffect>("Mesh", effects.EnterPortalEffectPrefabs.transform);

@@ -35,9 +35,6 @@ namespace OutcastHost
             CreateHero(bridge.CharactersToRegister.transform);
             CreateDialogCast(bridge.CharactersToRegister.transform);
             bridge.PropsToRegister = Node("PropsToRegister", r);
-            // The hero's guns, one template each, named by their object type.
-            Hidden(Node(OutcastBridge.ObjectTypes.DartGun.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(DartGun)));
-            Hidden(Node(OutcastBridge.ObjectTypes.FirstPlayerWeapon.ToString(), bridge.PropsToRegister.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(Gun)));
             CreateProps(bridge.PropsToRegister.transform);
             ActorTemplates.Create(bridge.CharactersToRegister.transform, bridge.PropsToRegister.transform);
 
@@ -59,8 +56,6 @@ namespace OutcastHost
             CreateEffects(r, prefabs);
 
             WeaponManager weapons = Add<WeaponManager>("WeaponManager", r);
-            weapons.BulletPrefabs = new GameObject[0];
-            weapons.PerforatorBulletPrefabs = new GameObject[0];
             weapons.AimingLazer = Add<LineRenderer>("AimingLazer", weapons.transform);
             weapons.AimingLazerDotGameObject = Hidden(Node("AimingLazerDot", weapons.transform));
 

@@ -981,14 +981,6 @@ public class OutcastBridge : MonoBehaviour
         public int targetId;
     }
 
-    // Target: the prop; its label (Prop.ShowHUD).
-    [StructLayout(LayoutKind.Sequential)]
-    public struct cmdPropShowHUD
-    {
-        public bool visible;
-        public string text;
-    }
-
     [StructLayout(LayoutKind.Sequential)]
     public struct cmdCutScene
     {
@@ -1448,7 +1440,6 @@ public class OutcastBridge : MonoBehaviour
                 else PickupHUD.Instance.AddItem(c.representationName);
                 break;
             case cmdAimingTarget c: if (actor && actor.CurrentStateAim) actor.CurrentStateAim.TargettedObjectIdFromPlugin = c.targetId; break;
-            case cmdPropShowHUD c: if (target != null && target.prop) target.prop.ShowHUD(c.visible, c.text); break;
 
             case cmdBulletSpawn c: if (WeaponManager.Instance) WeaponManager.Instance.SpawnBullet(c.id, ref c, handle); break;
             case cmdBulletUpdate c: if (WeaponManager.Instance) WeaponManager.Instance.UpdateBullet(c.id, ref c); break;

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using OutcastHost;
 using UnityEngine;
@@ -12,15 +11,14 @@ namespace Outcast.Tests
     public class ArmouryJobsTests : EngineTest
     {
         const int Hero = WorldScene.HeroId;
-        static readonly Vector3 HeroPlace = new Vector3(10f, 0f, 10f);
+        static readonly Vector3 HeroPlace = WorldScene.StartPoint;
 
-        // A new game, with the hero moved off the world's origin as the plugin's level data would place him.
+        // A new game, the hero at his start point.
         static void NewGame()
         {
             Assert.True(Game.Start());
             Assert.True(Game.Click("NewGameButton"));
             Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
-            Push(Hero, new cmdObjectUpdatePosition { position = HeroPlace, rotation = Quaternion.identity });
             Push(Hero, new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f });
             Game.Frames(2);
         }
@@ -92,7 +90,7 @@ namespace Outcast.Tests
             OutcastPlugin.Call hit = Assert.Single(Calls("CollideBulletWithObject", 700));
             Assert.Equal((int)ObjectTypes.GunClassic, hit.Args[1]);
             Assert.Equal((IntPtr)21, hit.Args[2]);
-            Assert.Equal(17.5f, ((Vector3)hit.Args[3]).z, 3);
+            Assert.Equal(HeroPlace.z + 7.5f, ((Vector3)hit.Args[3]).z, 3);
             Assert.True(bullet.IsTerminated);
 
             Push(0, new cmdBulletDestroy { id = 3 });
@@ -345,13 +343,11 @@ namespace Outcast.Tests
         public void TheSaverLightsUpWhileTheHeroSaves()
         {
             NewGame();
-            SaveGameProp saver = Create<SaveGameProp>(66, "SaveGameProp", HeroPlace);
+            SaveGameProp saver = Create<SaveGameProp>(66, GameManagerScene.SaveGameTemplate, HeroPlace);
             Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { objectType = ObjectTypes.Saver, rightHand = 0, propId = 66 });
             Game.Frames(1);
-            // The hero's controller asset is not here: its save state, as the plugin's save action enters it.
-            Animator animator = Actor.Cutter.LinkedAnimator;
-            animator.AddBehaviour("SaveGame", new StateSaveGame());
-            animator.EnterState("SaveGame");
+            // The hero's save state (its template's), as the plugin's save action enters it.
+            Actor.Cutter.LinkedAnimator.EnterState("SaveGame");
             Game.Frames(10);
             Assert.NotNull(Actor.Cutter.CurrentStateSaveGame);
             Assert.False(saver.LightEffect.enabled);
@@ -428,8 +424,6 @@ namespace Outcast.Tests
         [Fact]
         public void AVipsDeathGhostFliesToTheHeroAndKillsHim()
         {
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.csv"), "Key,English\nYouKilledVIP,You killed a VIP\n");
             NewGame();
             Push(67, new cmdObjectCreate { id = 67, templateName = "Holo", type = ActorTypes.HeroHolo, position = HeroPlace + new Vector3(0f, 0f, 6f), rotation = Quaternion.identity });
             Spawn(EffectTypes.DyingEssence, HeroPlace + new Vector3(0f, 1f, 6f), 67, 0, (int)ActorDramaFlags.FireEssence | 1);
@@ -441,7 +435,7 @@ namespace Outcast.Tests
 
             Assert.True(Game.RunUntil(() => Actor.Cutter.IsDead, 600));
             Assert.Same(Actor.Cutter.transform, ghost.transform.parent);
-            Assert.Equal("You killed a VIP", Board.Instance.Text.text.TrimEnd());
+            Assert.Equal("You killed someone the story needed.", Board.Instance.Text.text.TrimEnd());
             Assert.True(Game.RunUntil(() => ghost == null, 600));
             Assert.False(DeathGhost.IsActive);
         }
@@ -607,7 +601,7 @@ namespace Outcast.Tests
         {
             NewGame();
             TakeGun(20, "DartGun", ObjectTypes.DartGun);
-            Push(703, new cmdBulletSpawn { id = 6, bulletType = (BulletTypes)2, pos = HeroPlace, rot = Quaternion.identity });
+            Push(703, new cmdBulletSpawn { id = 6, bulletType = (BulletTypes)2, pos = HeroPlace + Vector3.up, rot = Quaternion.identity });
             Game.Frames(2);
             Vector3 camera = (Vector3)Assert.Single(Calls("SetDartPosition", 703)).Args[1];
             Assert.Equal(camera, WeaponManager.Instance.ActiveBullets[6].transform.position);

@@ -402,7 +402,7 @@ namespace Outcast.Tests
             Assert.False(bar.IconImage.enabled);
 
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 4, templateName = "Crate", position = WorldScene.StartPoint + new Vector3(0f, 0f, 3f), rotation = Quaternion.identity });
-            OutcastPlugin.Push((IntPtr)4, new OutcastBridge.cmdPropShowHUD { visible = true, text = "Crate" });
+            OutcastPlugin.Push((IntPtr)4, new OutcastBridge.cmdObjectShowHUD { visible = true, text = "Crate" });
             Game.Frames(30);
             PropHUD label = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<PropHUD>());
             Assert.Equal("Crate", label.TitleText.text);
