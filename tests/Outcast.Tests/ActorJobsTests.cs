@@ -464,6 +464,17 @@ namespace Outcast.Tests
             Input.SetKey(KeyCode.W, false);
             Assert.True(Param(twonHa, "Forward") > 0.5f && Param(hero, "Forward") > 0.5f);
 
+            // While riding, a backpack item is not handed out and the computer stays open (J16; the board drops the warning
+            // while the backpack is visible).
+            OutcastPlugin.Push(new cmdBackpackScreenAddEntry { objectType = ObjectTypes.Medecine, count = 1, selectable = true, representationName = "0O2", helpText = "Medecine" });
+            OutcastPlugin.Push(new cmdOnboardComputerShow());
+            Run(60, 13);
+            OnboardComputer.Instance.LinkedBackpack.ItemsRoot.GetComponentInChildren<BackpackItem>().Button.onClick.Invoke();
+            Run(2, 13);
+            Assert.True(OnboardComputer.Instance.Visible);
+            Assert.DoesNotContain(OutcastPlugin.Calls, c => c.Name == "SetBackpackAnswer");
+            Game.Key(KeyCode.Escape);
+
             int steps = OutcastPlugin.Calls.Count(c => c.Name == "SetCurrentActionStep");
             Act(HumanActions.RideOut);
             Run(70, 13);
