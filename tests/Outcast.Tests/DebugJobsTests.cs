@@ -162,11 +162,7 @@ namespace Outcast.Tests
         public void AnUnpluggedPadPausesTheGameOnABlinkingMessageUntilItIsBack()
         {
             StartInWorld();
-            Input.SetJoystickNames("Controller");
-            Input.SetAxis("0.1", 1f);
-            Game.Frames(2);
-            Input.SetAxis("0.1", 0f);
-            Input.SetJoystickNames("");
+            UnplugPad();
             Game.Frames(2);
 
             GameObject message = GUIManager.Instance.SystemText;

@@ -159,11 +159,7 @@ namespace Outcast.Tests
             Assert.True(ambient.isPlaying && ambient.loop && ambient.maxDistance == 50f);
 
             // The system pause of an unplugged pad holds every sound.
-            Input.SetJoystickNames("Controller");
-            Input.SetAxis("0.1", 1f);
-            Game.Frames(1);
-            Input.SetAxis("0.1", 0f);
-            Input.SetJoystickNames("");
+            UnplugPad();
             Game.Frames(60);
             Assert.False(shot.isPlaying || lava.isPlaying || ambient.isPlaying);
             Assert.False(Called("SetSoundStatus", 3, 0, 0));

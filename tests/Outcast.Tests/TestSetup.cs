@@ -30,6 +30,16 @@ namespace Outcast.Tests
             }
         }
 
+        // The player was on a pad, which is then unplugged (Unity keeps it in the list, with an empty name).
+        protected static void UnplugPad()
+        {
+            Input.SetJoystickNames("Controller");
+            Input.SetAxis("0.1", 1f);
+            RunFrames(2);
+            Input.SetAxis("0.1", 0f);
+            Input.SetJoystickNames("");
+        }
+
         public void Dispose()
         {
             PlayerLoop.Reset();
