@@ -220,15 +220,9 @@ namespace OutcastHost
         {
             GameObject go = Hidden(Node(name, parent, typeof(Animator), typeof(CapsuleCollider), typeof(Rigidbody), typeof(AudioSource)));
             go.GetComponent<Rigidbody>().isKinematic = true;
-            Actor actor = go.AddComponent<Actor>();
-            actor.enabled = false;
-            actor.UseMecanim = true;
-            actor.LinkedAnimator = go.GetComponent<Animator>();
-            actor.LinkedRigidbody = go.GetComponent<Rigidbody>();
-            actor.LinkedAudioSource = go.GetComponent<AudioSource>();
+            Actor actor = AddActor(go);
             actor.TransformForGroundInterpenetrations = Node("GroundInterpenetration", go.transform).transform;
             actor.FootCollider = Add<CapsuleCollider>("Foot", go.transform);
-            actor.Equipment = new GameObject[0];
             actor.RootForBodyTransitionEffect = go.transform;
             actor.StandardResolutionBody = Node("Body", go.transform, typeof(SkinnedMeshRenderer));
             actor.StandardResolutionBody.transform.localPosition = Vector3.up;

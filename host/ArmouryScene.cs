@@ -38,22 +38,6 @@ namespace OutcastHost
             sound.Disolve = new AudioClip("Disolve", 1f);
         }
 
-        // An inactive object with its components: a template that wakes up only in the bridge's copies (prefabs lie under the hidden Prefabs).
-        static GameObject Template(string name, Transform parent, params Type[] components)
-        {
-            GameObject go = Hidden(Node(name, parent));
-            foreach (Type type in components)
-            {
-                go.AddComponent(type);
-            }
-            return go;
-        }
-
-        static T Part<T>(string name, Transform parent) where T : Component
-        {
-            return Add<T>(name, parent);
-        }
-
         static void CreateBullets(WeaponManager weapons, Transform prefabs)
         {
             GameObject muzzleFlash = Node("MuzzleFlash", prefabs, typeof(ParticleSystem));
@@ -82,14 +66,14 @@ namespace OutcastHost
             Type[] scripts = { typeof(Gun), typeof(TracerGun), typeof(DartGun), typeof(Gun), typeof(BoomerGun), typeof(CoockerGun), typeof(Gun) };
             for (int i = 0; i < Guns.Length; i++)
             {
-                Gun gun = Template(Guns[i], templates, typeof(MeshRenderer), scripts[i]).GetComponent<Gun>();
+                Gun gun = Hidden(Node(Guns[i], templates, typeof(MeshRenderer), scripts[i])).GetComponent<Gun>();
                 gun.HotSpot = Node("HotSpot", gun.transform).transform;
                 gun.HotSpot.localPosition = new Vector3(0f, 0.1f, 0.4f);
             }
 
             TracerGun tracer = templates.Find("TracerGun").GetComponent<TracerGun>();
-            tracer.OverHeatingSmoke = Part<ParticleSystem>("OverHeatingSmoke", tracer.transform);
-            tracer.OverHeatingGlowRenderer = Part<MeshRenderer>("OverHeatingGlow", tracer.transform);
+            tracer.OverHeatingSmoke = Add<ParticleSystem>("OverHeatingSmoke", tracer.transform);
+            tracer.OverHeatingGlowRenderer = Add<MeshRenderer>("OverHeatingGlow", tracer.transform);
             tracer.OverHeatingGlowRenderer.sharedMaterial = BlankMaterial("TracerGunGlow");
             tracer.Lazer = Node("Lazer", tracer.transform).transform;
 
@@ -99,18 +83,18 @@ namespace OutcastHost
             Material flare = BlankMaterial("BoomerFlare");
             flare.mainTexture = new Texture2D(128, 64);
             boomer.CharingEffectPrefab.GetComponent<LineRenderer>().sharedMaterial = flare;
-            Part<Light>("Light", boomer.CharingEffectPrefab.transform);
+            Add<Light>("Light", boomer.CharingEffectPrefab.transform);
 
             CoockerGun cooker = templates.Find("CoockerGun").GetComponent<CoockerGun>();
             cooker.FlamePrefab = Node("CoockerFlame", prefabs, typeof(ParticleSystem));
-            Part<ParticleSystem>("Flame blend", cooker.FlamePrefab.transform);
-            cooker.FlameLight = Part<Light>("FlameLight", cooker.transform);
+            Add<ParticleSystem>("Flame blend", cooker.FlamePrefab.transform);
+            cooker.FlameLight = Add<Light>("FlameLight", cooker.transform);
         }
 
         // A prop with a one-metre mesh (so that it gets its collider and obstacle) and a renderer.
         static GameObject PropTemplate(string name, Transform templates, Type script)
         {
-            GameObject go = Template(name, templates, typeof(MeshFilter), typeof(MeshRenderer), script);
+            GameObject go = Hidden(Node(name, templates, typeof(MeshFilter), typeof(MeshRenderer), script));
             go.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = name, bounds = new Bounds(new Vector3(0f, 0.5f, 0f), Vector3.one) };
             return go;
         }
@@ -136,19 +120,19 @@ namespace OutcastHost
             lava.FireY = -1f;
 
             // The tracker's renderer carries its two tinted materials; the rope is a stretched unit mesh.
-            Tracker tracker = Template("Tracker", templates, typeof(MeshRenderer), typeof(Tracker)).GetComponent<Tracker>();
+            Tracker tracker = Hidden(Node("Tracker", templates, typeof(MeshRenderer), typeof(Tracker))).GetComponent<Tracker>();
             tracker.GetComponent<MeshRenderer>().sharedMaterials = new[] { BlankMaterial("TrackerArrow"), BlankMaterial("TrackerGlow") };
-            Template("Rope", templates, typeof(MeshRenderer), typeof(Rope));
+            Hidden(Node("Rope", templates, typeof(MeshRenderer), typeof(Rope)));
 
-            ElectricBarrier barrier = Template("ElectricBarrier", templates, typeof(ElectricBarrier)).GetComponent<ElectricBarrier>();
-            barrier.Renderer = Part<MeshRenderer>("Field", barrier.transform);
+            ElectricBarrier barrier = Hidden(Node("ElectricBarrier", templates, typeof(ElectricBarrier))).GetComponent<ElectricBarrier>();
+            barrier.Renderer = Add<MeshRenderer>("Field", barrier.transform);
             barrier.Renderer.sharedMaterial = BlankMaterial("ElectricField");
             barrier.EnablingGameObject = barrier.Renderer.gameObject;
-            Part<BoxCollider>("Collider", barrier.transform).transform.localEulerAngles = new Vector3(10f, 30f, 5f);
+            Add<BoxCollider>("Collider", barrier.transform).transform.localEulerAngles = new Vector3(10f, 30f, 5f);
 
             // The cut-scenes' Xue palace and first-contact probe, which the plugin places in their worlds.
-            Template("XuePalace", templates, typeof(Animator), typeof(PalaceSinking));
-            Template("FirstContactProbe", templates, typeof(Animator), typeof(FirstContactProbe));
+            Hidden(Node("XuePalace", templates, typeof(Animator), typeof(PalaceSinking)));
+            Hidden(Node("FirstContactProbe", templates, typeof(Animator), typeof(FirstContactProbe)));
         }
 
         static void CreateEffectParts(EffectManager effects, Transform prefabs)
@@ -159,13 +143,13 @@ namespace OutcastHost
             effects.TorshPrefabs = Levels("TorshPrefabs", prefabs, 4);
             foreach (GameObject torsh in effects.TorshPrefabs)
             {
-                Part<Light>("Light", torsh.transform);
-                Part<AudioSource>("Sound", torsh.transform);
+                Add<Light>("Light", torsh.transform);
+                Add<AudioSource>("Sound", torsh.transform);
             }
-            Part<ParticleSystem>("Flame blend", effects.FlamePrefab.transform);
+            Add<ParticleSystem>("Flame blend", effects.FlamePrefab.transform);
             effects.EnterPortalEffectPrefabs.AddComponent<PSMeshRendererUpdater>();
             effects.EnterPortalEffectPrefabs.AddComponent<EnterPortalEffect>();
-            Part<WFX_MeshMaterialEffect>("Mesh", effects.EnterPortalEffectPrefabs.transform);
+            Add<WFX_MeshMaterialEffect>("Mesh", effects.EnterPortalEffectPrefabs.transform);
             effects.DisolveEffectPrefabs.AddComponent<PSMeshRendererUpdater>();
             effects.SmallDisolveEffectPrefabs.AddComponent<PSMeshRendererUpdater>();
             effects.EarthEssenceColor = new Color(0.6f, 0.4f, 0.2f);
@@ -187,16 +171,9 @@ namespace OutcastHost
         // The Cutter's hologram: a walking actor whose renderer fades in and out.
         static void CreateHologram(Transform templates)
         {
-            GameObject holo = Template("Holo", templates, typeof(Animator), typeof(MeshRenderer), typeof(CapsuleCollider), typeof(Rigidbody), typeof(AudioSource));
+            GameObject holo = Hidden(Node("Holo", templates, typeof(Animator), typeof(MeshRenderer), typeof(CapsuleCollider), typeof(Rigidbody), typeof(AudioSource)));
             holo.GetComponent<MeshRenderer>().sharedMaterial = BlankMaterial("Holo");
-            Actor actor = holo.AddComponent<Actor>();
-            actor.enabled = false;
-            actor.UseMecanim = true;
-            actor.DrivenByPlugin = true;
-            actor.LinkedAnimator = holo.GetComponent<Animator>();
-            actor.LinkedRigidbody = holo.GetComponent<Rigidbody>();
-            actor.LinkedAudioSource = holo.GetComponent<AudioSource>();
-            actor.Equipment = new GameObject[0];
+            AddActor(holo).DrivenByPlugin = true;
             holo.AddComponent<CutterHologram>();
         }
     }

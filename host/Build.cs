@@ -43,6 +43,19 @@ namespace OutcastHost
             return Ui(name, parent).AddComponent<T>();
         }
 
+        // An actor's script on a template that has its Animator, Rigidbody and AudioSource: disabled until the plugin initialises a copy.
+        public static Actor AddActor(GameObject go)
+        {
+            Actor actor = go.AddComponent<Actor>();
+            actor.enabled = false;
+            actor.UseMecanim = true;
+            actor.LinkedAnimator = go.GetComponent<Animator>();
+            actor.LinkedRigidbody = go.GetComponent<Rigidbody>();
+            actor.LinkedAudioSource = go.GetComponent<AudioSource>();
+            actor.Equipment = new GameObject[0];
+            return actor;
+        }
+
         public static GameObject Hidden(GameObject go)
         {
             go.SetActive(false);

@@ -88,15 +88,10 @@ namespace OutcastHost
             Node("LF_KNEE", Node("LF_HIP", biped).transform);
             Node("RT_KNEE", Node("RT_HIP", biped).transform);
 
-            Actor actor = go.AddComponent<Actor>();
-            actor.enabled = false;
-            actor.UseMecanim = true;
+            Actor actor = AddActor(go);
             actor.DrivenByPlugin = true;
-            actor.LinkedAnimator = go.GetComponent<Animator>();
             // The controller's states that the jobs reach, with their behaviours (Mecanim enters them on the action's trigger).
             actor.LinkedAnimator.AddBehaviour("SaveGame", new StateSaveGame());
-            actor.LinkedRigidbody = go.GetComponent<Rigidbody>();
-            actor.LinkedAudioSource = go.GetComponent<AudioSource>();
             actor.TransformForGroundInterpenetrations = Node("GroundInterpenetration", go.transform).transform;
             actor.EyeShieldTransform = Node("EyeShield", head).transform;
             actor.RightShoulderTransform = rightShoulder;
@@ -104,7 +99,6 @@ namespace OutcastHost
             actor.DeadCollider = Add<CapsuleCollider>("Dead", go.transform);
             actor.DeadCollider.enabled = false;
             actor.AimingCollider = Add<CapsuleCollider>("Aiming", go.transform);
-            actor.Equipment = new GameObject[0];
             actor.RootForBodyTransitionEffect = biped;
             actor.RootForBubblesEffect = head;
             actor.Flies = Hidden(Node("Flies", head, typeof(ParticleSystem))).transform;
