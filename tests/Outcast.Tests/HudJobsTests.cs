@@ -406,6 +406,10 @@ namespace Outcast.Tests
             Game.Frames(30);
             PropHUD label = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<PropHUD>());
             Assert.Equal("Crate", label.TitleText.text);
+            // DebugSettings.RemoveGUI (J46) takes the labels away.
+            DebugSettings.Instance.RemoveGUI = true;
+            Game.Frames(1);
+            Assert.False(label.gameObject.activeSelf);
 
             OutcastPlugin.Push(new OutcastBridge.cmdPickupHUD { representationName = "0tracer1" });
             OutcastPlugin.Push(new OutcastBridge.cmdPickupHUD { o2Used = true });
