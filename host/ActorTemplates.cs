@@ -135,7 +135,11 @@ namespace OutcastHost
             State<StateRide>(go, "Ride");
             State<StateRideOut>(go, "RideOut");
             State<StateGrabbed>(go, "Grabbed");
+            State<StateHold>(go, "Hold");
             Plain(go, "Die");
+            // The plugin's PlayAnim action with a give anim (Actor.3.cs:634): the action ends with the state.
+            foreach (string give in new[] { "AnimGiveIn", "AnimGiveOut" })
+                State<StateEndCurrentAction>(go, give);
             foreach (string interaction in new[] { "Insert", "PushDoor", "Push", "Blow" })
                 State<StateFrontInteraction>(go, interaction);
             data.Defaults[0] = "Move.Idle";
@@ -173,7 +177,19 @@ namespace OutcastHost
             AtEnd(data, "RideOut", "Move.Idle");
             On(data, null, "Grabbed", "Grabbed");
             On(data, "Grabbed", "Move.Idle", "Released");
+            On(data, null, "Hold", "Hold");
+            On(data, "Hold", "Move.Idle", "Released");
             On(data, null, "Die", "Die");
+            // The save and cinematic states (their behaviours: GameManagerScene.CreateHero) go back to moving on "Move".
+            On(data, null, "SaveGame", "SaveGame");
+            On(data, "SaveGame", "Move.Idle", "Move");
+            On(data, null, "Cinematic", "EnableCinematic");
+            On(data, "Cinematic", "Move.Idle", "Move");
+            foreach (string give in new[] { "AnimGiveIn", "AnimGiveOut" })
+            {
+                On(data, null, give, give);
+                AtEnd(data, give, "Move.Idle");
+            }
             foreach (string interaction in new[] { "Insert", "PushDoor", "Push", "Blow" })
             {
                 On(data, null, interaction, interaction);
@@ -258,7 +274,7 @@ namespace OutcastHost
         {
             GameObject go = Character(Gorgor, parent);
             AnimatorControllerData data = Controller(go, "Base Layer", "Primary Anim");
-            Plain(go, "Move");
+            State<StateAnimalMove>(go, "Move");
             data.Defaults[0] = "Move";
             AnimLayer(go, data, "Primary Anim", "PrimaryAnim", 2);
         }

@@ -39,8 +39,9 @@ namespace OutcastHost
             BootScene.EnvironmentViewer = environmentViewer;
             BootScene.LinkedProfileConfig = profileConfig;
             sReported.Clear();
-            // A fresh start: the fade a previous game (a previous test) left running does not hold the menu's fade-in.
+            // A fresh start: the fade a previous game (a previous test) left running does not hold the menu's fade-in, nor do its cutscenes stay listed.
             ScreenFader.fadingInProgress = ScreenFader.stopAllRequest = false;
+            LegacyCutScene.CutScenes.Clear();
             InstallBlankData();
             RegisterScenes();
             SceneManager.LoadScene(BootScene.Name);

@@ -19,6 +19,8 @@ namespace OutcastHost
         // A talking NPC's template.
         public const string NpcTemplate = "Farmer";
         public const string SaveGameTemplate = "SaveGame";
+        // The game's one mixer asset's Music group: SoundManager's, and the GUI scene's music plays through it.
+        public static readonly AudioMixerGroup MusicGroup = new AudioMixerGroup { name = "Music" };
 
         public static void Create()
         {
@@ -41,7 +43,7 @@ namespace OutcastHost
             SoundManager sound = Add<SoundManager>("SoundManager", r);
             sound.mixer = new AudioMixer { name = "Mixer" };
             sound.sfxGroup = new AudioMixerGroup { name = "Sfx" };
-            sound.musicGroup = new AudioMixerGroup { name = "Music" };
+            sound.musicGroup = MusicGroup;
             sound.ambientGroup = new AudioMixerGroup { name = "Ambient" };
             sound.voicesGroup = new AudioMixerGroup { name = "Voices" };
             sound.defaultSnapshot = new AudioMixerSnapshot { name = "Default" };
@@ -90,8 +92,9 @@ namespace OutcastHost
 
             Actor actor = AddActor(go);
             actor.DrivenByPlugin = true;
-            // The controller's states that the jobs reach, with their behaviours (Mecanim enters them on the action's trigger).
+            // The controller's states that the jobs reach, with their behaviours (Mecanim enters them on their trigger); the NPC copy has them too.
             actor.LinkedAnimator.AddBehaviour("SaveGame", new StateSaveGame());
+            actor.LinkedAnimator.AddBehaviour("Cinematic", new StateCinematic());
             actor.TransformForGroundInterpenetrations = Node("GroundInterpenetration", go.transform).transform;
             actor.EyeShieldTransform = Node("EyeShield", head).transform;
             actor.RightShoulderTransform = rightShoulder;

@@ -26,6 +26,7 @@ namespace OutcastHost
             gui.LinkedStandaloneInputModule = eventSystem.GetComponent<StandaloneInputModule>();
             MusicManager music = Node("Music", r, typeof(AudioSource), typeof(MusicManager)).GetComponent<MusicManager>();
             music.Tracks = new[] { new AudioClip("Neige", 1f) };
+            music.GetComponent<AudioSource>().outputAudioMixerGroup = GameManagerScene.MusicGroup;
             gui.HUDCameraGameObject = Node("HUDCamera", r, typeof(Camera), typeof(AudioListener));
             gui.HudCameraAudioListener = gui.HUDCameraGameObject.GetComponent<AudioListener>();
             gui.SelectAudioSource = Add<AudioSource>("SelectSound", r);

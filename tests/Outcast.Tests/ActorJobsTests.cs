@@ -294,6 +294,7 @@ namespace Outcast.Tests
             Place(12, view.position + view.forward * 10f - Vector3.up);
             OutcastPlugin.Push(Hero, new cmdAimingTarget { targetId = 12 });
             Run(5, 12);
+            Assert.True(Param(gorgor, "Speed") > 1f);
             sAiming = false;
             OutcastPlugin.Push(Hero, new cmdAimingTarget { targetId = -1 });
             Assert.Same(gorgor.transform, hero.CurrentStateAim.LockedTargetTransform);
@@ -310,6 +311,10 @@ namespace Outcast.Tests
             Assert.True(hero.IsGrabbed && InState<StateGrabbed>(hero));
             Assert.Same(gorgor.TransformForGroundInterpenetrations, hero.transform.parent);
             Assert.True(Called("SetCameraConfig", 3));
+            Act((HumanActions)55); // the plugin's "Hold": held with the gun in hand
+            Run(3, 12);
+            Assert.True(InState<StateHold>(hero));
+            Assert.Same(hero.CurrentGun.transform, hero.LinkedAimIk.solver.transform);
             Act(HumanActions.Released);
             Run(3, 12);
             Assert.False(hero.IsGrabbed);
@@ -375,6 +380,15 @@ namespace Outcast.Tests
             Assert.True(Called("DropObjectFromUnity", (IntPtr)10, (IntPtr)30, 1));
             Assert.True(Called("SetObjectInHandFromUnity", Hero, (IntPtr)30, 0));
             Assert.True(Called("EndCurrentAction", (IntPtr)10) && Called("EndCurrentAction", Hero));
+
+            // A give anim the plugin plays on the hero: the action ends with its state.
+            OutcastPlugin.Push(Hero, new cmdActorStartAction { action = HumanActions.PlayAnim, level = ActionPriority.High, anim = Actor.HumanAnimID.GIVE_OUT });
+            Run(3);
+            Assert.True(InState<StateEndCurrentAction>(hero));
+            int calls = OutcastPlugin.Calls.Count;
+            Run(90);
+            Assert.False(InState<StateEndCurrentAction>(hero));
+            Assert.Contains(OutcastPlugin.Calls.Skip(calls), c => c.Name == "EndCurrentAction" && (IntPtr)c.Args[0] == Hero);
 
             // The hero inserts a key held in the left hand into a door.
             OutcastPlugin.Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 0, propId = 31 });

@@ -346,8 +346,8 @@ namespace Outcast.Tests
             SaveGameProp saver = Create<SaveGameProp>(66, GameManagerScene.SaveGameTemplate, HeroPlace);
             Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { objectType = ObjectTypes.Saver, rightHand = 0, propId = 66 });
             Game.Frames(1);
-            // The hero's save state (its template's), as the plugin's save action enters it.
-            Actor.Cutter.LinkedAnimator.EnterState("SaveGame");
+            // The plugin's save action (the "SaveGame" descriptor) takes the hero into its save state.
+            Push(Hero, new cmdActorStartAction { action = (HumanActions)70 });
             Game.Frames(10);
             Assert.NotNull(Actor.Cutter.CurrentStateSaveGame);
             Assert.False(saver.LightEffect.enabled);

@@ -137,6 +137,7 @@ namespace Outcast.Tests
             Assert.True(Called("RegisterSample", "gun_shot", 0, 0.5f) && Called("RegisterSample", "a_lava", 1, 3f));
             Assert.True(sound.mixer.GetFloat("Master", out volume) && volume == -80f);
             Assert.True(sound.mixer.GetFloat("Music", out volume) && Math.Abs(volume - 20f * Mathf.Log(0.5f)) < 0.01f);
+            Assert.Same(sound.musicGroup, MusicManager.Instance.GetComponent<AudioSource>().outputAudioMixerGroup);
 
             Assert.True(Game.Click("NewGameButton"));
             Assert.True(Game.RunUntil(() => OutcastBridge.Instance.IsChangingWorld, 600));
@@ -181,14 +182,14 @@ namespace Outcast.Tests
             StartNewGame();
             Actor npc = CreateNpc();
             Actor hero = Actor.Cutter;
-            GameObject level = new GameObject("cs_arrival");
-            Slate.Cutscene slate = level.AddComponent<Slate.Cutscene>();
-            LegacyCutScene cutScene = level.AddComponent<LegacyCutScene>();
+            // One of Ranzaar's cutscenes (ProfileConfig's "neige" movies), which its scene holds.
+            LegacyCutScene cutScene = LegacyCutScene.CutScenes["cutter_wake"];
+            Slate.Cutscene slate = cutScene.cutScene;
 
             cmdCameraStateUpdate story = new cmdCameraStateUpdate { cameraState = CameraState.Story, position = new Vector3(5f, 3f, 5f), rotation = Quaternion.identity };
             OutcastPlugin.Push(hero.pOActor, new cmdActorCinematic());
             OutcastPlugin.Push(npc.pOActor, new cmdActorCinematic());
-            OutcastPlugin.Push(new cmdCutScene { name = "cs_arrival", evt = cmdCutScene.Events.Started });
+            OutcastPlugin.Push(new cmdCutScene { name = "cutter_wake", evt = cmdCutScene.Events.Started });
             CameraFrames(10, story);
             Assert.True(Cameraman.Instance.IsInCinematic);
             Assert.Same(SoundManager.Instance.cutsceneSnapshot, AudioMixerSnapshot.current);
@@ -196,14 +197,18 @@ namespace Outcast.Tests
             Assert.Same(cutScene, OutcastBridge.Instance.CurrentCutScene);
             Assert.Equal(0.05f, Slate.DirectorCamera.current.cam.nearClipPlane);
             Assert.True(Called("EnableBehavior", npc.pOActor, 0));
-            Assert.True(npc.IsInCinematic && hero.IsInCinematic && hero.LinkedRigidbody.isKinematic);
+            Assert.True(npc.IsInCinematic && hero.IsInCinematic && hero.LinkedRigidbody.isKinematic && hero.CurrentStateCinematic);
+            // The plugin walks the hero in the cutscene.
+            OutcastPlugin.Push(hero.pOActor, new cmdActorGoto { destination = new Vector3(0f, 0f, 3f), speed = 1f });
+            CameraFrames(2, story);
+            Assert.True(hero.LinkedAnimator.GetBool(StateCinematic.GotoId));
             Assert.Equal(story.position, Cameraman.Instance.transform.position);
 
-            OutcastPlugin.Push(new cmdCutScene { name = "cs_arrival", evt = cmdCutScene.Events.Stopped });
+            OutcastPlugin.Push(new cmdCutScene { name = "cutter_wake", evt = cmdCutScene.Events.Stopped });
             OutcastPlugin.Push(hero.pOActor, new cmdActorCinematic { stop = true });
             OutcastPlugin.Push(npc.pOActor, new cmdActorCinematic { stop = true });
             CameraFrames(10, new cmdCameraStateUpdate { cameraState = CameraState.ThirdPerson });
-            Assert.False(slate.isActive || Cameraman.Instance.IsInCinematic || npc.IsInCinematic || hero.LinkedRigidbody.isKinematic);
+            Assert.False(slate.isActive || Cameraman.Instance.IsInCinematic || npc.IsInCinematic || hero.LinkedRigidbody.isKinematic || hero.CurrentStateCinematic);
             Assert.Null(OutcastBridge.Instance.CurrentCutScene);
             Assert.Same(SoundManager.Instance.defaultSnapshot, AudioMixerSnapshot.current);
             Assert.True(Called("EnableBehavior", npc.pOActor, 1));
@@ -277,17 +282,14 @@ namespace Outcast.Tests
 
             // Recording a cutscene: the hero, invisible, follows the director camera for the sound.
             DebugSettings.Instance.CinematicRecording = true;
-            GameObject level = new GameObject("cs_recorded");
-            level.AddComponent<Slate.Cutscene>();
-            level.AddComponent<LegacyCutScene>();
             Vector3 heroStart = Actor.Cutter.transform.position;
             Slate.DirectorCamera.current.transform.position = new Vector3(10f, 4f, 10f);
-            OutcastPlugin.Push(new cmdCutScene { name = "cs_recorded", evt = cmdCutScene.Events.Started });
+            OutcastPlugin.Push(new cmdCutScene { name = "cutter_call", evt = cmdCutScene.Events.Started });
             Game.Frames(2);
             Assert.True(Called("CallCommand", "cutter_invisible"));
             Assert.False(Cameraman.Instance.GetComponentInChildren<AudioListener>().enabled);
             Assert.Equal(new Vector3(10f, 24f, 10f), Actor.Cutter.transform.position);
-            OutcastPlugin.Push(new cmdCutScene { name = "cs_recorded", evt = cmdCutScene.Events.Stopped });
+            OutcastPlugin.Push(new cmdCutScene { name = "cutter_call", evt = cmdCutScene.Events.Stopped });
             Game.Frames(2);
             Assert.Equal(2, OutcastPlugin.Calls.Count(c => c.Name == "CallCommand" && (string)c.Args[0] == "cutter_invisible"));
             Assert.True(Cameraman.Instance.GetComponentInChildren<AudioListener>().enabled);

@@ -81,7 +81,7 @@ namespace Outcast.Tests
             return jump;
         }
 
-        // The plugin hands the hero its saver and starts the save action; Mecanim enters "SaveGame" on its trigger.
+        // The plugin hands the hero its saver and starts the save action; Mecanim enters "SaveGame" on its trigger, and leaves it on "Move".
         static void StartSaveAction()
         {
             IntPtr hero = OutcastBridge.Instance.GetObjectInstance(WorldScene.HeroId).handle;
@@ -92,7 +92,7 @@ namespace Outcast.Tests
             }
             OutcastPlugin.Push(hero, new OutcastBridge.cmdActorStartAction { action = SaveAction });
             Game.Frames(1);
-            Actor.Cutter.LinkedAnimator.EnterState("SaveGame");
+            Assert.NotNull(Actor.Cutter.CurrentStateSaveGame);
             Assert.True(PieShown(PieMenu.SavedGamesMenuId));
             Assert.True(Called("PausePlugin", 1));
         }
@@ -100,8 +100,8 @@ namespace Outcast.Tests
         static void ChooseSaveBox(int box)
         {
             ClickBox(box);
-            Actor.Cutter.LinkedAnimator.ExitState();
             Game.Frames(2);
+            Assert.Null(Actor.Cutter.CurrentStateSaveGame);
         }
 
         [Fact]
