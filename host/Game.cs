@@ -148,6 +148,13 @@ namespace OutcastHost
             Frames(1);
         }
 
+        // A double-click of a mouse button (0 left, 1 right) in the next frame's IMGUI pass; the scripts read it the frame after.
+        public static void DoubleClick(int button)
+        {
+            Event.QueueMouse(button, 2);
+            Frames(2);
+        }
+
         // Text for the next frame's IMGUI text field.
         public static void Type(string text)
         {
@@ -177,13 +184,14 @@ namespace OutcastHost
                 : InWorld ? "world " + OutcastBridge.Instance.worldId + " loaded, warm-up done"
                 : ViewerShown ? "viewer shows " + Viewer.Instance.worldId
                 : null;
+            // Back at the main menu from a game: its stages are reported again.
+            if (stage == MainMenuStage && sReported.Count > 1)
+            {
+                sReported.Clear();
+            }
             if (stage == null || sReported.Contains(stage))
             {
                 return;
-            }
-            if (stage == MainMenuStage)
-            {
-                sReported.Clear();
             }
             sReported.Add(stage);
             Console.WriteLine("[host] " + stage);

@@ -68,6 +68,7 @@ namespace OutcastHost
             Node("PropsManager", r, typeof(PropsManager));
             Node("WarmUp", r, typeof(WarmUp));
             Node("ConsoleManager", r, typeof(ConsoleManager));
+            root.AddComponent<PluginPart>();
             InteractionManager interactions = Add<InteractionManager>("InteractionManager", r);
             interactions.PickupInteractionPrefab = Add<InteractionObject>("PickupInteraction", prefabs);
             interactions.PickupInteractionPrefab.events = new[] { new InteractionObject.InteractionEvent { time = 0.5f, pickUp = true } };

@@ -1,5 +1,6 @@
 // The start: boots the game headless, then plays what standard input says, one line at a time.
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -7,7 +8,7 @@ namespace OutcastHost
 {
     static class Program
     {
-        const string Usage = "commands: key NAME | hold NAME N | type TEXT | click NAME | frames N | quit";
+        const string Usage = "commands: key NAME | hold NAME N | type TEXT | click NAME | doubleclick left|right | axis NAME VALUE | frames N | quit";
 
         // Arguments: "viewer" starts the environment viewer, "profile" links a ProfileConfig; the game itself reads "cheat" (the console) and "exclusive".
         static int Main(string[] args)
@@ -65,6 +66,29 @@ namespace OutcastHost
                         if (!Game.Click(argument))
                         {
                             Console.WriteLine("[host] no active button " + argument);
+                        }
+                        break;
+                    case "doubleclick":
+                        if (argument == "left" || argument == "right")
+                        {
+                            Game.DoubleClick(argument == "left" ? 0 : 1);
+                        }
+                        else
+                        {
+                            Console.WriteLine("[host] " + Usage);
+                        }
+                        break;
+                    case "axis":
+                        // Held until set again, as a stick or d-pad held over.
+                        string[] axis = argument.Split(' ');
+                        float value;
+                        if (axis.Length == 2 && float.TryParse(axis[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                        {
+                            Input.SetAxis(axis[0], value);
+                        }
+                        else
+                        {
+                            Console.WriteLine("[host] " + Usage);
                         }
                         break;
                     case "frames":

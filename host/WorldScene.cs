@@ -44,7 +44,6 @@ namespace OutcastHost
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = HeroId, templateName = GameManagerScene.HeroTemplate,
                 name = "Cutter", type = OutcastBridge.ActorTypes.Hero, position = StartPoint, rotation = Quaternion.identity });
             world.AddComponent<LevelStart>();
-            world.AddComponent<PluginPauseMenu>();
         }
     }
 }

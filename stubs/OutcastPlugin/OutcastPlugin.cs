@@ -27,6 +27,8 @@ public static class OutcastPlugin
 
     // Every entry point called, oldest first (the per-frame Update is not recorded).
     public static readonly List<Call> Calls = new List<Call>();
+    // Each call as it is recorded, for the host's part of the plugin.
+    public static event Action<Call> Recorded;
     // Commands for OutcastBridge: the target object's handle and an OutcastBridge.cmd* value.
     public static readonly Queue<Command> Commands = new Queue<Command>();
     public static object Inputs;
@@ -50,6 +52,7 @@ public static class OutcastPlugin
     {
         Calls.Clear();
         Commands.Clear();
+        Recorded = null;
         Inputs = null;
         Frames = World = sLastAnimId = sLastSampleId = 0;
     }
@@ -57,7 +60,9 @@ public static class OutcastPlugin
     static void Record(string name, params object[] args)
     {
         if (Calls.Count >= MaxCalls) Calls.RemoveRange(0, MaxCalls / 2);
-        Calls.Add(new Call { Name = name, Args = args });
+        Call call = new Call { Name = name, Args = args };
+        Calls.Add(call);
+        if (Recorded != null) Recorded(call);
     }
 
     static string SavePath(int slot)

@@ -124,6 +124,11 @@ namespace Outcast.Tests
             Assert.Equal(2f, inputs.mouseSensitivity);
             Input.SetAxis("0.5", 0.5f);
             Assert.Equal(-0.5f, Hold().cameraY);
+
+            // With the double-click option on, a left double-click crouches.
+            options.GetOption("DoubleClickCrouch").Value = 1;
+            Game.DoubleClick(0);
+            Assert.True(((InputsForPlugin)OutcastPlugin.Inputs).crouch);
         }
 
         [Theory]
@@ -311,11 +316,9 @@ namespace Outcast.Tests
             Assert.True(Game.Start(Game.BootFrameCap, profileConfig: profile));
             Assert.True(Game.RunUntil(() => Sent("invincibility") == 1, 700));
             Assert.Equal(1, Sent("game temples"));
-            Game.Frames(600);
-            Assert.Equal(0, Sent("play vent_camp"));
-
-            OutcastPlugin.Push(new OutcastBridge.cmdWorldChange { worldId = OutcastBridge.WorldId.Shamazaar });
+            // The plugin (the host's part) changes world on it; the plays wait for the world.
             Assert.True(Game.RunUntil(() => Sent("play vent_camp") == 1, 900));
+            Assert.Equal(OutcastBridge.WorldId.Shamazaar, OutcastBridge.Instance.worldId);
             Assert.Equal(0, Sent("play stairs_up"));
             Assert.True(Game.RunUntil(() => Sent("play stairs_up") == 1, 200));
             string[] commands = OutcastPlugin.Calls.Where(c => c.Name == "CallCommand").Select(c => (string)c.Args[0]).ToArray();

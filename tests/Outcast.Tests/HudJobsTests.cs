@@ -195,6 +195,8 @@ namespace Outcast.Tests
             Assert.Equal(new object[] { -2 }, LastCall("SetBackpackAnswer").Args);
             Game.Frames(30);
             Assert.NotEqual(Cameraman.States.InModal3DDialog, Cameraman.Instance.State);
+            // That Escape was the computer's cancel: no pause menu.
+            Assert.False(OutcastBridge.paused || PieMenu.Instance.IsActive);
         }
 
         [Fact]
