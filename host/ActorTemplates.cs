@@ -24,6 +24,9 @@ namespace OutcastHost
         public const string Sannegta = "Sannegta";
         public const string Box = "Box";
         public const string Crate = "Crate";
+        public const string Door = "Door";
+        // The Talans' work anim (digging, praying) in the talananims bundle (Game.InstallBlankData).
+        public const string TalanWork = "talan_work";
         public const string Gun = "GunClassic"; // the first of ArmouryScene.Guns
         public const string Cart = "WaterCart";
         public const string CartPhysics = "WaterCartPhysics";
@@ -264,6 +267,8 @@ namespace OutcastHost
             AnimLayer(go, data, "Primary Anim", "PrimaryAnim", 4);
             for (int i = 1; i <= 4; i++)
                 State<StateTalanPrimaryAnim>(go, "PrimaryAnim" + i, 1);
+            // The work clip's effect event: digging dust for the Slave and Pickaxe Talans, the Priest's event for the plugin.
+            data.Events.Add(new ClipEvent { Layer = 1, Clip = TalanWork, Time = 0.5f, Function = "OnEffectTalanAnimEvent" });
             AnimLayer(go, data, "Secondary Anim", "SecondaryAnim", 2);
             State<StateImpact1>(go, "Impact1", 2);
             AtEnd(data, "Impact1", "Idle", 2);
@@ -373,6 +378,10 @@ namespace OutcastHost
             handles.Initialize();
             handles.TwoHands = true;
             crate.GetComponent<Prop>().Handles = handles;
+
+            // A door the hero pushes open, with the hand target of its generic interaction.
+            GameObject door = Hidden(Node(Door, parent, typeof(MeshRenderer), typeof(BoxCollider), typeof(Prop)));
+            Add<InteractionObject>("HandTarget", door.transform);
 
             Hidden(Node(Cart, parent, typeof(Prop), typeof(CartMesh)));
             Hidden(Node(CartPhysics, parent, typeof(Rigidbody), typeof(AudioSource), typeof(CartPhysics)));

@@ -24,7 +24,8 @@ namespace OutcastHost
         public class ClipEvent
         {
             public int Layer;
-            public string State;
+            public string State;     // null: wherever the clip named Clip plays (a clip of the plugin's anims)
+            public string Clip;
             public float Time;       // normalized
             public string Function;
             public int Int;
@@ -75,6 +76,14 @@ namespace OutcastHost
             return info.fullPathHash == Animator.StringToHash(Layers[layer] + "." + state);
         }
 
+        bool Plays(Animator animator, int layer, AnimatorStateInfo info, ClipEvent e)
+        {
+            if (e.State != null)
+                return IsIn(layer, info, e.State);
+            AnimatorClipInfo[] clips = animator.GetCurrentAnimatorClipInfo(layer);
+            return clips.Length > 0 && clips[0].clip != null && clips[0].clip.name == e.Clip;
+        }
+
         void Take(Animator animator, int layer, AnimatorStateInfo info)
         {
             foreach (Transition t in Transitions)
@@ -96,7 +105,7 @@ namespace OutcastHost
             float from = info.fullPathHash == mLastState[layer] ? mLastTime[layer] : -1f;
             foreach (ClipEvent e in Events)
             {
-                if (e.Layer == layer && IsIn(layer, info, e.State) && e.Time > from && e.Time <= info.normalizedTime)
+                if (e.Layer == layer && Plays(animator, layer, info, e) && e.Time > from && e.Time <= info.normalizedTime)
                     animator.FireEvent(e.Function, new AnimationEvent { intParameter = e.Int, stringParameter = e.String }, layer);
             }
         }

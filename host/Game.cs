@@ -68,7 +68,7 @@ namespace OutcastHost
             // The Talans' anims, which Actor.StaticInitialization registers with the plugin for PlayAnim: blank clips, listed by name.
             if (!File.Exists(Path.Combine(bundles, "talananims")))
             {
-                File.WriteAllLines(Path.Combine(bundles, "talananims"), new[] { "talan_greet", "talan_point" });
+                File.WriteAllLines(Path.Combine(bundles, "talananims"), new[] { "talan_greet", "talan_point", ActorTemplates.TalanWork });
             }
         }
 

@@ -68,6 +68,8 @@ namespace OutcastHost
             Node("PropsManager", r, typeof(PropsManager));
             Node("WarmUp", r, typeof(WarmUp));
             Node("ConsoleManager", r, typeof(ConsoleManager));
+            Node("PlayerControler", r, typeof(PlayerControler));
+            Node("DisplayStats", r, typeof(DisplayStats));
             root.AddComponent<PluginPart>();
             InteractionManager interactions = Add<InteractionManager>("InteractionManager", r);
             interactions.PickupInteractionPrefab = Add<InteractionObject>("PickupInteraction", prefabs);

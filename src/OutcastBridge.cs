@@ -560,6 +560,32 @@ public class OutcastBridge : MonoBehaviour
         public bool stop;
     }
 
+    // The target actor, dead, comes back to life.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorReborn
+    {
+    }
+
+    // The target actor wears (or leaves off) its backpack and equipment.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorEnableBackPack
+    {
+        public bool enable;
+    }
+
+    // The target actor's skin changed: its animator and IKs take the new bones.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorUpdateSkinMeshReferences
+    {
+    }
+
+    // The target actor's generic interaction (a door pushed...) stops (resume: goes on).
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdActorGenericInteraction
+    {
+        public bool resume;
+    }
+
     // The target actor enters (stop: leaves) a cinematic.
     [StructLayout(LayoutKind.Sequential)]
     public struct cmdActorCinematic
@@ -672,6 +698,13 @@ public class OutcastBridge : MonoBehaviour
     public struct cmdPauseMenuShow
     {
         public bool gameOver;
+    }
+
+    // The open pie menu's title.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct cmdPieMenuUpdateTitle
+    {
+        public string title;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -1128,6 +1161,8 @@ public class OutcastBridge : MonoBehaviour
     [NonSerialized] public bool IsTeleporting;
     [NonSerialized] public bool GoingToMainMenu;
     [NonSerialized] public bool cheatMode;
+    bool mLateLaunchCommandsSent;
+    DisplayStats mDisplayStats;
     [NonSerialized] public float pausedTime;
     [NonSerialized] public int FrameNumberSinceLastPause;
     [NonSerialized] public LegacyCutScene CurrentCutScene;
@@ -1224,11 +1259,27 @@ public class OutcastBridge : MonoBehaviour
 
     IEnumerator Start()
     {
+        mDisplayStats = GetComponentInChildren<DisplayStats>();
+        SendLaunchCommands(true);
         if (PieMenu.Instance) PieMenu.Instance.InitializeMenus();
         if (SoundManager.Instance) SoundManager.Instance.StartCoroutine(SoundManager.Instance.PreloadAndRegisterSamples());
         ApplyVoiceLanguage();
         yield return Actor.StaticInitialization();
         yield return ActOnMainMenuCommand();
+    }
+
+    // DebugSettings' enabled launch commands: the LaunchEarly ones at start, the others once the first world is loaded.
+    void SendLaunchCommands(bool early)
+    {
+        DebugSettings debug = DebugSettings.Instance;
+        mLateLaunchCommandsSent |= !early;
+        if (!debug || debug.CheatCommandAtLaunch == null) return;
+        foreach (DebugSettings.Command command in debug.CheatCommandAtLaunch)
+        {
+            if (command.Enabled && command.LaunchEarly == early && (cheatMode || command.ExecuteEvenWithNoCheatCommandLineArg)
+                && !(command.NotInDemoMode && debug.DemoMode) && !(command.OnlyInDemoMode && !debug.DemoMode))
+                CallCommand(command.CommandText);
+        }
     }
 
     IEnumerator ActOnMainMenuCommand()
@@ -1262,12 +1313,22 @@ public class OutcastBridge : MonoBehaviour
         string[] pads = Input.GetJoystickNames();
         if (InputControler.Instance) InputControler.Instance.ShowPadDisconnected(InputControler.Instance.IsUsingJoypad && pads.Length > 0 && Array.TrueForAll(pads, string.IsNullOrEmpty));
         deltaTime = paused ? 0f : Time.deltaTime;
+        // The player's physics capsule reports how far physics pushed it, before the plugin places the hero again.
+        if (PlayerControler.Instance) PlayerControler.Instance.OnPrePlayerPositioning();
         OutcastPlugin.Update(InputControler.Instance ? (object)InputControler.Instance.BufferForPlugin : null, deltaTime);
         if (!paused)
         {
             frameCounter++;
             FrameNumberSinceLastPause++;
         }
+
+        DebugSettings debug = DebugSettings.Instance;
+        if (cheatMode && debug && debug.CheatKeys != null)
+        {
+            foreach (DebugSettings.CheatKey key in debug.CheatKeys)
+                if (Input.GetKeyDown(key.TriggeringKey)) CallCommand(key.Command);
+        }
+        if (mDisplayStats) mDisplayStats.enabled = debug && debug.showStats == DebugSettings.ShowStatsMode.Fps;
 
         var callbacks = PluginCallbacks;
         PluginCallbacks = null;
@@ -1369,6 +1430,13 @@ public class OutcastBridge : MonoBehaviour
                 if (actor && c.stop) actor.OnStopDialog(ActorOf(c.interlocutorId));
                 else if (actor) actor.OnStartDialog(ActorOf(c.interlocutorId));
                 break;
+            case cmdActorReborn _: if (actor) actor.Reborn(); break;
+            case cmdActorEnableBackPack c: if (actor) actor.EnableBackPack(c.enable); break;
+            case cmdActorUpdateSkinMeshReferences _: if (actor) actor.UpdateSkinMeshReferences(); break;
+            case cmdActorGenericInteraction c:
+                if (actor && actor.LinkedInteractionSystem && c.resume) actor.LinkedInteractionSystem.ResumeGenericInteraction();
+                else if (actor && actor.LinkedInteractionSystem) actor.LinkedInteractionSystem.StopGenericInteraction();
+                break;
             case cmdActorCinematic c:
                 if (actor && c.stop) actor.OnStopCinematic();
                 else if (actor) actor.OnStartCinematic();
@@ -1400,6 +1468,7 @@ public class OutcastBridge : MonoBehaviour
                 if (c.weaponStates != null) Array.Copy(c.weaponStates, WeaponStatesForMenu, Math.Min(c.weaponStates.Length, WeaponStatesForMenu.Length));
                 if (PieMenu.Instance) PieMenu.Instance.ShowWeaponMenu(handle, c.buttonStates);
                 break;
+            case cmdPieMenuUpdateTitle c: if (PieMenu.Instance) PieMenu.Instance.UpdateTitle(c.title); break;
             case cmdPauseMenuShow c:
                 Pause(true);
                 if (PieMenu.Instance)
@@ -1708,6 +1777,7 @@ public class OutcastBridge : MonoBehaviour
         if (!cart || template == null)
         {
             Debug.LogError("OutcastBridge: no cart mesh or physics template for " + cmd.physicsTemplateName);
+            if (cart) cart.enabled = false; // without its physics it has nothing to follow
             return;
         }
 
@@ -1824,6 +1894,7 @@ public class OutcastBridge : MonoBehaviour
         OutcastPlugin.WorldLoaded((int)worldId);
         if (WarmUp.Instance) WarmUp.Instance.OnWorldLoaded();
         if (AfterLoadingWorldEvent != null) AfterLoadingWorldEvent(worldId);
+        if (!mLateLaunchCommandsSent) SendLaunchCommands(false);
         // The play view comes back: MainMenu left the loading effect up and the GUI hidden, and Cameraman starts disabled.
         if (Loader.Instance) Loader.Instance.LoadingEffectRoot.SetActive(false);
         if (GUIManager.Instance) GUIManager.Instance.Show(true);

@@ -72,7 +72,7 @@ namespace Outcast.Tests
         public void APluginCreatedTalanFollowsTheBridgePlaysAnimsAndTheActorsReportBack()
         {
             NewGame();
-            Actor talan = Create(10, ActorTemplates.Talan, new Vector3(25f, 0f, 25f), ActorTypes.Farmer).actor;
+            Actor talan = Create(10, ActorTemplates.Talan, new Vector3(25f, 0f, 25f), ActorTypes.Priest).actor;
             Assert.True(talan.isActiveAndEnabled);
             Assert.True(Called("SetMecanimFlags", (IntPtr)10, 5));
 
@@ -92,6 +92,22 @@ namespace Outcast.Tests
             OutcastPlugin.Push((IntPtr)10, new cmdActorStopAnim { unityAnimID = greet, fadeOutDuration = 0.1f });
             Run(10, 10);
             Assert.Equal(0f, talan.LinkedAnimator.GetLayerWeight(1));
+            // The priest's work anim carries the effect event, which it hands to the plugin.
+            Assert.False(Called("AnimationEvent"));
+            int work = (int)OutcastPlugin.Calls.First(c => c.Name == "RegisterAnim" && (string)c.Args[0] == ActorTemplates.TalanWork).Args[1];
+            OutcastPlugin.Push((IntPtr)10, new cmdActorPlayAnim { animID = 6, unityAnimID = work, speed = 1f });
+            Run(60, 10);
+            Assert.True(Called("AnimationEvent"));
+
+            // Burnt to death, then brought back by the plugin.
+            OutcastPlugin.Push((IntPtr)10, new cmdActorImpact { reaction = Actor.ReactionTypes.Burn, veloc = Vector3.forward });
+            Run(70, 10);
+            Assert.True(talan.IsDead);
+            OutcastPlugin.Push((IntPtr)10, new cmdActorReborn());
+            Run(2, 10);
+            Assert.False(talan.IsDead);
+            Assert.Equal(RootMotion.Dynamics.PuppetMaster.State.Alive, talan.GetComponent<Ragdoll>().puppet.state);
+            Assert.True(talan.LinkedFullBodyBipedIk.enabled);
 
             // The hero's reload tells the plugin its steps; a jump ends once the hero is back on the ground.
             Act(HumanActions.ReloadWeapon);
@@ -101,6 +117,11 @@ namespace Outcast.Tests
             Act(HumanActions.Jump);
             Run(150);
             Assert.True(Called("EndCurrentAction", Hero, false));
+
+            // A new skin for the hero: its IKs take the animator's bones.
+            OutcastPlugin.Push(Hero, new cmdActorUpdateSkinMeshReferences());
+            Run(1);
+            Assert.Same(Actor.Cutter.LinkedAnimator.GetBoneTransform(HumanBodyBones.Hips), Actor.Cutter.LinkedFullBodyBipedIk.references.pelvis);
         }
 
         [Fact]
@@ -367,7 +388,7 @@ namespace Outcast.Tests
             Actor trader = Create(10, ActorTemplates.Talan, WorldScene.StartPoint + Vector3.forward * 1.5f, ActorTypes.Trader).actor;
             Prop box = Create(30, ActorTemplates.Box, WorldScene.StartPoint + Vector3.forward).prop;
             Prop key = Create(31, ActorTemplates.Box, WorldScene.StartPoint + Vector3.right, name: "Key").prop;
-            Create(32, ActorTemplates.Box, WorldScene.StartPoint + Vector3.forward * 3f, name: "Door");
+            Create(32, ActorTemplates.Door, WorldScene.StartPoint + Vector3.forward * 3f, name: "Door");
             OutcastPlugin.Push((IntPtr)10, new cmdHumanGetOrRemoveObjectInOrFromHand { rightHand = 1, propId = 30 });
             Run(2, 10);
             Assert.Same(box, trader.RightHandProp);
@@ -407,6 +428,24 @@ namespace Outcast.Tests
             Run(70);
             Assert.True(Called("SetCurrentActionStep", Hero, true, 2));
             Assert.True(Called("SetCurrentActionStep", Hero, true, 3));
+
+            // The hero pushes the door: the plugin lets the hand's interaction go on, then stops it before its end.
+            Act(HumanActions.PushDoor, 32);
+            Run(3);
+            OutcastPlugin.Push(Hero, new cmdActorGenericInteraction { resume = true });
+            Run(3);
+            Assert.True(InState<StateFrontInteraction>(hero) && hero.LinkedInteractionSystem.inInteraction);
+            OutcastPlugin.Push(Hero, new cmdActorGenericInteraction());
+            Run(3);
+            Assert.False(InState<StateFrontInteraction>(hero) || hero.LinkedInteractionSystem.inInteraction);
+
+            // The plugin takes the hero's backpack and equipment off, then gives them back.
+            OutcastPlugin.Push(Hero, new cmdActorEnableBackPack { enable = false });
+            Run(2);
+            Assert.False(hero.StandardResolutionBody.activeSelf || hero.HighResolutionBody.activeSelf);
+            OutcastPlugin.Push(Hero, new cmdActorEnableBackPack { enable = true });
+            Run(2);
+            Assert.True(hero.StandardResolutionBody.activeSelf || hero.HighResolutionBody.activeSelf);
         }
 
         [Fact]
@@ -506,6 +545,13 @@ namespace Outcast.Tests
             Run(2, 13);
             Assert.NotNull(twonHa.AttachedCart);
             Assert.True(Vector3.Distance(twonHa.transform.position, (Vector3)OutcastPlugin.Calls.Last(c => c.Name == "UpdateCart").Args[1]) < 4f);
+
+            // A cart whose physics template does not exist: the error is logged and the mesh stays still.
+            CartMesh lost = Create(41, ActorTemplates.Cart, new Vector3(35f, 0f, 30f)).transform.GetComponent<CartMesh>();
+            OutcastPlugin.Push((IntPtr)41, new cmdCartCreate { type = CartType.Water, physicsTemplateName = "NoSuchCart" });
+            Run(3, 13);
+            Assert.False(lost.enabled);
+            Assert.DoesNotContain(Debug.Logged, line => line.StartsWith("Exception"));
         }
 
         // ==== J37 Animals ==================================================================

@@ -262,8 +262,23 @@ namespace Outcast.Tests
         [Fact]
         public void DebugSettingsFlagsChangeWhatTheScriptsDo()
         {
-            StartInWorld();
+            // Launch commands, sent once the first world is loaded: without the "cheat" argument, only those that run anyway.
+            Assert.True(Game.Start());
             DebugSettings debug = DebugSettings.Instance;
+            debug.CheatCommandAtLaunch = new[] { new DebugSettings.Command { CommandText = "give_all", Enabled = true },
+                new DebugSettings.Command { CommandText = "invincibility", Enabled = true, ExecuteEvenWithNoCheatCommandLineArg = true } };
+            debug.CheatKeys = new[] { new DebugSettings.CheatKey { TriggeringKey = KeyCode.F8, Command = "fly" } };
+            Assert.True(Game.Click("NewGameButton"));
+            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
+            Assert.Equal(0, Sent("give_all"));
+            Assert.Equal(1, Sent("invincibility"));
+            // A cheat key sends its command in cheat mode only.
+            Game.Key(KeyCode.F8);
+            Assert.Equal(0, Sent("fly"));
+            OutcastBridge.Instance.cheatMode = true;
+            Game.Key(KeyCode.F8);
+            Assert.Equal(1, Sent("fly"));
+            OutcastBridge.Instance.cheatMode = false;
 
             // DemoMode: the pad's Select reaches the plugin only with Left Control held.
             debug.DemoMode = true;
@@ -329,7 +344,12 @@ namespace Outcast.Tests
         public void DisplayStatsShowsTheFrameTimeAndMemory()
         {
             StartInWorld();
-            new GameObject("Stats").AddComponent<DisplayStats>();
+            OutcastPlugin.Push(new OutcastBridge.cmdFlyCamera { enable = true });
+            Game.Frames(120);
+            Assert.DoesNotContain(GUI.Drawn, t => t.Contains(" fps GC="));
+            // The fly camera's stats button (the pad's Start) cycles the stats shown: frame time first.
+            Game.Key(KeyCode.Joystick1Button7);
+            Assert.Equal(DebugSettings.ShowStatsMode.Fps, DebugSettings.Instance.showStats);
             Game.Frames(120);
             Assert.Contains(GUI.Drawn, t => t.StartsWith("16.6") && t.Contains(" ms 6") && t.Contains(" fps GC=") && t.EndsWith("MB"));
         }

@@ -229,6 +229,8 @@ namespace Outcast.Tests
             CameraFrames(150, thirdPerson);
             Vector3 behind = cameraman.Camera.transform.position - Actor.Cutter.transform.position;
             Assert.True(behind.z < -2f && behind.y > 1f);
+            // Each frame, before the plugin places the hero, the player's capsule reports how far physics pushed it (nothing here).
+            Assert.True(Called("SetPlayerPhysicsCounterReaction", 0f, 0f));
             OutcastPlugin.Push(new cmdEffectSpawn { effectType = EffectTypes.Explosion, rotation = Quaternion.identity });
             OutcastPlugin.Push(new cmdEffectSpawn { effectType = EffectTypes.Flash });
             CameraFrames(2, thirdPerson);

@@ -110,6 +110,9 @@ namespace Outcast.Tests
 
             Assert.True(PieMenu.Instance.Title.activeSelf);
             Assert.Equal("Which way?", PieMenu.Instance.TitleText.text);
+            OutcastPlugin.Push(new OutcastBridge.cmdPieMenuUpdateTitle { title = "Which way now?" });
+            Game.Frames(1);
+            Assert.Equal("Which way now?", PieMenu.Instance.TitleText.text);
             Assert.Equal("North", PieButton(7).NormalText.text);
             Assert.Equal(0.5f, PieButton(7).Image.color.a);
             Assert.True(PieButton(3).LocatorIcone.activeSelf);
