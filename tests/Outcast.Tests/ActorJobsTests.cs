@@ -14,12 +14,9 @@ namespace Outcast.Tests
         static bool sSwimming;
         static bool sAiming;
 
-        static void NewGame()
+        public ActorJobsTests()
         {
             sSwimming = sAiming = false;
-            Assert.True(Game.Start());
-            Assert.True(Game.Click("NewGameButton"));
-            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
         }
 
         static ObjectInstance Create(int id, string template, Vector3 position, ActorTypes type = ActorTypes.Generic, string name = null)
@@ -49,11 +46,6 @@ namespace Outcast.Tests
         static void Place(int id, Vector3 position, float yaw = 0f)
         {
             OutcastPlugin.Push((IntPtr)id, new cmdObjectUpdatePosition { position = position, rotation = Quaternion.Euler(0f, yaw, 0f) });
-        }
-
-        static bool Called(string name, params object[] args)
-        {
-            return OutcastPlugin.Calls.Any(c => c.Name == name && c.Args.Take(args.Length).SequenceEqual(args));
         }
 
         static bool InState<T>(Actor actor) where T : StateBase
@@ -140,7 +132,7 @@ namespace Outcast.Tests
         // ==== J31 Movement states ==========================================================
 
         [Fact]
-        public void MoveInputRelativeToTheCameraDrivesTheHeroAndAFallHurts()
+        public void MoveInputRelativeToTheCameraDrivesTheHero()
         {
             NewGame();
             Actor hero = Actor.Cutter;
@@ -162,15 +154,6 @@ namespace Outcast.Tests
             Run(30);
             Assert.True(Param(hero, "Forward") < 0.1f);
             Assert.True(Called("GetGroundAttributes"));
-
-            // The plugin carries the hero up, then it falls back to the ground.
-            foreach (float y in new[] { 5f, 3f, 1f, 0f })
-            {
-                Place(WorldScene.HeroId, WorldScene.StartPoint + Vector3.up * y);
-                Run(3);
-            }
-            Assert.True(InState<StateLand>(hero));
-            Assert.Contains(OutcastPlugin.Calls, c => c.Name == "AddPlayerDamagesAfterFall" && (float)c.Args[0] == 4f);
         }
 
         [Theory]

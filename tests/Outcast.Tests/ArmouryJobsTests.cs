@@ -13,16 +13,6 @@ namespace Outcast.Tests
         const int Hero = WorldScene.HeroId;
         static readonly Vector3 HeroPlace = WorldScene.StartPoint;
 
-        // A new game, the hero at his start point.
-        static void NewGame()
-        {
-            Assert.True(Game.Start());
-            Assert.True(Game.Click("NewGameButton"));
-            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
-            Push(Hero, new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f });
-            Game.Frames(2);
-        }
-
         static void Push(int target, object cmd)
         {
             OutcastPlugin.Push((IntPtr)target, cmd);

@@ -11,13 +11,6 @@ namespace Outcast.Tests
     // Step 12: the environment viewer (J3), input (J5), the console (J45), the debug settings (J46), profiling (J47).
     public class DebugJobsTests : EngineTest
     {
-        static void StartInWorld()
-        {
-            Assert.True(Game.Start());
-            Assert.True(Game.Click("NewGameButton"));
-            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
-        }
-
         static int Sent(string command)
         {
             return OutcastPlugin.Calls.Count(c => c.Name == "CallCommand" && (string)c.Args[0] == command);
@@ -89,7 +82,7 @@ namespace Outcast.Tests
         [Fact]
         public void HeldKeysReachThePluginAndFunctionKeysBecomeCommands()
         {
-            StartInWorld();
+            NewGame();
             InputsForPlugin inputs = Hold(KeyCode.W, KeyCode.D, KeyCode.Space, KeyCode.LeftShift);
             Assert.Equal(-1f, inputs.moveY);
             Assert.Equal(1f, inputs.moveX);
@@ -109,7 +102,7 @@ namespace Outcast.Tests
         [Fact]
         public void BoundKeysMouseSensitivityAndCameraInversionComeFromTheOptions()
         {
-            StartInWorld();
+            NewGame();
             OptionsManager options = OptionsManager.Instance;
             options.GetOption("Jump").Value = (int)KeyCode.J;
             options.GetOption("MoveForward").Value = (int)KeyCode.UpArrow;
@@ -136,7 +129,7 @@ namespace Outcast.Tests
         [InlineData("Wireless Controller", KeyCode.JoystickButton1, KeyCode.JoystickButton13)]
         public void PadButtonsAndSticksFollowThePadsLayout(string pad, KeyCode jump, KeyCode select)
         {
-            StartInWorld();
+            NewGame();
             Input.SetJoystickNames(pad);
             Input.SetAxis("0.2", 1f);
             InputsForPlugin inputs = Hold(jump, select);
@@ -147,7 +140,7 @@ namespace Outcast.Tests
         [Fact]
         public void FunctionKeysWaitUntilThePlayerIsFree()
         {
-            StartInWorld();
+            NewGame();
             OutcastPlugin.Push(new OutcastBridge.cmdPauseMenuShow());
             Game.Frames(1);
             Game.Key(KeyCode.F1);
@@ -166,7 +159,7 @@ namespace Outcast.Tests
         [Fact]
         public void AnUnpluggedPadPausesTheGameOnABlinkingMessageUntilItIsBack()
         {
-            StartInWorld();
+            NewGame();
             UnplugPad();
             Game.Frames(2);
 
@@ -187,7 +180,7 @@ namespace Outcast.Tests
         [Fact]
         public void WithCheatModeF3OpensTheConsoleThatRunsWhatIsTyped()
         {
-            StartInWorld();
+            NewGame();
             OutcastBridge.Instance.cheatMode = true;
             Game.Key(KeyCode.F3);
             Assert.Contains(OutcastPlugin.Calls, c => c.Name == "CaptureConsoleLog" && (int)c.Args[0] == 1);
@@ -230,7 +223,7 @@ namespace Outcast.Tests
         [Fact]
         public void ConsoleScriptCommandsDoTheirWork()
         {
-            StartInWorld();
+            NewGame();
             Game.Key(KeyCode.F3);
             Game.Frames(1);
             Assert.False(ConsoleGUI.Instance);
@@ -343,7 +336,7 @@ namespace Outcast.Tests
         [Fact]
         public void DisplayStatsShowsTheFrameTimeAndMemory()
         {
-            StartInWorld();
+            NewGame();
             OutcastPlugin.Push(new OutcastBridge.cmdFlyCamera { enable = true });
             Game.Frames(120);
             Assert.DoesNotContain(GUI.Drawn, t => t.Contains(" fps GC="));

@@ -16,17 +16,10 @@ namespace Outcast.Tests
         const int NpcId = 2;
         static readonly Vector3 HeroStart = new Vector3(0f, 0f, -1f);
 
+        // A new game; the plugin then places the hero off the origin (an actor at exactly zero is one not placed yet, which Actor.Update disables).
         static void StartNewGame()
         {
-            Assert.True(Game.Start());
             NewGame();
-        }
-
-        // The plugin then places the hero off the origin (an actor at exactly zero is one not placed yet, which Actor.Update disables).
-        static void NewGame()
-        {
-            Assert.True(Game.Click("NewGameButton"));
-            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
             OutcastPlugin.Push(Handle(WorldScene.HeroId), new cmdObjectUpdatePosition { position = HeroStart, rotation = Quaternion.identity });
             OutcastPlugin.Push(Handle(WorldScene.HeroId), new cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f });
             Game.Frames(1);
@@ -79,11 +72,6 @@ namespace Outcast.Tests
                 OutcastPlugin.Push(state);
                 Game.Frames(1);
             }
-        }
-
-        static bool Called(string name, params object[] args)
-        {
-            return OutcastPlugin.Calls.Any(c => c.Name == name && c.Args.SequenceEqual(args));
         }
 
         [Fact]

@@ -12,13 +12,6 @@ namespace Outcast.Tests
     {
         static readonly IntPtr Hero = (IntPtr)WorldScene.HeroId;
 
-        static void NewGame()
-        {
-            Assert.True(Game.Start());
-            Assert.True(Game.Click("NewGameButton"));
-            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
-        }
-
         static OutcastPlugin.Call LastCall(string name)
         {
             return OutcastPlugin.Calls.Last(c => c.Name == name);
@@ -388,9 +381,13 @@ namespace Outcast.Tests
             CameraBehindHero(2);
             Actor talan = CreateHuman(2, OutcastBridge.ActorTypes.Farmer, OutcastBridge.ActorDramaFlags.Important | OutcastBridge.ActorDramaFlags.WateEssence, WorldScene.StartPoint + new Vector3(0f, 0f, 6f));
             Actor soldier = CreateHuman(3, OutcastBridge.ActorTypes.Soldier, 0, WorldScene.StartPoint + new Vector3(3f, 0f, 8f));
-            OutcastPlugin.Push((IntPtr)2, new OutcastBridge.cmdActorUpdate { relationship = 0.8f, animationSpeed = 1f });
-            OutcastPlugin.Push((IntPtr)3, new OutcastBridge.cmdActorUpdate { isFighting = true, inOrangeAlert = true, animationSpeed = 1f });
-            CameraBehindHero();
+            // The plugin updates them every frame (an actor it leaves without an update for 0.5 s is disabled).
+            for (int i = 0; i < 30; i++)
+            {
+                OutcastPlugin.Push((IntPtr)2, new OutcastBridge.cmdActorUpdate { relationship = 0.8f, animationSpeed = 1f });
+                OutcastPlugin.Push((IntPtr)3, new OutcastBridge.cmdActorUpdate { isFighting = true, inOrangeAlert = true, animationSpeed = 1f });
+                CameraBehindHero(1);
+            }
             ActorHUD card = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<ActorHUD>());
             Assert.Same(talan, card.LinkedActor);
             Assert.Equal("Farmer", card.TitleText.text);

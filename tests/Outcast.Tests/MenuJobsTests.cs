@@ -22,9 +22,8 @@ namespace Outcast.Tests
         // A new game in Ranzaar, once its autosave is written (inputs reach the plugin again after it).
         static void StartNewGame()
         {
-            Assert.True(Game.Start());
-            Assert.True(Game.Click("NewGameButton"));
-            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown && !OutcastBridge.Instance.WorldFileOperationInProgress
+            NewGame();
+            Assert.True(Game.RunUntil(() => !OutcastBridge.Instance.WorldFileOperationInProgress
                 && SaveGameManager.Instance.DirectoryEntries[SaveGameManager.AutoSaveSlot].Exist, 900));
         }
 
@@ -33,11 +32,6 @@ namespace Outcast.Tests
             PlayerLoop.Reset();
             OutcastPlugin.Reset();
             Assert.True(Game.Start());
-        }
-
-        static bool Called(string name, params object[] args)
-        {
-            return OutcastPlugin.Calls.Any(c => c.Name == name && c.Args.Take(args.Length).SequenceEqual(args));
         }
 
         static PieMenuButton Box(int box)

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using OutcastHost;
 using UnityEngine;
 using Xunit;
 
@@ -22,12 +24,20 @@ namespace Outcast.Tests
             OutcastPlugin.Reset();
         }
 
-        protected static void RunFrames(int count)
+        // The boot, then a new game: in Ranzaar with the HUD shown, and the plugin's first update of the hero.
+        protected static void NewGame()
         {
-            for (int i = 0; i < count; i++)
-            {
-                PlayerLoop.RunFrame();
-            }
+            Assert.True(Game.Start());
+            Assert.True(Game.Click("NewGameButton"));
+            Assert.True(Game.RunUntil(() => Game.InWorld && Game.HudShown, 600));
+            OutcastPlugin.Push((IntPtr)WorldScene.HeroId, new OutcastBridge.cmdActorUpdate { userControlEnabled = true, animationSpeed = 1f });
+            Game.Frames(2);
+        }
+
+        // Whether the plugin was called with these first arguments.
+        protected static bool Called(string name, params object[] args)
+        {
+            return OutcastPlugin.Calls.Any(c => c.Name == name && c.Args.Take(args.Length).SequenceEqual(args));
         }
 
         // The player was on a pad, which is then unplugged (Unity keeps it in the list, with an empty name).
@@ -35,7 +45,7 @@ namespace Outcast.Tests
         {
             Input.SetJoystickNames("Controller");
             Input.SetAxis("0.1", 1f);
-            RunFrames(2);
+            Game.Frames(2);
             Input.SetAxis("0.1", 0f);
             Input.SetJoystickNames("");
         }

@@ -86,21 +86,9 @@ namespace UnityEngine
         }
 
         // Stand-in only.
-        public static void SetMousePosition(Vector3 position)
-        {
-            mousePosition = position;
-        }
-
-        // Stand-in only.
         public static void SetJoystickNames(params string[] names)
         {
             s_JoystickNames = (string[])names.Clone();
-        }
-
-        // Stand-in only.
-        public static void SetTouches(params Touch[] touches)
-        {
-            s_Touches = (Touch[])touches.Clone();
         }
 
         internal static void EndFrame()

@@ -200,28 +200,6 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Done);
         }
 
-        // Every live component of type T, in creation order (for the stand-in's own queries, e.g. Physics).
-        internal static List<T> Components<T>() where T : class
-        {
-            List<T> found = new List<T>();
-            foreach (GameObject go in s_GameObjects)
-            {
-                if (go.m_Destroyed)
-                {
-                    continue;
-                }
-                foreach (Component component in go.m_Components)
-                {
-                    T item = component as T;
-                    if (item != null)
-                    {
-                        found.Add(item);
-                    }
-                }
-            }
-            return found;
-        }
-
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
         {
             if (routine == null)

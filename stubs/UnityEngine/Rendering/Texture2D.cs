@@ -7,7 +7,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    // RGBA32 pixels, row 0 at the bottom as in Unity. The PNG coder is real (8-bit RGBA/RGB, non-interlaced),
+    // RGBA32 pixels, row 0 at the bottom as in Unity. The PNG coder is real (8-bit RGBA, non-interlaced, unfiltered),
     // so a screenshot written with EncodeToPNG reads back with LoadImage.
     public sealed class Texture2D : Texture
     {
@@ -69,13 +69,14 @@ namespace UnityEngine
             return png.ToArray();
         }
 
+        // Reads back what EncodeToPNG writes: 8-bit RGBA, each row unfiltered.
         public bool LoadImage(byte[] data)
         {
             try
             {
                 if (data == null || data.Length < 8 || data[0] != 137 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
                     return false;
-                int width = 0, height = 0, bpp = 0;
+                int width = 0, height = 0;
                 MemoryStream compressed = new MemoryStream();
                 for (int pos = 8; pos + 8 <= data.Length; )
                 {
@@ -85,60 +86,28 @@ namespace UnityEngine
                     {
                         width = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(pos + 8));
                         height = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(pos + 12));
-                        bool plain = data[pos + 16] == 8 && data[pos + 20] == 0;
-                        bpp = !plain ? 0 : data[pos + 17] == 6 ? 4 : data[pos + 17] == 2 ? 3 : 0;
                     }
                     else if (type == "IDAT")
                         compressed.Write(data, pos + 8, length);
                     pos += 12 + length;
                 }
-                if (bpp == 0 || width <= 0 || height <= 0)
-                    return false;
                 compressed.Position = 0;
                 MemoryStream raw = new MemoryStream();
                 using (ZLibStream z = new ZLibStream(compressed, CompressionMode.Decompress))
                     z.CopyTo(raw);
                 byte[] rows = raw.ToArray();
-                int stride = width * bpp;
-                if (rows.Length < height * (stride + 1))
+                int stride = width * 4;
+                if (width <= 0 || height <= 0 || rows.Length < height * (stride + 1))
                     return false;
                 Resize(width, height);
-                byte[] previous = new byte[stride];
-                byte[] current = new byte[stride];
                 for (int y = 0; y < height; y++)
-                {
-                    int filter = rows[y * (stride + 1)];
-                    Array.Copy(rows, y * (stride + 1) + 1, current, 0, stride);
-                    for (int i = 0; i < stride; i++)
-                    {
-                        int a = i >= bpp ? current[i - bpp] : 0, b = previous[i], c = i >= bpp ? previous[i - bpp] : 0;
-                        int p = filter == 1 ? a : filter == 2 ? b : filter == 3 ? (a + b) / 2 : filter == 4 ? Paeth(a, b, c) : 0;
-                        current[i] = (byte)(current[i] + p);
-                    }
-                    for (int x = 0; x < width; x++)
-                    {
-                        int d = ((height - 1 - y) * width + x) * 4;
-                        mPixels[d] = current[x * bpp];
-                        mPixels[d + 1] = current[x * bpp + 1];
-                        mPixels[d + 2] = current[x * bpp + 2];
-                        mPixels[d + 3] = bpp == 4 ? current[x * bpp + 3] : (byte)255;
-                    }
-                    byte[] swap = previous;
-                    previous = current;
-                    current = swap;
-                }
+                    Array.Copy(rows, y * (stride + 1) + 1, mPixels, (height - 1 - y) * stride, stride);
                 return true;
             }
             catch (Exception)
             {
                 return false;
             }
-        }
-
-        static int Paeth(int a, int b, int c)
-        {
-            int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
-            return pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
         }
 
         static void WriteChunk(Stream stream, string type, byte[] data)
