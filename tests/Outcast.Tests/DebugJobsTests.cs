@@ -295,26 +295,11 @@ namespace Outcast.Tests
             }
             Assert.True(Quaternion.Angle(Quaternion.Euler(-160f, 0f, 0f), shield.localRotation) < 1f);
 
-            // CinematicRecording: a cinematic camera hides the hero (the plugin's "cutter_invisible") and carries it along.
-            GameObject camera = new GameObject("CinematicCamera");
-            camera.AddComponent<Camera>();
-            new GameObject("Sky").AddComponent<Camera>().transform.SetParent(camera.transform, false);
-            camera.SetActive(false);
-            camera.AddComponent<CinematicCamera>();
-            camera.SetActive(true);
-            Game.Frames(1);
+            // Without CinematicRecording, a cutscene's camera leaves the hero visible (with it: the J29 test).
+            OutcastPlugin.Push(new OutcastBridge.cmdCutScene { name = "cutter_wake", evt = OutcastBridge.cmdCutScene.Events.Started });
+            Game.Frames(2);
+            Assert.True(Slate.DirectorCamera.current.isActiveAndEnabled);
             Assert.Equal(0, Sent("cutter_invisible"));
-            camera.SetActive(false);
-            debug.CinematicRecording = true;
-            camera.transform.position = new Vector3(10f, 0f, 0f);
-            Vector3 before = Actor.Cutter.transform.position;
-            camera.SetActive(true);
-            Game.Frames(1);
-            Assert.Equal(1, Sent("cutter_invisible"));
-            Assert.Equal(new Vector3(10f, 20f, 0f), Actor.Cutter.transform.position);
-            camera.SetActive(false);
-            Assert.Equal(2, Sent("cutter_invisible"));
-            Assert.Equal(before, Actor.Cutter.transform.position);
         }
 
         [Fact]
