@@ -119,16 +119,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCloner.Clone(original, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return ObjectCloner.Clone(original, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)ObjectCloner.Clone(original, false, Vector3.zero, Quaternion.identity);

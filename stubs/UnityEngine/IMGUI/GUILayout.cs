@@ -50,8 +50,5 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal GUILayoutOption()
-        {
-        }
     }
 }

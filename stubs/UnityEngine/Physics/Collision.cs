@@ -4,10 +4,6 @@ namespace UnityEngine
     // Nothing simulates contacts, so the engine never makes one; it holds the other body's object.
     public class Collision
     {
-        internal Collision()
-        {
-        }
-
         // Stand-in only: the contact with that object that the engine would report (sent as OnCollisionEnter).
         public Collision(GameObject other)
         {

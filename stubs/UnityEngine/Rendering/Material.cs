@@ -15,15 +15,6 @@ namespace UnityEngine
         {
         }
 
-        public Material(Material source)
-        {
-            name = source.name;
-            mColors = new Dictionary<int, Color>(source.mColors);
-            mFloats = new Dictionary<int, float>(source.mFloats);
-            mTextures = new Dictionary<int, Texture>(source.mTextures);
-            mTextureOffsets = new Dictionary<int, Vector2>(source.mTextureOffsets);
-        }
-
         public Texture mainTexture
         {
             get
