@@ -234,9 +234,8 @@ public partial class Actor : MonoBehaviour
                         // Reset grounder feet IK
                         LinkedGrounderFBBIK.ResetPosition();
                         LinkedGrounderFBBIK.enabled = false;
+                        mResetGrounderRequest = false;
                     }
-
-                    mResetGrounderRequest = false;
                 }
 
                 // Weight control

@@ -122,13 +122,13 @@ public partial class Actor : MonoBehaviour
                         destination = headTransform.position;
                     }
                 }
-                mHealingEffectGameObject.transform.position = Vector3.MoveTowards(mHealingEffectGameObject.transform.position, destination, Time.deltaTime * 8f);
                 if (mHealingEffectGameObject == null)
                 {
                     mCurrentEffect = ActorEffect.None;
                 }
                 else
                 {
+                    mHealingEffectGameObject.transform.position = Vector3.MoveTowards(mHealingEffectGameObject.transform.position, destination, Time.deltaTime * 8f);
                     if ((destination - mHealingEffectGameObject.transform.position).sqrMagnitude < .01f)
                     {
                         Destroy(mHealingEffectGameObject, 2f);

@@ -503,6 +503,11 @@ namespace Outcast.Tests
             Game.Frames(2);
             Assert.Null(healing.parent);
             Assert.True(healing.position.z < HeroPlace.z + 5f);
+            // A launch with no healing prepared: the effect ends at once instead of failing every frame.
+            int logged = Debug.Logged.Count;
+            Push(Hero, new cmdActorStartEffect { effect = ActorEffect.LaunchHealing, partnerId = 67 });
+            Game.Frames(3);
+            Assert.DoesNotContain(Debug.Logged.Skip(logged), l => l.StartsWith("Exception"));
 
             Push(Hero, new cmdActorStartEffect { effect = ActorEffect.Disolve });
             Game.Frames(1);
