@@ -106,13 +106,13 @@ public class Prop : MonoBehaviour
         {
             Prop oldParent = mParent;
             mParent = value;
+            if (oldParent)
+            {
+                oldParent.Childs.Remove(this);
+            }
+
             if (mParent == null)
             {
-                if (oldParent)
-                {
-                    oldParent.Childs.Remove(this);
-                }
-
                 if (IsInHand == false)
                 {
                     transform.parent = OutcastBridge.Instance.ObjectInstancesRoot.transform;
@@ -353,7 +353,7 @@ public class Prop : MonoBehaviour
 
         mOwnerRequest = true;
 
-        var navigationObstacle = GetComponent<UnityEngine.AI.NavMeshObstacle>();
+        var navigationObstacle = gameObject.GetComponentInChildren<UnityEngine.AI.NavMeshObstacle>(true);
         if (navigationObstacle)
         {
             navigationObstacle.enabled = false;
@@ -438,7 +438,7 @@ public class Prop : MonoBehaviour
 
         owner.RemoveActivityChild(gameObject);
 
-        var navigationObstacle = GetComponent<UnityEngine.AI.NavMeshObstacle>();
+        var navigationObstacle = gameObject.GetComponentInChildren<UnityEngine.AI.NavMeshObstacle>(true);
         if (navigationObstacle)
         {
             navigationObstacle.enabled = true;

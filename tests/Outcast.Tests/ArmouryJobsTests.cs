@@ -283,6 +283,12 @@ namespace Outcast.Tests
             Assert.Same(pad, telepod.Parent);
             Assert.Equal(new Vector3(0f, 0.25f, 0f), telepod.transform.localPosition);
             Assert.Equal(90f, telepod.transform.localEulerAngles.x, 3);
+            // Moved onto another crate, it no longer goes with the first one.
+            Create(65, "Caisfrui", HeroPlace + Vector3.forward);
+            Push(61, new cmdObjectSetParent { parentId = 65 });
+            Push(60, new cmdObjectDestroy());
+            Game.Frames(2);
+            Assert.True(pad == null && telepod.gameObject.activeSelf);
 
             Boulder boulder = Create<Boulder>(62, "Boulder", HeroPlace);
             Crumb crumb = Create<Crumb>(63, "Crumb", HeroPlace);
