@@ -351,7 +351,7 @@ public partial class Actor : MonoBehaviour
         }
         else
         {
-            float angle = Vector3.Angle(transform.right, Vector3.ProjectOnPlane(desc.veloc.normalized, Vector3.up));
+            float angle = Vector3.SignedAngle(transform.right, Vector3.ProjectOnPlane(desc.veloc.normalized, Vector3.up), Vector3.up);
             if (angle < 0) angle += 360.0f;
             angle = Mathf.Round(angle / 90);
 
@@ -464,7 +464,7 @@ public partial class Actor : MonoBehaviour
                     LinkedAnimator.SetTrigger(TurnRightWhileIdleId);
                 }
 
-                LinkedAnimator.SetFloat(TurnSpeedMultiplierId, Mathf.Abs(deltaOrientation) < 130 ? 1.5f : 1.0f);
+                LinkedAnimator.SetFloat(TurnSpeedMultiplierId, Mathf.Abs(deltaOrientation) < 130 * Mathf.Deg2Rad ? 1.5f : 1.0f);
             }
         }
     }

@@ -341,6 +341,14 @@ namespace Outcast.Tests
             Assert.Equal(deadly, talan.IsDead);
             Assert.Equal(deadly, talan.GetComponent<Ragdoll>().puppet.state == RootMotion.Dynamics.PuppetMaster.State.Dead);
             Assert.Equal(!deadly, Called("EndCurrentAction", (IntPtr)11, true));
+            if (!deadly)
+            {
+                // Hit from the front rather than from behind: the impact's direction tells them apart.
+                float fromBehind = Param(talan, "Impact1Dir");
+                OutcastPlugin.Push((IntPtr)11, new cmdActorImpact { reaction = reaction, veloc = Vector3.back });
+                Run(1, 11);
+                Assert.NotEqual(fromBehind, Param(talan, "Impact1Dir"));
+            }
         }
 
         [Fact]
