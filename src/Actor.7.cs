@@ -548,12 +548,12 @@ public partial class Actor : MonoBehaviour
     {
         if (mActorHud != null)
         {
-            Destroy(mActorHud);
+            Destroy(mActorHud.gameObject);
         }
 
         if (mSoldierHud != null)
         {
-            Destroy(mSoldierHud);
+            Destroy(mSoldierHud.gameObject);
         }
 
         if (mMapMarkerGameObject != null)

@@ -285,6 +285,10 @@ public class ActorInteractionSystem : InteractionSystem
 		{
 			OnGiveEvent (effectorType, interactionObject);
 		}
+		else if (interactionObject == curGenericInteraction)
+		{
+			OnGenericPause (effectorType, interactionObject);
+		}
 	}
 
 	void OnInteractionStopEvent(FullBodyBipedEffector effectorType,InteractionObject interactionObject)
@@ -765,6 +769,7 @@ public class ActorInteractionSystem : InteractionSystem
 		{
 			return null;
 		}
+		this.dropObjectOnPause = dropObjectOnPause;
 		AbortRunningInteractions (rightHand);
 		StartInteractions ( curGenericInteraction, rightHand );
 		return curGenericInteraction;
@@ -938,9 +943,9 @@ public class ActorInteractionSystem : InteractionSystem
 		}
 		if (curGiveInteraction)
 		{
-			if (curPropToDrop)
+			if (curPropToGive)
 			{				
-				UnityEngine.Debug.LogError( "Trying to interact while previous Give of " + curPropToDrop.name + " was already running for actor "+ name  );
+				UnityEngine.Debug.LogError( "Trying to interact while previous Give of " + curPropToGive.name + " was already running for actor "+ name  );
 			}
 			StopInteraction (rightHand ==1 ? FullBodyBipedEffector.RightHand: FullBodyBipedEffector.LeftHand );
 		}

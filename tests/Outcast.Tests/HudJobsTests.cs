@@ -402,6 +402,11 @@ namespace Outcast.Tests
             OptionsManager.Instance.GetOption("SoldierHUD").Value = 0;
             Game.Frames(1);
             Assert.False(bar.IconImage.enabled);
+            // The plugin destroys them: their card and bar go with them.
+            OutcastPlugin.Push((IntPtr)2, new OutcastBridge.cmdObjectDestroy());
+            OutcastPlugin.Push((IntPtr)3, new OutcastBridge.cmdObjectDestroy());
+            Game.Frames(2);
+            Assert.Equal(0, GUIManager.Instance.ActorHUDRoot.transform.childCount);
 
             OutcastPlugin.Push(new OutcastBridge.cmdObjectCreate { id = 4, templateName = "Crate", position = WorldScene.StartPoint + new Vector3(0f, 0f, 3f), rotation = Quaternion.identity });
             OutcastPlugin.Push((IntPtr)4, new OutcastBridge.cmdObjectShowHUD { visible = true, text = "Crate" });
