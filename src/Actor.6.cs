@@ -498,7 +498,7 @@ public partial class Actor : MonoBehaviour
 
             case OutcastBridge.ActorEffect.PrepareHealing:
                 mHealingEffectGameObject = GameObject.Instantiate(EffectManager.Instance.HealingEffectPrefabs) as GameObject;
-                mHealingEffectGameObject.transform.SetParent(HeadTransform = LinkedAnimator.GetBoneTransform(HumanBodyBones.RightHand));
+                mHealingEffectGameObject.transform.SetParent(LinkedAnimator.GetBoneTransform(HumanBodyBones.RightHand));
                 mHealingEffectGameObject.transform.localPosition = new Vector3(0.25f, 0.0f, 0.12f);
                 PlaySound(SoundManager.Instance.Heal, SoundManager.Instance.HealVolume, false);
                 break;

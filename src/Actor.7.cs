@@ -47,15 +47,15 @@ public partial class Actor : MonoBehaviour
                 
             if (mIsInvisible)
             {
+                mInvisibilityEffectUVOffset += Time.deltaTime * InvisibilityEffectSpeed;
+                if (mInvisibilityEffectUVOffset > 1f)
+                {
+                    mInvisibilityEffectUVOffset = 0f;
+                }
                 foreach (var skinnedMeshRenderer in mSkinnedMeshRenderers)
                 {
                     foreach (var material in skinnedMeshRenderer.materials)
                     {                          
-                        mInvisibilityEffectUVOffset += Time.deltaTime * InvisibilityEffectSpeed;
-                        if (mInvisibilityEffectUVOffset > 1f)
-                        {
-                            mInvisibilityEffectUVOffset = 0f;
-                        }
                         var offset = new Vector2(0, mInvisibilityEffectUVOffset);
                         material.SetTextureOffset("_BumpMap", offset);
                         material.SetFloat("_OffsetYHeightMap", mInvisibilityEffectUVOffset);

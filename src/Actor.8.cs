@@ -159,6 +159,8 @@ public partial class Actor : MonoBehaviour
 
 		public float pendingSpeed;
 
+		public int pendingPluginAnimID;
+
 		public int pluginAnimID;
 
 		public AnimContext(Actor actor, string layerName, bool useCrossFade, int numStates, string clipName, string idleStateName, string triggerName, string speedName = "")
@@ -208,6 +210,7 @@ public partial class Actor : MonoBehaviour
 				pendingClip = clip;
 				pendingTransition = transition;
 				pendingSpeed = speed;
+				pendingPluginAnimID = pluginAnimID;
 				return;
 			}
 			activeState++;
@@ -287,7 +290,7 @@ public partial class Actor : MonoBehaviour
 			{
 				if ((bool)pendingClip)
 				{
-					Play(actor, pendingClip, pendingTransition, pendingSpeed);
+					Play(actor, pendingClip, pendingTransition, pendingSpeed, pendingPluginAnimID);
 				}
 				else if (isPlaying && !isPlayingCustomState)
 				{
@@ -333,7 +336,7 @@ public partial class Actor : MonoBehaviour
 			}
 			if ((bool)pendingClip && actor.isActiveAndEnabled && actor.LinkedAnimator != null && actor.LinkedAnimator.isInitialized && !actor.LinkedAnimator.IsInTransition(layerIndex))
 			{
-				Play(actor, pendingClip, pendingTransition, pendingSpeed);
+				Play(actor, pendingClip, pendingTransition, pendingSpeed, pendingPluginAnimID);
 			}
 
 			if (layerTransitionSpeed == 0f)
