@@ -353,7 +353,7 @@ public partial class Actor : MonoBehaviour
         {
             float angle = Vector3.SignedAngle(transform.right, Vector3.ProjectOnPlane(desc.veloc.normalized, Vector3.up), Vector3.up);
             if (angle < 0) angle += 360.0f;
-            angle = Mathf.Round(angle / 90);
+            angle = Mathf.Round(angle / 90) % 4;
 
             switch (desc.reaction)
             {
