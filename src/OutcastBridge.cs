@@ -876,6 +876,9 @@ public class OutcastBridge : MonoBehaviour
         public int color1R;
         public int color1G;
         public int color1B;
+        public int color2R;
+        public int color2G;
+        public int color2B;
     }
 
     [StructLayout(LayoutKind.Sequential)]

@@ -27,7 +27,7 @@ public class Tracker : Prop
         transform.eulerAngles = euler;
 
         SmoothColor( 0, ref mColor1FilteringVelocity, new Vector3( update.color1R / 255.0f, update.color1G / 255.0f, update.color1B / 255.0f ) );
-        SmoothColor( 1, ref mColor2FilteringVelocity, new Vector3( update.color1R / 255.0f, update.color1G / 255.0f, update.color1B / 255.0f ) );
+        SmoothColor( 1, ref mColor2FilteringVelocity, new Vector3( update.color2R / 255.0f, update.color2G / 255.0f, update.color2B / 255.0f ) );
     }
 
     private void SmoothColor( int materialID, ref Vector3 filteringVelocity, Vector3 targetColor )
