@@ -37,6 +37,8 @@ public class WeaponManager : MonoBehaviour
 
 	private OutcastBridge.BulletTypes mType;
 
+	private OutcastBridge.BulletTypes[] mTypes = new OutcastBridge.BulletTypes[1024];
+
 	private void Awake()
 	{
 		Instance = this;
@@ -67,6 +69,7 @@ public class WeaponManager : MonoBehaviour
 		component.pOBullet = pOBullet;
 		component.Id = id;
 		ActiveBullets[id] = component;
+		mTypes[id] = mType;
 		BulletsNumber++;
 		if ((int)mType <= 5 || mType == OutcastBridge.BulletTypes.CrossbowGunBullet)
 		{
@@ -86,7 +89,7 @@ public class WeaponManager : MonoBehaviour
 	{
 		if (!(ActiveBullets[id] == null) && !ActiveBullets[id].IsTerminated)
 		{
-			if ((int)mType > 5)
+			if ((int)mTypes[id] > 5)
 			{
 				ActiveBullets[id].transform.position = Actor.Cutter.LinkedShield.Snap(state.pos);
 			}
