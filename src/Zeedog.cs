@@ -9,7 +9,7 @@ public class Zeedog : Animal
     private static int Sleep = Animator.StringToHash( "Sleep" );
     private static int Attack = Animator.StringToHash( "Attack" );
     private static int Spit = Animator.StringToHash( "Spit" );
-    private static int Impact = Animator.StringToHash( "Spit" );
+    private static int Impact = Animator.StringToHash( "Impact" );
 
     private enum State
     {
