@@ -126,6 +126,12 @@ namespace Outcast.Tests
             Assert.DoesNotContain(OutcastPlugin.Calls, c => c.Name.StartsWith("CollideBullet"));
             Shield shield = Actor.Cutter.LinkedShield;
             Assert.Equal(shield.Radius, (bullet.transform.position - shield.transform.position).magnitude, 3);
+
+            // A hero's bullet spawned since leaves the Talan's still snapping to the shield.
+            Push(700, new cmdBulletSpawn { id = 6, bulletType = 0, pos = HeroPlace + new Vector3(0f, 0.5f, 1f), rot = Quaternion.identity });
+            Push(0, new cmdBulletUpdate { id = 5, pos = HeroPlace + new Vector3(0f, 1f, 3f), rot = Quaternion.identity });
+            Game.Frames(1);
+            Assert.Equal(shield.Radius, (bullet.transform.position - shield.transform.position).magnitude, 3);
         }
 
         // ---- J40 props
@@ -226,7 +232,7 @@ namespace Outcast.Tests
             Push(0, new cmdElectricBarriers { active = true });
             Tracker tracker = Create<Tracker>(54, "Tracker", HeroPlace);
             Rope rope = Create<Rope>(55, "Rope", Vector3.zero);
-            Push(54, new cmdTrackerUpdate { rotation = 90f, color1R = 255, color1G = 128 });
+            Push(54, new cmdTrackerUpdate { rotation = 90f, color1B = 255, color2R = 255, color2G = 128 });
             Push(55, new cmdRopeUpdate { origin = HeroPlace + Vector3.up, end = HeroPlace + new Vector3(0f, 1f, 4f) });
             Game.Frames(2);
             Assert.True(dynamite.Flare.activeSelf);
@@ -237,8 +243,11 @@ namespace Outcast.Tests
             Assert.False(far.EnablingGameObject.activeSelf);
             Assert.Equal(Actor.Cutter.transform.position + Vector3.up * 0.5f, tracker.transform.position);
             Assert.InRange(tracker.transform.eulerAngles.y, 0.01f, 90f);
+            // The arrow takes the first colour, the glow the second.
             Color tint = tracker.GetComponent<Renderer>().sharedMaterials[1].GetColor("_TintColor");
             Assert.True(tint.r > tint.g && tint.g > 0f && tint.a == 0.75f);
+            tint = tracker.GetComponent<Renderer>().sharedMaterials[0].GetColor("_TintColor");
+            Assert.True(tint.b > 0f && tint.r == 0f);
             Assert.Equal(HeroPlace + Vector3.up, rope.transform.position);
             Assert.Equal(new Vector3(1f, 1f, 4f), rope.transform.localScale);
 
