@@ -148,7 +148,10 @@ public class CartPhysics : MonoBehaviour
             mJointToWorld.xMotion = mJointToWorld.yMotion = mJointToWorld.zMotion = mStronglyConstrained ? ConfigurableJointMotion.Locked : ConfigurableJointMotion.Free;
         }
 
-        mHook.transform.SetParent(newParent, true);
+        if (mHook)
+        {
+            mHook.transform.SetParent(newParent, true);
+        }
         if (localPositionAtZero)
         {
             mHook.transform.localPosition = Vector3.zero;

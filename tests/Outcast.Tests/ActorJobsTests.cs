@@ -529,6 +529,15 @@ namespace Outcast.Tests
             Assert.NotNull(twonHa.AttachedCart);
             Assert.True(Vector3.Distance(twonHa.transform.position, (Vector3)OutcastPlugin.Calls.Last(c => c.Name == "UpdateCart").Args[1]) < 4f);
 
+            // A cart attached and let go in one frame, before it has made its hook.
+            Create(42, ActorTemplates.Cart, new Vector3(35f, 0f, 35f));
+            OutcastPlugin.Push((IntPtr)42, new cmdCartCreate { type = CartType.Water, position = new Vector3(35f, 0f, 35f), rotation = Quaternion.identity, physicsTemplateName = ActorTemplates.CartPhysics });
+            Run(2, 13);
+            OutcastPlugin.Push((IntPtr)42, new cmdCartAttach { bipodId = 13 });
+            OutcastPlugin.Push((IntPtr)42, new cmdCartAttach { bipodId = 0 });
+            Run(2, 13);
+            Assert.DoesNotContain(Debug.Logged, line => line.Contains(nameof(cmdCartAttach)));
+
             // A cart whose physics template does not exist: the error is logged and the mesh stays still.
             CartMesh lost = Create(41, ActorTemplates.Cart, new Vector3(35f, 0f, 30f)).transform.GetComponent<CartMesh>();
             OutcastPlugin.Push((IntPtr)41, new cmdCartCreate { type = CartType.Water, physicsTemplateName = "NoSuchCart" });
