@@ -109,6 +109,10 @@ public class StateGroundChecker : StateBase
 
                 if (GroundProp != null)
                 {
+                    if (mOnPlatform)
+                    {
+                        mActor.CurrentGroundProp.IsPlayerPlatform = false;
+                    }
                     mActor.CurrentGroundProp = GroundProp;
                     GroundProp.LastDeltaPositionForCutterMovement = Vector3.zero;
                     GroundProp.LastDeltaRotationForCutterMovement = Quaternion.identity;

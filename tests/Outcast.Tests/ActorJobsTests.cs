@@ -178,6 +178,16 @@ namespace Outcast.Tests
             Actor hero = Actor.Cutter;
             Run(2);
             Assert.False(hero.CurrentStateMoveOnGround.IsOnStairs);
+            // Stepping from one prop straight onto another, the hero no longer stands on the first.
+            Prop first = Create(30, ActorTemplates.Box, WorldScene.StartPoint + new Vector3(4f, 0f, 0f)).prop;
+            Prop second = Create(31, ActorTemplates.Box, WorldScene.StartPoint + new Vector3(5f, 0f, 0f)).prop;
+            Place(WorldScene.HeroId, first.transform.position + Vector3.up * 0.5f);
+            Run(2);
+            Assert.True(first.IsPlayerPlatform);
+            Place(WorldScene.HeroId, second.transform.position + Vector3.up * 0.5f);
+            Run(2);
+            Assert.True(second.IsPlayerPlatform && !first.IsPlayerPlatform);
+            Place(WorldScene.HeroId, WorldScene.StartPoint);
             GroundAttributes stairs = new GameObject("Stairs").AddComponent<GroundAttributes>();
             stairs.transform.position = WorldScene.StartPoint;
             stairs.Size = new Vector3(4f, 4f, 4f);
