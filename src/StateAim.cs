@@ -442,7 +442,6 @@ public class StateAim : StateBase
 
                 this.mLockedTargetBounds = this.TargetedObjectInstanceFromPlugin.renderer.bounds;
                 Vector3 targetBoundsExtents = this.mLockedTargetBounds.extents;
-                targetBoundsExtents = this.TargetedObjectInstanceFromPlugin.transform.TransformVector(targetBoundsExtents);
                 float targetBoundsExtentY = targetBoundsExtents.y;
                 float targetBoundsHorizontalExtent;
 
