@@ -92,7 +92,6 @@ public class Achondar : Animal {
 		OutcastBridge.SetDragonFeedback( ref p, ref r);
 
 		mJawOpening = Mathf.MoveTowardsAngle(mJawOpening, mJawOpeningTarget, Time.deltaTime * (mJawOpeningTarget < 0.0f ? 32 :128)); // close faster
-		mJawOpening = Mathf.MoveTowardsAngle(mJawOpening, mJawOpeningTarget , Time.deltaTime * (mJawOpeningTarget < 0.0f ? 32 :128) );// close faster
 		Vector3 jawEuler = Jaw.transform.localEulerAngles;
 		jawEuler.x = mJawOpening; 
 		Jaw.transform.localEulerAngles = jawEuler;

@@ -367,7 +367,7 @@ public class CartPhysics : MonoBehaviour
         float lFixStrengtm = 0;
         if (mFixedToWrold)
         {
-            lFixStrengtm = (Time.time - mFixTime) * FixStrengtmEaseInDuration;
+            lFixStrengtm = (Time.time - mFixTime) / FixStrengtmEaseInDuration;
             if (lFixStrengtm > 1)
             {
                 lFixStrengtm = 1;

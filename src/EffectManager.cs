@@ -401,9 +401,9 @@ public class EffectManager : MonoBehaviour
 					Actor actor = OutcastBridge.Instance.GetObjectInstance(parentId).actor;
 					if (actor != null && actor.IsDead == false)
 					{
-                    	GameObject hit = (GameObject) Object.Instantiate(ActorHitPrefab, descriptor.position, descriptor.rotation);
-
                     	descriptor.rotation = Quaternion.LookRotation(Cameraman.Instance.transform.right * (Random.value > 0.5f? 1.0f : -1.0f));
+
+                    	GameObject hit = (GameObject) Object.Instantiate(ActorHitPrefab, descriptor.position, descriptor.rotation);
 						
 						// Search for the closest bone transform
 						List<Transform> allChildTransforms = new List<Transform>();

@@ -26,7 +26,7 @@ public class InAirPlayerChaneler : MonoBehaviour
 	
 	private void OnDestroy()
 	{
-		if (Actor.Cutter != null)
+		if (Actor.Cutter != null && Actor.Cutter.LinkedInAirPlayerChaneler == this)
 		{
 			Actor.Cutter.LinkedInAirPlayerChaneler = null;
 		}

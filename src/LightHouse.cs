@@ -10,7 +10,7 @@ public class LightHouse : Prop
     {
         Instance = this;
     }
-    void Destroy()
+    void OnDestroy()
     {
         Instance = null;
     }

@@ -27,7 +27,7 @@ public class StateCinematic : StateMoveBase
     {
         base.OnExit();
 
-        if (mGotoInProgress > 0)
+        while (mGotoInProgress > 0)
         {
             this.StopGoto();
         }

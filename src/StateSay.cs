@@ -41,7 +41,7 @@ public class StateSay : StateBase
 		
 		if (mAnimator.GetBool(mSayingParamId) != s)
 		{
-			mAnimator.SetBool(mSayingParamId, mActor.Saying);
+			mAnimator.SetBool(mSayingParamId, s);
 		}
 	}
 }
