@@ -148,7 +148,10 @@ public class CartPhysics : MonoBehaviour
             mJointToWorld.xMotion = mJointToWorld.yMotion = mJointToWorld.zMotion = mStronglyConstrained ? ConfigurableJointMotion.Locked : ConfigurableJointMotion.Free;
         }
 
-        mHook.transform.SetParent(newParent, true);
+        if (mHook)
+        {
+            mHook.transform.SetParent(newParent, true);
+        }
         if (localPositionAtZero)
         {
             mHook.transform.localPosition = Vector3.zero;
@@ -364,7 +367,7 @@ public class CartPhysics : MonoBehaviour
         float lFixStrengtm = 0;
         if (mFixedToWrold)
         {
-            lFixStrengtm = (Time.time - mFixTime) * FixStrengtmEaseInDuration;
+            lFixStrengtm = (Time.time - mFixTime) / FixStrengtmEaseInDuration;
             if (lFixStrengtm > 1)
             {
                 lFixStrengtm = 1;

@@ -178,6 +178,16 @@ namespace Outcast.Tests
             Actor hero = Actor.Cutter;
             Run(2);
             Assert.False(hero.CurrentStateMoveOnGround.IsOnStairs);
+            // Stepping from one prop straight onto another, the hero no longer stands on the first.
+            Prop first = Create(30, ActorTemplates.Box, WorldScene.StartPoint + new Vector3(4f, 0f, 0f)).prop;
+            Prop second = Create(31, ActorTemplates.Box, WorldScene.StartPoint + new Vector3(5f, 0f, 0f)).prop;
+            Place(WorldScene.HeroId, first.transform.position + Vector3.up * 0.5f);
+            Run(2);
+            Assert.True(first.IsPlayerPlatform);
+            Place(WorldScene.HeroId, second.transform.position + Vector3.up * 0.5f);
+            Run(2);
+            Assert.True(second.IsPlayerPlatform && !first.IsPlayerPlatform);
+            Place(WorldScene.HeroId, WorldScene.StartPoint);
             GroundAttributes stairs = new GameObject("Stairs").AddComponent<GroundAttributes>();
             stairs.transform.position = WorldScene.StartPoint;
             stairs.Size = new Vector3(4f, 4f, 4f);
@@ -536,6 +546,15 @@ namespace Outcast.Tests
             Run(2, 13);
             Assert.NotNull(twonHa.AttachedCart);
             Assert.True(Vector3.Distance(twonHa.transform.position, (Vector3)OutcastPlugin.Calls.Last(c => c.Name == "UpdateCart").Args[1]) < 4f);
+
+            // A cart attached and let go in one frame, before it has made its hook.
+            Create(42, ActorTemplates.Cart, new Vector3(35f, 0f, 35f));
+            OutcastPlugin.Push((IntPtr)42, new cmdCartCreate { type = CartType.Water, position = new Vector3(35f, 0f, 35f), rotation = Quaternion.identity, physicsTemplateName = ActorTemplates.CartPhysics });
+            Run(2, 13);
+            OutcastPlugin.Push((IntPtr)42, new cmdCartAttach { bipodId = 13 });
+            OutcastPlugin.Push((IntPtr)42, new cmdCartAttach { bipodId = 0 });
+            Run(2, 13);
+            Assert.DoesNotContain(Debug.Logged, line => line.Contains(nameof(cmdCartAttach)));
 
             // A cart whose physics template does not exist: the error is logged and the mesh stays still.
             CartMesh lost = Create(41, ActorTemplates.Cart, new Vector3(35f, 0f, 30f)).transform.GetComponent<CartMesh>();
