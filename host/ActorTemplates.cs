@@ -80,9 +80,9 @@ namespace OutcastHost
             data.Transitions.Add(new Transition { Layer = layer, From = from, To = to });
         }
 
-        static void Event(AnimatorControllerData data, string state, float time, string function, int value = 0, int layer = 0)
+        static void Event(AnimatorControllerData data, string state, float time, string function, int value = 0, int layer = 0, bool loop = false)
         {
-            data.Events.Add(new ClipEvent { Layer = layer, State = state, Time = time, Function = function, Int = value });
+            data.Events.Add(new ClipEvent { Layer = layer, State = state, Time = time, Function = function, Int = value, Loop = loop });
         }
 
         // The AnimContexts' layers (Actor.InitAnimVariables): an Idle state and the states whose clips the plugin's anims override.
@@ -199,8 +199,8 @@ namespace OutcastHost
                 On(data, interaction, "Move.Idle", "Exit");
                 AtEnd(data, interaction, "Move.Idle");
             }
-            Event(data, "Move.MoveCycle", 0.25f, "OnFootContact", 0);
-            Event(data, "Move.MoveCycle", 0.75f, "OnFootContact", 1);
+            Event(data, "Move.MoveCycle", 0.25f, "OnFootContact", 0, loop: true);
+            Event(data, "Move.MoveCycle", 0.75f, "OnFootContact", 1, loop: true);
             Event(data, "Air.Jump", 0.1f, "OnJumpAnimEvent");
             Event(data, "ClimbLedge", 0.5f, "OnActionAnimEvent");
             Event(data, "Dive", 0.3f, "OnActionAnimEvent");
@@ -268,7 +268,7 @@ namespace OutcastHost
             for (int i = 1; i <= 4; i++)
                 State<StateTalanPrimaryAnim>(go, "PrimaryAnim" + i, 1);
             // The work clip's effect event: digging dust for the Slave and Pickaxe Talans, the Priest's event for the plugin.
-            data.Events.Add(new ClipEvent { Layer = 1, Clip = TalanWork, Time = 0.5f, Function = "OnEffectTalanAnimEvent" });
+            data.Events.Add(new ClipEvent { Layer = 1, Clip = TalanWork, Time = 0.5f, Function = "OnEffectTalanAnimEvent", Loop = true });
             AnimLayer(go, data, "Secondary Anim", "SecondaryAnim", 2);
             State<StateImpact1>(go, "Impact1", 2);
             AtEnd(data, "Impact1", "Idle", 2);

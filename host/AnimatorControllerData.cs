@@ -27,6 +27,7 @@ namespace OutcastHost
             public string State;     // null: wherever the clip named Clip plays (a clip of the plugin's anims)
             public string Clip;
             public float Time;       // normalized
+            public bool Loop;        // the clip loops: the event fires in each cycle while the state lasts
             public string Function;
             public int Int;
             public string String;
@@ -105,7 +106,8 @@ namespace OutcastHost
             float from = info.fullPathHash == mLastState[layer] ? mLastTime[layer] : -1f;
             foreach (ClipEvent e in Events)
             {
-                if (e.Layer == layer && Plays(animator, layer, info, e) && e.Time > from && e.Time <= info.normalizedTime)
+                float cycle = e.Loop ? Math.Max(0f, (float)Math.Floor(info.normalizedTime - e.Time)) : 0f;
+                if (e.Layer == layer && Plays(animator, layer, info, e) && e.Time + cycle > from && e.Time + cycle <= info.normalizedTime)
                     animator.FireEvent(e.Function, new AnimationEvent { intParameter = e.Int, stringParameter = e.String }, layer);
             }
         }

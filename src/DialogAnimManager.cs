@@ -47,7 +47,9 @@ public class DialogAnimManager : MonoBehaviour
 			foreach (var asset in assets)
 			{
 				var animationClip = asset as UnityEngine.AnimationClip;
-				dialogAnimDictionary.Remove(animationClip.name);
+				AnimationClip registered;
+				if (dialogAnimDictionary.TryGetValue(animationClip.name, out registered) && registered == animationClip)
+					dialogAnimDictionary.Remove(animationClip.name);
 			}
 		}
 		assets = null;
@@ -135,7 +137,9 @@ public class DialogAnimManager : MonoBehaviour
         {
             foreach (var lipSyncData in pak.lipsyncData)
             {
-                lipSyncDictionary.Remove(lipSyncData.name);
+                Outcast.LipSyncData registered;
+                if (lipSyncDictionary.TryGetValue(lipSyncData.name, out registered) && registered == lipSyncData)
+                    lipSyncDictionary.Remove(lipSyncData.name);
             }
         }
         pak = null;

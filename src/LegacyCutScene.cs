@@ -34,6 +34,7 @@ public class LegacyCutScene : MonoBehaviour
 
     void OnDestroy()
     {
+        OutcastBridge.OnPauseEvent -= OnPause;
         CutScenes.Remove(name);
     }
 

@@ -1822,6 +1822,7 @@ public class OutcastBridge : MonoBehaviour
         else
         {
             Debug.LogError("OutcastBridge: no saved game in slot " + slot);
+            GotoMainMenu();
         }
         IsLoadingGame = false;
     }

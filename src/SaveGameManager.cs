@@ -144,6 +144,8 @@ public class SaveGameManager : MonoBehaviour
 		{
 			Debug.LogError("Couldn't write save slot " + slot + ": " + e.Message);
 		}
+		if (DirectoryEntries[slot] != null && DirectoryEntries[slot].Screenshot)
+			Destroy(DirectoryEntries[slot].Screenshot);
 		DirectoryEntries[slot] = new DirectoryEntry { Exist = true, Name = SaveName, Screenshot = SaveScreenshot };
 		RetrySlot = slot;
 		SaveName = null;

@@ -249,7 +249,7 @@ public class SoundManager : MonoBehaviour
         if (value == 0.0f)
             return -80.0f;
 
-        return Mathf.Log(value) * 20.0f;
+        return (float)System.Math.Log10(value) * 20.0f;
     }
 
     public IEnumerator PreloadAndRegisterSamples()
@@ -536,6 +536,7 @@ public class SoundManager : MonoBehaviour
         if (audioClip == null)
         {
             Debug.LogError("Audio clip not found.  SampleId = " + desc.sampleId + "  SoundId = " + desc.soundId);
+            Destroy(soundObject);
             return null;
         }
 
@@ -655,6 +656,8 @@ public class SoundManager : MonoBehaviour
     public void SoundPlayAndDestroy(ref OutcastBridge.cmdSoundPlayAndDestroyDesc desc)
     {
         AudioClip clip = GetSample(desc.sampleId);
+        if (clip == null)
+            return;
         AudioSource audioSource = AllocAudioSourceFromPool();
         if (audioSource != null)
         {
@@ -708,6 +711,11 @@ public class SoundManager : MonoBehaviour
         audioSource.loop = true;
 
         audioSource.clip = GetSample(sampleId);
+        if (audioSource.clip == null)
+        {
+            Destroy(soundObject);
+            return;
+        }
         ambientSounds.Add(audioSource);
         soundObject.name = audioSource.clip.name;
         audioSource.Play();

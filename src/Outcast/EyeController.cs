@@ -42,8 +42,12 @@ namespace Outcast
 
 		void Awake()
 		{
-			leftPosition = leftEye.localPosition;
-			rightPosition = rightEye.localPosition;
+			initData();
+			if (leftEye != null && rightEye != null)
+			{
+				leftPosition = leftEye.localPosition;
+				rightPosition = rightEye.localPosition;
+			}
 		}
 
 		void Start ()
@@ -63,13 +67,13 @@ namespace Outcast
 				{
 					rightEye = head.Find("R_Eye");
 				}
-
-				animator = GetComponent<Animator> ();
-				
-				blinkTrigger = Animator.StringToHash("EyeBlink");
-
-				actor = GetComponent<Actor>();
 			}
+
+			animator = GetComponent<Animator> ();
+			
+			blinkTrigger = Animator.StringToHash("EyeBlink");
+
+			actor = GetComponent<Actor>();
 		}
 
 		public void startBlinking()

@@ -213,7 +213,7 @@ namespace Outcast
 
             if (time <= lipSyncData.phonemes[0].time)
             {
-                curBlending = 1.0f - (lipSyncData.phonemes[0].time - time) / lipSyncData.phonemes[0].time;
+                curBlending = lipSyncData.phonemes[0].time > 0 ? 1.0f - (lipSyncData.phonemes[0].time - time) / lipSyncData.phonemes[0].time : 1.0f;
                 curViseme = 0;
                 nextViseme = (int)PhonemeToViseme[(int)lipSyncData.phonemes[0].phoneme];
             }
@@ -258,8 +258,8 @@ namespace Outcast
                     if (Time.time - lastEyebrowRandomTime > 1.0f)
                     {
                         lastEyebrowRandomTime = Time.time;
-                        eyebrowXTarget += UnityEngine.Random.Range(eyebrowXRange.x, eyebrowXRange.y);
-                        eyebrowYTarget += UnityEngine.Random.Range(eyebrowYRange.x, eyebrowYRange.y);
+                        eyebrowXTarget = UnityEngine.Random.Range(eyebrowXRange.x, eyebrowXRange.y);
+                        eyebrowYTarget = UnityEngine.Random.Range(eyebrowYRange.x, eyebrowYRange.y);
                     }
                     eyebrowX = Mathf.MoveTowards(eyebrowX, eyebrowXTarget, eyebrowXSpeed * Time.deltaTime);
                     eyebrowY = Mathf.MoveTowards(eyebrowY, eyebrowYTarget, eyebrowYSpeed * Time.deltaTime);
@@ -349,6 +349,7 @@ namespace Outcast
          */
         public void Play(LipSyncData dataFile, AudioSource aAudioSource, bool playAudio = true)
         {
+            audioSource = aAudioSource;
             if (animator.isInitialized)
             {
                 enabled = true;
@@ -358,7 +359,6 @@ namespace Outcast
                     eyebrowsLayer = animator.GetLayerIndex("Eyebrows");
                 }
                 lipSyncData = dataFile;
-                audioSource = aAudioSource;
                 isPlaying = true;
                 restTime = 0.2f / audioSource.clip.length;
                 restHoldTime = 0.1f / audioSource.clip.length;
@@ -390,7 +390,7 @@ namespace Outcast
         {
             if (enabled)
             {
-                UpdateAnimator(0);
+                UpdateAnimator(time);
             }
         }
     }

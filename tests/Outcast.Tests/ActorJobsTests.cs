@@ -90,6 +90,9 @@ namespace Outcast.Tests
             OutcastPlugin.Push((IntPtr)10, new cmdActorPlayAnim { animID = 6, unityAnimID = work, speed = 1f });
             Run(60, 10);
             Assert.True(Called("AnimationEvent"));
+            // The work clip loops: its event comes back each cycle.
+            Run(60, 10);
+            Assert.Equal(2, OutcastPlugin.Calls.Count(c => c.Name == "AnimationEvent"));
 
             // Burnt to death, then brought back by the plugin.
             OutcastPlugin.Push((IntPtr)10, new cmdActorImpact { reaction = Actor.ReactionTypes.Burn, veloc = Vector3.forward });

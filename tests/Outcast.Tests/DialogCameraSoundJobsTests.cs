@@ -112,6 +112,17 @@ namespace Outcast.Tests
             Game.Frames(20);
             Assert.Equal(0f, Layer(face, "Saying"));
             Assert.True(Called("SetPresence", (int)PresenceMode.Exploring));
+
+            // A line for the NPC once the plugin stops updating it (culled, its animator off): the pause menu holds that voice too.
+            Game.Key(KeyCode.Escape);
+            Game.Frames(40);
+            Assert.False(npc.gameObject.activeSelf);
+            OutcastPlugin.Push(new cmdSoundCreateDesc { soundId = 8, sampleId = 0 });
+            OutcastPlugin.Push(new cmdSoundUpdateDesc { soundId = 8, play = 1, volume = 1f, pitch = 1f });
+            OutcastPlugin.Push(npc.pOActor, new cmdActorSay { sentenceKey = "farmer_hello", soundId = 8 });
+            OutcastPlugin.Push(new cmdPauseMenuShow());
+            Game.Frames(2);
+            Assert.False(SoundManager.Instance.SoundGetAudioSource(8).isPlaying);
         }
     
         [Fact]
@@ -124,7 +135,7 @@ namespace Outcast.Tests
             float volume;
             Assert.True(Called("RegisterSample", "gun_shot", 0, 0.5f) && Called("RegisterSample", "a_lava", 1, 3f));
             Assert.True(sound.mixer.GetFloat("Master", out volume) && volume == -80f);
-            Assert.True(sound.mixer.GetFloat("Music", out volume) && Math.Abs(volume - 20f * Mathf.Log(0.5f)) < 0.01f);
+            Assert.True(sound.mixer.GetFloat("Music", out volume) && Math.Abs(volume - 20f * (float)Math.Log10(0.5f)) < 0.01f);
             Assert.Same(sound.musicGroup, MusicManager.Instance.GetComponent<AudioSource>().outputAudioMixerGroup);
 
             Assert.True(Game.Click("NewGameButton"));
@@ -293,8 +304,11 @@ namespace Outcast.Tests
             foreach (WorldId world in new[] { WorldId.None, WorldId.Ranzaar })
             {
                 InstallVoices("French", "fr", world, "bonjour" + (int)world);
-                InstallVoices("German", "de", world, "guten_tag" + (int)world);
+                InstallBundle("dlganims" + (int)world, new AnimationClip { name = "talk_hands" });
             }
+            // Ranzaar's data repeats a common dialog anim and a common German line.
+            InstallVoices("German", "de", WorldId.None, "guten_tag0");
+            InstallVoices("German", "de", WorldId.Ranzaar, "guten_tag" + (int)WorldId.Ranzaar, "guten_tag0");
             StartNewGame();
             Assert.True(Called("RegisterSample", "bonjour0", 0, 2f) && Called("RegisterSample", "bonjour" + (int)WorldId.Ranzaar, 1, 2f));
             Assert.NotNull(DialogAnimManager.Instance.GetLipSyncData("bonjour0"));
@@ -307,6 +321,12 @@ namespace Outcast.Tests
             Assert.True(Called("RegisterSample", "guten_tag" + (int)WorldId.Ranzaar, 1, 2f));
             Assert.Null(DialogAnimManager.Instance.GetLipSyncData("bonjour0"));
             Assert.NotNull(DialogAnimManager.Instance.GetLipSyncData("guten_tag" + (int)WorldId.Ranzaar));
+
+            // Leaving Ranzaar keeps the common ones.
+            OutcastPlugin.Push(new cmdWorldChange { worldId = WorldId.Okaar });
+            Assert.True(Game.RunUntil(() => Game.InWorld && OutcastBridge.Instance.worldId == WorldId.Okaar, 900));
+            Assert.NotNull(DialogAnimManager.Instance.GetAnimationClip("talk_hands"));
+            Assert.NotNull(DialogAnimManager.Instance.GetLipSyncData("guten_tag0"));
         }
 
         // The dialog anim waits for the plugin's own talk to end, except in a story scene.

@@ -198,6 +198,13 @@ namespace Outcast.Tests
             ClickBox(0);
             Assert.True(Game.RunUntil(() => Game.MainMenuShown, 120));
 
+            // The plugin finds no save in the slot: the main menu comes back.
+            string save = SaveGameManager.SlotPath(SaveGameManager.AutoSaveSlot, ".sav");
+            File.Move(save, save + ".old");
+            Assert.True(Game.Click("ContinueButton"));
+            Assert.True(Game.RunUntil(() => Called("LoadGame", SaveGameManager.AutoSaveSlot) && Game.MainMenuShown, 300));
+            File.Move(save + ".old", save);
+
             Assert.True(Game.Click("ContinueButton"));
             Assert.True(Game.RunUntil(() => Game.InWorld, 900));
             Assert.True(Called("LoadGame", SaveGameManager.AutoSaveSlot));
@@ -223,7 +230,7 @@ namespace Outcast.Tests
             Assert.Equal("9", music.ValueText.text);
             float volume;
             Assert.True(SoundManager.Instance.mixer.GetFloat("Music", out volume));
-            Assert.Equal(Mathf.Log(0.9f) * 20f, volume, 3);
+            Assert.Equal((float)Math.Log10(0.9f) * 20f, volume, 3);
             Press(music.RightArrow);
             Press(music.RightArrow);
             Assert.Equal("0", music.ValueText.text);
