@@ -1825,6 +1825,7 @@ public class OutcastBridge : MonoBehaviour
         else
         {
             Debug.LogError("OutcastBridge: no saved game in slot " + slot);
+            GotoMainMenu();
         }
         IsLoadingGame = false;
     }
