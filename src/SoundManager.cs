@@ -249,7 +249,7 @@ public class SoundManager : MonoBehaviour
         if (value == 0.0f)
             return -80.0f;
 
-        return (float)System.Math.Log10(value) * 20.0f;
+        return Mathf.Log10(value) * 20.0f;
     }
 
     public IEnumerator PreloadAndRegisterSamples()

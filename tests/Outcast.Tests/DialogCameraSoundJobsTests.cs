@@ -135,7 +135,7 @@ namespace Outcast.Tests
             float volume;
             Assert.True(Called("RegisterSample", "gun_shot", 0, 0.5f) && Called("RegisterSample", "a_lava", 1, 3f));
             Assert.True(sound.mixer.GetFloat("Master", out volume) && volume == -80f);
-            Assert.True(sound.mixer.GetFloat("Music", out volume) && Math.Abs(volume - 20f * (float)Math.Log10(0.5f)) < 0.01f);
+            Assert.True(sound.mixer.GetFloat("Music", out volume) && Math.Abs(volume - 20f * Mathf.Log10(0.5f)) < 0.01f);
             Assert.Same(sound.musicGroup, MusicManager.Instance.GetComponent<AudioSource>().outputAudioMixerGroup);
 
             Assert.True(Game.Click("NewGameButton"));

@@ -230,7 +230,7 @@ namespace Outcast.Tests
             Assert.Equal("9", music.ValueText.text);
             float volume;
             Assert.True(SoundManager.Instance.mixer.GetFloat("Music", out volume));
-            Assert.Equal((float)Math.Log10(0.9f) * 20f, volume, 3);
+            Assert.Equal(Mathf.Log10(0.9f) * 20f, volume, 3);
             Press(music.RightArrow);
             Press(music.RightArrow);
             Assert.Equal("0", music.ValueText.text);
