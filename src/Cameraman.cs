@@ -390,7 +390,7 @@ public class Cameraman : UnityEngine.MonoBehaviour
 				mCameras[i].cullingMask = 0;
 			}
 		}
-		else if (mCullingMasksWhenEnabled != null)
+		else if (enabled && mCullingMasksWhenEnabled != null)
 		{
 			for (int i = 0; i < mCullingMasksWhenEnabled.Length; i++)
 				mCameras[i].cullingMask = mCullingMasksWhenEnabled[i];

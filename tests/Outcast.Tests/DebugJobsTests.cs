@@ -218,6 +218,14 @@ namespace Outcast.Tests
             Game.Key(KeyCode.Escape);
             Assert.False(ConsoleGUI.Instance.enabled);
             Assert.Contains(OutcastPlugin.Calls, c => c.Name == "CaptureConsoleLog" && (int)c.Args[0] == 0);
+
+            // "mainMenu" twice: the second, at the main menu, leaves the world's cameras blank.
+            Game.Key(KeyCode.F3);
+            Enter("mainMenu");
+            Assert.True(Game.RunUntil(() => Game.MainMenuShown, 600));
+            Enter("mainMenu");
+            Assert.True(Game.RunUntil(() => OutcastPlugin.Calls.Count(c => c.Name == "QuitGame") == 2, 300));
+            Assert.Equal(0, Cameraman.Instance.Camera.cullingMask);
         }
 
         [Fact]
