@@ -26,7 +26,7 @@ public class ExtendedMapMarker : MonoBehaviour
         DescriptionText.text = LinkedActor.StoryRole;
     }
 
-    private void Destroy()
+    private void OnDestroy()
     {
         Map.Instance.ExtendedMapMarkersToRemove.Add(this);
     }

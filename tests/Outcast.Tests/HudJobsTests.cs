@@ -334,6 +334,11 @@ namespace Outcast.Tests
             Assert.True(map.FullScreenMapInOutAnimation.gameObject.activeInHierarchy);
             Assert.Same(map.FullMapRenderTexture, Cameraman.Instance.MapCamera.targetTexture);
             Assert.False(map.ScanningText.gameObject.activeSelf);
+            // The important farmer's marker, which leaves the map's list when the plugin destroys him.
+            Assert.Single(map.ExtendedMapMarkers);
+            OutcastPlugin.Push((IntPtr)2, new OutcastBridge.cmdObjectDestroy());
+            Game.Frames(5);
+            Assert.Empty(map.ExtendedMapMarkers);
             OutcastPlugin.Push(new OutcastBridge.cmdMapShow { visible = false });
             Game.Frames(40);
             Assert.False(Cameraman.Instance.MapCamera.gameObject.activeSelf);
