@@ -834,6 +834,7 @@ public class InputControler : MonoBehaviour
 		{
 			BufferForPlugin.Update();
 		}
+		DoubleClickCrouch = DoubleClickClearHand = false;
 	}
 
 	private void ClearBuffer()
@@ -856,11 +857,11 @@ public class InputControler : MonoBehaviour
 	{
 		if (OptionsManager.Instance.GetBool("DoubleClickCrouch"))
 		{
-			DoubleClickCrouch = Event.current != null && Event.current.isMouse && Event.current.button == 0 && Event.current.clickCount > 1;
+			DoubleClickCrouch |= Event.current != null && Event.current.isMouse && Event.current.button == 0 && Event.current.clickCount > 1;
 		}
 		if (OptionsManager.Instance.GetBool("DoubleClickClearHand"))
 		{
-			DoubleClickClearHand = Event.current != null && Event.current.isMouse && Event.current.button == 1 && Event.current.clickCount > 1;
+			DoubleClickClearHand |= Event.current != null && Event.current.isMouse && Event.current.button == 1 && Event.current.clickCount > 1;
 		}
 	}
 
