@@ -16,6 +16,7 @@ public class PlatformingArea : AreaChecker
 
     static bool InAtLeastOneArea;
     static bool UpdatesDone;
+    static bool OutOfAllAreas;
     protected override void Update()
     {
         if (Actor.Cutter)
@@ -38,7 +39,10 @@ public class PlatformingArea : AreaChecker
     {
         if (Actor.Cutter)
         {
-            if (UpdatesDone && InAtLeastOneArea == false)
+            // The first late update of the frame reads the flags for all the areas.
+            if (UpdatesDone)
+                OutOfAllAreas = InAtLeastOneArea == false;
+            if (OutOfAllAreas)
             {
                 Actor.Cutter.LinkedPlatformingArea = null;
                 if (DistantCamera)

@@ -248,6 +248,8 @@ namespace Outcast.Tests
         {
             NewGame();
             Actor hero = Actor.Cutter;
+            // An area elsewhere, without the distant camera, updated before the hero's.
+            new GameObject("Elsewhere").AddComponent<PlatformingArea>().transform.position = WorldScene.StartPoint + new Vector3(0f, 0f, 50f);
             GameObject areas = new GameObject("Areas");
             areas.transform.position = WorldScene.StartPoint;
             PlatformingArea platforming = areas.AddComponent<PlatformingArea>();
