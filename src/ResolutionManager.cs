@@ -163,7 +163,7 @@ public class ResolutionManager : MonoBehaviour{
 		Vector2 v = new Vector2 ();
 		if ( fullscreen )
 		{
-			if ( index >= FullscreenResolutions.Count ){
+			if ( index >= FullscreenResolutions.Count || index < 0 ){
 				index = FullscreenResolutions.Count -1;
 			}
 			CurrentFullscreenResolution = index;
@@ -175,7 +175,7 @@ public class ResolutionManager : MonoBehaviour{
 				index = WindowedResolutions.Count -1;
 			}
 			CurrentWindowedResoltion =index;
-			v = WindowedResolutions [CurrentWindowedResoltion];
+			v = CurrentWindowedResoltion >= 0 ? WindowedResolutions [CurrentWindowedResoltion] : new Vector2 (Screen.width, Screen.height);
 		}
 
 		
@@ -210,7 +210,7 @@ public class ResolutionManager : MonoBehaviour{
         {
             OptionsManager.Instance.GetOption("Fullscreen").Value = fullscreen ? 1 : 0;
         }
-        OptionsManager.Option o = OptionsManager.Instance.GetOption("Fullscreen");
+        OptionsManager.Option o = OptionsManager.Instance.GetOption("Resolution");
         int i = o.Value;
         OptionsManager.Instance.UpdateOptionDefinitions();
         if (!fullscreen)
