@@ -20,6 +20,7 @@ public class Board : MonoBehaviour
     private RectTransform mRectTransform;
     private InOutAnimation mInOutAnimation;
     private float mClearTime;
+    private string mMessage = string.Empty;
     private Dictionary<string, float> mWordLastExplanationTime;
     private const float MinimumTimeBetweenSameWordExplanation = 60f;
 
@@ -103,6 +104,11 @@ public class Board : MonoBehaviour
         Cameraman.OnShowDialogEvent += OnShowDialog;
     }
 
+    private void OnDestroy()
+    {
+        Cameraman.OnShowDialogEvent -= OnShowDialog;
+    }
+
     public void AddMessage(string message, float duration, Flags flag)
     {
 		if (!Cameraman.Instance)
@@ -134,10 +140,11 @@ public class Board : MonoBehaviour
             return;
         }
 
-        if ((flag & Flags.OneTime) != 0 && Text.text == message)
+        if ((flag & Flags.OneTime) != 0 && mMessage == message)
         {
             return;
         }
+        mMessage = message;
 
         var words = message.Split(' ');
         char[] trimeChars = new char[]{'.', ',', ';', '?', '!'};
@@ -194,6 +201,7 @@ public class Board : MonoBehaviour
     public void ClearMessage()
     {
         Text.text = string.Empty;
+        mMessage = string.Empty;
         mClearTime = 0f;
         mInOutAnimation.MustBeVisible = false;
     }
