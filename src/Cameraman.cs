@@ -970,7 +970,7 @@ public class Cameraman : UnityEngine.MonoBehaviour
 					mShakingOffsetTarget.y += UnityEngine.Mathf.Sign(mShakingOffsetTarget.y) * ShakingRadius * 0.5f;
 					mShakingOffsetTarget.z += UnityEngine.Mathf.Sign(mShakingOffsetTarget.z) * ShakingRadius * 0.5f;
 				}
-				while ((mCurrentShakingOffset - mShakingOffsetTarget).sqrMagnitude > ShakingOffsetOnTargetTolerance * ShakingOffsetOnTargetTolerance);
+				while ((mCurrentShakingOffset - mShakingOffsetTarget).sqrMagnitude < ShakingOffsetOnTargetTolerance * ShakingOffsetOnTargetTolerance);
 				mCurrentShakeMoveSpeed = (mCurrentShakingOffset - mShakingOffsetTarget).magnitude * ShakeSpeed;
 				mPreviousShakingOffsetSquareDistanceToTarget = float.MaxValue;
 				mMovingToShakeTarget = true;

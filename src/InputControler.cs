@@ -151,6 +151,10 @@ public struct InputsForPlugin
 		{
 			select = InputControler.Instance.GetButton(InputControler.ButtonId.Select);
 		}
+		else
+		{
+			select = false;
+		}
 		start = InputControler.Instance.GetButton(InputControler.ButtonId.Start);
 		weaponSelectionKeyDown = InputControler.Instance.GetButtonDown(InputControler.ButtonId.WeaponSelection);
 		isUsingJoypad = InputControler.Instance.IsUsingJoypad;
@@ -696,6 +700,7 @@ public class InputControler : MonoBehaviour
 	{
 		string[] joystickNames = Input.GetJoystickNames();
 		ControlersNumber = joystickNames.Length;
+		IsUsingPs4Joypad = false;
 		for (int i = 0; i < ControlersNumber; i++)
 		{
 			if (joystickNames[i] == "Wireless Controller")

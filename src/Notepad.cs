@@ -170,7 +170,7 @@ public class Notepad : MonoBehaviour, IDragHandler
 					GUIManager.Instance.PlaySelectSound();
 				}
 			}
-			ScrollRect.horizontalNormalizedPosition = Mathf.MoveTowards(ScrollRect.horizontalNormalizedPosition, (float)mCurentColumn / lastColumn, HorizontalScrollSpeed / maxWidth * Time.deltaTime);
+			ScrollRect.horizontalNormalizedPosition = Mathf.MoveTowards(ScrollRect.horizontalNormalizedPosition, lastColumn > 0 ? (float)mCurentColumn / lastColumn : 0f, HorizontalScrollSpeed / maxWidth * Time.deltaTime);
 		}
     }
 

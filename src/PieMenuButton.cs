@@ -208,7 +208,7 @@ public class PieMenuButton : MonoBehaviour, IDeselectHandler, ISelectHandler
 		{
 			color.a = 1.0f;
 		}
-		else if (mCurrentDescriptor.BoxType == OutcastBridge.cmdPieMenuInitialize.BoxTypes.Dimmed)
+		else if (mCurrentDescriptor.BoxType == OutcastBridge.cmdPieMenuInitialize.BoxTypes.Dimmed || !Button.interactable)
 		{
 			color.a = DimmedAlpha;
 		}

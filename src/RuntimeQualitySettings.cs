@@ -80,8 +80,8 @@ public class RuntimeQualitySettings : MonoBehaviour
 			));
 
 			items.Add(new RuntimeMenuItem.IntSlider("MSAA", 0, 3,
-				() => QualitySettings.antiAliasing,
-				v => {QualitySettings.antiAliasing = v;}
+				() => QualitySettings.antiAliasing < 2 ? 0 : QualitySettings.antiAliasing == 8 ? 3 : QualitySettings.antiAliasing / 2,
+				v => {QualitySettings.antiAliasing = v == 0 ? 0 : 1 << v;}
 			));
 
 			items.Add(new RuntimeMenuItem.Toggle("OcclusionCulling",
