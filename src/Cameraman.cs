@@ -390,7 +390,7 @@ public class Cameraman : UnityEngine.MonoBehaviour
 				mCameras[i].cullingMask = 0;
 			}
 		}
-		else if (mCullingMasksWhenEnabled != null)
+		else if (enabled && mCullingMasksWhenEnabled != null)
 		{
 			for (int i = 0; i < mCullingMasksWhenEnabled.Length; i++)
 				mCameras[i].cullingMask = mCullingMasksWhenEnabled[i];
@@ -970,7 +970,7 @@ public class Cameraman : UnityEngine.MonoBehaviour
 					mShakingOffsetTarget.y += UnityEngine.Mathf.Sign(mShakingOffsetTarget.y) * ShakingRadius * 0.5f;
 					mShakingOffsetTarget.z += UnityEngine.Mathf.Sign(mShakingOffsetTarget.z) * ShakingRadius * 0.5f;
 				}
-				while ((mCurrentShakingOffset - mShakingOffsetTarget).sqrMagnitude > ShakingOffsetOnTargetTolerance * ShakingOffsetOnTargetTolerance);
+				while ((mCurrentShakingOffset - mShakingOffsetTarget).sqrMagnitude < ShakingOffsetOnTargetTolerance * ShakingOffsetOnTargetTolerance);
 				mCurrentShakeMoveSpeed = (mCurrentShakingOffset - mShakingOffsetTarget).magnitude * ShakeSpeed;
 				mPreviousShakingOffsetSquareDistanceToTarget = float.MaxValue;
 				mMovingToShakeTarget = true;

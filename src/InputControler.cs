@@ -151,6 +151,10 @@ public struct InputsForPlugin
 		{
 			select = InputControler.Instance.GetButton(InputControler.ButtonId.Select);
 		}
+		else
+		{
+			select = false;
+		}
 		start = InputControler.Instance.GetButton(InputControler.ButtonId.Start);
 		weaponSelectionKeyDown = InputControler.Instance.GetButtonDown(InputControler.ButtonId.WeaponSelection);
 		isUsingJoypad = InputControler.Instance.IsUsingJoypad;
@@ -696,6 +700,7 @@ public class InputControler : MonoBehaviour
 	{
 		string[] joystickNames = Input.GetJoystickNames();
 		ControlersNumber = joystickNames.Length;
+		IsUsingPs4Joypad = false;
 		for (int i = 0; i < ControlersNumber; i++)
 		{
 			if (joystickNames[i] == "Wireless Controller")
@@ -834,6 +839,7 @@ public class InputControler : MonoBehaviour
 		{
 			BufferForPlugin.Update();
 		}
+		DoubleClickCrouch = DoubleClickClearHand = false;
 	}
 
 	private void ClearBuffer()
@@ -856,11 +862,11 @@ public class InputControler : MonoBehaviour
 	{
 		if (OptionsManager.Instance.GetBool("DoubleClickCrouch"))
 		{
-			DoubleClickCrouch = Event.current != null && Event.current.isMouse && Event.current.button == 0 && Event.current.clickCount > 1;
+			DoubleClickCrouch |= Event.current != null && Event.current.isMouse && Event.current.button == 0 && Event.current.clickCount > 1;
 		}
 		if (OptionsManager.Instance.GetBool("DoubleClickClearHand"))
 		{
-			DoubleClickClearHand = Event.current != null && Event.current.isMouse && Event.current.button == 1 && Event.current.clickCount > 1;
+			DoubleClickClearHand |= Event.current != null && Event.current.isMouse && Event.current.button == 1 && Event.current.clickCount > 1;
 		}
 	}
 
