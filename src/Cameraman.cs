@@ -1576,6 +1576,12 @@ public class Cameraman : UnityEngine.MonoBehaviour
 			screenShotRenderTarget.Release();
 			screenShotRenderTarget = null;
 		}
+
+		if (screenShotCommandBuffer != null)
+		{
+			screenShotCommandBuffer.Release();
+			screenShotCommandBuffer = null;
+		}
 	}
 
 	private void EnableScreenShotCapture(bool enable)

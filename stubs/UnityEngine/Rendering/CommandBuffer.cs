@@ -14,6 +14,11 @@ namespace UnityEngine.Rendering
         {
             blits.Add(new KeyValuePair<RenderTargetIdentifier, RenderTargetIdentifier>(source, dest));
         }
+
+        public void Release()
+        {
+            blits.Clear();
+        }
     }
 
     public enum CameraEvent
