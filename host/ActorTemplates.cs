@@ -322,19 +322,22 @@ namespace OutcastHost
 
         static void CreateAnimals(Transform parent)
         {
-            GameObject zeedog = Animal(Zeedog, parent, typeof(CapsuleCollider), typeof(Zeedog));
+            GameObject zeedog = Animal(Zeedog, parent, typeof(CapsuleCollider), typeof(Rigidbody), typeof(Zeedog));
+            zeedog.layer = LayerMask.NameToLayer("Monsters");
             zeedog.GetComponent<Zeedog>().Head = Node("Head", zeedog.transform).transform;
             zeedog.GetComponent<Zeedog>().audioSource = zeedog.GetComponent<AudioSource>();
             AnimatorControllerData data = Controller(zeedog, "Base Layer");
-            foreach (string state in new[] { "Sleep", "Awake", "Attack", "Spit" })
+            foreach (string state in new[] { "Sleep", "Awake", "Attack", "Spit", "Impact" })
                 Plain(zeedog, state);
             data.Defaults[0] = "Sleep";
             On(data, null, "Awake", "WakeUp");
             On(data, null, "Sleep", "Sleep");
             On(data, null, "Attack", "Attack");
             On(data, null, "Spit", "Spit");
+            On(data, null, "Impact", "Impact");
             AtEnd(data, "Attack", "Awake");
             AtEnd(data, "Spit", "Awake");
+            AtEnd(data, "Impact", "Awake");
             Event(data, "Spit", 0.5f, "OnAnimSpitEvent");
 
             GameObject crow = Animal(Crow, parent, typeof(Crow));

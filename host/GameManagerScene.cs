@@ -54,6 +54,8 @@ namespace OutcastHost
                 sound.SandFootStepSounds = sound.SnowFootStepSounds = sound.StoneFootStepSounds = sound.WaterFootStepSounds =
                 sound.WoodFootStepSounds = sound.TwonHaFootStepSounds = new[] { new AudioClip("FootStep", 0.3f) };
             sound.LightPunchImpact = sound.MediumPunchImpact = sound.LoudPunchImpact = sound.HammerHit = new[] { new AudioClip("PunchImpact", 0.3f) };
+            sound.TentacleHit = new AudioClip("TentacleHit", 0.3f);
+            sound.Disolve = new AudioClip("Disolve", 0.3f);
 
             CreateEffects(r, prefabs);
 

@@ -92,6 +92,7 @@ namespace Outcast.Tests
         [InlineData("actor")]
         [InlineData("background")]
         [InlineData("nothing")]
+        [InlineData("animal")]
         public void ABulletReportsWhatItMeets(string target)
         {
             NewGame();
@@ -100,6 +101,7 @@ namespace Outcast.Tests
             {
                 Scenery(HeroPlace + new Vector3(0f, 1f, 6f), new Vector3(4f, 4f, 1f));
             }
+            Animator zeedog = target == "animal" ? Create<Animator>(30, "Zeedog", HeroPlace + new Vector3(0f, 0f, 6f)) : null;
             // Shot from in front of the hero back through him, or forwards into the wall.
             bool back = target == "actor";
             Shoot(701, 4, (BulletTypes)1, HeroPlace + new Vector3(0f, 0.5f, back ? 4f : 1f), HeroPlace + new Vector3(0f, 0.5f, back ? -4f : 12f));
@@ -112,6 +114,13 @@ namespace Outcast.Tests
                 Assert.Equal(new Vector3(0f, 0f, -1f), (Vector3)wall[0].Args[3]);
             }
             Assert.Equal(target != "nothing", WeaponManager.Instance.ActiveBullets[4].IsTerminated);
+            // An animal's hit is reported on its mesh, and the Zeedog takes it as an impact rather than spitting.
+            Assert.Equal(target == "animal", Calls("CollideBulletWithObject", 701).Any(c => (IntPtr)c.Args[2] == (IntPtr)30));
+            if (zeedog != null)
+            {
+                Game.Frames(1);
+                Assert.Equal(Animator.StringToHash("Base Layer.Impact"), zeedog.GetCurrentAnimatorStateInfo(0).fullPathHash);
+            }
         }
 
         [Fact]
