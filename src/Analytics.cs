@@ -46,93 +46,75 @@ public class Analytics : MonoBehaviour
 		Events.text = string.Empty;
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.LowMoney) != 0)
 		{
-			Text events = Events;
-			events.text = events.text + LocalizationManager.GetTermTranslation("LowMoney") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("LowMoney") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.HighMoney) != 0)
 		{
-			Text events2 = Events;
-			events2.text = events2.text + LocalizationManager.GetTermTranslation("HighMoney") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("HighMoney") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.LowFood) != 0)
 		{
-			Text events3 = Events;
-			events3.text = events3.text + LocalizationManager.GetTermTranslation("LowFood") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("LowFood") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.HighFood) != 0)
 		{
-			Text events4 = Events;
-			events4.text = events4.text + LocalizationManager.GetTermTranslation("HighFood") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("HighFood") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.LowIridium) != 0)
 		{
-			Text events5 = Events;
-			events5.text = events5.text + LocalizationManager.GetTermTranslation("LowIridium") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("LowIridium") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.HighIridium) != 0)
 		{
-			Text events6 = Events;
-			events6.text = events6.text + LocalizationManager.GetTermTranslation("HighIridium") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("HighIridium") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.LowFoodInMarches) != 0)
 		{
-			Text events7 = Events;
-			events7.text = events7.text + LocalizationManager.GetTermTranslation("LowFoodInMarches") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("LowFoodInMarches") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.HighFoodInMarches) != 0)
 		{
-			Text events8 = Events;
-			events8.text = events8.text + LocalizationManager.GetTermTranslation("HighFoodInMarches") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("HighFoodInMarches") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.LowFoodInTemples) != 0)
 		{
-			Text events9 = Events;
-			events9.text = events9.text + LocalizationManager.GetTermTranslation("LowFoodInTemples") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("LowFoodInTemples") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.HighFoodInTemples) != 0)
 		{
-			Text events10 = Events;
-			events10.text = events10.text + LocalizationManager.GetTermTranslation("HighFoodInTemples") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("HighFoodInTemples") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.FoodConvoyInTemplesRunning) != 0)
 		{
-			Text events11 = Events;
-			events11.text = events11.text + LocalizationManager.GetTermTranslation("FoodConvoyInTemplesRunning") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("FoodConvoyInTemplesRunning") + "\n\n";
 		}
 		else
 		{
-			Text events12 = Events;
-			events12.text = events12.text + LocalizationManager.GetTermTranslation("FoodConvoyInTemplesStoped") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("FoodConvoyInTemplesStoped") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.FoodConvoyInMarchesRunning) != 0)
 		{
-			Text events13 = Events;
-			events13.text = events13.text + LocalizationManager.GetTermTranslation("FoodConvoyInMarchesRunning") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("FoodConvoyInMarchesRunning") + "\n\n";
 		}
 		else
 		{
-			Text events14 = Events;
-			events14.text = events14.text + LocalizationManager.GetTermTranslation("FoodConvoyInMarchesStoped") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("FoodConvoyInMarchesStoped") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.MoneyConvoyRunning) != 0)
 		{
-			Text events15 = Events;
-			events15.text = events15.text + LocalizationManager.GetTermTranslation("MoneyConvoyRunning") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("MoneyConvoyRunning") + "\n\n";
 		}
 		else
 		{
-			Text events16 = Events;
-			events16.text = events16.text + LocalizationManager.GetTermTranslation("MoneyConvoyStoped") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("MoneyConvoyStoped") + "\n\n";
 		}
 		if ((HUD.Instance.ArmyFlags & OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.IridiumConvoyRunning) != 0)
 		{
-			Text events17 = Events;
-			events17.text = events17.text + LocalizationManager.GetTermTranslation("IridiumConvoyRunning") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("IridiumConvoyRunning") + "\n\n";
 		}
 		else
 		{
-			Text events18 = Events;
-			events18.text = events18.text + LocalizationManager.GetTermTranslation("IridiumConvoyStoped") + "\n\n";
+			Events.text += LocalizationManager.GetTermTranslation("IridiumConvoyStoped") + "\n\n";
 		}
 	}
 }
