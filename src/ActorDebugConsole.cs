@@ -9,14 +9,14 @@ public class ActorDebugConsole : MonoBehaviour
 
 	public static ActorDebugConsole Get(Transform owner)
 	{
-		ActorDebugConsole componentInChildren = owner.GetComponentInChildren<ActorDebugConsole>();
-		if (componentInChildren == null)
+		ActorDebugConsole console = owner.GetComponentInChildren<ActorDebugConsole>();
+		if (console == null)
 		{
-			GameObject gameObject = Object.Instantiate(GUIManager.Instance.ActorDebugConsolePrefab);
-			gameObject.transform.SetParent(owner, false);
-			componentInChildren = gameObject.GetComponent<ActorDebugConsole>();
+			GameObject consoleObject = Object.Instantiate(GUIManager.Instance.ActorDebugConsolePrefab);
+			consoleObject.transform.SetParent(owner, false);
+			console = consoleObject.GetComponent<ActorDebugConsole>();
 		}
-		return componentInChildren;
+		return console;
 	}
 
 	private void Update()
