@@ -209,7 +209,7 @@ public class SoundManager : MonoBehaviour
             GameObject go = new GameObject();
             go.name = "sound" + i;
             go.transform.parent = soundInstancesRoot.transform;
-            AudioSource audioSource = go.AddComponent<AudioSource>() as AudioSource;
+            AudioSource audioSource = go.AddComponent<AudioSource>();
             audioSource.rolloffMode = AudioRolloffMode.Linear;
             audioSource.playOnAwake = false;
             audioSource.gameObject.SetActive(false);
