@@ -888,7 +888,7 @@ public class OutcastBridge : MonoBehaviour
         public Vector3 end;
     }
 
-    // The props' plugin-facing calls (Prop.cs:621-674); target: the prop's handle.
+    // The props' plugin-facing calls; target: the prop's handle.
     [StructLayout(LayoutKind.Sequential)]
     public struct cmdObjectShowHUD
     {
@@ -1356,7 +1356,7 @@ public class OutcastBridge : MonoBehaviour
         if (!paused) fixedFrameCounter++;
     }
 
-    // ==== Command delivery (own-gaps.md §3.g) ================================================
+    // ==== Command delivery ===================================================================
 
     void Deliver(IntPtr handle, object cmd)
     {
