@@ -10,17 +10,17 @@ public class AimingTarget : MonoBehaviour
 		{
 			RectTransform rectTransform = (RectTransform)base.transform;
 			Bounds bounds = Actor.Cutter.CurrentStateAim.TargetedObjectInstanceFromPlugin.renderer.bounds;
-			float num = ((!(bounds.extents.x > bounds.extents.z)) ? bounds.extents.z : bounds.extents.x);
-			float y = bounds.size.y;
-			Vector3 vector = Cameraman.Instance.Camera.WorldToViewportPoint(Actor.Cutter.CurrentStateAim.TargetedObjectInstanceFromPlugin.transform.position - Cameraman.Instance.Camera.transform.right * num);
-			Vector3 vector2 = Cameraman.Instance.Camera.WorldToViewportPoint(Actor.Cutter.CurrentStateAim.TargetedObjectInstanceFromPlugin.transform.position + Cameraman.Instance.Camera.transform.right * num + Cameraman.Instance.Camera.transform.up * y);
-			float num2 = Mathf.Abs(vector2.x - vector.x) * 1.5f;
-			float num3 = Mathf.Abs(vector2.y - vector.y) * 2f;
-			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, num2 * GUIManager.Instance.ReferenceResolution.x);
-			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, num3 * GUIManager.Instance.ReferenceResolution.y);
+			float halfWidth = bounds.extents.x > bounds.extents.z ? bounds.extents.x : bounds.extents.z;
+			float height = bounds.size.y;
+			Vector3 bottomLeft = Cameraman.Instance.Camera.WorldToViewportPoint(Actor.Cutter.CurrentStateAim.TargetedObjectInstanceFromPlugin.transform.position - Cameraman.Instance.Camera.transform.right * halfWidth);
+			Vector3 topRight = Cameraman.Instance.Camera.WorldToViewportPoint(Actor.Cutter.CurrentStateAim.TargetedObjectInstanceFromPlugin.transform.position + Cameraman.Instance.Camera.transform.right * halfWidth + Cameraman.Instance.Camera.transform.up * height);
+			float viewportWidth = Mathf.Abs(topRight.x - bottomLeft.x) * 1.5f;
+			float viewportHeight = Mathf.Abs(topRight.y - bottomLeft.y) * 2f;
+			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, viewportWidth * GUIManager.Instance.ReferenceResolution.x);
+			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, viewportHeight * GUIManager.Instance.ReferenceResolution.y);
 			Vector2 anchoredPosition = Cameraman.Instance.Camera.WorldToViewportPoint(Actor.Cutter.CurrentStateAim.TargetedObjectInstanceFromPlugin.transform.position);
 			anchoredPosition.x *= GUIManager.Instance.ReferenceResolution.x;
-			anchoredPosition.y = (anchoredPosition.y + num3 * 0.25f) * GUIManager.Instance.ReferenceResolution.y;
+			anchoredPosition.y = (anchoredPosition.y + viewportHeight * 0.25f) * GUIManager.Instance.ReferenceResolution.y;
 			rectTransform.anchoredPosition = anchoredPosition;
 		}
 		else
