@@ -16,17 +16,17 @@ public class Crow : Animal
 
     public override void OnUpdateFromPlugin(ref OutcastBridge.cmdAnimalUpdate cmd)
     {
-        Vector3 rhs = base.transform.position - Cameraman.Instance.Camera.transform.position;
-        rhs.y = 0f;
-        float sqrMagnitude = rhs.sqrMagnitude;
-        Vector3 lhs = Cameraman.Instance.Camera.transform.forward;
-        lhs.y = 0f;
-        bool flag = (Vector3.Dot(lhs.normalized, rhs.normalized) < 0f && (sqrMagnitude > 25f)) || ((sqrMagnitude > Cameraman.Instance.ActorsSleepingSquareDistance) && !Cameraman.Instance.IsInScopeMode);
-        base.gameObject.SetActive(!flag);
-        if (!flag && (cmd.state != mLastState))
+        Vector3 cameraToCrow = base.transform.position - Cameraman.Instance.Camera.transform.position;
+        cameraToCrow.y = 0f;
+        float sqrDistance = cameraToCrow.sqrMagnitude;
+        Vector3 cameraForward = Cameraman.Instance.Camera.transform.forward;
+        cameraForward.y = 0f;
+        bool hidden = (Vector3.Dot(cameraForward.normalized, cameraToCrow.normalized) < 0f && (sqrDistance > 25f)) || ((sqrDistance > Cameraman.Instance.ActorsSleepingSquareDistance) && !Cameraman.Instance.IsInScopeMode);
+        base.gameObject.SetActive(!hidden);
+        if (!hidden && (cmd.state != mLastState))
         {
             mLastState = cmd.state;
-            switch (((States)cmd.state))
+            switch ((States)cmd.state)
             {
                 case States.ATTACK:
                     LinkedAnimator.SetTrigger(AttackId);
