@@ -18,7 +18,7 @@ public class WeaponManager : MonoBehaviour
 	public int BulletsNumber;
 
 	[HideInInspector]
-	public Bullet[] ActiveBullets = new Bullet[1024];
+	public Bullet[] ActiveBullets = new Bullet[MaximumaxBullets];
 
 	[HideInInspector]
 	public int CurrentPlayerWeaponLevel;
@@ -37,7 +37,7 @@ public class WeaponManager : MonoBehaviour
 
 	private OutcastBridge.BulletTypes mType;
 
-	private OutcastBridge.BulletTypes[] mTypes = new OutcastBridge.BulletTypes[1024];
+	private OutcastBridge.BulletTypes[] mTypes = new OutcastBridge.BulletTypes[MaximumaxBullets];
 
 	private void Awake()
 	{
@@ -56,30 +56,30 @@ public class WeaponManager : MonoBehaviour
 	public void SpawnBullet(int id, ref OutcastBridge.cmdBulletSpawn descriptor, System.IntPtr pOBullet)
 	{
 		mType = descriptor.bulletType;
-		GameObject gameObject;
+		GameObject bulletGameObject;
 		if (mType == OutcastBridge.BulletTypes.PerforatorGunBullet)
 		{
-			gameObject = (GameObject)Object.Instantiate(PerforatorBulletPrefabs[CurrentPlayerWeaponLevel], descriptor.pos, descriptor.rot);
+			bulletGameObject = Object.Instantiate(PerforatorBulletPrefabs[CurrentPlayerWeaponLevel], descriptor.pos, descriptor.rot);
 		}
 		else
 		{
-			gameObject = (GameObject)Object.Instantiate(BulletPrefabs[(int)descriptor.bulletType], descriptor.pos, descriptor.rot);
+			bulletGameObject = Object.Instantiate(BulletPrefabs[(int)descriptor.bulletType], descriptor.pos, descriptor.rot);
 		}
-		Bullet component = gameObject.GetComponent<Bullet>();
-		component.pOBullet = pOBullet;
-		component.Id = id;
-		ActiveBullets[id] = component;
+		Bullet bullet = bulletGameObject.GetComponent<Bullet>();
+		bullet.pOBullet = pOBullet;
+		bullet.Id = id;
+		ActiveBullets[id] = bullet;
 		mTypes[id] = mType;
 		BulletsNumber++;
 		if ((int)mType <= 5 || mType == OutcastBridge.BulletTypes.CrossbowGunBullet)
 		{
-			component.Owner = OutcastBridge.Instance.GetPlayerTranform().GetComponent<Actor>();
+			bullet.Owner = OutcastBridge.Instance.GetPlayerTranform().GetComponent<Actor>();
 		}
 	}
 
 	public void DestroyBullet(int id, float time)
 	{
-		if ((bool)ActiveBullets[id])
+		if (ActiveBullets[id])
 		{
 			ActiveBullets[id].GetComponent<Bullet>().Terminate(true);
 		}
@@ -87,7 +87,7 @@ public class WeaponManager : MonoBehaviour
 
 	public void UpdateBullet(int id, ref OutcastBridge.cmdBulletUpdate state)
 	{
-		if (!(ActiveBullets[id] == null) && !ActiveBullets[id].IsTerminated)
+		if (ActiveBullets[id] != null && !ActiveBullets[id].IsTerminated)
 		{
 			if ((int)mTypes[id] > 5)
 			{
