@@ -34,7 +34,7 @@ public class TracerGun : LazerAimingGun
 	{
 		base.Update();
 		OverHeatingSmoke.enableEmission = OverHeating;
-		mGlowAlpha += ((!OverHeating) ? (-mGlowAlpha) : (1f - mGlowAlpha)) * Time.deltaTime * 2f;
+		mGlowAlpha += (OverHeating ? 1f - mGlowAlpha : -mGlowAlpha) * Time.deltaTime * 2f;
 		OverHeatingGlowRenderer.sharedMaterial.SetColor(mTintColor, new Color(mGlowColor.r, mGlowColor.g, mGlowColor.b, mGlowColor.a * mGlowAlpha));
 	}
 
@@ -42,7 +42,7 @@ public class TracerGun : LazerAimingGun
 	{
 		base.PostIkUpdate(owner);
 		OverHeatingSmoke.transform.parent = Effect.Root;
-		OverHeatingSmoke.transform.position = base.transform.position + base.transform.forward * 0.2f;
+		OverHeatingSmoke.transform.position = base.transform.position + base.transform.forward * SmokeZOffset;
 		OverHeatingSmoke.transform.rotation = base.transform.rotation;
 	}
 
