@@ -174,7 +174,7 @@ public class EffectManager : MonoBehaviour
             Object.Instantiate(ExplosionPrefab, descriptor.position, Quaternion.LookRotation(Vector3.up));
             if (AdjustImpactPoint(ref descriptor, Vector3.up, out raycastHit))
             {
-                GameObject fire = (GameObject)Object.Instantiate(FirePrefab, descriptor.position + Vector3.down * 0.3f, descriptor.rotation);
+                GameObject fire = Object.Instantiate(FirePrefab, descriptor.position + Vector3.down * 0.3f, descriptor.rotation);
                 Object.Destroy(fire, 10.0f);
             }
             Cameraman.Instance.ShakingNumber = 3 + WeaponManager.Instance.CurrentPlayerWeaponLevel;
@@ -191,8 +191,7 @@ public class EffectManager : MonoBehaviour
                 } 
                 if (descriptor.supportEnvironmentType != EffectSupportEnvironmentTypes.OnActor)
                 {
-                    Quaternion rotation = descriptor.rotation;
-                    GameObject fire = (GameObject)Object.Instantiate(FirePrefab, descriptor.position + Vector3.down * 0.3f, rotation);
+                    GameObject fire = Object.Instantiate(FirePrefab, descriptor.position + Vector3.down * 0.3f, descriptor.rotation);
                     Object.Destroy(fire, 10.0f);
                 }
                 Cameraman.Instance.ShakingNumber = 3 + WeaponManager.Instance.CurrentPlayerWeaponLevel;
@@ -246,7 +245,7 @@ public class EffectManager : MonoBehaviour
             break;
 
         case EffectTypes.DyingEssence:
-            GameObject dyingEssence = (GameObject)Object.Instantiate(ActorDeathPrefab, descriptor.position, Quaternion.identity);
+            GameObject dyingEssence = Object.Instantiate(ActorDeathPrefab, descriptor.position, Quaternion.identity);
             if (parentId >= 0 && OutcastBridge.Instance.GetObjectInstance(parentId) != null)
             {
                 Actor actor = OutcastBridge.Instance.GetObjectInstance(parentId).transform.GetComponentInParent<Actor>();
@@ -258,7 +257,7 @@ public class EffectManager : MonoBehaviour
             SetEssenceColor(dyingEssence, ref descriptor);
             if ((descriptor.effectSubType & 1) != 0)
             {
-                GameObject ghost = (GameObject)Object.Instantiate(DeathGhostPrefab, dyingEssence.transform.position, Quaternion.identity);
+                GameObject ghost = Object.Instantiate(DeathGhostPrefab, dyingEssence.transform.position, Quaternion.identity);
                 Color c = SetEssenceColor(ghost, ref descriptor);
                 ghost.GetComponentInChildren<Light>().color = c;
             }
@@ -305,7 +304,7 @@ public class EffectManager : MonoBehaviour
             break;
 
         case EffectTypes.LootAppear:
-            GameObject lootEffect = (GameObject)Object.Instantiate(LootAppearPrefab, descriptor.position, Quaternion.identity);
+            GameObject lootEffect = Object.Instantiate(LootAppearPrefab, descriptor.position, Quaternion.identity);
             if (descriptor.effectSubType == 1) // continue effect
             {
                 Prop lootProp = OutcastBridge.Instance.GetObjectInstance(parentId).prop;
@@ -321,7 +320,7 @@ public class EffectManager : MonoBehaviour
 
         case EffectTypes.KrakitVenom:
             Transform teethHolder = OutcastBridge.Instance.GetObjectInstance(parentId).transform;
-            GameObject teethPoison = (GameObject)Object.Instantiate(KarkitPoisonPrefab, descriptor.position, teethHolder.rotation);
+            GameObject teethPoison = Object.Instantiate(KarkitPoisonPrefab, descriptor.position, teethHolder.rotation);
             teethPoison.transform.parent = teethHolder;
             break;
 
@@ -403,7 +402,7 @@ public class EffectManager : MonoBehaviour
 					{
                     	descriptor.rotation = Quaternion.LookRotation(Cameraman.Instance.transform.right * (Random.value > 0.5f? 1.0f : -1.0f));
 
-                    	GameObject hit = (GameObject) Object.Instantiate(ActorHitPrefab, descriptor.position, descriptor.rotation);
+                    	GameObject hit = Object.Instantiate(ActorHitPrefab, descriptor.position, descriptor.rotation);
 						
 						// Search for the closest bone transform
 						List<Transform> allChildTransforms = new List<Transform>();
@@ -490,7 +489,7 @@ public class EffectManager : MonoBehaviour
     // Geysers
     public void GeysersCreate(int id, ref cmdGeysersCreate descriptor)
     {
-        mGeysers.Add(id, ((GameObject)GameObject.Instantiate(GeyserPrefabs, descriptor.pos, Quaternion.identity)).GetComponent<Geyser>());
+        mGeysers.Add(id, GameObject.Instantiate(GeyserPrefabs, descriptor.pos, Quaternion.identity).GetComponent<Geyser>());
     }
 
     public void GeysersUpdate(int id, ref cmdGeysersUpdate update)
@@ -525,7 +524,7 @@ public class EffectManager : MonoBehaviour
             prefabIndex = 0;
         }
 
-        GameObject go =(GameObject)GameObject.Instantiate(TorshPrefabs[prefabIndex], descriptor.pos, Quaternion.identity);
+        GameObject go = GameObject.Instantiate(TorshPrefabs[prefabIndex], descriptor.pos, Quaternion.identity);
 
         mTorshes.Add(id, go);
     }
