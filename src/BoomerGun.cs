@@ -40,7 +40,7 @@ public class BoomerGun : Gun
         {
             if(mChargingEffect == null)
             {
-                mChargingEffect = GameObject.Instantiate(CharingEffectPrefab) as GameObject;
+                mChargingEffect = GameObject.Instantiate(CharingEffectPrefab);
                 mChargingEffect.transform.SetParent(canoon, false);
                 mChargingEffect.transform.localPosition = localPosiition;
                 mLight = mChargingEffect.GetComponentInChildren<Light>();

@@ -56,7 +56,7 @@ public class StatePropFromToBackPack : StateBase
 	{
 		if (mActor.Type == OutcastBridge.ActorTypes.Hero)
 		{
-			GameObject go = GameObject.Instantiate(EffectManager.Instance.PropDesintegrationEffectPrefab) as GameObject;
+			GameObject go = GameObject.Instantiate(EffectManager.Instance.PropDesintegrationEffectPrefab);
 			go.transform.parent = LeftHand? mActor.LeftHandTransform: mActor.RightHandTransform;
 			go.transform.localPosition = Vector3.zero;
 			go.transform.localRotation = Quaternion.identity;

@@ -187,7 +187,7 @@ public class StatePunch : StateBase
 		if (mCollidedTarget && TargetedActor != null)
 		{
 			OutcastBridge.CollidePunchWithActor(TargetedActor.pOActor);
-			GameObject go = GameObject.Instantiate(EffectManager.Instance.PunchImpactEffectPrefabs, mPunchDescriptors[mPunchIndex].RightHand? mActor.RightHandTransform.position: mActor.LeftHandTransform.position, Quaternion.identity) as GameObject;
+			GameObject go = GameObject.Instantiate(EffectManager.Instance.PunchImpactEffectPrefabs, mPunchDescriptors[mPunchIndex].RightHand? mActor.RightHandTransform.position: mActor.LeftHandTransform.position, Quaternion.identity);
 			EffectManager.Instance.SetEssenceColor(go, TargetedActor.DramaFlags);
 			mCollidedTarget = false;
 		}
