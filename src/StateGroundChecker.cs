@@ -99,7 +99,7 @@ public class StateGroundChecker : StateBase
             mAnimator.applyRootMotion = ApplyRootMotionWhenGrounded;
             GroundDistance = 0f;
 
-            bool groundGameObjectIsNewOrIsPlatform = (bool)mActor.GroundRaycastHit.collider && mActor.GroundRaycastHit.collider.gameObject != GroundGameObject;
+            bool groundGameObjectIsNewOrIsPlatform = mActor.GroundRaycastHit.collider && mActor.GroundRaycastHit.collider.gameObject != GroundGameObject;
 
             if (groundGameObjectIsNewOrIsPlatform)
             {

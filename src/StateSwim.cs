@@ -58,13 +58,13 @@ public class StateSwim : StateBase {
         Vector3 obstacleDetectionDirection = mActor.transform.forward;
         obstacleDetectionDirection.y = 0f;
         obstacleDetectionDirection.Normalize();
-        FrontObstacle = Physics.Raycast(mActor.HeadTransform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, (int)Actor.StaticObstaclesLayerMask);
+        FrontObstacle = Physics.Raycast(mActor.HeadTransform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, Actor.StaticObstaclesLayerMask);
 
         if (!FrontObstacle) {
             obstacleDetectionDirection = mActor.transform.forward + mActor.transform.right * 0.5f;
             obstacleDetectionDirection.y = 0f;
             obstacleDetectionDirection.Normalize();
-            FrontObstacle = Physics.Raycast(mActor.HeadTransform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, (int)Actor.StaticObstaclesLayerMask) &&
+            FrontObstacle = Physics.Raycast(mActor.HeadTransform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, Actor.StaticObstaclesLayerMask) &&
                 hit.transform.tag != "Stair";
         }
 
@@ -72,7 +72,7 @@ public class StateSwim : StateBase {
             obstacleDetectionDirection = mActor.transform.forward - mActor.transform.right * 0.5f;
             obstacleDetectionDirection.y = 0f;
             obstacleDetectionDirection.Normalize();
-            FrontObstacle = Physics.Raycast(mActor.HeadTransform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, (int)Actor.StaticObstaclesLayerMask) &&
+            FrontObstacle = Physics.Raycast(mActor.HeadTransform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, Actor.StaticObstaclesLayerMask) &&
                 hit.transform.tag != "Stair";
         }
 
@@ -80,7 +80,7 @@ public class StateSwim : StateBase {
             obstacleDetectionDirection = mActor.transform.forward + mActor.transform.right * 0.5f;
             obstacleDetectionDirection.y = 0f;
             obstacleDetectionDirection.Normalize();
-            FrontObstacle = Physics.Raycast(mActor.transform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, (int)Actor.StaticObstaclesLayerMask) &&
+            FrontObstacle = Physics.Raycast(mActor.transform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, Actor.StaticObstaclesLayerMask) &&
                 hit.transform.tag != "Stair";
         }
 
@@ -88,7 +88,7 @@ public class StateSwim : StateBase {
             obstacleDetectionDirection = mActor.transform.forward - mActor.transform.right * 0.5f;
             obstacleDetectionDirection.y = 0f;
             obstacleDetectionDirection.Normalize();
-            FrontObstacle = Physics.Raycast(mActor.transform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, (int)Actor.StaticObstaclesLayerMask) &&
+            FrontObstacle = Physics.Raycast(mActor.transform.position + Vector3.up * 0.5f - obstacleDetectionDirection, obstacleDetectionDirection, out hit, 1.8f, Actor.StaticObstaclesLayerMask) &&
                 hit.transform.tag != "Stair";
         }
     }

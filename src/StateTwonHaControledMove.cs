@@ -179,7 +179,7 @@ public class StateTwonHaControledMove : StateMoveBase {
         mAnimator.SetBool(IsAimingId, Actor.Cutter.IsEffectivelyAiming);
 
         RaycastHit hit;
-        if (Physics.Raycast(mActor.transform.position + Vector3.up * 1f, Vector3.down, out hit, float.MaxValue, (int)Actor.GroundLayerMask) && hit.transform.tag == "Portal") {
+        if (Physics.Raycast(mActor.transform.position + Vector3.up * 1f, Vector3.down, out hit, float.MaxValue, Actor.GroundLayerMask) && hit.transform.tag == "Portal") {
             mActor.FootCollider.transform.localScale = new Vector3(1f,0.5f,1f);
         } else {
             mActor.FootCollider.transform.localScale = Vector3.one;
@@ -203,7 +203,7 @@ public class StateTwonHaControledMove : StateMoveBase {
         if (waterLevel > position.y) {
             return true;
         }
-        return !Physics.Raycast(position + Vector3.up * 2f, Vector3.down, position.y - waterLevel + ProbingDistance, (int)Actor.StaticNavMeshLayerMask);
+        return !Physics.Raycast(position + Vector3.up * 2f, Vector3.down, position.y - waterLevel + ProbingDistance, Actor.StaticNavMeshLayerMask);
     }
 
     public override void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
