@@ -165,15 +165,14 @@ public class StateMoveOnGround : StateMoveBase
         Vector3 right = mActor.transform.right;
         mActor.EndCurrentPluginAction(OutcastBridge.HumanActions.Jump, false);
 
-        Vector3 worldSpaceMove = GamepadWorldSpaceMove;
-        WorldSpaceMoveDirection = worldSpaceMove;
-        var sqrMagnitude = WorldSpaceMoveDirection.sqrMagnitude;
+        WorldSpaceMoveDirection = GamepadWorldSpaceMove;
+        var moveSqrMagnitude = WorldSpaceMoveDirection.sqrMagnitude;
         if (mActor.CurrentUnityPrimaryAction == OutcastBridge.HumanActions.Crouch ||
             mAnimator.GetFloat(Actor.CrouchingId) > 0.2f ||
             mActor.IsBareHandFighting)
         {
             if (WorldSpaceMoveDirection != Vector3.zero &&
-                sqrMagnitude > ObstacleRayDelta)
+                moveSqrMagnitude > ObstacleRayDelta)
             {
                 WorldSpaceMoveDirection = WorldSpaceMoveDirection.normalized *
                                           CrouchAndHandFigthingMaximumInput;
@@ -181,7 +180,7 @@ public class StateMoveOnGround : StateMoveBase
         }
 
         Vector3 worldSpaceMoveNormalized = WorldSpaceMoveDirection.normalized;
-        if (sqrMagnitude > 0.09f)
+        if (moveSqrMagnitude > 0.09f)
         {
             mLastNonNeutralWorldSpaceMoveNormalizedDirection = worldSpaceMoveNormalized;
         }
@@ -240,7 +239,7 @@ public class StateMoveOnGround : StateMoveBase
                 surroundingTestRadius *
                 0.3f,
                 surroundingTestRadius,
-                (int)Actor.SurroundingLayerMask);
+                Actor.SurroundingLayerMask);
             mInteractorTransform = null;
             ClosestActor = null;
             float closestActorDistance = float.MaxValue;
@@ -622,7 +621,7 @@ public class StateMoveOnGround : StateMoveBase
             mTurnSpeed = DefaultTurnSpeed;
         }
 
-        if ((bool)mActor.RepresentationGameObject)
+        if (mActor.RepresentationGameObject)
         {
             mActor.RepresentationGameObject.transform.rotation = mActor.transform.rotation;
         }
@@ -1107,7 +1106,7 @@ public class StateMoveOnGround : StateMoveBase
 
     public void Reset()
     {
-        if ((bool)mActor)
+        if (mActor)
         {
             SetAnimatorForward(0f, 0f, 0f);
             mAnimator.SetFloat(TurnParamId, 0f);
