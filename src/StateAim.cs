@@ -172,7 +172,7 @@ public class StateAim : StateBase
             bool isBlockedAtMidAimingHeight = false;
             bool isBlockedAtVeryHighAimingHeight = false;
 
-            if ((int)mActor.CurrentGun.Weight == (int)Gun.Weights.Light)
+            if (mActor.CurrentGun.Weight == Gun.Weights.Light)
             {
                 if (isBlockedAtStandardAimingHeight)
                 {
@@ -465,7 +465,7 @@ public class StateAim : StateBase
 
                     if (!this.TargetTooFast)
                     {
-                        if ((this.TargetedObjectInstanceFromPlugin.transform.position - this.mActor.transform.position).sqrMagnitude < 35.0f * 35.0f)
+                        if ((this.TargetedObjectInstanceFromPlugin.transform.position - this.mActor.transform.position).sqrMagnitude < MaximumTargetLockingDistance * MaximumTargetLockingDistance)
                         {
                             if ((this.mActor.CurrentGun.ObjectType == OutcastBridge.ObjectTypes.FirstPlayerWeapon) || (this.mActor.CurrentGun.ObjectType == OutcastBridge.ObjectTypes.TracerGun) || (this.mActor.CurrentGun.ObjectType == OutcastBridge.ObjectTypes.PerforatorGun))
                             {
