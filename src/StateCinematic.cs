@@ -61,10 +61,10 @@ public class StateCinematic : StateMoveBase
                 float actorCameraAngle = Mathf.Atan2(mActor.transform.forward.x, mActor.transform.forward.z);
                 float deltaAngle = (mActor.OrientationRequestAngle - actorCameraAngle);
 
-                if(deltaAngle > 3.141592653f)
-                    deltaAngle -= 2.0f * 3.141592653f;
-                else if (deltaAngle < -3.141592653f)
-                    deltaAngle += 2.0f * 3.141592653f;
+                if(deltaAngle > Mathf.PI)
+                    deltaAngle -= 2.0f * Mathf.PI;
+                else if (deltaAngle < -Mathf.PI)
+                    deltaAngle += 2.0f * Mathf.PI;
 
                 this.mAnimator.SetFloat(TurnRootAmountId, deltaAngle * Mathf.Rad2Deg);
 
