@@ -46,8 +46,7 @@ public class StateJump : StateMoveBase
                 mActor.LinkedRigidbody.AddForce(GamepadWorldSpaceMove * AdditionalControlForceAtLowVelocity, ForceMode.Acceleration);
             }
 
-            Vector3 jumpDirection = GamepadWorldSpaceMove;
-            Vector3 jumpDir = jumpDirection.normalized;
+            Vector3 jumpDir = GamepadWorldSpaceMove.normalized;
             Vector3 wallPosition;
             bool wallCloseEnough;
 
