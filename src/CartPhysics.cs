@@ -318,7 +318,7 @@ public class CartPhysics : MonoBehaviour
                         {
                             if ((mBipodTransform.position - Cameraman.Instance.Camera.transform.position).sqrMagnitude < 400)
                             {
-                                Cameraman.Instance.Cut(mBipodTransform.TransformPoint(new Vector3(StopDurationToFix, 2.5f, 0.5f)), mBipodTransform.TransformPoint(new Vector3(0, 2.2f, StopDurationToFix)), 3, ConnectedAnchorYOffset);
+                                Cameraman.Instance.Cut(mBipodTransform.TransformPoint(new Vector3(1.5f, 2.5f, 0.5f)), mBipodTransform.TransformPoint(new Vector3(0, 2.2f, 1.5f)), 3, .2f);
                             }
                         }
                     }
