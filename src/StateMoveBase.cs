@@ -342,7 +342,7 @@ public class StateMoveBase : StateBase
 
     protected void UpdateAiming(float deltaTime)
     {
-        mAnimator.SetFloat(HasLigthWeaponId, Mathf.Max(mActor.AimIkWeight, mActor.CurrentGun ? (mActor.CurrentGun.Weight == DesignParameters.Gun.Weight.Heavy ? 1f : 0.1f) : 0f), StrafeBeforeRotatingTurningTreshold, deltaTime);
+        mAnimator.SetFloat(HasLigthWeaponId, Mathf.Max(mActor.AimIkWeight, mActor.CurrentGun ? (mActor.CurrentGun.Weight == DesignParameters.Gun.Weight.Heavy ? 1f : 0.1f) : 0f), 0.3f, deltaTime);
 
         mAnimator.SetBool(IsAimingId, mActor.IsEffectivelyAiming);
     }
