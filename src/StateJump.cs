@@ -24,7 +24,7 @@ public class StateJump : StateMoveBase
 
         if (mActor.LinkedPlatformingArea != null && mActor.LinkedPlatformingArea.JumpForwardBasedOnStickInsteadOfSpeed)
         {
-            mRunUp = Mathf.Max(0f, mActor.transform.InverseTransformDirection(GamepadWorldSpaceMove).z * (mActor.LinkedPlatformingArea.JumpHigher ? ObstacleDetectionDistance : 0.55f) * mActor.LinkedPlatformingArea.JumpForwardBasedOnStickMultiplicator);
+            mRunUp = Mathf.Max(0f, mActor.transform.InverseTransformDirection(GamepadWorldSpaceMove).z * (mActor.LinkedPlatformingArea.JumpHigher ? 0.8f : 0.55f) * mActor.LinkedPlatformingArea.JumpForwardBasedOnStickMultiplicator);
         }
         else {
             mRunUp = mActor.NormalizedFiteredForwardSpeed;

@@ -27,7 +27,7 @@ public class StateRoll : StateMoveBase
 		Vector3 right = mActor.transform.right * (RollingRight ? 1 : -1);
 		if (GetNearestGroundAltitude(mActor.transform.position + right) - mActor.transform.position.y < 0.5f)
 		{
-			if (GetNearestGroundAltitude(mActor.transform.position + right * 0.5f) - mActor.transform.position.y < ObstacleRayDelta)
+			if (GetNearestGroundAltitude(mActor.transform.position + right * 0.5f) - mActor.transform.position.y < 0.25f)
 			{
 				if (mActor.IsAimingIntention)
 				{
