@@ -59,7 +59,7 @@ public class EnterPortalEffect : Effect
                     }
                 }
 
-                ps.startSpeed = IsTeleportingCutter ? 5.0f : MaximumColor;
+                ps.startSpeed = IsTeleportingCutter ? 5.0f : 10.0f;
                 ps.Play();
             }
         }
