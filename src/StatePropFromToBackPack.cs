@@ -43,12 +43,12 @@ public class StatePropFromToBackPack : StateBase
 		if (LeftHand)
 		{
 			if (mActor.LeftHandProp)
-				mActor.LeftHandProp.transform.localScale = mActor.LeftHandProp.ScaleInHand * Mathf.Pow(t, ScaleDuration);
+				mActor.LeftHandProp.transform.localScale = mActor.LeftHandProp.ScaleInHand * Mathf.Pow(t, 0.3f);
 		}
 		else
 		{
 			if (mActor.CurrentGun)
-				mActor.CurrentGun.transform.localScale = mActor.CurrentGun.ScaleInHand * Mathf.Pow(t, ScaleDuration);
+				mActor.CurrentGun.transform.localScale = mActor.CurrentGun.ScaleInHand * Mathf.Pow(t, 0.3f);
 		}
 	}
 
