@@ -127,7 +127,7 @@ public class StateTwonHaControledMove : StateMoveBase {
             || (forwardAttr2 & OutcastBridge.GroundAtributes.Indoor) != 0
             || (int)forwardAttr2 >> 4 == 11
             || (int)forwardAttr3 >> 4 == 11
-            || !IsWater(position) && (IsWater(position + moveNormalizedDirection * ObstacleDetectionDistance) || IsWater(position + moveNormalizedDirection * 1.8f) || IsWater(position + moveNormalizedDirection * 2.8f) || (IsOnStairs && OutcastBridge.GetWaterAltitude(position + moveNormalizedDirection * 3.5f) != 0))) {
+            || !IsWater(position) && (IsWater(position + moveNormalizedDirection * 0.8f) || IsWater(position + moveNormalizedDirection * 1.8f) || IsWater(position + moveNormalizedDirection * 2.8f) || (IsOnStairs && OutcastBridge.GetWaterAltitude(position + moveNormalizedDirection * 3.5f) != 0))) {
             CancelMoveInput();
         }
 
@@ -139,7 +139,7 @@ public class StateTwonHaControledMove : StateMoveBase {
 
             if (mActor.CurrentStateGroundChecker.IsGrounded && (!mMoveInputIsNeutral && Vector3.Dot(groundNormal, WorldSpaceMoveDirection.normalized) < 0f || (mGroundAtributes & (OutcastBridge.GroundAtributes.Water | OutcastBridge.GroundAtributes.NotSuitable)) != 0)) {
 
-                var slopeCoef = Mathf.Pow(Mathf.Clamp(1f - Vector3.Dot(Vector3.up, mActor.CurrentStateGroundChecker.GroundNormal), 0f, 1f), ProbingDistance);
+                var slopeCoef = Mathf.Pow(Mathf.Clamp(1f - Vector3.Dot(Vector3.up, mActor.CurrentStateGroundChecker.GroundNormal), 0f, 1f), 1.5f);
                 float waterReductionBySpeed = waterCoef;
                 if (waterReductionBySpeed > 0.5f) {
                     waterReductionBySpeed = 1f;
