@@ -19,7 +19,7 @@ public class StateFly : StateMoveBase
 
     public override void OnUpdate()
     {
-        if (mActor.CurrentStateSwim != null || mActor.CurrentStateDive != null || OutcastBridge.GetWaterAltitude(mActor.transform.position) > mActor.transform.position.y - WallDetectionHeight)
+        if (mActor.CurrentStateSwim != null || mActor.CurrentStateDive != null || OutcastBridge.GetWaterAltitude(mActor.transform.position) > mActor.transform.position.y - 0.3f)
         {
             return;
         }
@@ -56,7 +56,7 @@ public class StateFly : StateMoveBase
             }
 
             // Air control
-            mActor.LinkedRigidbody.AddForce(GamepadWorldSpaceMove * (AdditionalControlForce + RotateToChanelerSpeed * Mathf.Pow(1f - Mathf.Min(1f, (Time.time - mInAirStartTime) * 3f), 3f) * Mathf.Max(0f, Vector3.Dot(GamepadWorldSpaceMove, mActor.transform.forward)) * (1f - Mathf.Clamp(mActor.transform.InverseTransformVector(mActor.LinkedRigidbody.velocity).z * 0.125f, 0f, 1f))), ForceMode.Acceleration);
+            mActor.LinkedRigidbody.AddForce(GamepadWorldSpaceMove * (AdditionalControlForce + 15f * Mathf.Pow(1f - Mathf.Min(1f, (Time.time - mInAirStartTime) * 3f), 3f) * Mathf.Max(0f, Vector3.Dot(GamepadWorldSpaceMove, mActor.transform.forward)) * (1f - Mathf.Clamp(mActor.transform.InverseTransformVector(mActor.LinkedRigidbody.velocity).z * 0.125f, 0f, 1f))), ForceMode.Acceleration);
 
             // Search for ledges
             Vector3 topLeftPosition;
