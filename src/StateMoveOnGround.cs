@@ -172,7 +172,7 @@ public class StateMoveOnGround : StateMoveBase
             mActor.IsBareHandFighting)
         {
             if (WorldSpaceMoveDirection != Vector3.zero &&
-                moveSqrMagnitude > ObstacleRayDelta)
+                moveSqrMagnitude > 0.25f)
             {
                 WorldSpaceMoveDirection = WorldSpaceMoveDirection.normalized *
                                           CrouchAndHandFigthingMaximumInput;
@@ -308,7 +308,7 @@ public class StateMoveOnGround : StateMoveBase
                     {
                         if (Vector3.Dot(mLastNonNeutralWorldSpaceMoveNormalizedDirection,
                             (candidateToStopBeforeTransform.position - position).normalized) <=
-                            (mActor.IsBareHandFighting ? 0.2f : ObstacleDetectionDistance))
+                            (mActor.IsBareHandFighting ? 0.2f : 0.8f))
                         {
                             continue;
                         }
@@ -385,10 +385,10 @@ public class StateMoveOnGround : StateMoveBase
         {
             rotateForClimb = !mActor.IsEffectivelyAiming && DetectHandHold(position,
                                  -frontObstacleNormal,
-                                 LedgeTestY, LedgeTestYTolerance, -0.2f,
+                                 LedgeTestY, LedgeTestYTolerance, -StateFly.LedgeLateralOfffset,
                                  out Vector3 edge1) &&
                              DetectHandHold(position, -frontObstacleNormal,
-                                 LedgeTestY, LedgeTestYTolerance, 0.2f,
+                                 LedgeTestY, LedgeTestYTolerance, StateFly.LedgeLateralOfffset,
                                  out Vector3 edge2) && Mathf.Abs(edge2.y - edge1.y) < 0.1f;
             Vector3 obstacleTangent = Vector3.Cross(frontObstacleNormal, Vector3.up);
             obstacleTangent.y = 0;
@@ -587,7 +587,7 @@ public class StateMoveOnGround : StateMoveBase
         }
 
         bool oldR = mIsRuningForwardAtCruiseSpeed;
-        mIsRuningForwardAtCruiseSpeed = mActor.NormalizedForwardSpeed > ObstacleDetectionHeight;
+        mIsRuningForwardAtCruiseSpeed = mActor.NormalizedForwardSpeed > 0.6f;
         if (!oldR && mIsRuningForwardAtCruiseSpeed)
         {
             mRuningAtCruiseSpeedStartTime = Time.time;
@@ -638,7 +638,7 @@ public class StateMoveOnGround : StateMoveBase
                  Mathf.Abs(localSpaceForward.x) > 0.1f)
         {
             xAxisTurnAmount = Mathf.Abs(localSpaceForward.x) > 0
-                ? Mathf.Sign(localSpaceForward.x) * CrouchAndHandFigthingMaximumInput
+                ? Mathf.Sign(localSpaceForward.x) * 0.5f
                 : 0f;
         }
 
@@ -671,22 +671,22 @@ public class StateMoveOnGround : StateMoveBase
         mActor.IsBareHandFighting = (mActor.CurrentGun == null) &&
                                     InputControler.Instance.GetAxis(
                                         InputControler.AxisId.Aim) >
-                                    CrouchAndHandFigthingMaximumInput &&
+                                    0.5f &&
                                     mActor.CurrentPluginPrimaryAction !=
                                     OutcastBridge.HumanActions.Crouch;
         mAnimator.SetFloat(BareHandsFightingId, mActor.IsBareHandFighting ? 1 : 0, 0.2f, dt);
 
         Vector3 localVelocity = mLocalSpaceMove * 1.41f;
         mAnimator.SetFloat(StrafeOnXId, localVelocity.x,
-            0.2f *
+            StrafeDampTime *
             (Mathf.Abs(mAnimator.GetFloat(StrafeOnXId)) <
-             ObstacleDetectionDistance
+             0.8f
                 ? 1f
                 : 3f), dt);
         mAnimator.SetFloat(StrafeOnZId, localVelocity.z,
-            0.2f *
+            StrafeDampTime *
             (Mathf.Abs(mAnimator.GetFloat(StrafeOnZId)) <
-             ObstacleDetectionDistance
+             0.8f
                 ? 1f
                 : 2f), dt);
         float strafe = mAnimator.GetFloat(StrafeId);
@@ -698,7 +698,7 @@ public class StateMoveOnGround : StateMoveBase
             )
                 ? (1f)
                 : (weightStrafing);
-        SetAnimatorStrafe(targetWeight, 0.2f * (targetWeight < strafe ? 2f : 1f), dt);
+        SetAnimatorStrafe(targetWeight, StrafeDampTime * (targetWeight < strafe ? 2f : 1f), dt);
         if (targetWeight > 0f)
         {
             mIsStrafing = true;
@@ -714,7 +714,7 @@ public class StateMoveOnGround : StateMoveBase
         mAnimator.SetBool(InCloseUpId, Cameraman.Instance.IsInCloseUp);
 
         var gamepadAxisMoveX = InputControler.Instance.GetAxis(InputControler.AxisId.MoveX);
-        if (Mathf.Abs(gamepadAxisMoveX) < ObstacleDetectionHeight ||
+        if (Mathf.Abs(gamepadAxisMoveX) < 0.6f ||
             Mathf.Abs(mActor.AllignementXZToCamera) < 0.05f)
         {
             gamepadAxisMoveX = 0
@@ -784,7 +784,7 @@ public class StateMoveOnGround : StateMoveBase
         bool shouldEnterIntoStartOrStopTransition =
             (surroundings != null) &&
             (surroundings.Length == 0) && !mIsStrafing && !FrontCollisionFound &&
-            (weightMax > ObstacleDetectionHeight) &&
+            (weightMax > 0.6f) &&
             ((baseGroundAttributes & OutcastBridge.GroundAtributes.Slope) == 0) &&
             ((frontGroundAttributes & OutcastBridge.GroundAtributes.Slope) == 0) &&
             ((baseGroundAttributes & OutcastBridge.GroundAtributes.NotSuitable) == 0) &&
