@@ -162,7 +162,7 @@ public class CollidingBullets : Bullet
 
             var             hit = new RaycastHit();
             var             direction = transform.position - mPreviousPosition;
-            var             direction2 = direction.normalized;
+            var             normalizedDirection = direction.normalized;
             var             actor = default(Actor);
             var             prop = default(Prop);
             var             animal = default(Animal);
@@ -177,7 +177,7 @@ public class CollidingBullets : Bullet
 
             if (Radius > 0.0f)    // collide only against Actors (humans, cutter, marck, big vincents, ...)
             {
-                collided = Physics.SphereCast(mPreviousPosition, Radius, direction2, out hit, direction.magnitude + 1, WeaponManager.Instance.BulletOnlyActorsCollisionsLayerMask);
+                collided = Physics.SphereCast(mPreviousPosition, Radius, normalizedDirection, out hit, direction.magnitude + 1, WeaponManager.Instance.BulletOnlyActorsCollisionsLayerMask);
                 if (collided)
                     actor = hit.transform.GetComponent<Actor>();
                 if (hit.rigidbody != null)
@@ -188,7 +188,7 @@ public class CollidingBullets : Bullet
             var             layerMask = Actor.Cutter.IsGrabbed ? WeaponManager.Instance.BulletCollisionsWhenGrabbedLayerMask : WeaponManager.Instance.BulletCollisionsLayerMask;
 
             RaycastHit      rayHit;
-            if (Physics.Raycast(mPreviousPosition - direction2 * offset, direction2, out rayHit, direction.magnitude + offset, layerMask))
+            if (Physics.Raycast(mPreviousPosition - normalizedDirection * offset, normalizedDirection, out rayHit, direction.magnitude + offset, layerMask))
 	        {
                 hit = rayHit;
                 collided = true;
