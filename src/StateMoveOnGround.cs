@@ -487,9 +487,9 @@ public class StateMoveOnGround : StateMoveBase
                         ((!mMoveInputIsNeutral) &&
                          (Vector3.Dot(eventualSlope, WorldSpaceMoveDirection.normalized) <
                           0)) ||
-                        (((int)baseGroundAttributes &
-                          ((int)OutcastBridge.GroundAtributes.NotSuitable |
-                           (int)OutcastBridge.GroundAtributes.Slope)) !=
+                        ((baseGroundAttributes &
+                          (OutcastBridge.GroundAtributes.NotSuitable |
+                           OutcastBridge.GroundAtributes.Slope)) !=
                          0))
                     {
                         float averageProfundityAlignment = Mathf.Pow(
