@@ -127,7 +127,7 @@ public class StateTwonHaControledMove : StateMoveBase {
             || (forwardAttr2 & OutcastBridge.GroundAtributes.Indoor) != 0
             || (int)forwardAttr2 >> 4 == 11
             || (int)forwardAttr3 >> 4 == 11
-            || !IsWater(position) && (IsWater(position + moveNormalizedDirection * ObstacleDetectionDistance) || IsWater(position + moveNormalizedDirection * 1.8f) || IsWater(position + moveNormalizedDirection * 2.8f) || (IsOnStairs && OutcastBridge.GetWaterAltitude(position + moveNormalizedDirection * 3.5f) != 0))) {
+            || !IsWater(position) && (IsWater(position + moveNormalizedDirection * 0.8f) || IsWater(position + moveNormalizedDirection * 1.8f) || IsWater(position + moveNormalizedDirection * 2.8f) || (IsOnStairs && OutcastBridge.GetWaterAltitude(position + moveNormalizedDirection * 3.5f) != 0))) {
             CancelMoveInput();
         }
 
@@ -139,7 +139,7 @@ public class StateTwonHaControledMove : StateMoveBase {
 
             if (mActor.CurrentStateGroundChecker.IsGrounded && (!mMoveInputIsNeutral && Vector3.Dot(groundNormal, WorldSpaceMoveDirection.normalized) < 0f || (mGroundAtributes & (OutcastBridge.GroundAtributes.Water | OutcastBridge.GroundAtributes.NotSuitable)) != 0)) {
 
-                var slopeCoef = Mathf.Pow(Mathf.Clamp(1f - Vector3.Dot(Vector3.up, mActor.CurrentStateGroundChecker.GroundNormal), 0f, 1f), ProbingDistance);
+                var slopeCoef = Mathf.Pow(Mathf.Clamp(1f - Vector3.Dot(Vector3.up, mActor.CurrentStateGroundChecker.GroundNormal), 0f, 1f), 1.5f);
                 float waterReductionBySpeed = waterCoef;
                 if (waterReductionBySpeed > 0.5f) {
                     waterReductionBySpeed = 1f;
@@ -179,7 +179,7 @@ public class StateTwonHaControledMove : StateMoveBase {
         mAnimator.SetBool(IsAimingId, Actor.Cutter.IsEffectivelyAiming);
 
         RaycastHit hit;
-        if (Physics.Raycast(mActor.transform.position + Vector3.up * 1f, Vector3.down, out hit, float.MaxValue, (int)Actor.GroundLayerMask) && hit.transform.tag == "Portal") {
+        if (Physics.Raycast(mActor.transform.position + Vector3.up * 1f, Vector3.down, out hit, float.MaxValue, Actor.GroundLayerMask) && hit.transform.tag == "Portal") {
             mActor.FootCollider.transform.localScale = new Vector3(1f,0.5f,1f);
         } else {
             mActor.FootCollider.transform.localScale = Vector3.one;
@@ -203,7 +203,7 @@ public class StateTwonHaControledMove : StateMoveBase {
         if (waterLevel > position.y) {
             return true;
         }
-        return !Physics.Raycast(position + Vector3.up * 2f, Vector3.down, position.y - waterLevel + ProbingDistance, (int)Actor.StaticNavMeshLayerMask);
+        return !Physics.Raycast(position + Vector3.up * 2f, Vector3.down, position.y - waterLevel + ProbingDistance, Actor.StaticNavMeshLayerMask);
     }
 
     public override void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
