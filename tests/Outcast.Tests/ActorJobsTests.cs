@@ -7,7 +7,7 @@ using static OutcastBridge;
 
 namespace Outcast.Tests
 {
-    // Issue 10: actors, their states, NPCs, riding and animals (J30-J37), through a new game's world.
+    // Actors, their states, NPCs, riding and animals, through a new game's world.
     public class ActorJobsTests : EngineTest
     {
         static readonly IntPtr Hero = (IntPtr)WorldScene.HeroId;
@@ -58,7 +58,7 @@ namespace Outcast.Tests
             return actor.LinkedAnimator.GetFloat(Animator.StringToHash(name));
         }
 
-        // ==== J30 Actor core ===============================================================
+        // ==== Actor core ===============================================================
 
         [Fact]
         public void APluginCreatedTalanFollowsTheBridgePlaysAnimsAndTheActorsReportBack()
@@ -132,7 +132,7 @@ namespace Outcast.Tests
             Assert.True(talan.gameObject.activeSelf);
         }
 
-        // ==== J31 Movement states ==========================================================
+        // ==== Movement states ==========================================================
 
         [Fact]
         public void MoveInputRelativeToTheCameraDrivesTheHero()
@@ -208,7 +208,7 @@ namespace Outcast.Tests
             Assert.True(hero.CurrentStateRoll.RollingRight);
         }
 
-        // ==== J32 Traversal ================================================================
+        // ==== Traversal ================================================================
 
         [Fact]
         public void JumpLedgeClimbSwimAndDiveRunTheirStates()
@@ -295,7 +295,7 @@ namespace Outcast.Tests
             Assert.Equal(CameraVector3.CameraType_MarioBase, (int)OutcastPlugin.Calls.Last(c => c.Name == "SetCameraConfig").Args[0]);
         }
 
-        // ==== J33 Combat states ============================================================
+        // ==== Combat states ============================================================
 
         [Fact]
         public void AimingLocksItsTargetAPunchHitsAnEnemyAndAGorgorGrabsTheHero()
@@ -384,7 +384,7 @@ namespace Outcast.Tests
             Assert.True(hero.LinkedAnimator.GetBool(Actor.HitLeftId));
         }
 
-        // ==== J34 Interaction states =======================================================
+        // ==== Interaction states =======================================================
 
         [Fact]
         public void GivingDroppingAndTheBackpackRunThroughTheInteractionSystemToThePlugin()
@@ -467,7 +467,7 @@ namespace Outcast.Tests
             Assert.True(Called("EndCurrentAction", Hero));
         }
 
-        // ==== J35 NPC movement =============================================================
+        // ==== NPC movement =============================================================
 
         [Fact]
         public void AGotoMovesATalansNavigatorAndReportsProgressThenArrival()
@@ -499,7 +499,7 @@ namespace Outcast.Tests
             Assert.Equal(3, OutcastPlugin.Calls.Last(c => c.Name == "UpdateGoto").Args[5]);
         }
 
-        // ==== J36 Riding and carts =========================================================
+        // ==== Riding and carts =========================================================
 
         [Fact]
         public void TheHeroRidesATwonHaAndGetsOffAndACartReportsItsPhysics()
@@ -523,7 +523,7 @@ namespace Outcast.Tests
             Input.SetKey(KeyCode.W, false);
             Assert.True(Param(twonHa, "Forward") > 0.5f && Param(hero, "Forward") > 0.5f);
 
-            // While riding, a backpack item is not handed out and the computer stays open (J16; the board drops the warning
+            // While riding, a backpack item is not handed out and the computer stays open (the board drops the warning
             // while the backpack is visible).
             OutcastPlugin.Push(new cmdBackpackScreenAddEntry { objectType = ObjectTypes.Medecine, count = 1, selectable = true, representationName = "0O2", helpText = "Medecine" });
             OutcastPlugin.Push(new cmdOnboardComputerShow());
@@ -569,7 +569,7 @@ namespace Outcast.Tests
             Assert.DoesNotContain(Debug.Logged, line => line.StartsWith("Exception"));
         }
 
-        // ==== J37 Animals ==================================================================
+        // ==== Animals ==================================================================
 
         static void UpdateAnimals(int frames, int state = 0, int trigger = 0)
         {

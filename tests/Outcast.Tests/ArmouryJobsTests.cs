@@ -7,7 +7,7 @@ using static OutcastBridge;
 
 namespace Outcast.Tests
 {
-    // Issue 11: bullets, weapons, props, gadgets, effects and the vegetation helpers, driven by the plugin's commands.
+    // Bullets, weapons, props, gadgets, effects and the vegetation helpers, driven by the plugin's commands.
     public class ArmouryJobsTests : EngineTest
     {
         const int Hero = WorldScene.HeroId;
@@ -59,7 +59,7 @@ namespace Outcast.Tests
             Game.Frames(1);
         }
 
-        // ---- J38 bullets
+        // ---- bullets
 
         [Fact]
         public void ABulletFliesWithItsMuzzleFlashReportsItsHitAndIsDestroyed()
@@ -143,7 +143,7 @@ namespace Outcast.Tests
             Assert.Equal(shield.Radius, (bullet.transform.position - shield.transform.position).magnitude, 3);
         }
 
-        // ---- J40 props
+        // ---- props
 
         [Fact]
         public void APropGetsItsCollidersFollowsThePluginShowsItsHudAndFallsAfterADrop()
@@ -186,7 +186,7 @@ namespace Outcast.Tests
             NewGame();
             Gun crossbow = TakeGun(41, "CrossbowGun", ObjectTypes.CrossbowGun);
             Assert.Equal(ObjectTypes.CrossbowGun, crossbow.ObjectType);
-            Actor.Cutter.OnStartCinematic();  // what the cut-scene's start (J27) does to the hero
+            Actor.Cutter.OnStartCinematic();  // what the cut-scene's start does to the hero
             Push(Hero, new cmdHumanGetOrRemoveObjectInOrFromHand { propId = 41, remove = true });
             Game.Frames(1);
             OutcastPlugin.Call placed = Assert.Single(Calls("SetObjectPosition", 41));
@@ -225,7 +225,7 @@ namespace Outcast.Tests
             Assert.NotNull(GameObject.Find("PropDesintegrationEffectPrefab(Clone)"));
         }
 
-        // ---- J41 gadgets
+        // ---- gadgets
 
         [Fact]
         public void TheGadgetsAnswerThePlugin()
@@ -369,7 +369,7 @@ namespace Outcast.Tests
             Assert.True(saver.LightEffect.enabled);
         }
 
-        // ---- J42 effects
+        // ---- effects
 
         // EffectManager's prefab each EffectTypes value spawns at its place, in the enum's order; null: placed otherwise (own tests).
         static readonly string[] EffectPrefabs = { "SimpleImpactPrefab", "TracerGunImpactPrefab", null, "ExplosionPrefab",
@@ -543,7 +543,7 @@ namespace Outcast.Tests
             Assert.True(Game.RunUntil(() => !Actor.Cutter.RepresentationGameObject.activeSelf, 60));
         }
 
-        // ---- J44 vegetation and eyes
+        // ---- vegetation and eyes
 
         static object ShaderGlobal(string name)
         {
@@ -569,7 +569,7 @@ namespace Outcast.Tests
             Assert.Equal(collider.radius, data[0].radius);
         }
 
-        // ---- J39 weapons
+        // ---- weapons
 
         [Fact]
         public void EachOfTheSixWeaponsIsPutInHand()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Outcast.Tests
 {
-    // Step 12: the environment viewer (J3), input (J5), the console (J45), the debug settings (J46), profiling (J47).
+    // The environment viewer, input, the console, the debug settings, profiling.
     public class DebugJobsTests : EngineTest
     {
         static int Sent(string command)
@@ -303,7 +303,7 @@ namespace Outcast.Tests
             }
             Assert.True(Quaternion.Angle(Quaternion.Euler(-160f, 0f, 0f), shield.localRotation) < 1f);
 
-            // Without CinematicRecording, a cutscene's camera leaves the hero visible (with it: the J29 test).
+            // Without CinematicRecording, a cutscene's camera leaves the hero visible (with it: the cinematic-recording camera's test).
             OutcastPlugin.Push(new OutcastBridge.cmdCutScene { name = "cutter_wake", evt = OutcastBridge.cmdCutScene.Events.Started });
             Game.Frames(2);
             Assert.True(Slate.DirectorCamera.current.isActiveAndEnabled);

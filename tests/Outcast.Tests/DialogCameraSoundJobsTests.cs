@@ -10,7 +10,7 @@ using static OutcastBridge;
 
 namespace Outcast.Tests
 {
-    // Issue 12: dialogs (J26), cinematics (J27), the Cameraman (J28), the fly and cinematic-recording cameras (J29), the sound manager (J43).
+    // Dialogs, cinematics, the Cameraman, the fly and cinematic-recording cameras, the sound manager.
     public class DialogCameraSoundJobsTests : EngineTest
     {
         const int NpcId = 2;

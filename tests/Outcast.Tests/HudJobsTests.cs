@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Outcast.Tests
 {
-    // Issue 9: pie menus, onboard computer, HUD, map and board, each from a new game with the HUD shown.
+    // Pie menus, onboard computer, HUD, map and board, each from a new game with the HUD shown.
     public class HudJobsTests : EngineTest
     {
         static readonly IntPtr Hero = (IntPtr)WorldScene.HeroId;
@@ -30,7 +30,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J9WeaponMenuShowsTheSixWeaponsAndAnswersTheChoice()
+        public void WeaponMenuShowsTheSixWeaponsAndAnswersTheChoice()
         {
             NewGame();
             var states = new OutcastBridge.WeaponStateForMenu[6];
@@ -92,7 +92,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J10GeneralMenuBuildsItsButtonsAndTitleAndAnswersTheChoice()
+        public void GeneralMenuBuildsItsButtonsAndTitleAndAnswersTheChoice()
         {
             NewGame();
             var types = new[] { OutcastBridge.cmdPieMenuInitialize.BoxTypes.Normal, OutcastBridge.cmdPieMenuInitialize.BoxTypes.Dimmed,
@@ -134,7 +134,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J10MessageBoxFromTheConsolePausesAndResumesOnTheAnswer()
+        public void MessageBoxFromTheConsolePausesAndResumesOnTheAnswer()
         {
             NewGame();
             OutcastBridge.Instance.cheatMode = true;
@@ -167,7 +167,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J15ComputerShowsLifeO2CreditsAndHandsSwitchesTabsAndCancels()
+        public void ComputerShowsLifeO2CreditsAndHandsSwitchesTabsAndCancels()
         {
             NewGame();
             Status(new OutcastBridge.cmdHUDStatusUpdate { life = 80f, airLevel = 50f });
@@ -209,7 +209,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J16BackpackListsTheItemsAndAnswersTheSelection()
+        public void BackpackListsTheItemsAndAnswersTheSelection()
         {
             NewGame();
             AddItem(OutcastBridge.ObjectTypes.Medecine, 3, "Medecine");
@@ -235,7 +235,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J17NotepadAndLexiconFillTheirColumns()
+        public void NotepadAndLexiconFillTheirColumns()
         {
             NewGame();
             OutcastPlugin.Push(new OutcastBridge.cmdNotepadEntry { topic = OutcastBridge.NotepadTopics.Snow, dimmed = true, text = "Find the gamor" });
@@ -255,7 +255,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J18AnalyticsInRanzaarShowsTheAnalysisFailedText()
+        public void AnalyticsInRanzaarShowsTheAnalysisFailedText()
         {
             NewGame();
             Status(new OutcastBridge.cmdHUDStatusUpdate { life = 100f, armyMoney = 0.3f, armyFlags = OutcastBridge.cmdHUDStatusUpdate.ArmyFlags.LowMoney });
@@ -306,7 +306,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J19MapShowsTheWorldMapScanningAndTheMarkers()
+        public void MapShowsTheWorldMapScanningAndTheMarkers()
         {
             NewGame();
             CreateHuman(2, OutcastBridge.ActorTypes.Farmer, OutcastBridge.ActorDramaFlags.Important | OutcastBridge.ActorDramaFlags.FireEssence, new Vector3(10f, 0f, 20f));
@@ -346,7 +346,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J20HudStatusShowsBarsWeaponAndContextualAction()
+        public void HudStatusShowsBarsWeaponAndContextualAction()
         {
             NewGame();
             HUD hud = HUD.Instance;
@@ -380,7 +380,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J23WorldSpaceHudsShowNpcCardSoldierBarPropLabelAndPickups()
+        public void WorldSpaceHudsShowNpcCardSoldierBarPropLabelAndPickups()
         {
             NewGame();
             CameraBehindHero(2);
@@ -418,7 +418,7 @@ namespace Outcast.Tests
             Game.Frames(30);
             PropHUD label = Assert.Single(GUIManager.Instance.ActorHUDRoot.GetComponentsInChildren<PropHUD>());
             Assert.Equal("Crate", label.TitleText.text);
-            // DebugSettings.RemoveGUI (J46) takes the labels away.
+            // DebugSettings.RemoveGUI takes the labels away.
             DebugSettings.Instance.RemoveGUI = true;
             Game.Frames(1);
             Assert.False(label.gameObject.activeSelf);
@@ -434,7 +434,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J24BoardGlossesLexiconWordsAndClearsAfterItsDuration()
+        public void BoardGlossesLexiconWordsAndClearsAfterItsDuration()
         {
             NewGame();
             OutcastPlugin.Push(new OutcastBridge.cmdBoardMessage { message = "Ask Zokrym about the zorkin.  ", duration = 4f });
@@ -461,7 +461,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J25ImageViewerLoadsTheImageWithTheWaitIconAndCancelCloses()
+        public void ImageViewerLoadsTheImageWithTheWaitIconAndCancelCloses()
         {
             NewGame();
             ImageViewer viewer = ImageViewer.Instance;
@@ -502,7 +502,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J21BinocularsWithXRayAndTheDartGunScope()
+        public void BinocularsWithXRayAndTheDartGunScope()
         {
             NewGame();
             HUD hud = HUD.Instance;
@@ -554,7 +554,7 @@ namespace Outcast.Tests
         }
 
         [Fact]
-        public void J22ReticleFollowsTheAimStateTheFrameTheLockedTargetAndTheCompassTheYaw()
+        public void ReticleFollowsTheAimStateTheFrameTheLockedTargetAndTheCompassTheYaw()
         {
             NewGame();
             CameraBehindHero();
