@@ -93,8 +93,8 @@ public struct InputsForPlugin
 		}
 		aimAxis = InputControler.Instance.GetAxis(InputControler.AxisId.Aim);
 		shootAxis = InputControler.Instance.GetAxis(InputControler.AxisId.Shoot);
-		float axis = InputControler.Instance.GetAxis(InputControler.AxisId.WeaponShortCutsX);
-		float axis2 = InputControler.Instance.GetAxis(InputControler.AxisId.WeaponShortCutsY);
+		float weaponShortCutsX = InputControler.Instance.GetAxis(InputControler.AxisId.WeaponShortCutsX);
+		float weaponShortCutsY = InputControler.Instance.GetAxis(InputControler.AxisId.WeaponShortCutsY);
 		if (OutcastBridge.paused)
 		{
 			mouseX = 0f;
@@ -127,10 +127,10 @@ public struct InputsForPlugin
 			mouseSensitivity = 2f;
 			break;
 		}
-		cookerGunShortcut = axis2 < -0.5f;
-		tracerGunShortcut = axis2 > 0.5f;
-		boomerGunShortcut = axis < -0.5f;
-		perforatorGunShortcut = axis > 0.5f;
+		cookerGunShortcut = weaponShortCutsY < -0.5f;
+		tracerGunShortcut = weaponShortCutsY > 0.5f;
+		boomerGunShortcut = weaponShortCutsX < -0.5f;
+		perforatorGunShortcut = weaponShortCutsX > 0.5f;
 		leftThumb = InputControler.Instance.GetButton(InputControler.ButtonId.Benny);
 		rightThumb = InputControler.Instance.GetButton(InputControler.ButtonId.Map);
 		jump = InputControler.Instance.GetButton(InputControler.ButtonId.Jump) || (Input.GetKey(KeyCode.Mouse0) && (bool)Cameraman.Instance && Cameraman.Instance.IsInScopeMode);
@@ -709,25 +709,24 @@ public class InputControler : MonoBehaviour
 				break;
 			}
 		}
-		bool flag = Cameraman.Instance == null || !Cameraman.Instance.IsInFlyMode;
-		Button[] array = mButtons;
-		foreach (Button button in array)
+		bool anyJoystick = Cameraman.Instance == null || !Cameraman.Instance.IsInFlyMode;
+		foreach (Button button in mButtons)
 		{
 			if (button.DisableInPause && OutcastBridge.paused)
 			{
 				continue;
 			}
-			KeyCode keyCode = (flag ? KeyCode.JoystickButton0 : ((button.PreferControler2IfPluged && MultipleControlers) ? KeyCode.Joystick2Button0 : KeyCode.Joystick1Button0));
-			int num = button.PcXboxButtonNumber;
-			if (num != -1)
+			KeyCode joystickButton0 = (anyJoystick ? KeyCode.JoystickButton0 : ((button.PreferControler2IfPluged && MultipleControlers) ? KeyCode.Joystick2Button0 : KeyCode.Joystick1Button0));
+			int buttonNumber = button.PcXboxButtonNumber;
+			if (buttonNumber != -1)
 			{
 				if (IsUsingPs4Joypad)
 				{
-					num = ps4ButtonMapping[num];
+					buttonNumber = ps4ButtonMapping[buttonNumber];
 				}
-				button.BufferedValueDown = Input.GetKeyDown(keyCode + num) || Input.GetKeyDown(button.Key);
-				button.BufferedValueUp = Input.GetKeyUp(keyCode + num) || Input.GetKeyUp(button.Key);
-				button.BufferedValueHold = Input.GetKey(keyCode + num) || Input.GetKey(button.Key);
+				button.BufferedValueDown = Input.GetKeyDown(joystickButton0 + buttonNumber) || Input.GetKeyDown(button.Key);
+				button.BufferedValueUp = Input.GetKeyUp(joystickButton0 + buttonNumber) || Input.GetKeyUp(button.Key);
+				button.BufferedValueHold = Input.GetKey(joystickButton0 + buttonNumber) || Input.GetKey(button.Key);
 			}
 			else
 			{
@@ -736,36 +735,35 @@ public class InputControler : MonoBehaviour
 				button.BufferedValueHold = Input.GetKey(button.Key);
 			}
 		}
-		Axis[] array2 = mAxis;
-		foreach (Axis axis in array2)
+		foreach (Axis axis in mAxis)
 		{
 			if (axis.DisableInPause && OutcastBridge.paused)
 			{
 				continue;
 			}
-			int num2 = ((!flag) ? ((axis.PreferControler2IfPluged && MultipleControlers) ? 2 : 1) : 0);
-			int num3 = axis.PcXboxAxisNumber;
-			int num4 = -1;
-			if (num3 != -1 && IsUsingPs4Joypad)
+			int joystickNumber = ((!anyJoystick) ? ((axis.PreferControler2IfPluged && MultipleControlers) ? 2 : 1) : 0);
+			int axisNumber = axis.PcXboxAxisNumber;
+			int alternativeAxisNumber = -1;
+			if (axisNumber != -1 && IsUsingPs4Joypad)
 			{
-				num3 = ps4AxisMapping[num3];
+				axisNumber = ps4AxisMapping[axisNumber];
 			}
 			if (axis.PcXboxAlternatibeAxisNumber > -1)
 			{
-				num4 = axis.PcXboxAlternatibeAxisNumber;
-				if (num4 != -1 && IsUsingPs4Joypad)
+				alternativeAxisNumber = axis.PcXboxAlternatibeAxisNumber;
+				if (alternativeAxisNumber != -1 && IsUsingPs4Joypad)
 				{
-					num4 = ps4AxisMapping[num4];
+					alternativeAxisNumber = ps4AxisMapping[alternativeAxisNumber];
 				}
 			}
-			axis.BufferedValue = Input.GetAxis(num2 + "." + num3) * axis.AxisMultiplicator;
-			if (IsUsingPs4Joypad && (num3 == 4 || num3 == 5))
+			axis.BufferedValue = Input.GetAxis(joystickNumber + "." + axisNumber) * axis.AxisMultiplicator;
+			if (IsUsingPs4Joypad && (axisNumber == 4 || axisNumber == 5))
 			{
 				axis.BufferedValue = axis.BufferedValue * 0.5f + 0.5f;
 			}
-			if (num4 > -1)
+			if (alternativeAxisNumber > -1)
 			{
-				axis.BufferedValue = Mathf.Clamp(axis.BufferedValue + Input.GetAxis(num2 + "." + num4) * axis.AlternativeAxisMultiplicator, -1f, 1f);
+				axis.BufferedValue = Mathf.Clamp(axis.BufferedValue + Input.GetAxis(joystickNumber + "." + alternativeAxisNumber) * axis.AlternativeAxisMultiplicator, -1f, 1f);
 			}
 			if (axis.NegativeButton != ButtonId.None && GetButton(axis.NegativeButton))
 			{
@@ -776,9 +774,9 @@ public class InputControler : MonoBehaviour
 				axis.BufferedValue = 1f;
 			}
 		}
-		bool flag2 = OutcastBridge.Instance == null || OutcastBridge.paused || (OutcastBridge.Instance.WorldFileOperationInProgress && !Screen.fullScreen) || ((MainMenu.Instance == null || MainMenu.Instance.State != MainMenu.States.Game) && !Loader.Instance.SkipMainMenu);
-		Cursor.lockState = (flag2 ? CursorLockMode.None : CursorLockMode.Locked);
-		Cursor.visible = flag2;
+		bool showCursor = OutcastBridge.Instance == null || OutcastBridge.paused || (OutcastBridge.Instance.WorldFileOperationInProgress && !Screen.fullScreen) || ((MainMenu.Instance == null || MainMenu.Instance.State != MainMenu.States.Game) && !Loader.Instance.SkipMainMenu);
+		Cursor.lockState = (showCursor ? CursorLockMode.None : CursorLockMode.Locked);
+		Cursor.visible = showCursor;
 		if (Mathf.Abs(Input.GetAxis("0.1")) > 0.5f || Mathf.Abs(Input.GetAxis("0.2")) > 0.5f)
 		{
 			IsUsingJoypad = true;
@@ -844,13 +842,11 @@ public class InputControler : MonoBehaviour
 
 	private void ClearBuffer()
 	{
-		Axis[] array = mAxis;
-		foreach (Axis axis in array)
+		foreach (Axis axis in mAxis)
 		{
 			axis.BufferedValue = 0f;
 		}
-		Button[] array2 = mButtons;
-		foreach (Button button in array2)
+		foreach (Button button in mButtons)
 		{
 			button.BufferedValueDown = false;
 			button.BufferedValueUp = false;
@@ -899,7 +895,7 @@ public class InputControler : MonoBehaviour
 		GameObject systemText = GUIManager.Instance.SystemText;
 		if (isDisconnected && !MainMenu.Instance.isActiveAndEnabled && !OutcastBridge.Instance.IsChangingWorld && !Loader.Instance.LoadingEffectRoot.activeSelf && !OutcastBridge.Instance.GoingToMainMenu)
 		{
-			Text componentInChildren = systemText.GetComponentInChildren<Text>(true);
+			Text label = systemText.GetComponentInChildren<Text>(true);
 			if (!systemText.activeSelf)
 			{
 				if (OnPadDisconnected != null)
@@ -910,23 +906,23 @@ public class InputControler : MonoBehaviour
 				GUIManager.Instance.ShowOverlay(true);
 				OutcastBridge.Instance.SystemPause(true);
 				GUIManager.Instance.SystemText.SetActive(true);
-				componentInChildren.text = LocalizationManager.GetTermTranslation("MenuContinue");
+				label.text = LocalizationManager.GetTermTranslation("MenuContinue");
 				lastTime = Time.realtimeSinceStartup;
 			}
-			float num = Time.realtimeSinceStartup - lastTime;
+			float elapsed = Time.realtimeSinceStartup - lastTime;
 			lastTime = Time.realtimeSinceStartup;
-			float num2 = componentInChildren.color.a;
-			num2 += num * blink;
-			if (num2 >= 1f)
+			float alpha = label.color.a;
+			alpha += elapsed * blink;
+			if (alpha >= 1f)
 			{
 				blink = -1f;
 			}
-			else if (num2 <= 0f)
+			else if (alpha <= 0f)
 			{
 				blink = 1f;
 			}
-			num2 = Mathf.Clamp(num2, 0f, 1f);
-			componentInChildren.color = new Color(1f, 1f, 1f, num2);
+			alpha = Mathf.Clamp(alpha, 0f, 1f);
+			label.color = new Color(1f, 1f, 1f, alpha);
 		}
 		else if (systemText.activeSelf)
 		{
@@ -945,16 +941,16 @@ public class InputControler : MonoBehaviour
 	{
 		if ((bool)OptionsManager.Instance && OptionsManager.Instance.Loaded)
 		{
-			mButtons[23].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveForward");
-			mButtons[24].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveBackward");
-			mButtons[21].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveLeft");
-			mButtons[22].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveRight");
-			mButtons[0].Key = (KeyCode)OptionsManager.Instance.GetInt("Jump");
-			mButtons[1].Key = (KeyCode)OptionsManager.Instance.GetInt("OnBoardComputer");
-			mButtons[4].Key = (KeyCode)OptionsManager.Instance.GetInt("Map");
-			mButtons[6].Key = (KeyCode)OptionsManager.Instance.GetInt("Crouch");
-			mButtons[3].Key = (KeyCode)OptionsManager.Instance.GetInt("ClearHand");
-			mButtons[7].Key = (KeyCode)OptionsManager.Instance.GetInt("Sprint");
+			mButtons[(int)ButtonId.MoveForward].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveForward");
+			mButtons[(int)ButtonId.MoveBackward].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveBackward");
+			mButtons[(int)ButtonId.MoveLeft].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveLeft");
+			mButtons[(int)ButtonId.MoveRight].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveRight");
+			mButtons[(int)ButtonId.Jump].Key = (KeyCode)OptionsManager.Instance.GetInt("Jump");
+			mButtons[(int)ButtonId.OnBoardComputer].Key = (KeyCode)OptionsManager.Instance.GetInt("OnBoardComputer");
+			mButtons[(int)ButtonId.Map].Key = (KeyCode)OptionsManager.Instance.GetInt("Map");
+			mButtons[(int)ButtonId.Crouch].Key = (KeyCode)OptionsManager.Instance.GetInt("Crouch");
+			mButtons[(int)ButtonId.ClearHand].Key = (KeyCode)OptionsManager.Instance.GetInt("ClearHand");
+			mButtons[(int)ButtonId.Sprint].Key = (KeyCode)OptionsManager.Instance.GetInt("Sprint");
 		}
 	}
 }
