@@ -33,8 +33,7 @@ public class OptionItem : MonoBehaviour
 			mInteractable = value;
 			Color color = mInteractable ? Color.white : new Color(0.4f, 1f, 1f, 0.5f);
 			NameText.color = color;
-			Text text = ValueText;
-			text.color = color;
+			ValueText.color = color;
 			LeftArrow.GetComponent<Button>().interactable = mInteractable;
 			RightArrow.GetComponent<Button>().interactable = mInteractable;
 
