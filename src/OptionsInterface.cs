@@ -92,66 +92,66 @@ public class OptionsInterface : MonoBehaviour
 	private void OnEnable()
 	{
 		Active = true;
-		foreach (RectTransform item in Content)
+		foreach (RectTransform child in Content)
 		{
-			Object.Destroy(item.gameObject);
+			Object.Destroy(child.gameObject);
 		}
 		mMainItems = new System.Collections.Generic.List<OptionItem>();
 		for (int i = 0; i < OptionsManager.Instance.Options.Length; i++)
 		{
 			if (OptionsManager.Instance.Options[i].Type == OptionsManager.Option.Types.Main && OptionsManager.Instance.Options[i].Changeable)
 			{
-				OptionItem component = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
-				component.transform.SetParent(Content, false);
-				component.Initialize(i, this);
-				mMainItems.Add(component);
+				OptionItem item = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
+				item.transform.SetParent(Content, false);
+				item.Initialize(i, this);
+				mMainItems.Add(item);
 			}
 		}
 		OnItemNewValue(OptionsManager.Instance.GetOption("AimAssist"));
-		foreach (RectTransform item2 in KeyboardContent)
+		foreach (RectTransform child in KeyboardContent)
 		{
-			Object.Destroy(item2.gameObject);
+			Object.Destroy(child.gameObject);
 		}
 		mKeyboardItems = new System.Collections.Generic.List<OptionItem>();
 		for (int j = 0; j < OptionsManager.Instance.Options.Length; j++)
 		{
 			if (OptionsManager.Instance.Options[j].Type == OptionsManager.Option.Types.Keyboard)
 			{
-				OptionItem component2 = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
-				component2.transform.SetParent(KeyboardContent, false);
-				component2.Initialize(j, this);
-				mKeyboardItems.Add(component2);
+				OptionItem item = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
+				item.transform.SetParent(KeyboardContent, false);
+				item.Initialize(j, this);
+				mKeyboardItems.Add(item);
 			}
 		}
-		foreach (RectTransform item3 in GraphicsContent)
+		foreach (RectTransform child in GraphicsContent)
 		{
-			Object.Destroy(item3.gameObject);
+			Object.Destroy(child.gameObject);
 		}
 		mGraphicsItems = new System.Collections.Generic.List<OptionItem>();
 		for (int k = 0; k < OptionsManager.Instance.Options.Length; k++)
 		{
 			if (OptionsManager.Instance.Options[k].Type == OptionsManager.Option.Types.Graphics)
 			{
-				OptionItem component3 = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
-				component3.transform.SetParent(GraphicsContent, false);
-				component3.Initialize(k, this);
-				mGraphicsItems.Add(component3);
+				OptionItem item = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
+				item.transform.SetParent(GraphicsContent, false);
+				item.Initialize(k, this);
+				mGraphicsItems.Add(item);
 			}
 		}
 		OnItemNewValue(OptionsManager.Instance.GetOption("Vsynch"));
-		foreach (RectTransform item4 in AudioContent)
+		foreach (RectTransform child in AudioContent)
 		{
-			Object.Destroy(item4.gameObject);
+			Object.Destroy(child.gameObject);
 		}
 		mAudioItems = new System.Collections.Generic.List<OptionItem>();
 		for (int l = 0; l < OptionsManager.Instance.Options.Length; l++)
 		{
 			if (OptionsManager.Instance.Options[l].Type == OptionsManager.Option.Types.Audio)
 			{
-				OptionItem component4 = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
-				component4.transform.SetParent(AudioContent, false);
-				component4.Initialize(l, this);
-				mAudioItems.Add(component4);
+				OptionItem item = Object.Instantiate(ItemPrefab).GetComponent<OptionItem>();
+				item.transform.SetParent(AudioContent, false);
+				item.Initialize(l, this);
+				mAudioItems.Add(item);
 			}
 		}
 		KeyboardTabButton.gameObject.SetActive(true);
@@ -210,22 +210,22 @@ public class OptionsInterface : MonoBehaviour
 			break;
 		case "Vsynch":
 		{
-			OptionItem item3 = GetItem("TargetFrameRate");
-			if ((bool)item3)
+			OptionItem item = GetItem("TargetFrameRate");
+			if ((bool)item)
 			{
-				item3.Interactable = option.Value != 0;
-				item3.UpdateValueText();
+				item.Interactable = option.Value != 0;
+				item.UpdateValueText();
 			}
 			ResolutionManager.Instance.VSyncOptionChanged = true;
 			break;
 		}
 		case "Fullscreen":
 		{
-			OptionItem item2 = GetItem("Resolution");
-			if ((bool)item2)
+			OptionItem item = GetItem("Resolution");
+			if ((bool)item)
 			{
 				ResolutionManager.Instance.SetFullscreen(option.Value != 0, false);
-				item2.UpdateValueText();
+				item.UpdateValueText();
 			}
 			break;
 		}
@@ -234,20 +234,20 @@ public class OptionsInterface : MonoBehaviour
 
 	private OptionItem GetItem(string optionName)
 	{
-		foreach (OptionItem mMainItem in mMainItems)
+		foreach (OptionItem item in mMainItems)
 		{
-			if (mMainItem.Option.Name == optionName)
+			if (item.Option.Name == optionName)
 			{
-				return mMainItem;
+				return item;
 			}
 		}
 		if (mGraphicsItems != null)
 		{
-			foreach (OptionItem mGraphicsItem in mGraphicsItems)
+			foreach (OptionItem item in mGraphicsItems)
 			{
-				if (mGraphicsItem.Option.Name == optionName)
+				if (item.Option.Name == optionName)
 				{
-					return mGraphicsItem;
+					return item;
 				}
 			}
 		}
@@ -260,13 +260,13 @@ public class OptionsInterface : MonoBehaviour
 		{
 			return;
 		}
-		int num = mInput;
-		float axis = InputControler.Instance.GetAxis(InputControler.AxisId.MenuY);
-		if (axis < -0.5)
+		int oldInput = mInput;
+		float input = InputControler.Instance.GetAxis(InputControler.AxisId.MenuY);
+		if (input < -0.5)
 		{
 			mInput = -1;
 		}
-		else if (axis < 0.5)
+		else if (input < 0.5)
 		{
 			mInput = 0;
 		}
@@ -277,7 +277,7 @@ public class OptionsInterface : MonoBehaviour
 		System.Collections.Generic.List<OptionItem> items = GetItems();
 		if (items != null)
 		{
-			if (num != -1 || Time.time - mLastSelectedOptionTime > 0.3f)
+			if (oldInput != -1 || Time.time - mLastSelectedOptionTime > ChangeCurrentOptionTimeInterval)
 			{
 				if (mInput == -1 && mSelectedOptionId > 0 && items[mSelectedOptionId - 1].Interactable)
 				{
@@ -286,7 +286,7 @@ public class OptionsInterface : MonoBehaviour
 					GUIManager.Instance.PlaySelectSound();
 				}
 			}
-			if (num != 1 || Time.time - mLastSelectedOptionTime > 0.3f)
+			if (oldInput != 1 || Time.time - mLastSelectedOptionTime > ChangeCurrentOptionTimeInterval)
 			{
 				if (mInput == 1 && mSelectedOptionId < items.Count - 1 && items[mSelectedOptionId + 1].Interactable)
 				{
@@ -304,9 +304,9 @@ public class OptionsInterface : MonoBehaviour
 		{
 			Reset();
 		}
-		bool flag = mInputTabLeft;
+		bool wasLeft = mInputTabLeft;
 		mInputTabLeft = (InputControler.Instance.GetButton(InputControler.ButtonId.MenuTabLeft) || InputControler.Instance.GetAxis(InputControler.AxisId.MenuTabLeft) > 0.5f);
-		if (!flag && mInputTabLeft)
+		if (!wasLeft && mInputTabLeft)
 		{
 			TabIds tab = (TabIds)(mCurrentTabId - 1);
 			if ((int)tab < 0)
@@ -315,16 +315,16 @@ public class OptionsInterface : MonoBehaviour
 			}
 			ChangeTab(tab);
 		}
-		bool flag2 = mInputTabRight;
+		bool wasRight = mInputTabRight;
 		mInputTabRight = (InputControler.Instance.GetButton(InputControler.ButtonId.MenuTabRight) || InputControler.Instance.GetAxis(InputControler.AxisId.MenuTabRight) > 0.5f);
-		if (!flag2 && mInputTabRight)
+		if (!wasRight && mInputTabRight)
 		{
-			TabIds tab2 = (TabIds)(mCurrentTabId + 1);
-			if ((int)tab2 > 3)
+			TabIds tab = (TabIds)(mCurrentTabId + 1);
+			if (tab > TabIds.LastOnPC)
 			{
-				tab2 = TabIds.Main;
+				tab = TabIds.Main;
 			}
-			ChangeTab(tab2);
+			ChangeTab(tab);
 		}
 	}
 
@@ -367,11 +367,10 @@ public class OptionsInterface : MonoBehaviour
 	public void Close()
 	{
 		GetComponent<InOutAnimation>().MustBeVisible = false;
-		System.IntPtr style = System.IntPtr.Zero;
 		Active = false;
 		if (MainMenu.Instance == null || MainMenu.Instance.State == MainMenu.States.Game)
 		{
-			OutcastBridge.SetPieMenuAnswer(3, style, 2);
+			OutcastBridge.SetPieMenuAnswer((int)PieMenu.Types.Pause, System.IntPtr.Zero, (int)PieMenu.PlayMenuBoxIndexes.Options);
 		}
 		else
 		{
@@ -384,22 +383,22 @@ public class OptionsInterface : MonoBehaviour
 	{
 		OptionsManager.Instance.Reset(false);
 		OptionsManager.Instance.Save();
-		foreach (OptionItem mMainItem in mMainItems)
+		foreach (OptionItem item in mMainItems)
 		{
-			mMainItem.Option = OptionsManager.Instance.Options[mMainItem.OptionId];
-			OnItemNewValue(mMainItem.Option);
+			item.Option = OptionsManager.Instance.Options[item.OptionId];
+			OnItemNewValue(item.Option);
 		}
-		foreach (OptionItem mKeyboardItem in mKeyboardItems)
+		foreach (OptionItem item in mKeyboardItems)
 		{
-			mKeyboardItem.Option = OptionsManager.Instance.Options[mKeyboardItem.OptionId];
+			item.Option = OptionsManager.Instance.Options[item.OptionId];
 		}
-		foreach (OptionItem mGraphicsItem in mGraphicsItems)
+		foreach (OptionItem item in mGraphicsItems)
 		{
-			mGraphicsItem.Option = OptionsManager.Instance.Options[mGraphicsItem.OptionId];
+			item.Option = OptionsManager.Instance.Options[item.OptionId];
 		}
-		foreach (OptionItem mAudioItem in mAudioItems)
+		foreach (OptionItem item in mAudioItems)
 		{
-			mAudioItem.Option = OptionsManager.Instance.Options[mAudioItem.OptionId];
+			item.Option = OptionsManager.Instance.Options[item.OptionId];
 		}
 		OptionsManager.Instance.ChangeTextLanguage();
 		GUIManager.Instance.PlayClickSound();
