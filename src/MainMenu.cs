@@ -105,33 +105,33 @@ public class MainMenu : MonoBehaviour
 		}
 		State = States.MainInterface;
 		CommandForGameManager = Command.None;
-		base.gameObject.SetActive(value: true);
+		base.gameObject.SetActive(true);
 		CutterImage.color = (LogoImage.color = new Color(1f, 1f, 1f, 0f));
 		mCutterAndLogoTargetAlpha = 0f;
-		ContinueButton.gameObject.SetActive(SaveGameManager.Instance.DirectoryEntries[7].Exist);
+		ContinueButton.gameObject.SetActive(SaveGameManager.Instance.DirectoryEntries[SaveGameManager.AutoSaveSlot].Exist);
 		LoadButton.interactable = SaveGameManager.Instance.SavedGameExists;
 		EventSystem.current.SetSelectedGameObject(null);
 		MenuInOutAnimation.MustBeVisible = true;
 		mCutterAndLogoTargetAlpha = 1f;
 		yield return ScreenFader.Instance.FadeIn(0.5f);
-		Loader.Instance.LoadingEffectRoot.SetActive(value: false);
-		EventSystem.current.SetSelectedGameObject((!SaveGameManager.Instance.DirectoryEntries[7].Exist) ? NewGameButton.gameObject : ContinueButton.gameObject);
+		Loader.Instance.LoadingEffectRoot.SetActive(false);
+		EventSystem.current.SetSelectedGameObject((!SaveGameManager.Instance.DirectoryEntries[SaveGameManager.AutoSaveSlot].Exist) ? NewGameButton.gameObject : ContinueButton.gameObject);
 		while (CommandForGameManager == Command.None)
 		{
 			yield return null;
 		}
 		mCutterAndLogoTargetAlpha = 0f;
 		MenuInOutAnimation.MustBeVisible = false;
-		Loader.Instance.LoadingEffectRoot.SetActive(value: true);
+		Loader.Instance.LoadingEffectRoot.SetActive(true);
 		yield return ScreenFader.Instance.FadeOut(0.5f);
 		GUIManager.Instance.Show(false);
 		yield return ScreenFader.Instance.FadeIn(0.5f);
-		base.gameObject.SetActive(value: false);
+		base.gameObject.SetActive(false);
 	}
 
 	private void OnUserChanged(int newUserId)
 	{
-		ContinueButton.gameObject.SetActive(SaveGameManager.Instance.DirectoryEntries[7].Exist);
+		ContinueButton.gameObject.SetActive(SaveGameManager.Instance.DirectoryEntries[SaveGameManager.AutoSaveSlot].Exist);
 		LoadButton.interactable = SaveGameManager.Instance.SavedGameExists;
 	}
 
@@ -142,28 +142,28 @@ public class MainMenu : MonoBehaviour
 		LogoImage.color = new Color(1f, 1f, 1f, a);
 		CutterImage.gameObject.SetActive(CutterImage.color.a > 0f);
 		LogoImage.gameObject.SetActive(LogoImage.color.a > 0f);
-		if (State != 0 || !InputControler.Instance.IsUsingJoypad)
+		if (State != States.MainInterface || !InputControler.Instance.IsUsingJoypad)
 		{
-			PadButtonTransform.gameObject.SetActive(value: false);
+			PadButtonTransform.gameObject.SetActive(false);
 			return;
 		}
-		if (EventSystem.current.currentSelectedGameObject == null || State != 0)
+		if (EventSystem.current.currentSelectedGameObject == null || State != States.MainInterface)
 		{
-			PadButtonTransform.gameObject.SetActive(value: false);
+			PadButtonTransform.gameObject.SetActive(false);
 		}
 		else if (MenuInOutAnimation.gameObject.activeInHierarchy && MenuInOutAnimation.transform.localScale.x >= 0.9f)
 		{
-			PadButtonTransform.gameObject.SetActive(value: true);
+			PadButtonTransform.gameObject.SetActive(true);
 			Vector3 position = PadButtonTransform.position;
 			position.y = Mathf.SmoothDamp(position.y, EventSystem.current.currentSelectedGameObject.transform.position.y, ref mPadButtonYFilteringSpeed, 0.05f);
 			PadButtonTransform.position = position;
 		}
 		if (EventSystem.current.currentSelectedGameObject != null && InputControler.Instance.GetButtonUp(InputControler.ButtonId.Validate))
 		{
-			Button component = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
-			if (component.IsInteractable())
+			Button selectedButton = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
+			if (selectedButton.IsInteractable())
 			{
-				component.onClick.Invoke();
+				selectedButton.onClick.Invoke();
 			}
 		}
 	}
@@ -182,7 +182,7 @@ public class MainMenu : MonoBehaviour
 		{
 			State = States.Game;
 			CommandForGameManager = Command.LoadGame;
-			GameSlotForGameManager = 7;
+			GameSlotForGameManager = SaveGameManager.AutoSaveSlot;
 		}
 	}
 
