@@ -94,9 +94,8 @@ public class Map : MonoBehaviour
 			if (mLoadMapRequest.isDone)
 			{
 				mCurrentWorldId = OutcastBridge.Instance.worldId;
-				MeshRenderer component = GetComponent<MeshRenderer>();
-				component.material = mLoadMapRequest.asset as Material;
-				base.transform.localScale = new Vector3(SizePerWorld[(int)mCurrentWorldId].x * 0.25f, (0f - SizePerWorld[(int)mCurrentWorldId].y) * 0.25f, 1f);
+				GetComponent<MeshRenderer>().material = mLoadMapRequest.asset as Material;
+				base.transform.localScale = new Vector3(SizePerWorld[(int)mCurrentWorldId].x * MetersPerPixels, (0f - SizePerWorld[(int)mCurrentWorldId].y) * MetersPerPixels, 1f);
 				base.transform.position = PositionPerWorld[(int)mCurrentWorldId];
 				mLoadMapRequest = null;
 			}
@@ -120,7 +119,7 @@ public class Map : MonoBehaviour
 				MiniMapRenderTexture.Release();
 			}
 			FullMapRenderTexture = new RenderTexture(Screen.width, Screen.height, 16);
-			MiniMapRenderTexture = new RenderTexture((int)((float)Screen.height * 0.4f), (int)((float)Screen.height * 0.4f), 16);
+			MiniMapRenderTexture = new RenderTexture((int)(Screen.height * NormalizedMiniMapHeight), (int)(Screen.height * NormalizedMiniMapHeight), 16);
 			MiniMapRawImage.texture = MiniMapRenderTexture;
 			FullScreenMapRawImage.texture = FullMapRenderTexture;
 		}
@@ -141,9 +140,9 @@ public class Map : MonoBehaviour
 			if (FullScreen)
 			{
 				Cameraman.Instance.MapCamera.transform.eulerAngles = new Vector3(FullScreenMapCameraXAngle, Cameraman.Instance.transform.eulerAngles.y, 0f);
-				Vector3 vector = Actor.Cutter.FilteredPhysicsPosition + (Cameraman.Instance.Camera.transform.position - Actor.Cutter.FilteredPhysicsPosition).normalized * FullScreenCameraDistanceFromTarget;
-				vector.y = Actor.Cutter.FilteredPhysicsPosition.y + FullScreenMapCameraYOffset;
-				Cameraman.Instance.MapCamera.transform.position = vector;
+				Vector3 mapCameraPosition = Actor.Cutter.FilteredPhysicsPosition + (Cameraman.Instance.Camera.transform.position - Actor.Cutter.FilteredPhysicsPosition).normalized * FullScreenCameraDistanceFromTarget;
+				mapCameraPosition.y = Actor.Cutter.FilteredPhysicsPosition.y + FullScreenMapCameraYOffset;
+				Cameraman.Instance.MapCamera.transform.position = mapCameraPosition;
 			}
 			else
 			{
@@ -167,11 +166,11 @@ public class Map : MonoBehaviour
 			mDifferedShowRequestTime = 0f;
 			Show(visible: true, scanning: false);
 		}
-		bool flag = Cameraman.Instance.MapScanLerperTarget == 1f && !FullScreen;
-		if (ScanningText.gameObject.activeSelf != flag)
+		bool scanning = Cameraman.Instance.MapScanLerperTarget == 1f && !FullScreen;
+		if (ScanningText.gameObject.activeSelf != scanning)
 		{
-			ScanningText.gameObject.SetActive(flag);
-			MiniMapRawImage.gameObject.SetActive(!flag);
+			ScanningText.gameObject.SetActive(scanning);
+			MiniMapRawImage.gameObject.SetActive(!scanning);
 		}
 	}
 
@@ -179,15 +178,15 @@ public class Map : MonoBehaviour
 	{
 		if (visible)
 		{
-			if (!force && (Time.time - Cameraman.Instance.LastStateChangeTime < 0.5f || Time.time - PieMenu.Instance.LastHideTime < 0.5f))
+			if (!force && (Time.time - Cameraman.Instance.LastStateChangeTime < MinimumTimeBetweenShowAndCameraStateChanges || Time.time - PieMenu.Instance.LastHideTime < 0.5f))
 			{
 				mDifferedShowRequestTime = Time.time;
 				return;
 			}
 			FullScreen = false;
 			TextureSetup();
-			MiniMapInOutAnimation.gameObject.SetActive(value: false);
-			FullScreenMapInOutAnimation.gameObject.SetActive(value: false);
+			MiniMapInOutAnimation.gameObject.SetActive(false);
+			FullScreenMapInOutAnimation.gameObject.SetActive(false);
 			if (scanning)
 			{
 				Cameraman.Instance.StartMapScanningEffect();
@@ -228,13 +227,13 @@ public class Map : MonoBehaviour
 	{
 		while (true)
 		{
-			foreach (ExtendedMapMarker item in ExtendedMapMarkersToAdd)
+			foreach (ExtendedMapMarker extendedMapMarker in ExtendedMapMarkersToAdd)
 			{
-				ExtendedMapMarkers.Add(item);
+				ExtendedMapMarkers.Add(extendedMapMarker);
 			}
-			foreach (ExtendedMapMarker item2 in ExtendedMapMarkersToRemove)
+			foreach (ExtendedMapMarker extendedMapMarker in ExtendedMapMarkersToRemove)
 			{
-				ExtendedMapMarkers.Remove(item2);
+				ExtendedMapMarkers.Remove(extendedMapMarker);
 			}
 			ExtendedMapMarkersToAdd.Clear();
 			ExtendedMapMarkersToRemove.Clear();
@@ -256,7 +255,7 @@ public class Map : MonoBehaviour
 		{
 			if (extendedMapMarker != null)
 			{
-				extendedMapMarker.gameObject.SetActive(value: false);
+				extendedMapMarker.gameObject.SetActive(false);
 			}
 		}
 	}
