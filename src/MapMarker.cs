@@ -79,7 +79,7 @@ public class MapMarker : MonoBehaviour
 			Root.parent = GUIManager.Instance.transform;
 		}
 		base.transform.SetParent(Root, worldPositionStays: false);
-		if (Type != 0)
+		if (Type != Types.Player)
 		{
 			base.transform.localScale = Vector3.zero;
 		}
@@ -94,39 +94,39 @@ public class MapMarker : MonoBehaviour
 			return;
 		}
 		base.transform.rotation = Cameraman.Instance.MapCamera.transform.rotation;
-		Vector3 position = ((Type != 0) ? TargetTransform.position : Actor.Cutter.transform.position);
+		Vector3 position = ((Type != Types.Player) ? TargetTransform.position : Actor.Cutter.transform.position);
 		position.y = base.transform.localScale.y * 0.5f;
 		base.transform.position = position;
 		if (Type == Types.Player && !(TargetTransform.position == Vector3.zero))
 		{
-			base.transform.localScale = new Vector3(Map.Instance.FullScreen ? 10f : 6f, Map.Instance.FullScreen ? 10f : 6f, 1f);
+			base.transform.localScale = new Vector3(Map.Instance.FullScreen ? FullScreenMapScale : MiniMapScale, Map.Instance.FullScreen ? FullScreenMapScale : MiniMapScale, 1f);
 			return;
 		}
-		bool flag = !TargetActor.IsDead && TargetActor.ObjectInstance != null && TargetActor.ObjectInstance.rootContainer != null && TargetActor.ObjectInstance.rootContainer.gameObject != null && TargetActor.ObjectInstance.rootContainer.gameObject.activeInHierarchy;
-		if (!mWasTargetActive && flag)
+		bool targetActive = !TargetActor.IsDead && TargetActor.ObjectInstance != null && TargetActor.ObjectInstance.rootContainer != null && TargetActor.ObjectInstance.rootContainer.gameObject != null && TargetActor.ObjectInstance.rootContainer.gameObject.activeInHierarchy;
+		if (!mWasTargetActive && targetActive)
 		{
 			mIsDisapearing = false;
 			mLastStateChangeTime = Time.time;
 		}
-		if (mWasTargetActive && !flag)
+		if (mWasTargetActive && !targetActive)
 		{
 			mIsDisapearing = true;
 			mLastStateChangeTime = Time.time;
 		}
-		mWasTargetActive = flag;
-		float num = (Time.time - mLastStateChangeTime) / 0.3f;
-		if (num < 0f)
+		mWasTargetActive = targetActive;
+		float progress = (Time.time - mLastStateChangeTime) / TransitionTime;
+		if (progress < 0f)
 		{
-			num = 0f;
+			progress = 0f;
 		}
-		if (num > 1f)
+		if (progress > 1f)
 		{
-			num = 1f;
+			progress = 1f;
 		}
 		if (mIsDisapearing)
 		{
-			num = 1f - num;
+			progress = 1f - progress;
 		}
-		base.transform.localScale = new Vector3(6f * num, 6f * num, 1f);
+		base.transform.localScale = new Vector3(MiniMapScale * progress, MiniMapScale * progress, 1f);
 	}
 }
