@@ -18,16 +18,15 @@ public class PickupHUD : MonoBehaviour
 
 	public void AddItem(string representationName)
 	{
-		GameObject gameObject = Object.Instantiate(ItemPrefab);
-		PickupHUDItem component = gameObject.GetComponent<PickupHUDItem>();
-		component.transform.SetParent(base.transform, false);
-		component.Initialize(representationName);
-		mItems.Add(component);
-		Vector3 vector = Vector3.zero;
-		foreach (PickupHUDItem mItem in mItems)
+		PickupHUDItem newItem = Object.Instantiate(ItemPrefab).GetComponent<PickupHUDItem>();
+		newItem.transform.SetParent(base.transform, false);
+		newItem.Initialize(representationName);
+		mItems.Add(newItem);
+		Vector3 position = Vector3.zero;
+		foreach (PickupHUDItem item in mItems)
 		{
-			mItem.transform.localPosition = vector;
-			vector.x += 130f;
+			item.transform.localPosition = position;
+			position.x += ItemSpacing;
 		}
 	}
 
@@ -38,8 +37,7 @@ public class PickupHUD : MonoBehaviour
 
 	public void RemoveAllItems()
 	{
-		System.Collections.Generic.List<PickupHUDItem> list = new System.Collections.Generic.List<PickupHUDItem>(mItems);
-		foreach (PickupHUDItem item in list)
+		foreach (PickupHUDItem item in new System.Collections.Generic.List<PickupHUDItem>(mItems))
 		{
 			Object.Destroy(item.gameObject);
 		}
