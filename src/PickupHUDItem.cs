@@ -21,7 +21,7 @@ public class PickupHUDItem : MonoBehaviour
 
 	private void Update()
 	{
-		if (Time.time - mDisplayTime > 3f)
+		if (Time.time - mDisplayTime > DisplayDuration)
 		{
 			mInOutAnimation.MustBeVisible = false;
 		}
