@@ -55,13 +55,13 @@ public class ActorHUD : MonoBehaviour
 			return;
 		}
 		mRectTransform.anchoredPosition = Vector2.Scale(Cameraman.Instance.Camera.WorldToViewportPoint(LinkedActor.transform.position + Vector3.up * 2f), GUIManager.Instance.ReferenceResolution);
-		float num = (LinkedActor.PluginState.relationship + 1f) * 0.5f;
-		RelationShipBar.fillAmount = num;
-		if (num < 0.33f)
+		float relationship = (LinkedActor.PluginState.relationship + 1f) * 0.5f;
+		RelationShipBar.fillAmount = relationship;
+		if (relationship < 0.33f)
 		{
 			SmileyImage.sprite = GUIManager.Instance.SmileyAngry;
 		}
-		else if (num < 0.66f)
+		else if (relationship < 0.66f)
 		{
 			SmileyImage.sprite = GUIManager.Instance.SmileyNeutral;
 		}
@@ -69,9 +69,9 @@ public class ActorHUD : MonoBehaviour
 		{
 			SmileyImage.sprite = GUIManager.Instance.SmileyHappy;
 		}
-		if (mRectTransform.localScale.y > 1f)
+		if (mRectTransform.localScale.y > RecTransormMaximumScale)
 		{
-			mRectTransform.localScale = new Vector3(1f, 1f, 1f);
+			mRectTransform.localScale = new Vector3(RecTransormMaximumScale, RecTransormMaximumScale, RecTransormMaximumScale);
 		}
 	}
 }
