@@ -292,9 +292,9 @@ public class PieMenu : MonoBehaviour
 		{
 			mShowWeaponRequestTime = 0.0f;
 			if (InputControler.Instance.GetAxis (InputControler.AxisId.Aim) > 0.0f)
-				OutcastBridge.SetPieMenuAnswer (1, mDescriptors [-2].pOwner, 0);
+				OutcastBridge.SetPieMenuAnswer ((int)Types.Weapons, mDescriptors [WeaponMenuId].pOwner, 0);
 			else
-				Show (-2, true, mWeaponMenuButtonStates);
+				Show (WeaponMenuId, true, mWeaponMenuButtonStates);
 		}
 
         if (Deployement != mTargetDeployement || mForceButtonActivationRequest)
@@ -474,7 +474,7 @@ public class PieMenu : MonoBehaviour
     public void ShowWeaponMenu(IntPtr pOwner, PieMenuButton.States[] buttonStates)
     {
         if (InputControler.Instance.GetAxis(InputControler.AxisId.Aim) > 0.0f)
-            OutcastBridge.SetPieMenuAnswer(1, pOwner, 0);
+            OutcastBridge.SetPieMenuAnswer((int)Types.Weapons, pOwner, 0);
         else
         {
             mDescriptors[WeaponMenuId].pOwner = pOwner;
@@ -505,15 +505,15 @@ public class PieMenu : MonoBehaviour
 
         var buttonStates = new PieMenuButton.States[9];
         buttonStates[0] = PieMenuButton.States.Enabled;
-        for (var i = 0; i < 8; i++)
+        for (var i = 0; i < SaveGameManager.SlotCount; i++)
         {
-            if ( i != 7 || loadMenu && SaveGameManager.Instance.DirectoryEntries[i].Exist)
+            if ( i != SaveGameManager.AutoSaveSlot || loadMenu && SaveGameManager.Instance.DirectoryEntries[i].Exist)
             {
                 Sprite sprite = null;
                 if (SaveGameManager.Instance.DirectoryEntries[i].Screenshot)
-                    sprite = Sprite.Create(SaveGameManager.Instance.DirectoryEntries[i].Screenshot, new Rect(0.0f, 0.0f, 320.0f, 180.0f), Vector2.zero, 100.0f);
+                    sprite = Sprite.Create(SaveGameManager.Instance.DirectoryEntries[i].Screenshot, new Rect(0.0f, 0.0f, SaveGameManager.ScreenshotWidth, SaveGameManager.ScreenshotHeight), Vector2.zero, 100.0f);
 
-                descriptors.Add(new PieMenuButton.Descriptor() { BoxIndex = i + 1, Text = i == 7 ? I2.Loc.LocalizationManager.GetTermTranslation("AutoSaveName") : SaveGameManager.Instance.DirectoryEntries[i].Name, ImageSprite = sprite });
+                descriptors.Add(new PieMenuButton.Descriptor() { BoxIndex = i + 1, Text = i == SaveGameManager.AutoSaveSlot ? I2.Loc.LocalizationManager.GetTermTranslation("AutoSaveName") : SaveGameManager.Instance.DirectoryEntries[i].Name, ImageSprite = sprite });
 
                 if (loadMenu)
                     buttonStates[i + 1] = SaveGameManager.Instance.DirectoryEntries[i].Exist ? PieMenuButton.States.Enabled : PieMenuButton.States.Disabled;
