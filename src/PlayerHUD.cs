@@ -38,9 +38,9 @@ public class PlayerHUD : MonoBehaviour
 	{
 		UpdateTransform();
 
-		LifeBarFrame.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (HUD.Instance.EnphasisLife) ? 260.0f : 200.0f);
+		LifeBarFrame.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (HUD.Instance.EnphasisLife) ? HUD.LifeBarEnphasiedWith : HUD.LifeBarWith);
 		LifeBar.fillAmount = HUD.Instance.Life;
-		LifeBarBlinkImagesColor.enabled = HUD.Instance.Life < 0.25f;
+		LifeBarBlinkImagesColor.enabled = HUD.Instance.Life < HUD.BarsAlertTreshold;
 		
 		AmmoText.text = HUD.Instance.AmmoNumber.ToString();
 		
