@@ -38,7 +38,7 @@ public class PropHUD : MonoBehaviour
 		}
 		else if(LinkedProp.gameObject .activeInHierarchy)
 		{
-			mRectTransform.anchoredPosition = (Vector2) Vector2.Scale(Cameraman.Instance.Camera.WorldToViewportPoint(LinkedProp.transform.position), GUIManager.Instance.ReferenceResolution) + Vector2.up * 24.0f;
+			mRectTransform.anchoredPosition = Vector2.Scale(Cameraman.Instance.Camera.WorldToViewportPoint(LinkedProp.transform.position), GUIManager.Instance.ReferenceResolution) + Vector2.up * 24.0f;
 			TitleRoot.SetActive(GUIManager.Instance.ClosestPropHUD && GUIManager.Instance.ClosestPropHUD.gameObject == gameObject && !string.IsNullOrEmpty(TitleText.text));
 			
 			if (LinkedProp.IsInHand
