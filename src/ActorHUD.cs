@@ -42,7 +42,7 @@ public class ActorHUD : MonoBehaviour
 
 	public void Hide()
 	{
-		if ((bool)GUIAnimSystem.Instance)
+		if (GUIAnimSystem.Instance)
 		{
 			GUIAnimSystem.Instance.MoveOut(base.transform, true);
 		}

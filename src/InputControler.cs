@@ -78,7 +78,7 @@ public struct InputsForPlugin
 
 	public void Update()
 	{
-		if ((bool)OutcastBridge.Instance && OutcastBridge.Instance.WorldFileOperationInProgress)
+		if (OutcastBridge.Instance && OutcastBridge.Instance.WorldFileOperationInProgress)
 		{
 			moveX = (moveY = (cameraX = (cameraY = (aimAxis = (shootAxis = (mouseX = (mouseY = 0f)))))));
 			return;
@@ -87,7 +87,7 @@ public struct InputsForPlugin
 		moveY = InputControler.Instance.GetAxis(InputControler.AxisId.MoveY);
 		cameraX = InputControler.Instance.GetAxis(InputControler.AxisId.CameraX);
 		cameraY = InputControler.Instance.GetAxis(InputControler.AxisId.CameraY);
-		if ((bool)OptionsManager.Instance && OptionsManager.Instance.GetBool("InvertCameraYAxist"))
+		if (OptionsManager.Instance && OptionsManager.Instance.GetBool("InvertCameraYAxist"))
 		{
 			cameraY = 0f - cameraY;
 		}
@@ -133,9 +133,9 @@ public struct InputsForPlugin
 		perforatorGunShortcut = weaponShortCutsX > 0.5f;
 		leftThumb = InputControler.Instance.GetButton(InputControler.ButtonId.Benny);
 		rightThumb = InputControler.Instance.GetButton(InputControler.ButtonId.Map);
-		jump = InputControler.Instance.GetButton(InputControler.ButtonId.Jump) || (Input.GetKey(KeyCode.Mouse0) && (bool)Cameraman.Instance && Cameraman.Instance.IsInScopeMode);
-		onboardComputer = !ScreenFader.screenOverlay.enabled && (InputControler.Instance.GetButton(InputControler.ButtonId.OnBoardComputer) || (InputControler.Instance.GetButton(InputControler.ButtonId.Cancel) && ((bool)Cameraman.Instance && (Cameraman.Instance.IsInCinematic || Cameraman.Instance.IsInScopeMode) || ((bool)ImageViewer.Instance && ImageViewer.Instance.ImageView.IsActive()))));
-		contextualAction = InputControler.Instance.GetButton(InputControler.ButtonId.ContextualAction) || (Input.GetKey(KeyCode.Mouse1) && (bool)Cameraman.Instance && Cameraman.Instance.IsInScopeMode);
+		jump = InputControler.Instance.GetButton(InputControler.ButtonId.Jump) || (Input.GetKey(KeyCode.Mouse0) && Cameraman.Instance && Cameraman.Instance.IsInScopeMode);
+		onboardComputer = !ScreenFader.screenOverlay.enabled && (InputControler.Instance.GetButton(InputControler.ButtonId.OnBoardComputer) || (InputControler.Instance.GetButton(InputControler.ButtonId.Cancel) && (Cameraman.Instance && (Cameraman.Instance.IsInCinematic || Cameraman.Instance.IsInScopeMode) || (ImageViewer.Instance && ImageViewer.Instance.ImageView.IsActive()))));
+		contextualAction = InputControler.Instance.GetButton(InputControler.ButtonId.ContextualAction) || (Input.GetKey(KeyCode.Mouse1) && Cameraman.Instance && Cameraman.Instance.IsInScopeMode);
 		clearHand = InputControler.Instance.GetButton(InputControler.ButtonId.ClearHand) || InputControler.Instance.DoubleClickClearHand;
 		crouch = InputControler.Instance.GetButton(InputControler.ButtonId.Crouch) || InputControler.Instance.DoubleClickCrouch;
 		sprint = InputControler.Instance.GetButton(InputControler.ButtonId.Sprint) && aimAxis == 0f && HUD.Instance.ContextualAction == OutcastBridge.ContextualActions.None;
@@ -790,7 +790,7 @@ public class InputControler : MonoBehaviour
 				lastMousePosition = mousePosition;
 			}
 		}
-		if ((bool)Actor.Cutter && (bool)Cameraman.Instance && (bool)OutcastBridge.Instance && !OutcastBridge.paused && Actor.Cutter.CurrentStateRoll == null && Actor.Cutter.CurrentStateClimbLedge == null && Actor.Cutter.CurrentStateFrontInteraction == null && Actor.Cutter.CurrentStateJump == null && Actor.Cutter.CurrentStateLand == null && (Actor.Cutter.CurrentStateGroundChecker == null || Actor.Cutter.CurrentStateGroundChecker.IsGrounded) && Actor.Cutter.CurrentStateSaveGame == null && !Actor.Cutter.IsInDialog && !Actor.Cutter.IsInCinematic && !Cameraman.Instance.IsInCinematic && !Cameraman.Instance.IsInScopeMode && !Cameraman.Instance.IsInDialog && !ScreenFader.fadingInProgress && OutcastBridge.Instance.CurrentCutScene == null)
+		if (Actor.Cutter && Cameraman.Instance && OutcastBridge.Instance && !OutcastBridge.paused && Actor.Cutter.CurrentStateRoll == null && Actor.Cutter.CurrentStateClimbLedge == null && Actor.Cutter.CurrentStateFrontInteraction == null && Actor.Cutter.CurrentStateJump == null && Actor.Cutter.CurrentStateLand == null && (Actor.Cutter.CurrentStateGroundChecker == null || Actor.Cutter.CurrentStateGroundChecker.IsGrounded) && Actor.Cutter.CurrentStateSaveGame == null && !Actor.Cutter.IsInDialog && !Actor.Cutter.IsInCinematic && !Cameraman.Instance.IsInCinematic && !Cameraman.Instance.IsInScopeMode && !Cameraman.Instance.IsInDialog && !ScreenFader.fadingInProgress && OutcastBridge.Instance.CurrentCutScene == null)
 		{
 			if (Input.GetKeyDown(KeyCode.F1))
 			{
@@ -833,7 +833,7 @@ public class InputControler : MonoBehaviour
 				OutcastBridge.CallCommand("KEY_F10");
 			}
 		}
-		if ((bool)OutcastBridge.Instance)
+		if (OutcastBridge.Instance)
 		{
 			BufferForPlugin.Update();
 		}
@@ -939,7 +939,7 @@ public class InputControler : MonoBehaviour
 
 	public void ApplyOptions()
 	{
-		if ((bool)OptionsManager.Instance && OptionsManager.Instance.Loaded)
+		if (OptionsManager.Instance && OptionsManager.Instance.Loaded)
 		{
 			mButtons[(int)ButtonId.MoveForward].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveForward");
 			mButtons[(int)ButtonId.MoveBackward].Key = (KeyCode)OptionsManager.Instance.GetInt("MoveBackward");

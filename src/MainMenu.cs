@@ -99,7 +99,7 @@ public class MainMenu : MonoBehaviour
 
 	public IEnumerator ShowMainMenu()
 	{
-		if ((bool)MusicManager.Instance)
+		if (MusicManager.Instance)
 		{
 			MusicManager.Instance.PlayTrack(MusicManager.TRACK.NEIGE);
 		}

@@ -216,7 +216,7 @@ public class Map : MonoBehaviour
 		MiniMapInOutAnimation.MustBeVisible = false;
 		FullScreenMapInOutAnimation.MustBeVisible = true;
 		DesactivateAllExtendedMarkers();
-		if ((bool)Cameraman.Instance)
+		if (Cameraman.Instance)
 		{
 			Cameraman.Instance.MapCamera.targetTexture = FullMapRenderTexture;
 		}

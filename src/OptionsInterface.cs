@@ -192,7 +192,7 @@ public class OptionsInterface : MonoBehaviour
 		case "AimAssist":
 		{
 			OptionItem item = GetItem("CombatCameraRotationAutoSlowDown");
-			if ((bool)item)
+			if (item)
 			{
 				item.Interactable = option.Value != 0;
 				item.UpdateValueText();
@@ -211,7 +211,7 @@ public class OptionsInterface : MonoBehaviour
 		case "Vsynch":
 		{
 			OptionItem item = GetItem("TargetFrameRate");
-			if ((bool)item)
+			if (item)
 			{
 				item.Interactable = option.Value != 0;
 				item.UpdateValueText();
@@ -222,7 +222,7 @@ public class OptionsInterface : MonoBehaviour
 		case "Fullscreen":
 		{
 			OptionItem item = GetItem("Resolution");
-			if ((bool)item)
+			if (item)
 			{
 				ResolutionManager.Instance.SetFullscreen(option.Value != 0, false);
 				item.UpdateValueText();
