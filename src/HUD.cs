@@ -245,7 +245,7 @@ public class HUD : MonoBehaviour
 
             bool prevContextualActionVisible = mContextualActionVisibile;
             mContextualActionVisibile = ((int)ContextualActionIconeId >= 0 && ContextualActionSprites[(int)ContextualActionIconeId] != null && (ContextualActionIconeId != ContextualActionIconeIDs.Under || InputControler.Instance.GetAxis(InputControler.AxisId.Aim) < 0.1f)) ||
-                                        ((int)ContextualActionHUDArea.ActionHUDType != (int)ContextualActionHUDArea.Types.None
+                                        (ContextualActionHUDArea.ActionHUDType != ContextualActionHUDArea.Types.None
                                             && ContextualActionIconeId != ContextualActionIconeIDs.Under
                                             && Actor.Cutter.CurrentUnityPrimaryAction != HumanActions.Crouch
                                             && (!Actor.Cutter.IsAimingIntention || (Actor.Cutter.CurrentStateAim != null && Actor.Cutter.CurrentStateAim.TargetedObjectInstanceFromPlugin != null)));
