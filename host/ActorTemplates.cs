@@ -140,7 +140,7 @@ namespace OutcastHost
             State<StateGrabbed>(go, "Grabbed");
             State<StateHold>(go, "Hold");
             Plain(go, "Die");
-            // The plugin's PlayAnim action with a give anim (Actor.3.cs:634): the action ends with the state.
+            // The plugin's PlayAnim action with a give anim (Actor.Actions.cs:634): the action ends with the state.
             foreach (string give in new[] { "AnimGiveIn", "AnimGiveOut" })
                 State<StateEndCurrentAction>(go, give);
             foreach (string interaction in new[] { "Insert", "PushDoor", "Push", "Blow" })

@@ -355,7 +355,7 @@ public partial class Actor : MonoBehaviour
 
 	Actor mDialogInterlocutor;
 
-	static readonly ActionDescriptor[] ActionDescriptors;	// set by the static constructor (Actor.8.cs); the older table follows
+	static readonly ActionDescriptor[] ActionDescriptors;	// set by the static constructor (Actor.AnimTypesAndStatics.cs); the older table follows
 #if OLD_ACTION_DESCRIPTORS
 	static readonly ActionDescriptor[] ActionDescriptors = new ActionDescriptor[]{ new ActionDescriptor{Identifier="Move",Type=HumanActionTypes.Move},
 	                                                                               new ActionDescriptor{Identifier="Stop",Type=HumanActionTypes.Move},

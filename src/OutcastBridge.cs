@@ -52,7 +52,7 @@ public class OutcastBridge : MonoBehaviour
         Spider = 28,
     }
 
-    // Values from the slots of Actor.ActionDescriptors (Actor.8.cs).
+    // Values from the slots of Actor.ActionDescriptors (Actor.AnimTypesAndStatics.cs).
     public enum HumanActions
     {
         Undefined = 0,

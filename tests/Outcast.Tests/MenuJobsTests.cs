@@ -14,7 +14,7 @@ namespace Outcast.Tests
     // Issue 8: menus, options, saves, intro and end (J4 J6 J7 J8 J11 J12 J13 J14; J1 and J2 are in StartupTests).
     public class MenuJobsTests : EngineTest
     {
-        // The hero's action whose trigger is "SaveGame" (Actor.8.cs ActionDescriptors[70]); the saver prop the plugin hands it.
+        // The hero's action whose trigger is "SaveGame" (Actor.AnimTypesAndStatics.cs ActionDescriptors[70]); the saver prop the plugin hands it.
         const OutcastBridge.HumanActions SaveAction = (OutcastBridge.HumanActions)70;
         const int SaverId = 50;
         const int PauseMenuId = -3;
