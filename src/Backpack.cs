@@ -66,9 +66,9 @@ public class Backpack : MonoBehaviour
 	{
 		if (mItems != null)
 		{
-			foreach (BackpackItem mItem in mItems)
+			foreach (BackpackItem item in mItems)
 			{
-				Object.Destroy(mItem.gameObject);
+				Object.Destroy(item.gameObject);
 			}
 			mItems.Clear();
 		}
@@ -85,12 +85,12 @@ public class Backpack : MonoBehaviour
 
 	public void AddItem(ref OutcastBridge.cmdBackpackScreenAddEntry descriptor, string representationName, string helpText)
 	{
-		GameObject gameObject = (GameObject)Object.Instantiate(ItemPrefab);
-		gameObject.transform.SetParent(ItemsRoot.transform, false);
-		BackpackItem component = gameObject.GetComponent<BackpackItem>();
-		mItems.Add(component);
-		component.Initialize(ref descriptor, representationName, helpText);
-		component.Id = mItemIds++;
+		GameObject itemObject = Object.Instantiate(ItemPrefab);
+		itemObject.transform.SetParent(ItemsRoot.transform, false);
+		BackpackItem item = itemObject.GetComponent<BackpackItem>();
+		mItems.Add(item);
+		item.Initialize(ref descriptor, representationName, helpText);
+		item.Id = mItemIds++;
 	}
 
 	private void UpdateCursor()
@@ -122,7 +122,7 @@ public class Backpack : MonoBehaviour
 
 	private BackpackItem GetItem(int x, int y)
 	{
-		return mItems[x + y * 6];
+		return mItems[x + y * MaximumItemsPerLine];
 	}
 
 	private void OnEnable()
@@ -138,7 +138,7 @@ public class Backpack : MonoBehaviour
 			mLineNumber = 0;
 			return;
 		}
-		mLineNumber = 1 + (mItems.Count - 1) / 6;
+		mLineNumber = 1 + (mItems.Count - 1) / MaximumItemsPerLine;
 		UpdateCursor();
 	}
 
@@ -148,47 +148,47 @@ public class Backpack : MonoBehaviour
 		{
 			return;
 		}
-		float axis = InputControler.Instance.GetAxis(InputControler.AxisId.MenuX);
-		float axis2 = InputControler.Instance.GetAxis(InputControler.AxisId.MenuY);
-		if (!mCursorInputLockX || Time.time - mLastCursorChanged > 0.3f)
+		float menuX = InputControler.Instance.GetAxis(InputControler.AxisId.MenuX);
+		float menuY = InputControler.Instance.GetAxis(InputControler.AxisId.MenuY);
+		if (!mCursorInputLockX || Time.time - mLastCursorChanged > MinimumIntervalBetweenCursorChange)
 		{
-			if (axis > 0.7f && mCursorX < 5 && mCursorX + 1 + mCursorY * 6 < mItems.Count)
+			if (menuX > InputAxisPositiveTreshold && mCursorX < MaximumItemsPerLine - 1 && mCursorX + 1 + mCursorY * MaximumItemsPerLine < mItems.Count)
 			{
 				mCursorX++;
 				mCursorInputLockX = true;
 				UpdateCursor();
 			}
-			if (axis < -0.7f && mCursorX > 0)
+			if (menuX < -InputAxisPositiveTreshold && mCursorX > 0)
 			{
 				mCursorX--;
 				mCursorInputLockX = true;
 				UpdateCursor();
 			}
 		}
-		if (!mCursorInputLockY || Time.time - mLastCursorChanged > 0.3f)
+		if (!mCursorInputLockY || Time.time - mLastCursorChanged > MinimumIntervalBetweenCursorChange)
 		{
-			if (axis2 > 0.7f && mCursorY < mLineNumber - 1)
+			if (menuY > InputAxisPositiveTreshold && mCursorY < mLineNumber - 1)
 			{
 				mCursorY++;
-				if (mCursorX + mCursorY * 6 >= mItems.Count)
+				if (mCursorX + mCursorY * MaximumItemsPerLine >= mItems.Count)
 				{
-					mCursorX -= mCursorX + mCursorY * 6 - mItems.Count + 1;
+					mCursorX -= mCursorX + mCursorY * MaximumItemsPerLine - mItems.Count + 1;
 				}
 				mCursorInputLockY = true;
 				UpdateCursor();
 			}
-			if (axis2 < -0.7f && mCursorY > 0)
+			if (menuY < -InputAxisPositiveTreshold && mCursorY > 0)
 			{
 				mCursorY--;
 				mCursorInputLockY = true;
 				UpdateCursor();
 			}
 		}
-		if (Mathf.Abs(axis) < 0.3f)
+		if (Mathf.Abs(menuX) < InputAxisNegativeTreshold)
 		{
 			mCursorInputLockX = false;
 		}
-		if (Mathf.Abs(axis2) < 0.3f)
+		if (Mathf.Abs(menuY) < InputAxisNegativeTreshold)
 		{
 			mCursorInputLockY = false;
 		}
