@@ -172,10 +172,10 @@ public partial class Actor : MonoBehaviour
 			states = new AnimState[numStates];
 			for (int i = 0; i < numStates; i++)
 			{
-				string text = clipName + (i + 1);
+				string numberedClipName = clipName + (i + 1);
 				states[i] = new AnimState();
-				states[i].clipToOverride = actor.mOverridenAnimController[text];
-				states[i].stateNameHash = Animator.StringToHash(layerName + "." + text);
+				states[i].clipToOverride = actor.mOverridenAnimController[numberedClipName];
+				states[i].stateNameHash = Animator.StringToHash(layerName + "." + numberedClipName);
 				if (speedName != string.Empty)
 				{
 					states[i].speedHash = Animator.StringToHash(speedName + (i + 1));
@@ -288,7 +288,7 @@ public partial class Actor : MonoBehaviour
 		{
 			if (actor.isActiveAndEnabled && actor.LinkedAnimator != null && actor.LinkedAnimator.isInitialized)
 			{
-				if ((bool)pendingClip)
+				if (pendingClip)
 				{
 					Play(actor, pendingClip, pendingTransition, pendingSpeed, pendingPluginAnimID);
 				}
@@ -334,7 +334,7 @@ public partial class Actor : MonoBehaviour
 			{
 				Refresh(actor);
 			}
-			if ((bool)pendingClip && actor.isActiveAndEnabled && actor.LinkedAnimator != null && actor.LinkedAnimator.isInitialized && !actor.LinkedAnimator.IsInTransition(layerIndex))
+			if (pendingClip && actor.isActiveAndEnabled && actor.LinkedAnimator != null && actor.LinkedAnimator.isInitialized && !actor.LinkedAnimator.IsInTransition(layerIndex))
 			{
 				Play(actor, pendingClip, pendingTransition, pendingSpeed, pendingPluginAnimID);
 			}
