@@ -136,7 +136,7 @@ public partial class Actor : MonoBehaviour
                         {
                             healingStepParticleSystem.enableEmission = false;
                         }
-                        var healedEffectGameObject = (GameObject)Instantiate(EffectManager.Instance.HealedEffectPrefabs);
+                        var healedEffectGameObject = Instantiate(EffectManager.Instance.HealedEffectPrefabs);
 
                         var targetSkinnedMeshRenderer = (mCurrentEffectPartner.RepresentationGameObject != null ? mCurrentEffectPartner.RepresentationGameObject.GetComponentInChildren<SkinnedMeshRenderer>() : mCurrentEffectPartner.GetComponentInChildren<SkinnedMeshRenderer>());
                         foreach (var healedStepParticleSystem in healedEffectGameObject.GetComponentsInChildren<ParticleSystem>())
@@ -411,7 +411,7 @@ public partial class Actor : MonoBehaviour
 
         if (IsCutterTalanEnemy || IsImportant || Type == ActorTypes.Hero || Type == ActorTypes.FirstAnimal || Type == ActorTypes.Gamor)
         {
-            mMapMarkerGameObject = (GameObject)Instantiate(GUIManager.Instance.MapMarkerPrefab);
+            mMapMarkerGameObject = Instantiate(GUIManager.Instance.MapMarkerPrefab);
             var mapMarker = mMapMarkerGameObject.GetComponent<MapMarker>();
             mapMarker.TargetTransform = transform;
             mapMarker.TargetActor = this;
@@ -447,7 +447,7 @@ public partial class Actor : MonoBehaviour
 
             if (IsImportant)
             {
-                mExtendedMapMarkerGameObject = (GameObject)Instantiate(GUIManager.Instance.ExtendedMapMarkerPrefab);
+                mExtendedMapMarkerGameObject = Instantiate(GUIManager.Instance.ExtendedMapMarkerPrefab);
                 var extendedMapMarker = mExtendedMapMarkerGameObject.GetComponent<ExtendedMapMarker>();
                 extendedMapMarker.LinkedActor = this;
             }
@@ -455,7 +455,7 @@ public partial class Actor : MonoBehaviour
 
         if (IsSoldier)
         {
-            mSoldierHud = ((GameObject) Instantiate(GUIManager.Instance.SoldierHUDPrefab)).GetComponent<SoldierHUD>();
+            mSoldierHud = Instantiate(GUIManager.Instance.SoldierHUDPrefab).GetComponent<SoldierHUD>();
             mSoldierHud.transform.SetParent(GUIManager.Instance.ActorHUDRoot.transform, false);
             mSoldierHud.LinkedActor = this;
             mSoldierHud.gameObject.SetActive(false);
@@ -573,7 +573,7 @@ public partial class Actor : MonoBehaviour
         {
             if (mActorHud == null)
             {
-                var go = (GameObject)Instantiate(GUIManager.Instance.ActorHUDPrefab);
+                var go = Instantiate(GUIManager.Instance.ActorHUDPrefab);
                 go.transform.SetParent(GUIManager.Instance.ActorHUDRoot.transform, false);
                 mActorHud = go.GetComponent<ActorHUD>();
                 mActorHud.LinkedActor = this;
