@@ -254,7 +254,7 @@ public partial class Actor : MonoBehaviour
 		        || PluginState.definetlyDisabled || !DebugSettings.Instance.CinematicRecording && !IsInCinematic && Type != ActorTypes.Hero && ObjectInstance.activityCullingEnabled
 		        && !Cameraman.Instance.IsPausedInFlyMode
 		        && Cameraman.Instance.StateInPlugin < Cameraman.CameraStates.Man1 && LastInstancesUpdateTime != 0.0f && ObjectInstance.rootContainer.gameObject.activeSelf
-		        && (Time.time - LastInstancesUpdateTime > 0.5f || IsSleeping))
+		        && (Time.time - LastInstancesUpdateTime > TimeBeforeDesactivationIfNotUpdated || IsSleeping))
 		  {
 		    Enable(false);
 		    CullUIActivity();
@@ -281,11 +281,11 @@ public partial class Actor : MonoBehaviour
 		      // Hack for Twon-Ha and Apelag
 		      if (Type == ActorTypes.FirstAnimal)
 		      {
-		        positionFilteringTime = 0.05f;
+		        positionFilteringTime = TwoHaRepresentationFilteringTime;
 		      }
 		      else
 		      {
-		        positionFilteringTime = CurrentGroundProp != null ? 0.05f : 0.1f;
+		        positionFilteringTime = CurrentGroundProp != null ? RepresentationFilteringTimeOnPlattform : RepresentationFilteringTime;
 		      }
 
 		      FilteredPhysicsPosition = Vector3.SmoothDamp(FilteredPhysicsPosition, transform.position, ref mRepresentationFilteringVelocity,
@@ -659,7 +659,7 @@ public partial class Actor : MonoBehaviour
             };
             mFootStepSoundVolumes = new float[]
             {
-                    DefaultCapsuleRadius,
+                    0.35f,
                     1.0f,
                     1.0f,
                     1.0f,
