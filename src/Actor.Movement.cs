@@ -14,7 +14,7 @@ public partial class Actor : MonoBehaviour
             ActorPosition = transform.position,
             ActorEulerRotation = transform.eulerAngles,
             NormalizedForwardSpeed = NormalizedForwardSpeed,
-            NormalizedSpeed = NormalizedSpeed < InvisibilityEffectSpeed ? 0.0f : NormalizedSpeed, 
+            NormalizedSpeed = NormalizedSpeed < 0.01f ? 0.0f : NormalizedSpeed, 
             pOActor = pOActor,
             force = force?1:0,
             inCinematic = IsInCinematic ? 1 :0
@@ -62,7 +62,7 @@ public partial class Actor : MonoBehaviour
         {
             mecanimFeedback.onGround = 
                 (!CurrentStateGroundChecker || !CurrentStateGroundChecker.IsGrounded) ? OutcastBridge.MecanimFeedback.GroundType.NotGrounded : 
-                ((!(bool)CurrentStateGroundChecker.GroundProp) ? OutcastBridge.MecanimFeedback.GroundType.OnGround : OutcastBridge.MecanimFeedback.GroundType.OnProp);
+                ((!CurrentStateGroundChecker.GroundProp) ? OutcastBridge.MecanimFeedback.GroundType.OnGround : OutcastBridge.MecanimFeedback.GroundType.OnProp);
 
             mecanimFeedback.groundY = GroundRaycastHited ? GroundRaycastHit.point.y * 100 : 0;
 
@@ -130,7 +130,7 @@ public partial class Actor : MonoBehaviour
     {
         float dt = Time.deltaTime;
 
-        if (position.sqrMagnitude < InvisibilityEffectSpeed)
+        if (position.sqrMagnitude < 0.01f)
             return;
 
 
@@ -181,7 +181,7 @@ public partial class Actor : MonoBehaviour
 
                 if (!snapOnHighestGround)
                 {
-                    if (Vector3.SqrMagnitude(Vector3.Scale(position - LastNavMeshPos, XZAxis))<InvisibilityEffectSpeed)
+                    if (Vector3.SqrMagnitude(Vector3.Scale(position - LastNavMeshPos, XZAxis))<0.01f)
                     {
                         position.y = LastNavMeshPos.y;
                     }
@@ -390,28 +390,28 @@ public partial class Actor : MonoBehaviour
             if (UseMecanim && !DrivenByPlugin)
             {
                 float fwdSpeed = ForwardSpeed;
-                if (fwdSpeed <= 0.1f) 
+                if (fwdSpeed <= SpeedXZConsideredNull) 
                 {
                     FilteredForwardSpeed = 0.0f;
                 } else 
                 {
-                    FilteredForwardSpeed = Mathf.SmoothDamp(FilteredForwardSpeed, fwdSpeed, ref mFilterSpeedXZVelicity, 0.1f, float.PositiveInfinity, Time.fixedDeltaTime);
+                    FilteredForwardSpeed = Mathf.SmoothDamp(FilteredForwardSpeed, fwdSpeed, ref mFilterSpeedXZVelicity, FilterSpeedXZTime, float.PositiveInfinity, Time.fixedDeltaTime);
                 }
 
                 if (!LinkedRigidbody.isKinematic)
                 {
-                    float additionalDownForce = 2;
-                    float drag = .5f;
+                    float additionalDownForce = ExtraGravity;
+                    float drag = DefaultDrag;
                                         
                     if (CurrentStateJump == null && CurrentStateLand == null)
                     {
                         if (CurrentStateMoveOnGround != null && CurrentStateGroundChecker.IsGrounded)
                         {
-                            additionalDownForce += 5;
+                            additionalDownForce += ExtraGravityWhenGrounded;
                             if (CurrentStateMoveOnGround.IsOnStairs)
                             {
-                                additionalDownForce += 5;
-                                drag = .5f;
+                                additionalDownForce += ExtraGravityOnstairs;
+                                drag = DragOnStairs;
                             }
                         }
 
