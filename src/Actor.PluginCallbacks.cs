@@ -11,7 +11,7 @@ public partial class Actor : MonoBehaviour
         if (IsRiding)
         {
             // pass off for FinalIK that start apply after Update but before late update
-            float t = Mathf.Clamp((Time.time - mRideSnapTransitionStartTime) / (mRideSnapTransitionOut ? 0.3f : 0.5f), 0, 1);
+            float t = Mathf.Clamp((Time.time - mRideSnapTransitionStartTime) / (mRideSnapTransitionOut ? RideSnapTransitionOutDuration : RideSnapTransitionInDuration), 0, 1);
             mYOffsetFromBipodGrounding = RidedTwonHa.LinkedGrounderIK.solver.pelvis != null ? RidedTwonHa.LinkedGrounderIK.solver.pelvis.heightOffset : 0;
 
             if (mRideSnapTransitionOut)
@@ -20,7 +20,7 @@ public partial class Actor : MonoBehaviour
             }
             else
             {
-                Vector3 twonHaReference = RidedTwonHa.RepresentationGameObject.transform.InverseTransformVector(mTwonHaBack.TransformPoint(new Vector3(0, MaximumNormalizedSpeedWhileAiming, 0.1f)) - RidedTwonHa.TransformForGroundInterpenetrations.position);
+                Vector3 twonHaReference = RidedTwonHa.RepresentationGameObject.transform.InverseTransformVector(mTwonHaBack.TransformPoint(new Vector3(0, 0.4f, 0.1f)) - RidedTwonHa.TransformForGroundInterpenetrations.position);
                 Vector3 cutterReference = transform.InverseTransformVector(BackTransform.TransformPoint(new Vector3(0.2f, 0.1f, -0.04f)) - TransformForGroundInterpenetrations.position);
                 Vector3 finalSnapedPosition = twonHaReference - cutterReference;
                 mRideSnapedLocalPosition.x = Mathf.MoveTowards(mRideSnapedLocalPosition.x, finalSnapedPosition.x, Time.deltaTime * 5);
@@ -55,11 +55,11 @@ public partial class Actor : MonoBehaviour
             float footWeight;
             if (mRideSnapTransitionOut)
             {
-                footWeight = Mathf.Pow(t, 6.0f) * 0.8f;
+                footWeight = Mathf.Pow(t, 6.0f) * RideCutterFootIKWeight;
             }
             else
             {
-                footWeight = t * 0.8f;
+                footWeight = t * RideCutterFootIKWeight;
             }
             RidedTwonHa.LeftStirrupTransform.localPosition = RidedTwonHa.mRideInitialLeftStirupLocalPosition + Vector3.up * mYOffsetFromBipodGrounding;
             RidedTwonHa.RightStirrupTransform.localPosition = RidedTwonHa.mRideInitialRightStirupLocalPosition + Vector3.up * mYOffsetFromBipodGrounding;
@@ -76,7 +76,7 @@ public partial class Actor : MonoBehaviour
     {
         float distanceFromInteractor;
         Transform firstTarget = FrontInteractor.transform.Find("target");
-        Transform referenceTransform = (bool)firstTarget ? firstTarget : FrontInteractor.transform;
+        Transform referenceTransform = firstTarget ? firstTarget : FrontInteractor.transform;
 
         distanceFromInteractor = descriptor.action == OutcastBridge.HumanActions.Blow ? 0.3f : 0.8f;
 
@@ -529,7 +529,7 @@ public partial class Actor : MonoBehaviour
                     {
                         Vector3 cutterHeadPosition = Cutter.Head.position;
 
-                        if (Vector3.SqrMagnitude(cutterHeadPosition - Head.transform.position) < (3.0f * 3.0f))
+                        if (Vector3.SqrMagnitude(cutterHeadPosition - Head.transform.position) < (MaximumDistanceTalanAutomaticalyLookCutter * MaximumDistanceTalanAutomaticalyLookCutter))
                         {
                             lookAtTargetPosition = cutterHeadPosition;
                             targetWeight = 1.0f;
@@ -562,7 +562,7 @@ public partial class Actor : MonoBehaviour
         }
 
         LookAtIkWeight = Mathf.SmoothDamp(LookAtIkWeight, targetWeight, ref mLookAtIkWeightFilteringVelocity, (targetWeight > 0 ? 0.5f : 1));
-        if (LookAtIkWeight < InvisibilityEffectSpeed)
+        if (LookAtIkWeight < 0.01f)
         {
             LookAtIkWeight = 0;
             mLookAtDirectionInLocalSpace = Vector3.forward;
@@ -596,7 +596,7 @@ public partial class Actor : MonoBehaviour
         {
             LinkedFullBodyBipedIk.solver.leftHandEffector.positionWeight = Mathf.SmoothDamp(LinkedFullBodyBipedIk.solver.leftHandEffector.positionWeight, mPointingOutWeightTarget, ref mPointingOutWeightFilteringSpeed, 0.2f);
 
-            if (LinkedFullBodyBipedIk.solver.leftHandEffector.positionWeight < InvisibilityEffectSpeed && mPointingOutWeightTarget == 0.0f)
+            if (LinkedFullBodyBipedIk.solver.leftHandEffector.positionWeight < 0.01f && mPointingOutWeightTarget == 0.0f)
             {
                 Destroy(LinkedFullBodyBipedIk.solver.leftHandEffector.target.gameObject);
                 LinkedFullBodyBipedIk.solver.leftHandEffector.target = null;
