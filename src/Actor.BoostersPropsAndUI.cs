@@ -16,7 +16,7 @@ public partial class Actor : MonoBehaviour
 
             #region Invisibility
 
-            if (mBecomeInvisibleRequestTime != 0 && Time.time - mBecomeInvisibleRequestTime > .3f)
+            if (mBecomeInvisibleRequestTime != 0 && Time.time - mBecomeInvisibleRequestTime > InvisibilityDelayAfterEffect)
             {
                 mBecomeInvisibleRequestTime = 0f;
                 foreach (var skinnedMeshRenderer in mSkinnedMeshRenderers)
@@ -30,7 +30,7 @@ public partial class Actor : MonoBehaviour
                 }
             }
                 
-            if (mBecomeVisibleRequestTime != 0 && Time.time - mBecomeVisibleRequestTime > .3f)
+            if (mBecomeVisibleRequestTime != 0 && Time.time - mBecomeVisibleRequestTime > InvisibilityDelayAfterEffect)
             {
                 mBecomeVisibleRequestTime = 0f;
                 var materialIndex = 0;
@@ -507,8 +507,8 @@ public partial class Actor : MonoBehaviour
                         if (mActorHud == null || !mActorHud.gameObject.activeSelf)
                         {
                             if (mRenderer.isVisible &&
-                                ((!IsImportant && distanceSquare < 5f * 5f && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTime > HUDMinimumTimeIntervalForUnimportantActors && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTimePerType[(int)Type] > HUDMinimumTimeIntervalForSameType) ||
-                                (IsImportant && distanceSquare < 10f * 10f)))
+                                ((!IsImportant && distanceSquare < HUDAppearanceDistanceForUnimportantActors * HUDAppearanceDistanceForUnimportantActors && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTime > HUDMinimumTimeIntervalForUnimportantActors && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTimePerType[(int)Type] > HUDMinimumTimeIntervalForSameType) ||
+                                (IsImportant && distanceSquare < HUDAppearanceDistanceImportantActors * HUDAppearanceDistanceImportantActors)))
                             {
                                 ShowActorHUDIfPossible();
                             }
@@ -518,10 +518,10 @@ public partial class Actor : MonoBehaviour
 
                 if (mActorHud != null && mActorHud.gameObject.activeSelf && mHUDDesactivationTimeRequest == 0f)
                 {
-                    if (!IsActorHUDSustainable() || Time.time - mLastHUDCreationTime > (IsImportant ? 10f : 5f))
+                    if (!IsActorHUDSustainable() || Time.time - mLastHUDCreationTime > (IsImportant ? HUDLifeDurationeForImportantActors : HUDLifeDurationeForUnimportantActors))
                     {
                         mActorHud.Hide();
-                        mHUDDesactivationTimeRequest = Time.time + 2f;
+                        mHUDDesactivationTimeRequest = Time.time + HUDDisappearanceEffectDurration;
                     }
                 }
                 if (mHUDDesactivationTimeRequest != 0f && Time.time > mHUDDesactivationTimeRequest)
@@ -529,7 +529,7 @@ public partial class Actor : MonoBehaviour
                     mHUDDesactivationTimeRequest = 0f;
                     mActorHud.gameObject.SetActive(false);
                 }
-                if (distanceSquare > 12f * 12f)
+                if (distanceSquare > HUDReamorcingDistance * HUDReamorcingDistance)
                 {
                     mIsHUDAmorced = true;
                 }
@@ -538,7 +538,7 @@ public partial class Actor : MonoBehaviour
             else if (mSoldierHud != null)
             {
                 #region Fight
-                mSoldierHud.gameObject.SetActive((transform.position - Cameraman.Instance.Camera.transform.position).sqrMagnitude < 50f * 50f && (PluginState.isFighting || IsDead));
+                mSoldierHud.gameObject.SetActive((transform.position - Cameraman.Instance.Camera.transform.position).sqrMagnitude < MaximumSoldierHUDDistanceFromCamera * MaximumSoldierHUDDistanceFromCamera && (PluginState.isFighting || IsDead));
                 #endregion
             }
         }
@@ -569,7 +569,7 @@ public partial class Actor : MonoBehaviour
 
     public void ShowActorHUDIfPossible()
     {
-        if (IsActorHUDSustainable(true) && Time.time - PieMenu.Instance.LastHideTime > 1f)
+        if (IsActorHUDSustainable(true) && Time.time - PieMenu.Instance.LastHideTime > MinimumShowDelayAfterPieMenu)
         {
             if (mActorHud == null)
             {
@@ -582,7 +582,7 @@ public partial class Actor : MonoBehaviour
             {
                 mActorHud.gameObject.SetActive(true);
             }
-            if (Time.time - mActorHud.LastShowTime > 3f)
+            if (Time.time - mActorHud.LastShowTime > MinimumTimeIntervalBetweenShowActorHUD)
             {
                 mActorHud.Show();
                 mIsHUDAmorced = false;
@@ -602,7 +602,7 @@ public partial class Actor : MonoBehaviour
         var isInValidActorRegion = (distanceSquare > Cameraman.Instance.Square2DDistanceFromPlayer || distanceSquare > 4f) && Cameraman.Instance.StateInPlugin == CameraState.ThirdPerson;
         if (isInValidActorRegion)
         {
-            isInValidActorRegion = Cameraman.Instance.Camera.transform.InverseTransformPoint(transform.position).z > 2f;
+            isInValidActorRegion = Cameraman.Instance.Camera.transform.InverseTransformPoint(transform.position).z > MinimumActorHUDDistanceFromCamera;
         }
         return isInValidActorRegion && (DramaFlags & (ActorDramaFlags.WateEssence | ActorDramaFlags.FireEssence | ActorDramaFlags.WindEssence | ActorDramaFlags.EarthEssence)) != 0 &&
             !DebugSettings.Instance.RemoveGUI &&
