@@ -241,7 +241,7 @@ public partial class Actor : MonoBehaviour
         BodyUsedByAnim = (descriptor.animFlags & (int)OutcastBridge.AnimFlags.LockBody) != 0 ? 1.0f : BodyUsedByAnim;
         if (descriptor.actionLevel == (int)OutcastBridge.ActionLevel.Primary
             && IsHuman
-            && (descriptor.animID == 1 || descriptor.animID == 29))
+            && (descriptor.animID == (int)HumanAnimID.MOVE_S1G1T0I0 || descriptor.animID == (int)HumanAnimID.STOP_T0))
         {
             PrimaryAnimContext.Stop(this, 0.5f);
             return;
@@ -384,9 +384,9 @@ public partial class Actor : MonoBehaviour
 
     void OnInitalizedByPluginEffects()
     {
-        mFlames = new ParticleSystem[5];
-        if ((UnityEngine.Object)LinkedAnimator
-            && (UnityEngine.Object)LinkedAnimator.avatar)
+        mFlames = new ParticleSystem[FlameNumberWhenBurning];
+        if (LinkedAnimator
+            && LinkedAnimator.avatar)
         {
             HeadTransform = LinkedAnimator.GetBoneTransform(HumanBodyBones.Head);
             BackTransform = LinkedAnimator.GetBoneTransform(HumanBodyBones.Spine);
@@ -419,7 +419,7 @@ public partial class Actor : MonoBehaviour
 
             mAboveWatter = true;
 
-            GameObject bublesGameObject = GameObject.Instantiate(EffectManager.Instance.BublesPrefabs) as GameObject;
+            GameObject bublesGameObject = GameObject.Instantiate(EffectManager.Instance.BublesPrefabs);
             bublesGameObject.transform.parent = RootForBubblesEffect;
             bublesGameObject.transform.localPosition = Vector3.zero;
             bublesGameObject.transform.localRotation = Quaternion.identity;
@@ -428,7 +428,7 @@ public partial class Actor : MonoBehaviour
             BubblesParticleSystem.collision.GetPlane(0).transform.parent = Effect.Root;
             BubblesParticleSystem.collision.GetPlane(0).transform.eulerAngles = new Vector3(0.0f, 180.0f, 180.0f);
 
-            GameObject shieldGameObject = GameObject.Instantiate(EffectManager.Instance.ShieldPrefab) as GameObject;
+            GameObject shieldGameObject = GameObject.Instantiate(EffectManager.Instance.ShieldPrefab);
             LinkedShield = shieldGameObject.GetComponent<Shield>();
             LinkedShield.transform.parent = BackTransform;
             LinkedShield.transform.localPosition = Vector3.zero;
@@ -481,9 +481,9 @@ public partial class Actor : MonoBehaviour
             case OutcastBridge.ActorEffect.Burning:
                 IsBurning = true;
 
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < FlameNumberWhenBurning; ++i)
                 {
-                    GameObject flame = GameObject.Instantiate(EffectManager.Instance.FlamePrefab) as GameObject;
+                    GameObject flame = GameObject.Instantiate(EffectManager.Instance.FlamePrefab);
                     mFlames[i] = flame.GetComponent<ParticleSystem>();
                 }
 
@@ -497,7 +497,7 @@ public partial class Actor : MonoBehaviour
                 break;
 
             case OutcastBridge.ActorEffect.PrepareHealing:
-                mHealingEffectGameObject = GameObject.Instantiate(EffectManager.Instance.HealingEffectPrefabs) as GameObject;
+                mHealingEffectGameObject = GameObject.Instantiate(EffectManager.Instance.HealingEffectPrefabs);
                 mHealingEffectGameObject.transform.SetParent(LinkedAnimator.GetBoneTransform(HumanBodyBones.RightHand));
                 mHealingEffectGameObject.transform.localPosition = new Vector3(0.25f, 0.0f, 0.12f);
                 PlaySound(SoundManager.Instance.Heal, SoundManager.Instance.HealVolume, false);
@@ -510,7 +510,7 @@ public partial class Actor : MonoBehaviour
 
             case OutcastBridge.ActorEffect.EnterPortal:
                 {
-                    GameObject portalEffect = GameObject.Instantiate(EffectManager.Instance.EnterPortalEffectPrefabs) as GameObject;
+                    GameObject portalEffect = GameObject.Instantiate(EffectManager.Instance.EnterPortalEffectPrefabs);
 
                     if (treatedAsCinematic)
                     {
@@ -532,7 +532,7 @@ public partial class Actor : MonoBehaviour
                         SoundManager.Instance.PlayAndDestroy(SoundManager.Instance.Disolve, this.transform.position, 1);
                         if (IsRiding)
                         {
-                            portalEffect = GameObject.Instantiate(EffectManager.Instance.EnterPortalEffectPrefabs) as GameObject;
+                            portalEffect = GameObject.Instantiate(EffectManager.Instance.EnterPortalEffectPrefabs);
                             portalEffect.transform.parent = RidedTwonHa.RepresentationGameObject.transform;
                             portalEffect.transform.localPosition = Vector3.zero;
                             portalEffect.GetComponent<PSMeshRendererUpdater>().UpdatePSMesh((RidedTwonHa.RepresentationGameObject));
@@ -551,7 +551,7 @@ public partial class Actor : MonoBehaviour
                         gameObject.SetActive(true);
                     }
 
-                    GameObject disolveEffect = GameObject.Instantiate(EffectManager.Instance.DisolveEffectPrefabs) as GameObject;
+                    GameObject disolveEffect = GameObject.Instantiate(EffectManager.Instance.DisolveEffectPrefabs);
                     disolveEffect.transform.parent = this.transform;
                     disolveEffect.transform.localPosition = Vector3.zero;
                     disolveEffect.GetComponent<PSMeshRendererUpdater>().UpdatePSMesh((RepresentationGameObject ?? gameObject));
@@ -561,7 +561,7 @@ public partial class Actor : MonoBehaviour
                         MeshFilter[] meshFilters = AttachedCart.gameObject.GetComponentsInChildren<MeshFilter>();
                         foreach (MeshFilter mf in meshFilters)
                         {
-                            disolveEffect = GameObject.Instantiate(EffectManager.Instance.SmallDisolveEffectPrefabs) as GameObject;
+                            disolveEffect = GameObject.Instantiate(EffectManager.Instance.SmallDisolveEffectPrefabs);
                             disolveEffect.GetComponent<PSMeshRendererUpdater>().UpdatePSMesh(mf.gameObject);
                         }
                         AttachedCart.GetComponent<CartMesh>().OnDisolveToEnterPortal();
@@ -596,7 +596,7 @@ public partial class Actor : MonoBehaviour
 
     void OnHammerHit()
     {
-        if (PrimaryAnimContext.pluginAnimID == 174)
+        if (PrimaryAnimContext.pluginAnimID == (int)HumanAnimID.MARTEAU_CYCLE)
         {
             mHammerHit = true;
         }
@@ -609,7 +609,7 @@ public partial class Actor : MonoBehaviour
             case OutcastBridge.ActorEffect.Burning:
                 IsBurning = false;
 
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < FlameNumberWhenBurning; ++i)
                 {
                     if (mFlames[i])
                     {
@@ -630,7 +630,7 @@ public partial class Actor : MonoBehaviour
 
     public void SetFlamesPositions()
     {
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < FlameNumberWhenBurning; ++i)
         {
             var flame = mFlames[i].gameObject;
 
