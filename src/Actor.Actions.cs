@@ -242,7 +242,7 @@ public partial class Actor : MonoBehaviour
                 bool grounderEnabled = (EnableGrounderBecauseMovingOnGround && !IsEffectivelyAiming) || IsInCinematic;
                 if (grounderEnabled && LinkedGrounderFBBIK.weight < 1)
                 {
-                    LinkedGrounderFBBIK.weight += 4f * Time.deltaTime;
+                    LinkedGrounderFBBIK.weight += GrounderEnablingSpeed * Time.deltaTime;
                     if (LinkedGrounderFBBIK.weight > 1)
                     {
                         LinkedGrounderFBBIK.weight = 1;
@@ -251,7 +251,7 @@ public partial class Actor : MonoBehaviour
                 }
                 if (!grounderEnabled && LinkedGrounderFBBIK.weight > 0)
                 {
-                    LinkedGrounderFBBIK.weight -= 4f * Time.deltaTime;
+                    LinkedGrounderFBBIK.weight -= GrounderEnablingSpeed * Time.deltaTime;
                     if (LinkedGrounderFBBIK.weight <= 0)
                     {
                         LinkedGrounderFBBIK.weight = 0;
@@ -370,7 +370,7 @@ public partial class Actor : MonoBehaviour
     void StopCrouching()
     {
         // while aiming (or in a run) during a crouch, the aim have to be stopped during the change of crouch state
-        if (NormalizedSpeed < 0.2f) // to avoid any surprise while running in crouch mode, and then stubrdly stop it and then be surprised cos aiming animation is playing.
+        if (NormalizedSpeed < MaximumNormalizedSpeedToStopCrouchWithAnimation) // to avoid any surprise while running in crouch mode, and then stubrdly stop it and then be surprised cos aiming animation is playing.
         {
             // transit to idle
             LinkedAnimator.SetTrigger(CrouchEndId);
@@ -485,7 +485,7 @@ public partial class Actor : MonoBehaviour
     // return true to prevent cutter to do a bad crouch say bad here because human don't want it.
     bool IsCutterActionAuthorized(ref OutcastBridge.cmdActorStartAction descriptor)
     {
-        OutcastBridge.HumanActions action = (OutcastBridge.HumanActions)descriptor.action;
+        OutcastBridge.HumanActions action = descriptor.action;
 
         switch (action)
         {
@@ -494,7 +494,7 @@ public partial class Actor : MonoBehaviour
                     bool AuthorizeCrouch = false;
 
                     // When running, we need to decelerate into a reduce set of move state, and with 'RotationControlledByAI' value disabled (this is gonna decelerate before plugin really detect a change of state).
-                    if (CurrentStateMoveOnGround != null && (NormalizedSpeed < 0.8f || CurrentStateMoveOnGround.MoveInputIsNeutralAndQuiet) && CurrentStateTurn180 == null && CurrentStateJump == null)
+                    if (CurrentStateMoveOnGround != null && (NormalizedSpeed < MaximumNormalizedSpeedToStartCrouch || CurrentStateMoveOnGround.MoveInputIsNeutralAndQuiet) && CurrentStateTurn180 == null && CurrentStateJump == null)
                     {
                         AuthorizeCrouch = true;
                     }
@@ -510,7 +510,7 @@ public partial class Actor : MonoBehaviour
 
     void OnCutterActionStarted(ref OutcastBridge.cmdActorStartAction descriptor)
     {
-        switch ((OutcastBridge.HumanActions)descriptor.action)
+        switch (descriptor.action)
         {
             case OutcastBridge.HumanActions.ReloadWeapon:
                 {
@@ -642,7 +642,7 @@ public partial class Actor : MonoBehaviour
         }
 
         // specidic code for "The Hunter"
-        if (CurrentGun != null && CurrentGun.ObjectType == OutcastBridge.ObjectTypes.DartGun && (OutcastBridge.HumanActions)descriptor.action == OutcastBridge.HumanActions.BeSniper && PluginState.aiming) // On pourrait aussi activer le snipe mode si gun est le tranquilizer
+        if (CurrentGun != null && CurrentGun.ObjectType == OutcastBridge.ObjectTypes.DartGun && descriptor.action == OutcastBridge.HumanActions.BeSniper && PluginState.aiming) // On pourrait aussi activer le snipe mode si gun est le tranquilizer
         {
             ((DartGun)CurrentGun).CutterSniping = true;
         }
@@ -782,11 +782,11 @@ public partial class Actor : MonoBehaviour
                 float rotationYSmoothFactorAdapted;
                 if (angleToGo < 45f)
                 {
-                    rotationYSmoothFactorAdapted = 0.2f * angleToGo / 45f;
+                    rotationYSmoothFactorAdapted = RotateYFilterTime * angleToGo / 45f;
                 }
                 else
                 {
-                    rotationYSmoothFactorAdapted = 0.2f;
+                    rotationYSmoothFactorAdapted = RotateYFilterTime;
                 }
 
                 // Smooth the characteur rotation from his current angle to target angle
