@@ -116,7 +116,7 @@ public partial class Actor : MonoBehaviour
 
 	[NonSerialized] public Navigator LinkedNavigator;
 	public Transform EyeShieldTransform;
-	float mCurrentEyeShieldRotation = -15f;
+	float mCurrentEyeShieldRotation = ClosedEyeShieldRotation;
 	public Transform RightShoulderTransform;
 	public AudioSource LinkedAudioSource;
 	public bool DrivenByPlugin = true;
