@@ -432,11 +432,11 @@ public class ActorInteractionSystem : InteractionSystem
 	void OnPickupStop( FullBodyBipedEffector effectorType, InteractionObject interactionObject )
 	{
 		IKEffector curEffector = effectorType == FullBodyBipedEffector.LeftHand ? ik.solver.leftHandEffector : ik.solver.rightHandEffector;
-		Prop prop1 = curEffector.bone.GetComponentInChildren<Prop> ();
-		if (prop1)
+		Prop propInHand = curEffector.bone.GetComponentInChildren<Prop> ();
+		if (propInHand)
 		{
 			HandPoser curPoser = effectorType == FullBodyBipedEffector.LeftHand ? leftHandPoser : rightHandPoser;
-			Transform objectHandle = prop1.GetObjectHandle (actorType, effectorType == FullBodyBipedEffector.LeftHand ? 0 : 1);
+			Transform objectHandle = propInHand.GetObjectHandle (actorType, effectorType == FullBodyBipedEffector.LeftHand ? 0 : 1);
 			if (objectHandle)
 			{
 				curPoser.poseRoot = objectHandle.transform;
