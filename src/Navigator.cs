@@ -184,7 +184,7 @@ public class Navigator : MonoBehaviour
             {
                 // using CalculatePath allow to be sure there is an available path before changing or enabling (which need a call to Warp which decrease performances)
                 Vector3 vecPlayer = LinkedActor.transform.position - OutcastBridge.Instance.GetPlayerPosition();
-                if (vecPlayer.sqrMagnitude < ((LinkedActor.Type == OutcastBridge.ActorTypes.Soldier || LinkedActor.Type == OutcastBridge.ActorTypes.Commander || LinkedActor.IsImportant) ? (25 * 25) : MaximumAltitudeForSnapingOnGround))
+                if (vecPlayer.sqrMagnitude < ((LinkedActor.Type == OutcastBridge.ActorTypes.Soldier || LinkedActor.Type == OutcastBridge.ActorTypes.Commander || LinkedActor.IsImportant) ? (25 * 25) : 100))
                 {
                     NavMeshPath path = new NavMeshPath();
                     if (LinkedNavMeshAgent.CalculatePath(descriptor.destination, path) && (path.status != NavMeshPathStatus.PathInvalid))
