@@ -175,7 +175,7 @@ public class Prop : MonoBehaviour
                             navMeshObstacle.carving = true;
                             navMeshObstacle.carveOnlyStationary = true;
                             navMeshObstacle.carvingTimeToStationary = 0.5f;
-                            navMeshObstacle.carvingMoveThreshold = MinimumObstacleHeight;
+                            navMeshObstacle.carvingMoveThreshold = 0.3f;
                         }
 
                         if (GetComponent<Collider>() == null)
@@ -661,7 +661,7 @@ public class Prop : MonoBehaviour
         bool ignoreOffset = diff > 1;
 
         Instantiate<GameObject>(EffectManager.Instance.PropDesintegrationEffectPrefab,
-                                transform.position + (ignoreOffset ? Vector3.zero : Vector3.up * MinimumObstacleHeight - Cameraman.Instance.Camera.transform.forward * 0.5f),
+                                transform.position + (ignoreOffset ? Vector3.zero : Vector3.up * 0.3f - Cameraman.Instance.Camera.transform.forward * 0.5f),
                                 Quaternion.identity);
 
         if (LootEffect)
