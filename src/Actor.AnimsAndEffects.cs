@@ -87,7 +87,7 @@ public partial class Actor : MonoBehaviour
 
         LinkedAnimator.runtimeAnimatorController = mOverridenAnimController;
 
-        if ((int)Type < (int)OutcastBridge.ActorTypes.Dragon)
+        if (Type < OutcastBridge.ActorTypes.Dragon)
         {
             DialogAnimContext = new AnimContext(this, "Saying", false, 2, "Say", "Idle", "SayState", string.Empty);
 
