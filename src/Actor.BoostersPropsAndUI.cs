@@ -86,7 +86,7 @@ public partial class Actor : MonoBehaviour
             {
                 if (SoundManager.Instance.HammerHit != null)
                 {
-                    PlaySound(SoundManager.Instance.HammerHit[Random.Range(0,3)], DefaultCapsuleRadius, false);
+                    PlaySound(SoundManager.Instance.HammerHit[Random.Range(0,3)], 0.35f, false);
                 }
                 Instantiate(EffectManager.Instance.TracerGunImpactPrefab, RightHandProp.transform.TransformPoint(.23f, .17f, 0f), Quaternion.identity);
             }
