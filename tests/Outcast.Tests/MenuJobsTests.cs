@@ -14,7 +14,7 @@ namespace Outcast.Tests
     // Menus, options, saves, intro and end (the boot and the Steam and pre-order checks are in StartupTests).
     public class MenuJobsTests : EngineTest
     {
-        // The hero's action whose trigger is "SaveGame" (Actor.8.cs ActionDescriptors[70]); the saver prop the plugin hands it.
+        // The hero's action whose trigger is "SaveGame" (Actor.AnimTypesAndStatics.cs ActionDescriptors[70]); the saver prop the plugin hands it.
         const OutcastBridge.HumanActions SaveAction = (OutcastBridge.HumanActions)70;
         const int SaverId = 50;
         const int PauseMenuId = -3;

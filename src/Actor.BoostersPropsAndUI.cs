@@ -16,7 +16,7 @@ public partial class Actor : MonoBehaviour
 
             #region Invisibility
 
-            if (mBecomeInvisibleRequestTime != 0 && Time.time - mBecomeInvisibleRequestTime > .3f)
+            if (mBecomeInvisibleRequestTime != 0 && Time.time - mBecomeInvisibleRequestTime > InvisibilityDelayAfterEffect)
             {
                 mBecomeInvisibleRequestTime = 0f;
                 foreach (var skinnedMeshRenderer in mSkinnedMeshRenderers)
@@ -30,7 +30,7 @@ public partial class Actor : MonoBehaviour
                 }
             }
                 
-            if (mBecomeVisibleRequestTime != 0 && Time.time - mBecomeVisibleRequestTime > .3f)
+            if (mBecomeVisibleRequestTime != 0 && Time.time - mBecomeVisibleRequestTime > InvisibilityDelayAfterEffect)
             {
                 mBecomeVisibleRequestTime = 0f;
                 var materialIndex = 0;
@@ -86,7 +86,7 @@ public partial class Actor : MonoBehaviour
             {
                 if (SoundManager.Instance.HammerHit != null)
                 {
-                    PlaySound(SoundManager.Instance.HammerHit[Random.Range(0,3)], DefaultCapsuleRadius, false);
+                    PlaySound(SoundManager.Instance.HammerHit[Random.Range(0,3)], 0.35f, false);
                 }
                 Instantiate(EffectManager.Instance.TracerGunImpactPrefab, RightHandProp.transform.TransformPoint(.23f, .17f, 0f), Quaternion.identity);
             }
@@ -136,7 +136,7 @@ public partial class Actor : MonoBehaviour
                         {
                             healingStepParticleSystem.enableEmission = false;
                         }
-                        var healedEffectGameObject = (GameObject)Instantiate(EffectManager.Instance.HealedEffectPrefabs);
+                        var healedEffectGameObject = Instantiate(EffectManager.Instance.HealedEffectPrefabs);
 
                         var targetSkinnedMeshRenderer = (mCurrentEffectPartner.RepresentationGameObject != null ? mCurrentEffectPartner.RepresentationGameObject.GetComponentInChildren<SkinnedMeshRenderer>() : mCurrentEffectPartner.GetComponentInChildren<SkinnedMeshRenderer>());
                         foreach (var healedStepParticleSystem in healedEffectGameObject.GetComponentsInChildren<ParticleSystem>())
@@ -411,7 +411,7 @@ public partial class Actor : MonoBehaviour
 
         if (IsCutterTalanEnemy || IsImportant || Type == ActorTypes.Hero || Type == ActorTypes.FirstAnimal || Type == ActorTypes.Gamor)
         {
-            mMapMarkerGameObject = (GameObject)Instantiate(GUIManager.Instance.MapMarkerPrefab);
+            mMapMarkerGameObject = Instantiate(GUIManager.Instance.MapMarkerPrefab);
             var mapMarker = mMapMarkerGameObject.GetComponent<MapMarker>();
             mapMarker.TargetTransform = transform;
             mapMarker.TargetActor = this;
@@ -447,7 +447,7 @@ public partial class Actor : MonoBehaviour
 
             if (IsImportant)
             {
-                mExtendedMapMarkerGameObject = (GameObject)Instantiate(GUIManager.Instance.ExtendedMapMarkerPrefab);
+                mExtendedMapMarkerGameObject = Instantiate(GUIManager.Instance.ExtendedMapMarkerPrefab);
                 var extendedMapMarker = mExtendedMapMarkerGameObject.GetComponent<ExtendedMapMarker>();
                 extendedMapMarker.LinkedActor = this;
             }
@@ -455,7 +455,7 @@ public partial class Actor : MonoBehaviour
 
         if (IsSoldier)
         {
-            mSoldierHud = ((GameObject) Instantiate(GUIManager.Instance.SoldierHUDPrefab)).GetComponent<SoldierHUD>();
+            mSoldierHud = Instantiate(GUIManager.Instance.SoldierHUDPrefab).GetComponent<SoldierHUD>();
             mSoldierHud.transform.SetParent(GUIManager.Instance.ActorHUDRoot.transform, false);
             mSoldierHud.LinkedActor = this;
             mSoldierHud.gameObject.SetActive(false);
@@ -507,8 +507,8 @@ public partial class Actor : MonoBehaviour
                         if (mActorHud == null || !mActorHud.gameObject.activeSelf)
                         {
                             if (mRenderer.isVisible &&
-                                ((!IsImportant && distanceSquare < 5f * 5f && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTime > HUDMinimumTimeIntervalForUnimportantActors && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTimePerType[(int)Type] > HUDMinimumTimeIntervalForSameType) ||
-                                (IsImportant && distanceSquare < 10f * 10f)))
+                                ((!IsImportant && distanceSquare < HUDAppearanceDistanceForUnimportantActors * HUDAppearanceDistanceForUnimportantActors && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTime > HUDMinimumTimeIntervalForUnimportantActors && Time.time - GUIManager.Instance.LastGlobalActorHUDCreationTimePerType[(int)Type] > HUDMinimumTimeIntervalForSameType) ||
+                                (IsImportant && distanceSquare < HUDAppearanceDistanceImportantActors * HUDAppearanceDistanceImportantActors)))
                             {
                                 ShowActorHUDIfPossible();
                             }
@@ -518,10 +518,10 @@ public partial class Actor : MonoBehaviour
 
                 if (mActorHud != null && mActorHud.gameObject.activeSelf && mHUDDesactivationTimeRequest == 0f)
                 {
-                    if (!IsActorHUDSustainable() || Time.time - mLastHUDCreationTime > (IsImportant ? 10f : 5f))
+                    if (!IsActorHUDSustainable() || Time.time - mLastHUDCreationTime > (IsImportant ? HUDLifeDurationeForImportantActors : HUDLifeDurationeForUnimportantActors))
                     {
                         mActorHud.Hide();
-                        mHUDDesactivationTimeRequest = Time.time + 2f;
+                        mHUDDesactivationTimeRequest = Time.time + HUDDisappearanceEffectDurration;
                     }
                 }
                 if (mHUDDesactivationTimeRequest != 0f && Time.time > mHUDDesactivationTimeRequest)
@@ -529,7 +529,7 @@ public partial class Actor : MonoBehaviour
                     mHUDDesactivationTimeRequest = 0f;
                     mActorHud.gameObject.SetActive(false);
                 }
-                if (distanceSquare > 12f * 12f)
+                if (distanceSquare > HUDReamorcingDistance * HUDReamorcingDistance)
                 {
                     mIsHUDAmorced = true;
                 }
@@ -538,7 +538,7 @@ public partial class Actor : MonoBehaviour
             else if (mSoldierHud != null)
             {
                 #region Fight
-                mSoldierHud.gameObject.SetActive((transform.position - Cameraman.Instance.Camera.transform.position).sqrMagnitude < 50f * 50f && (PluginState.isFighting || IsDead));
+                mSoldierHud.gameObject.SetActive((transform.position - Cameraman.Instance.Camera.transform.position).sqrMagnitude < MaximumSoldierHUDDistanceFromCamera * MaximumSoldierHUDDistanceFromCamera && (PluginState.isFighting || IsDead));
                 #endregion
             }
         }
@@ -569,11 +569,11 @@ public partial class Actor : MonoBehaviour
 
     public void ShowActorHUDIfPossible()
     {
-        if (IsActorHUDSustainable(true) && Time.time - PieMenu.Instance.LastHideTime > 1f)
+        if (IsActorHUDSustainable(true) && Time.time - PieMenu.Instance.LastHideTime > MinimumShowDelayAfterPieMenu)
         {
             if (mActorHud == null)
             {
-                var go = (GameObject)Instantiate(GUIManager.Instance.ActorHUDPrefab);
+                var go = Instantiate(GUIManager.Instance.ActorHUDPrefab);
                 go.transform.SetParent(GUIManager.Instance.ActorHUDRoot.transform, false);
                 mActorHud = go.GetComponent<ActorHUD>();
                 mActorHud.LinkedActor = this;
@@ -582,7 +582,7 @@ public partial class Actor : MonoBehaviour
             {
                 mActorHud.gameObject.SetActive(true);
             }
-            if (Time.time - mActorHud.LastShowTime > 3f)
+            if (Time.time - mActorHud.LastShowTime > MinimumTimeIntervalBetweenShowActorHUD)
             {
                 mActorHud.Show();
                 mIsHUDAmorced = false;
@@ -602,7 +602,7 @@ public partial class Actor : MonoBehaviour
         var isInValidActorRegion = (distanceSquare > Cameraman.Instance.Square2DDistanceFromPlayer || distanceSquare > 4f) && Cameraman.Instance.StateInPlugin == CameraState.ThirdPerson;
         if (isInValidActorRegion)
         {
-            isInValidActorRegion = Cameraman.Instance.Camera.transform.InverseTransformPoint(transform.position).z > 2f;
+            isInValidActorRegion = Cameraman.Instance.Camera.transform.InverseTransformPoint(transform.position).z > MinimumActorHUDDistanceFromCamera;
         }
         return isInValidActorRegion && (DramaFlags & (ActorDramaFlags.WateEssence | ActorDramaFlags.FireEssence | ActorDramaFlags.WindEssence | ActorDramaFlags.EarthEssence)) != 0 &&
             !DebugSettings.Instance.RemoveGUI &&
