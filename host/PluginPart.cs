@@ -9,8 +9,8 @@ namespace OutcastHost
     public class PluginPart : MonoBehaviour
     {
         const string GameCommand = "game ";
-        const int PauseMenuType = 3;
-        const int OptionsBox = 2;
+        const int PauseMenuType = (int)PieMenu.Types.Pause;
+        const int OptionsBox = (int)PieMenu.PlayMenuBoxIndexes.Options;
 
         bool mStartWasDown;
         bool mMenuWasOpen;
