@@ -146,9 +146,9 @@ namespace OutcastHost
         }
 
         // The cutscenes' director camera (Slate), whose render camera carries CinematicCamera and its sky camera; off until a cutscene plays.
-        static void CreateDirectorCamera(Transform r)
+        static void CreateDirectorCamera(Transform parent)
         {
-            GameObject director = Node("DirectorCamera", r, typeof(Camera), typeof(Slate.DirectorCamera), typeof(CinematicCamera));
+            GameObject director = Node("DirectorCamera", parent, typeof(Camera), typeof(Slate.DirectorCamera), typeof(CinematicCamera));
             Add<Camera>("SkyCamera", director.transform);
             foreach (UnityEngine.Behaviour behaviour in director.GetComponentsInChildren<UnityEngine.Behaviour>())
             {
@@ -165,9 +165,9 @@ namespace OutcastHost
             saver.LightEffect.enabled = false;
         }
 
-        static void CreateEffects(Transform r, Transform prefabs)
+        static void CreateEffects(Transform parent, Transform prefabs)
         {
-            EffectManager effects = Node("EffectManager", r, typeof(DecalInGameManager), typeof(EffectManager)).GetComponent<EffectManager>();
+            EffectManager effects = Node("EffectManager", parent, typeof(DecalInGameManager), typeof(EffectManager)).GetComponent<EffectManager>();
             // Blank effect prefabs, each with the component the scripts take from its copies.
             foreach (System.Reflection.FieldInfo field in typeof(EffectManager).GetFields())
             {
@@ -189,9 +189,9 @@ namespace OutcastHost
             effects.HoloCharactersMaterial = BlankMaterial("HoloCharacters");
         }
 
-        public static Cameraman CreateCameraman(Transform r)
+        public static Cameraman CreateCameraman(Transform parent)
         {
-            GameObject go = Node("Cameraman", r);
+            GameObject go = Node("Cameraman", parent);
             Cameraman cameraman = go.AddComponent<Cameraman>();
             go.AddComponent<RuntimeQualitySettings>().enabled = false;
             GameObject main = Node("MainCamera", go.transform, typeof(Camera), typeof(AudioListener), typeof(PrismEffects), typeof(SunShafts),
