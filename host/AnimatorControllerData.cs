@@ -91,8 +91,8 @@ namespace OutcastHost
             {
                 if (t.Layer != layer || (t.From != null ? !IsIn(layer, info, t.From) : IsIn(layer, info, t.To)))
                     continue;
-                bool go = t.Parameter != null ? animator.GetBool(Animator.StringToHash(t.Parameter)) == t.Value : info.normalizedTime >= 1f;
-                if (!go)
+                bool due = t.Parameter != null ? animator.GetBool(Animator.StringToHash(t.Parameter)) == t.Value : info.normalizedTime >= 1f;
+                if (!due)
                     continue;
                 if (t.Trigger)
                     animator.ResetTrigger(t.Parameter);
