@@ -241,27 +241,27 @@ namespace OutcastHost
             {
                 // The Button is on the pie button itself: selecting it reaches PieMenuButton.OnSelect.
                 GameObject go = Hidden(Ui("PieButton" + i, pie.transform, typeof(Button), typeof(PieMenuButton)));
-                PieMenuButton b = go.GetComponent<PieMenuButton>();
-                b.Button = go.GetComponent<Button>();
-                b.Button.onClick.AddListener(b.OnClick);
-                b.PositionX = PiePositions[i, 0];
-                b.PositionY = PiePositions[i, 1];
-                b.Image = AddUi<Image>("Image", go.transform);
-                b.BackgroundImage = AddUi<Image>("Background", go.transform);
-                b.NormalContent = Ui("NormalContent", go.transform);
-                b.NormalText = Label("Text", b.NormalContent.transform);
-                b.MoreIcone = Hidden(Ui("More", b.NormalContent.transform, typeof(Image)));
-                b.LocatorIcone = Hidden(Ui("Locator", b.NormalContent.transform, typeof(Image)));
-                b.WeaponContent = Ui("WeaponContent", go.transform);
-                b.WeaponText = Label("Text", b.WeaponContent.transform);
-                b.WeaponAmmoImage = AddUi<Image>("AmmoImage", b.WeaponContent.transform);
-                b.WeaponAmmoText = Label("AmmoText", b.WeaponContent.transform);
-                b.WeaponLevel = Ui("Level", b.WeaponContent.transform);
-                b.LevelText = Label("LevelText", b.WeaponLevel.transform);
-                Button level = NewButton("LevelButton" + i, b.WeaponLevel.transform);
-                level.onClick.AddListener(b.OnLevelButtonPress);
-                b.LevelButtonImage = level.GetComponent<Image>();
-                pie.PieMenuButtons[i] = b;
+                PieMenuButton pieButton = go.GetComponent<PieMenuButton>();
+                pieButton.Button = go.GetComponent<Button>();
+                pieButton.Button.onClick.AddListener(pieButton.OnClick);
+                pieButton.PositionX = PiePositions[i, 0];
+                pieButton.PositionY = PiePositions[i, 1];
+                pieButton.Image = AddUi<Image>("Image", go.transform);
+                pieButton.BackgroundImage = AddUi<Image>("Background", go.transform);
+                pieButton.NormalContent = Ui("NormalContent", go.transform);
+                pieButton.NormalText = Label("Text", pieButton.NormalContent.transform);
+                pieButton.MoreIcone = Hidden(Ui("More", pieButton.NormalContent.transform, typeof(Image)));
+                pieButton.LocatorIcone = Hidden(Ui("Locator", pieButton.NormalContent.transform, typeof(Image)));
+                pieButton.WeaponContent = Ui("WeaponContent", go.transform);
+                pieButton.WeaponText = Label("Text", pieButton.WeaponContent.transform);
+                pieButton.WeaponAmmoImage = AddUi<Image>("AmmoImage", pieButton.WeaponContent.transform);
+                pieButton.WeaponAmmoText = Label("AmmoText", pieButton.WeaponContent.transform);
+                pieButton.WeaponLevel = Ui("Level", pieButton.WeaponContent.transform);
+                pieButton.LevelText = Label("LevelText", pieButton.WeaponLevel.transform);
+                Button level = NewButton("LevelButton" + i, pieButton.WeaponLevel.transform);
+                level.onClick.AddListener(pieButton.OnLevelButtonPress);
+                pieButton.LevelButtonImage = level.GetComponent<Image>();
+                pie.PieMenuButtons[i] = pieButton;
             }
         }
 
