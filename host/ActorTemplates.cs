@@ -352,7 +352,7 @@ namespace OutcastHost
             dragon.Aim.solver.transform = dragon.Jaw;
             dragon.Aim.solver.target = Node("AimTarget", achondar.transform).transform;
 
-            GameObject sankaar = Animal(Sankaar, parent, typeof(Sankaar));
+            Animal(Sankaar, parent, typeof(Sankaar));
 
             GameObject sannegta = Animal(Sannegta, parent, typeof(Sannegta));
             Sannegta shark = sannegta.GetComponent<Sannegta>();
@@ -368,7 +368,7 @@ namespace OutcastHost
 
         static void CreateProps(Transform parent)
         {
-            GameObject box = Hidden(Node(Box, parent, typeof(MeshRenderer), typeof(BoxCollider), typeof(Prop)));
+            Hidden(Node(Box, parent, typeof(MeshRenderer), typeof(BoxCollider), typeof(Prop)));
             // A prop carried in both hands, with the hand handles PropHandles.Initialize finds.
             GameObject crate = Hidden(Node(Crate, parent, typeof(MeshRenderer), typeof(BoxCollider), typeof(Prop)));
             foreach (string actor in new[] { "Talan", "Cutter" })
