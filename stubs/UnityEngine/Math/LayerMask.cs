@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         // Unity's built-in layers, then the game's own. Stand-in: the game's project settings
         // (TagManager) are not here, so each layer name the scripts use gets a free index from 8 on.
-        private static readonly string[] layerNames =
+        private static readonly string[] s_LayerNames =
         {
             "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
             "Actors", "Monsters", "Player", "RidedTwonHa", "Props", "Carts", "Ragdoll", "Tents",
@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName)
         {
-            return layerName == null ? -1 : Array.IndexOf(layerNames, layerName);
+            return layerName == null ? -1 : Array.IndexOf(s_LayerNames, layerName);
         }
 
         public static int GetMask(params string[] layerNames)
