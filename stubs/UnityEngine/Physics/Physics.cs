@@ -89,7 +89,7 @@ namespace UnityEngine
             return found;
         }
 
-        // The core's live GameObjects and their components.
+        // The enabled colliders of the player loop's active GameObjects in the mask's layers.
         static IEnumerable<Collider> EngineColliders(int layerMask)
         {
             foreach (GameObject go in PlayerLoop.s_GameObjects)
