@@ -97,7 +97,7 @@ namespace OutcastHost
 
             Actor actor = AddActor(go);
             actor.DrivenByPlugin = true;
-            // The controller's states that the jobs reach, with their behaviours (Mecanim enters them on their trigger); the NPC copy has them too.
+            // The controller's SaveGame and Cinematic states, with their behaviours (Mecanim enters them on their trigger); the NPC copy has them too.
             actor.LinkedAnimator.AddBehaviour("SaveGame", new StateSaveGame());
             actor.LinkedAnimator.AddBehaviour("Cinematic", new StateCinematic());
             actor.TransformForGroundInterpenetrations = Node("GroundInterpenetration", go.transform).transform;
