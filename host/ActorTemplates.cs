@@ -25,7 +25,7 @@ namespace OutcastHost
         public const string Box = "Box";
         public const string Crate = "Crate";
         public const string Door = "Door";
-        // The Talans' work anim (digging, praying) in the talananims bundle (Game.InstallBlankData).
+        // The Talans' work anim (digging, praying) in the talananims bundle (Game.InstallData).
         public const string TalanWork = "talan_work";
         public const string Gun = "GunClassic"; // the first of ArmouryScene.Guns
         public const string Cart = "WaterCart";

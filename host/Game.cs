@@ -42,14 +42,14 @@ namespace OutcastHost
             // A fresh start: the fade a previous game (a previous test) left running does not hold the menu's fade-in, nor do its cutscenes stay listed.
             ScreenFader.fadingInProgress = ScreenFader.stopAllRequest = false;
             LegacyCutScene.CutScenes.Clear();
-            InstallBlankData();
+            InstallData();
             RegisterScenes();
             SceneManager.LoadScene(BootScene.Name);
             return RunUntil(() => environmentViewer ? ViewerShown : MainMenuShown, frameCap);
         }
 
         // The game ships its sound effects as a bundle that SoundManager cannot do without; the stand-in loads an empty file as an empty bundle.
-        static void InstallBlankData()
+        static void InstallData()
         {
             // The game's own data shipped beside the program (Data/...: the localisation terms), copied into Application.dataPath.
             string shipped = Path.Combine(AppContext.BaseDirectory, "Data");
